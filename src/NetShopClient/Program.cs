@@ -1,0 +1,25 @@
+using System;
+using System.Windows.Forms;
+using DataUtil;
+
+namespace NetShop.Client.View
+{
+    public static class Program
+    {
+        /// <summary>
+        /// Creates the database when it is missing, signs in, then opens the main window.
+        /// </summary>
+        [STAThread]
+        public static void Main()
+        {
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+            DbHelperFactory.CreateDatabaseIfMissing();
+            using (LoginForm login = new LoginForm())
+            {
+                if (login.ShowDialog() != DialogResult.OK) return;
+            }
+            Application.Run(new MainForm());
+        }
+    }
+}

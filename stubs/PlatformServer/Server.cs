@@ -1,0 +1,289 @@
+// Stand-in for the remote hosts that can't be had here: the shop platforms' open interfaces
+// (Taobao, Paipai, Amazon, QQ buy, Pinju, Tmall, ...), the picture hosts and the product's own
+// sign-in and billing services. It keeps what it is sent in a data folder and answers every read
+// from what it holds.
+//
+//   POST /account/login              {userName, password}: any non-empty pair signs in
+//   GET  /account/pay?userName=      {paid}: false unless a test set it
+//   POST /account/pay                {userName, paid}: for tests only
+//   GET|POST /{site}/store/{collection}        list (fields as query filters) | add a record
+//   GET|PUT|DELETE /{site}/store/{collection}/{id}
+//   GET|POST|DELETE /{site}/files/{path}       a file's bytes; GET /{site}/files/?prefix= lists
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace PlatformServer
+{
+    public class Server : IDisposable
+    {
+        private readonly HttpListener listener = new HttpListener();
+        private readonly object sync = new object();
+        private Thread thread;
+
+        public Server(string dataDir, int port)
+        {
+            DataDir = Path.GetFullPath(dataDir);
+            Port = port;
+            Directory.CreateDirectory(DataDir);
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+        }
+
+        public string DataDir { get; private set; }
+        public int Port { get; private set; }
+
+        public string BaseUrl
+        {
+            get { return "http://127.0.0.1:" + Port + "/"; }
+        }
+
+        public void Start()
+        {
+            listener.Start();
+            thread = new Thread(Loop) { IsBackground = true };
+            thread.Start();
+        }
+
+        public void Dispose()
+        {
+            try { listener.Stop(); listener.Close(); }
+            catch (ObjectDisposedException) { }
+        }
+
+        private void Loop()
+        {
+            while (listener.IsListening)
+            {
+                HttpListenerContext ctx;
+                try { ctx = listener.GetContext(); }
+                catch (Exception) { return; }
+                ThreadPool.QueueUserWorkItem(_ => Handle(ctx));
+            }
+        }
+
+        private void Handle(HttpListenerContext ctx)
+        {
+            try
+            {
+                string[] parts = ctx.Request.Url.AbsolutePath.Trim('/').Split('/').Select(Uri.UnescapeDataString).ToArray();
+                byte[] body;
+                using (MemoryStream ms = new MemoryStream())
+                {
+                    ctx.Request.InputStream.CopyTo(ms);
+                    body = ms.ToArray();
+                }
+                lock (sync)
+                {
+                    Route(ctx, parts, body);
+                }
+            }
+            catch (Exception ex)
+            {
+                Reply(ctx, 500, new JObject { { "message", ex.Message } });
+            }
+        }
+
+        private void Route(HttpListenerContext ctx, string[] parts, byte[] body)
+        {
+            string method = ctx.Request.HttpMethod;
+            if (parts.Length == 2 && parts[0] == "account")
+            {
+                Account(ctx, parts[1], method, body);
+                return;
+            }
+            if (parts.Length >= 3 && parts[1] == "store")
+            {
+                Store(ctx, parts[0], parts[2], parts.Length > 3 ? parts[3] : null, method, body);
+                return;
+            }
+            if (parts.Length >= 2 && parts[1] == "files")
+            {
+                Files(ctx, parts[0], string.Join("/", parts.Skip(2)), method, body);
+                return;
+            }
+            Reply(ctx, 404, new JObject { { "message", "no such route" } });
+        }
+
+        private static JObject Json(byte[] body)
+        {
+            return body.Length == 0 ? new JObject() : JObject.Parse(Encoding.UTF8.GetString(body));
+        }
+
+        private void Account(HttpListenerContext ctx, string action, string method, byte[] body)
+        {
+            if (action == "login" && method == "POST")
+            {
+                JObject o = Json(body);
+                string user = (string)o["userName"], pwd = (string)o["password"];
+                if (string.IsNullOrWhiteSpace(user) || string.IsNullOrEmpty(pwd))
+                {
+                    Reply(ctx, 200, new JObject { { "success", false }, { "message", "用户名和密码不能为空" } });
+                    return;
+                }
+                Reply(ctx, 200, new JObject { { "success", true }, { "userName", user }, { "sequence", Guid.NewGuid().ToString("N") } });
+                return;
+            }
+            if (action == "pay")
+            {
+                List<JObject> paid = Load("account", "pay");
+                if (method == "POST")
+                {
+                    JObject o = Json(body);
+                    paid.RemoveAll(r => (string)r["userName"] == (string)o["userName"]);
+                    paid.Add(o);
+                    Save("account", "pay", paid);
+                    Reply(ctx, 200, o);
+                    return;
+                }
+                string userName = ctx.Request.QueryString["userName"];
+                JObject rec = paid.FirstOrDefault(r => (string)r["userName"] == userName);
+                Reply(ctx, 200, new JObject { { "userName", userName }, { "paid", rec != null && (bool)rec["paid"] } });
+                return;
+            }
+            Reply(ctx, 404, new JObject { { "message", "no such route" } });
+        }
+
+        private string CollectionFile(string site, string collection)
+        {
+            return Path.Combine(DataDir, Safe(site), Safe(collection) + ".json");
+        }
+
+        private static string Safe(string name)
+        {
+            foreach (char c in Path.GetInvalidFileNameChars()) name = name.Replace(c, '_');
+            return name.Replace("..", "_");
+        }
+
+        public List<JObject> Load(string site, string collection)
+        {
+            string file = CollectionFile(site, collection);
+            if (!File.Exists(file)) return new List<JObject>();
+            return JArray.Parse(File.ReadAllText(file, Encoding.UTF8)).Cast<JObject>().ToList();
+        }
+
+        private void Save(string site, string collection, List<JObject> records)
+        {
+            string file = CollectionFile(site, collection);
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, new JArray(records).ToString(Formatting.Indented), Encoding.UTF8);
+        }
+
+        private static bool SameId(JObject record, string id)
+        {
+            return record["id"] != null && (string)record["id"] == id;
+        }
+
+        private void Store(HttpListenerContext ctx, string site, string collection, string id, string method, byte[] body)
+        {
+            List<JObject> records = Load(site, collection);
+            if (id == null && method == "GET")
+            {
+                var filter = ctx.Request.QueryString;
+                IEnumerable<JObject> found = records.Where(r => filter.AllKeys.Where(k => k != null).All(k => r[k] != null && (string)r[k] == filter[k]));
+                Reply(ctx, 200, new JArray(found));
+                return;
+            }
+            if (id == null && method == "POST")
+            {
+                JObject o = Json(body);
+                if (o["id"] == null || o["id"].Type == JTokenType.Null)
+                {
+                    long next = records.Select(r => { long n; return long.TryParse((string)r["id"], out n) ? n : 0; }).DefaultIfEmpty(0).Max() + 1;
+                    o["id"] = next;
+                }
+                records.RemoveAll(r => SameId(r, (string)o["id"]));
+                records.Add(o);
+                Save(site, collection, records);
+                Reply(ctx, 200, o);
+                return;
+            }
+            JObject rec = id == null ? null : records.FirstOrDefault(r => SameId(r, id));
+            if (rec == null)
+            {
+                Reply(ctx, 404, new JObject { { "message", collection + " " + id + " not found" } });
+                return;
+            }
+            if (method == "GET")
+            {
+                Reply(ctx, 200, rec);
+            }
+            else if (method == "PUT")
+            {
+                foreach (JProperty p in Json(body).Properties()) rec[p.Name] = p.Value;
+                Save(site, collection, records);
+                Reply(ctx, 200, rec);
+            }
+            else if (method == "DELETE")
+            {
+                records.Remove(rec);
+                Save(site, collection, records);
+                Reply(ctx, 200, rec);
+            }
+            else
+            {
+                Reply(ctx, 405, new JObject { { "message", "method not allowed" } });
+            }
+        }
+
+        private void Files(HttpListenerContext ctx, string site, string path, string method, byte[] body)
+        {
+            string root = Path.Combine(DataDir, Safe(site), "files");
+            if (path.Length == 0 && method == "GET")
+            {
+                string prefix = ctx.Request.QueryString["prefix"] ?? "";
+                JArray list = new JArray();
+                if (Directory.Exists(root))
+                {
+                    foreach (string f in Directory.GetFiles(root, "*", SearchOption.AllDirectories))
+                    {
+                        string rel = f.Substring(root.Length + 1).Replace(Path.DirectorySeparatorChar, '/');
+                        if (rel.StartsWith(prefix)) list.Add(new JObject { { "path", rel }, { "size", new FileInfo(f).Length } });
+                    }
+                }
+                Reply(ctx, 200, list);
+                return;
+            }
+            string file = Path.Combine(root, string.Join(Path.DirectorySeparatorChar.ToString(), path.Split('/').Select(Safe)));
+            if (method == "POST" || method == "PUT")
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(file));
+                File.WriteAllBytes(file, body);
+                Reply(ctx, 200, new JObject { { "path", path }, { "size", body.Length }, { "url", BaseUrl + site + "/files/" + path } });
+                return;
+            }
+            if (!File.Exists(file))
+            {
+                Reply(ctx, 404, new JObject { { "message", path + " not found" } });
+                return;
+            }
+            if (method == "DELETE")
+            {
+                File.Delete(file);
+                Reply(ctx, 200, new JObject { { "path", path } });
+                return;
+            }
+            byte[] data = File.ReadAllBytes(file);
+            ctx.Response.StatusCode = 200;
+            ctx.Response.ContentType = "application/octet-stream";
+            ctx.Response.ContentLength64 = data.Length;
+            ctx.Response.OutputStream.Write(data, 0, data.Length);
+            ctx.Response.Close();
+        }
+
+        private static void Reply(HttpListenerContext ctx, int status, JToken json)
+        {
+            byte[] data = Encoding.UTF8.GetBytes(json.ToString(Formatting.None));
+            ctx.Response.StatusCode = status;
+            ctx.Response.ContentType = "application/json; charset=utf-8";
+            ctx.Response.ContentLength64 = data.Length;
+            ctx.Response.OutputStream.Write(data, 0, data.Length);
+            ctx.Response.Close();
+        }
+    }
+}

@@ -1,0 +1,52 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using CommonUtil;
+using DataUtil;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace NetShop.Tests
+{
+    /// <summary>
+    /// Each test gets a fresh database made from the program's schema, and a stand-in server of
+    /// its own on a free loopback port, which every remote address of the settings points at.
+    /// </summary>
+    public abstract class TestBase : IDisposable
+    {
+        private static readonly string[] Sites = { "Taobao", "Paipai", "Amazon", "Pinju", "QQBuy" };
+        protected readonly string Dir;
+        protected readonly PlatformServer.Server Server;
+
+        protected TestBase()
+        {
+            Dir = Path.Combine(Path.GetTempPath(), "netshop-test-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Dir);
+            AppConfig.SqlServerCe_Conn = Path.Combine(Dir, "NetShop.db3");
+            SqliteDbHelper.CreateDatabase(AppConfig.SqlServerCe_Conn, Path.Combine(AppConfig.CurrentDomainDirectory, "Data", "schema.sql"));
+            Server = new PlatformServer.Server(Path.Combine(Dir, "server"), FreePort());
+            Server.Start();
+            AppConfig.SetConfig("AppConfig", "Login", "Site", Server.BaseUrl + "account/");
+            foreach (string site in Sites) AppConfig.SetConfig("AppConfig", "Remote", site, Server.BaseUrl + site.ToLower() + "/");
+            LoginOnLine.CurLoginUser = new LoginUser { UserName = "tester" };
+        }
+
+        private static int FreePort()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        public virtual void Dispose()
+        {
+            Server.Dispose();
+            try { Directory.Delete(Dir, true); }
+            catch (IOException) { }
+        }
+    }
+}
