@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Windows.Forms;
-using CommonUtil;
+
 using DataUtil;
 using NetShopClientIView;
 using NetShopClientPresenter;
@@ -23,7 +23,7 @@ namespace NetShop.Client.View
         public MainForm()
         {
             presenter = new MainPresenter(this);
-            Text = "NetShop - " + LoginOnLine.CurLoginUser.UserName;
+            Text = "NetShop - " + NetShop.OperateUtil.LoginOnLine.CurLoginUser.UserName;
             Width = 900;
             Height = 600;
             StartPosition = FormStartPosition.CenterScreen;

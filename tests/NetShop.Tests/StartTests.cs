@@ -3,10 +3,11 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using CommonUtil;
+using NetShop.OperateUtil;
+using NetShopEngine;
 using DataUtil;
 using NetShop.Client.Controller;
 using NetShop.Client.DTO;
-using NetShopEngine;
 using Xunit;
 
 namespace NetShop.Tests

@@ -3,6 +3,8 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using CommonUtil;
+using NetShop.OperateUtil;
+using NetShopEngine;
 using DataUtil;
 using Xunit;
 

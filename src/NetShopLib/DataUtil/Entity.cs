@@ -143,9 +143,14 @@ namespace DataUtil
 
         public IList<Entity> FindByWhere(string where, params object[] args)
         {
+            return ToList<Entity>(FindDtByWhere(where, args));
+        }
+
+        public DataTable FindDtByWhere(string where, params object[] args)
+        {
             string sql = "select * from [" + TableName + "]";
             if (!string.IsNullOrEmpty(where) && where.Trim().Length > 0) sql += " where " + where;
-            return ToList<Entity>(Helper.ExecuteDataTable(sql, args));
+            return Helper.ExecuteDataTable(sql, args);
         }
 
         public Entity GetFirstByWhere(string where, params object[] args)
@@ -214,6 +219,20 @@ namespace DataUtil
             string sql = "update [" + TableName + "] set " + string.Join(",", cols.Select((c, i) => "[" + c.Trim() + "]={" + i + "}"))
                 + " where [" + key + "]={" + cols.Count + "}";
             return Helper.ExecuteNonQuery(sql, args.ToArray());
+        }
+
+        /// <summary>
+        /// Sets the values of this entity on every row that the condition selects.
+        /// </summary>
+        public int UpdateByWhere(string where, params object[] args)
+        {
+            List<string> cols = ColumnsSet(false);
+            if (cols.Count == 0) return 0;
+            int n = args == null ? 0 : args.Length;
+            List<object> all = new List<object>(args ?? new object[0]);
+            all.AddRange(cols.Select(c => values[c]));
+            string sql = "update [" + TableName + "] set " + string.Join(",", cols.Select((c, i) => "[" + c.Trim() + "]={" + (n + i) + "}")) + " where " + where;
+            return Helper.ExecuteNonQuery(sql, all.ToArray());
         }
 
         public void InsertOrUpdateByKey()

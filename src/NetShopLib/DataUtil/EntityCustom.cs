@@ -34,6 +34,16 @@ namespace DataUtil
             return FindBySql("select * from (" + sql + ") limit {0} offset {1}", pageSize, (pageIndex - 1) * pageSize);
         }
 
+        /// <summary>
+        /// The same values as a row of the given table.
+        /// </summary>
+        public Entity ToEntity(string tableName)
+        {
+            Entity e = new Entity(tableName);
+            foreach (Field f in Fields) e[f.FieldName] = f.FieldValue;
+            return e;
+        }
+
         public DataTable FindDtBySql(string sql, params object[] args)
         {
             return Helper.ExecuteDataTable(sql, args);

@@ -4,6 +4,7 @@ using System.Data;
 using System.Linq;
 using CommonUtil;
 using DataUtil;
+using NetShop.OperateUtil;
 
 namespace NetShop.Client.Service
 {

@@ -4,6 +4,7 @@ using System.Text;
 using CommonUtil;
 using DataUtil;
 using NetShop.Client.DTO;
+using NetShop.OperateUtil;
 using NetShopEngine;
 using Newtonsoft.Json.Linq;
 
