@@ -9,6 +9,8 @@
 //   GET|POST /{site}/store/{collection}        list (fields as query filters) | add a record
 //   GET|PUT|DELETE /{site}/store/{collection}/{id}
 //   GET|POST|DELETE /{site}/files/{path}       a file's bytes; GET /{site}/files/?prefix= lists
+//   GET  /{site}/sortpage?sortId=&pageType=    a category's property page, from the properties held
+//   POST /{site}/deletepic                      deletes the files named in picRealName (a|b), XML answer
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -105,6 +107,16 @@ namespace PlatformServer
             if (parts.Length >= 2 && parts[1] == "files")
             {
                 Files(ctx, parts[0], string.Join("/", parts.Skip(2)), method, body);
+                return;
+            }
+            if (parts.Length == 2 && parts[1] == "sortpage" && method == "GET")
+            {
+                SortPage(ctx);
+                return;
+            }
+            if (parts.Length == 2 && parts[1] == "deletepic" && method == "POST")
+            {
+                DeletePictures(ctx, parts[0], body);
                 return;
             }
             Reply(ctx, 404, new JObject { { "message", "no such route" } });
@@ -271,6 +283,70 @@ namespace PlatformServer
             byte[] data = File.ReadAllBytes(file);
             ctx.Response.StatusCode = 200;
             ctx.Response.ContentType = "application/octet-stream";
+            ctx.Response.ContentLength64 = data.Length;
+            ctx.Response.OutputStream.Write(data, 0, data.Length);
+            ctx.Response.Close();
+        }
+
+        /// <summary>
+        /// The property page of a category (?sortId=&amp;pageType=, 1 for the sell properties only),
+        /// made from the properties any site holds for it; 404 when none holds any.
+        /// </summary>
+        private void SortPage(HttpListenerContext ctx)
+        {
+            string sortId = ctx.Request.QueryString["sortId"];
+            bool sellOnly = ctx.Request.QueryString["pageType"] == "1";
+            List<JObject> found = Directory.GetDirectories(DataDir)
+                .SelectMany(d => Load(Path.GetFileName(d), "properties"))
+                .Where(r => (string)r["sortId"] == sortId && (!sellOnly || (r["isSellPro"] != null && (bool)r["isSellPro"])))
+                .ToList();
+            if (found.Count == 0)
+            {
+                Reply(ctx, 404, new JObject { { "message", "no properties of category " + sortId } });
+                return;
+            }
+            StringBuilder html = new StringBuilder("<html><head><meta charset=\"utf-8\"></head><body><table>");
+            foreach (JObject p in found)
+            {
+                html.Append("<tr><td>" + Html((string)p["name"]) + "</td><td>" + Html((string)p["value"]) + "</td></tr>");
+            }
+            html.Append("</table></body></html>");
+            ReplyText(ctx, "text/html; charset=utf-8", html.ToString());
+        }
+
+        private static string Html(string text)
+        {
+            return (text ?? "").Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
+        }
+
+        /// <summary>
+        /// Deletes the site's files named in the form field picRealName (joined by '|'); the
+        /// answer is XML with errorCode 0.
+        /// </summary>
+        private void DeletePictures(HttpListenerContext ctx, string site, byte[] body)
+        {
+            string names = Encoding.ASCII.GetString(body).Split('&')
+                .Select(f => f.Split(new[] { '=' }, 2)).Where(f => f[0] == "picRealName" && f.Length == 2)
+                .Select(f => f[1]).FirstOrDefault() ?? "";
+            string root = Path.Combine(DataDir, Safe(site), "files");
+            int count = 0;
+            foreach (string name in names.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                if (!Directory.Exists(root)) break;
+                foreach (string f in Directory.GetFiles(root, "*", SearchOption.AllDirectories).Where(f => Path.GetFileName(f) == name))
+                {
+                    File.Delete(f);
+                    count++;
+                }
+            }
+            ReplyText(ctx, "text/xml; charset=utf-8", "<result><errorCode>0</errorCode><errorMsg></errorMsg><deleted>" + count + "</deleted></result>");
+        }
+
+        private static void ReplyText(HttpListenerContext ctx, string contentType, string text)
+        {
+            byte[] data = Encoding.UTF8.GetBytes(text);
+            ctx.Response.StatusCode = 200;
+            ctx.Response.ContentType = contentType;
             ctx.Response.ContentLength64 = data.Length;
             ctx.Response.OutputStream.Write(data, 0, data.Length);
             ctx.Response.Close();

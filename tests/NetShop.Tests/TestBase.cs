@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.RegularExpressions;
 using CommonUtil;
 using NetShop.OperateUtil;
 using NetShopEngine;
@@ -19,6 +20,7 @@ namespace NetShop.Tests
     public abstract class TestBase : IDisposable
     {
         private static readonly string[] Sites = { "Taobao", "Paipai", "Amazon", "Pinju", "QQBuy" };
+        private static readonly string[] SvrUrls = { "PropertyService", "PhotoSpace", "DeletePicService", "ProductHelper" };
         protected readonly string Dir;
         protected readonly PlatformServer.Server Server;
 
@@ -32,6 +34,7 @@ namespace NetShop.Tests
             Server.Start();
             AppConfig.SetConfig("AppConfig", "Login", "Site", Server.BaseUrl + "account/");
             foreach (string site in Sites) AppConfig.SetConfig("AppConfig", "Remote", site, Server.BaseUrl + site.ToLower() + "/");
+            foreach (string key in SvrUrls) AppConfig.SetConfig("AppConfig", "SvrUrl", key, Regex.Replace(AppConfig.GetConfig("AppConfig", "SvrUrl", key), "^http://[^/]+/", Server.BaseUrl));
             LoginOnLine.CurLoginUser = new LoginUser { UserName = "tester" };
         }
 

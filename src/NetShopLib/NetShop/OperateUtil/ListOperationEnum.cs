@@ -1,0 +1,38 @@
+namespace NetShop.OperateUtil
+{
+    /// <summary>
+    /// A change of a product waiting to be sent to its platform (sp_listOperation.operationType).
+    /// </summary>
+    public enum ListOperationEnum
+    {
+        /// <summary>
+        /// 不处理: nothing to send
+        /// </summary>
+        不处理 = 0,
+
+        /// <summary>
+        /// 上架
+        /// </summary>
+        OnSale = 1,
+
+        /// <summary>
+        /// 下架
+        /// </summary>
+        InStock = 2,
+
+        /// <summary>
+        /// 新增: a product not yet on its platform
+        /// </summary>
+        Add = 3,
+
+        /// <summary>
+        /// 修改
+        /// </summary>
+        Edit = 4,
+
+        /// <summary>
+        /// 删除
+        /// </summary>
+        Delete = 5
+    }
+}

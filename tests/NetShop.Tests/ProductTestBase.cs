@@ -1,0 +1,58 @@
+using System.Collections.Generic;
+using DataUtil;
+using NetShop.Client.Controller;
+using NetShop.Client.DTO;
+
+namespace NetShop.Tests
+{
+    /// <summary>
+    /// Shops, shop categories and products made the way the program makes them.
+    /// </summary>
+    public abstract class ProductTestBase : TestBase
+    {
+        protected static int NewShop(int sysId, string name)
+        {
+            Entity shop = new Entity("sys_shop");
+            shop["sysId"] = sysId;
+            shop["name"] = name;
+            shop["sszgUserName"] = "tester";
+            shop["isDelete"] = 0;
+            return shop.Insert();
+        }
+
+        protected static int NewShopSort(int shopId, string sortName)
+        {
+            Entity sort = new Entity("sys_shopSort");
+            sort["shopId"] = shopId;
+            sort["sortName"] = sortName;
+            return sort.Insert();
+        }
+
+        /// <summary>
+        /// A product made the way the product form makes it: the row, then its description, in one transaction.
+        /// </summary>
+        protected static int NewProduct(int shopId, string name, string code = null, string content = "<p>desc</p>", Dictionary<int, string> shopSorts = null)
+        {
+            ProductDetailController controller = new ProductDetailController();
+            IDbHelper helper = DbHelperFactory.GetDbHelper();
+            helper.BeginTransaction();
+            Entity item = new Entity("sp_item");
+            item["shopId"] = shopId;
+            item["name"] = name;
+            item["code"] = code;
+            item["price"] = 12.5m;
+            item["nums"] = 3;
+            int id = controller.Insert(helper, false, item, shopSorts, new List<PictureInfo>());
+            controller.UpdateContent(helper, false, item, content);
+            helper.Commit();
+            return id;
+        }
+
+        protected static NetShop.Common.ExcResult Run(BaseController controller, string code, params object[] args)
+        {
+            controller.ExcCode = code;
+            controller.BeginExc(args);
+            return controller.ExcResult;
+        }
+    }
+}
