@@ -34,6 +34,9 @@ namespace NetShop.Client.View
             Controls.Add(statusStrip);
             Controls.Add(menu);
             AddEntry("系统", "使用向导", () => new NavigateForm());
+            AddEntry("商品", "商品列表", () => new ProductListForm());
+            AddEntry("商品", "商品模板", () => new ProductTplForm());
+            AddEntry("商品", "商品树", () => new ProductTreeForm());
             menu.Items.Add(new ToolStripMenuItem("上传", null, (s, e) => presenter.OnClickUpload(new List<WaitUploadData>())));
             Load += (s, e) => RefreshShops();
         }

@@ -1,21 +1,20 @@
 using System;
-using NetShopEngine;
 
 namespace CommonUtil
 {
     /// <summary>
-    /// The error log under the name some files use; it writes to NetShopEngine.ExceptionLog.
+    /// The log of the utilities; it writes to the program's error log.
     /// </summary>
     public static class Log
     {
         public static void WriteLog(Exception ex)
         {
-            ExceptionLog.WriteLog(ex);
+            NetShopEngine.ExceptionLog.WriteLog(ex);
         }
 
         public static void WriteLog(string errInfo)
         {
-            ExceptionLog.WriteLog(errInfo);
+            NetShopEngine.ExceptionLog.WriteLog(errInfo);
         }
     }
 }
