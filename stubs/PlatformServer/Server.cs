@@ -9,6 +9,8 @@
 //   GET|POST /{site}/store/{collection}        list (fields as query filters) | add a record
 //   GET|PUT|DELETE /{site}/store/{collection}/{id}
 //   GET|POST|DELETE /{site}/files/{path}       a file's bytes; GET /{site}/files/?prefix= lists
+//   POST /{site}/app/register        {account, ...}: the account's application (store "apps"),
+//                                    given keys when it is new; an empty account is refused
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -102,6 +104,11 @@ namespace PlatformServer
                 Store(ctx, parts[0], parts[2], parts.Length > 3 ? parts[3] : null, method, body);
                 return;
             }
+            if (parts.Length == 3 && parts[1] == "app" && parts[2] == "register" && method == "POST")
+            {
+                RegisterApp(ctx, parts[0], body);
+                return;
+            }
             if (parts.Length >= 2 && parts[1] == "files")
             {
                 Files(ctx, parts[0], string.Join("/", parts.Skip(2)), method, body);
@@ -147,6 +154,30 @@ namespace PlatformServer
                 return;
             }
             Reply(ctx, 404, new JObject { { "message", "no such route" } });
+        }
+
+        private void RegisterApp(HttpListenerContext ctx, string site, byte[] body)
+        {
+            JObject o = Json(body);
+            string account = (string)o["account"];
+            if (string.IsNullOrWhiteSpace(account))
+            {
+                Reply(ctx, 400, new JObject { { "message", "网店账号不能为空" } });
+                return;
+            }
+            List<JObject> apps = Load(site, "apps");
+            JObject app = apps.FirstOrDefault(r => (string)r["account"] == account);
+            if (app == null)
+            {
+                app = o;
+                app["id"] = apps.Count + 1;
+                app["appKey"] = new Random().Next(10000000, 99999999).ToString();
+                app["appSecret"] = Guid.NewGuid().ToString("N");
+                app["awsSecret"] = Guid.NewGuid().ToString("N");
+                apps.Add(app);
+                Save(site, "apps", apps);
+            }
+            Reply(ctx, 200, app);
         }
 
         private string CollectionFile(string site, string collection)

@@ -1,0 +1,9 @@
+namespace NetShopClientIView
+{
+    /// <summary>
+    /// The browser window.
+    /// </summary>
+    public interface IWebBrowserNavigatorView
+    {
+    }
+}

@@ -1,0 +1,16 @@
+namespace NetShopEngine
+{
+    /// <summary>
+    /// The kind of data an engine gathers, downloads or uploads; the number is what the task
+    /// tables keep.
+    /// </summary>
+    public enum ContentTypeEnum
+    {
+        Product = 1,
+        OrderInfo = 2,
+        /// <summary>
+        /// A shop's interface keys (app key and secret) on its platform.
+        /// </summary>
+        API = 9
+    }
+}
