@@ -1,3 +1,4 @@
+using System.IO;
 using System.Xml;
 
 namespace CommonUtil.Config
@@ -11,7 +12,7 @@ namespace CommonUtil.Config
 
         public XmlConfigUtil(string file)
         {
-            doc.Load(file);
+            using (FileStream stream = File.OpenRead(file)) doc.Load(stream);
         }
 
         /// <summary>
