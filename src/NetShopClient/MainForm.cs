@@ -34,6 +34,21 @@ namespace NetShop.Client.View
             Controls.Add(statusStrip);
             Controls.Add(menu);
             AddEntry("系统", "使用向导", () => new NavigateForm());
+            AddEntry("店铺", "店铺管理", () => new ShopForm());
+            AddEntry("店铺", "添加地址", () => new AddAddressForm());
+            AddEntry("店铺", "店铺分类", () => new ChooseShopSortForm());
+            AddEntry("店铺", "选择店铺", () => new SelectShopAndTmpForm());
+            AddEntry("店铺", "同步数据", () => new SynchDataForm());
+            AddEntry("系统", "角色管理", () => new RoleForm());
+            AddEntry("系统", "数据信息", () => new DataInfoForm());
+            AddEntry("系统", "店铺列表列顺序", () => new SetColunmSortForm("gridShops", "MainForm"));
+            AddEntry("系统", "历史类目", () => new ClearHistoryCategorysForm());
+            AddEntry("系统", "运费方式", () => new CheckProductForm());
+            AddEntry("系统", "本机信息", () => new CheckBaseForm());
+            AddEntry("系统", "电脑体检", () => new CheckComputerWayForm());
+            AddEntry("系统", "浏览器", () => new WebBrowserForm());
+            AddEntry("系统", "数据迁移", () => new DataMoveForm());
+            AddEntry("系统", "数据更新", () => new DataUpdateForm());
             menu.Items.Add(new ToolStripMenuItem("上传", null, (s, e) => presenter.OnClickUpload(new List<WaitUploadData>())));
             Load += (s, e) => RefreshShops();
         }
