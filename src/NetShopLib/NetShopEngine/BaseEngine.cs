@@ -9,16 +9,10 @@ namespace NetShopEngine
         public event ExcFinishEventHandler ExcFinish;
 
         /// <summary>
-        /// True while a run is going on.
-        /// </summary>
-        public bool InExc { get; protected set; }
-
-        /// <summary>
-        /// Ends the run and tells the listeners.
+        /// Tells the listeners that the run has ended.
         /// </summary>
         protected void OnExcFinish(ExcFinishEventArgs e)
         {
-            InExc = false;
             ExcFinishEventHandler handler = ExcFinish;
             if (handler != null) handler(this, e);
         }

@@ -29,7 +29,6 @@ namespace NetShopEngine
         public void GatherBySys(SysInfoEnum sysInfo, string account, ContentTypeEnum contentType,
             DataOpeType dataOpeType, GatherConditionDictionary conditions, bool synch)
         {
-            InExc = true;
             if (synch)
             {
                 Gather(sysInfo, account, contentType, dataOpeType, conditions);
@@ -51,7 +50,6 @@ namespace NetShopEngine
             }
             catch (Exception ex)
             {
-                ExceptionLog.WriteLog(ex, "采集失败");
                 GatherData = new DataSet();
                 e = new ExcFinishEventArgs(false, ex, ex.Message);
             }

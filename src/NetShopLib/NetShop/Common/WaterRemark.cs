@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.IO;
 
 namespace NetShop.Common
 {
@@ -26,7 +27,8 @@ namespace NetShop.Common
                 if (italic) style |= FontStyle.Italic;
                 if (underline) style |= FontStyle.Underline;
                 if (strikeout) style |= FontStyle.Strikeout;
-                using (Image src = Image.FromFile(srcFile))
+                using (Stream srcStream = File.OpenRead(srcFile))
+                using (Image src = Image.FromStream(srcStream))
                 using (Bitmap bmp = new Bitmap(src.Width, src.Height))
                 using (Graphics g = Graphics.FromImage(bmp))
                 using (Font font = new Font(fontName, fontSize, style))
@@ -34,7 +36,7 @@ namespace NetShop.Common
                 {
                     g.DrawImage(src, 0, 0, src.Width, src.Height);
                     g.DrawString(text, font, brush, x, y);
-                    bmp.Save(destFile, ImageFormat.Jpeg);
+                    using (Stream dest = File.Create(destFile)) bmp.Save(dest, ImageFormat.Jpeg);
                 }
                 return true;
             }
