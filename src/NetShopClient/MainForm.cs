@@ -52,6 +52,7 @@ namespace NetShop.Client.View
             AddEntry("商品", "商品列表", () => new ProductListForm());
             AddEntry("商品", "商品模板", () => new ProductTplForm());
             AddEntry("商品", "商品树", () => new ProductTreeForm());
+            AddEntry("任务", "上传任务列表", () => new UploadTaskListForm());
             menu.Items.Add(new ToolStripMenuItem("上传", null, (s, e) => presenter.OnClickUpload(new List<WaitUploadData>())));
             Load += (s, e) => RefreshShops();
         }
@@ -94,7 +95,7 @@ namespace NetShop.Client.View
 
         public void AfterClickUpload(IList<WaitUploadData> lstWaitUploadData)
         {
-            status.Text = "待上传: " + lstWaitUploadData.Count;
+            using (UploadTaskForm f = new UploadTaskForm(lstWaitUploadData)) f.ShowDialog(this);
         }
     }
 }

@@ -6,7 +6,7 @@ namespace NetShopClientPresenter
   /// <summary>
   /// Passed with UploadTaskFinish; ex holds the error when the task failed.
   /// </summary>
-  public  class UploadTaskFinishEventArgs
+  public  partial class UploadTaskFinishEventArgs
     {
         /// <summary>
         /// 上传任务完成的结果数据

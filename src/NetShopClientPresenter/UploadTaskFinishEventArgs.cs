@@ -13,13 +13,12 @@ namespace NetShopClientPresenter
     /// <summary>
     /// 一个task的一步执行后产生的事件Args类
     /// </summary>
-    public class UploadTaskFinishEventArgs : EventArgs
+    public partial class UploadTaskFinishEventArgs : EventArgs
     {
         /// <summary>
         /// Values are fixed at construction and exposed read-only.
         /// </summary>
         bool isSuc;
-        Exception ex;
         public UploadTaskFinishEventArgs(int taskId, bool isSuc, Exception ex)
         {
             this.isSuc = isSuc;

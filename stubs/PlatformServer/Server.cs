@@ -13,6 +13,8 @@
 //   POST /{site}/deletepic                      deletes the files named in picRealName (a|b), XML answer
 //   POST /{site}/app/register        {account, ...}: the account's application (store "apps"),
 //                                    given keys when it is new; an empty account is refused
+//   POST|PUT of an item (store "items") whose title holds a word of the site's store
+//                                    "forbiddenWords" ({word}) is refused: 400 naming the word
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -235,6 +237,7 @@ namespace PlatformServer
             if (id == null && method == "POST")
             {
                 JObject o = Json(body);
+                if (Refused(ctx, site, collection, o)) return;
                 if (o["id"] == null || o["id"].Type == JTokenType.Null)
                 {
                     long next = records.Select(r => { long n; return long.TryParse((string)r["id"], out n) ? n : 0; }).DefaultIfEmpty(0).Max() + 1;
@@ -258,6 +261,9 @@ namespace PlatformServer
             }
             else if (method == "PUT")
             {
+                JObject merged = (JObject)rec.DeepClone();
+                foreach (JProperty p in Json(body).Properties()) merged[p.Name] = p.Value;
+                if (Refused(ctx, site, collection, merged)) return;
                 foreach (JProperty p in Json(body).Properties()) rec[p.Name] = p.Value;
                 Save(site, collection, records);
                 Reply(ctx, 200, rec);
@@ -272,6 +278,20 @@ namespace PlatformServer
             {
                 Reply(ctx, 405, new JObject { { "message", "method not allowed" } });
             }
+        }
+
+        /// <summary>
+        /// A platform refuses an item whose title holds a word of its "forbiddenWords" (records
+        /// {word}): 400 with a message naming the word.
+        /// </summary>
+        private bool Refused(HttpListenerContext ctx, string site, string collection, JObject record)
+        {
+            if (collection != "items") return false;
+            string title = (string)record["title"] ?? "";
+            string word = Load(site, "forbiddenWords").Select(w => (string)w["word"]).FirstOrDefault(w => !string.IsNullOrEmpty(w) && title.Contains(w));
+            if (word == null) return false;
+            Reply(ctx, 400, new JObject { { "message", "商品标题含有违禁词: " + word } });
+            return true;
         }
 
         private void Files(HttpListenerContext ctx, string site, string path, string method, byte[] body)

@@ -119,3 +119,30 @@ end;
 create view prd_sysSort as
 select id as productId, spSortId as sysSortId from sp_item where spSortId>0
 union select itemId, sysSortId from sp_sysSort;
+
+-- upload tasks (issue 13). A task is a row of sys_uploadTaskDetail: uploadState is an UploadStateEnum (1 made,
+-- 2 started, 3 sent, 4 failed with uploadFailMsg, 5 stopped), dataOperateCode/dataOperateValue its operation,
+-- uploadEntityId the product (sp_item) or order (bill_order), operateId the change (sp_listOperation) or the
+-- operation on the order. A task of an Amazon shop gathers many records, each a row of sys_uploadTaskDetailList
+-- (targetId the product or order). The columns up to createTime are the same as issue 9's.
+alter table sys_uploadTaskDetail add column contentType int;
+alter table sys_uploadTaskDetail add column dataOperateCode nvarchar(50);
+alter table sys_uploadTaskDetail add column dataOperateValue int;
+alter table sys_uploadTaskDetail add column operateId int;
+alter table sys_uploadTaskDetail add column uploadEntityId int;
+alter table sys_uploadTaskDetail add column dataName nvarchar(200);
+alter table sys_uploadTaskDetail add column operateName nvarchar(100);
+alter table sys_uploadTaskDetail add column uploadState int default 0;
+alter table sys_uploadTaskDetail add column priority int default 0;
+alter table sys_uploadTaskDetail add column createTime datetime;
+alter table sys_uploadTaskDetail add column detailUrl nvarchar(500);
+alter table sys_uploadTaskDetail add column uploadFailMsg ntext;
+alter table sys_uploadTaskDetail add column modifyTime datetime;
+create table sys_uploadTaskDetailList (id integer primary key autoincrement, uploadTaskId int, shopId int, contentType int, dataOperateCode nvarchar(50),
+  operateId int, targetId int, dataName nvarchar(200), uploadState int default 0, uploadFailMsg ntext, del int default 0, modifyTime datetime);
+-- the orders that the upload reads: the same lines as issue 9's, which holds them (one copy stays at the merge)
+create table bill_order (id integer primary key autoincrement, shopId int, orderCode nvarchar(50), state int default 0, tradeTime datetime, payTime datetime, consignTime datetime, receiveEndTime datetime, modifyTime datetime,
+  buyerNick nvarchar(100), buyerMessage ntext, sellerMessage ntext, orderRemark ntext, closeReason nvarchar(200), payment decimal(18,2) default 0, postFee decimal(18,2) default 0, payAcountType int, shippingType int default 0,
+  shipCompanyId int default 0, logisticsCompany nvarchar(100), logisticsNo nvarchar(50), deliveryAddressId int default 0, receiverName nvarchar(100), receiverDistrictId int, receiverDistrict nvarchar(200), receiverStreetAddress nvarchar(500),
+  receiverZip nvarchar(20), receiverPhone nvarchar(50), receiverMobile nvarchar(50), isPrint int default 0, isDeliveryPrint int default 0, isInvoice int default 0, isAppraise int default 0);
+create table bill_appraise (id integer primary key autoincrement, bill_order_id int, bill_orderProduct_id int, orderCode nvarchar(50), appraiseLevel nvarchar(20), badReason nvarchar(50), content ntext, appraiseTime datetime);

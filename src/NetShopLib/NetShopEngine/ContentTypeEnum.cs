@@ -9,6 +9,14 @@ namespace NetShopEngine
         Product = 1,
         OrderInfo = 2,
         /// <summary>
+        /// The presenters' name for Product.
+        /// </summary>
+        ProductInfo = Product,
+        /// <summary>
+        /// A complaint about an order (bill_complain).
+        /// </summary>
+        Complain = 3,
+        /// <summary>
         /// A shop's interface keys (app key and secret) on its platform.
         /// </summary>
         API = 9

@@ -1,0 +1,150 @@
+using System;
+using DataUtil;
+using NetShop.OperateUtil;
+using NetShopEngine;
+using Newtonsoft.Json.Linq;
+
+namespace OperateUtil
+{
+    /// <summary>
+    /// Sends products and the operations on orders to a shop's platform. A product is a record of
+    /// the platform's collection "items", keyed by the online id that the product keeps
+    /// (sp_item.onLineKey); each operation on an order is a record of its own collection
+    /// (remarks, ratings, shipments, prices, closes, delays), keyed by the order code. What the
+    /// platform refuses comes back as the exception of its message.
+    /// </summary>
+    public class BaseUploader
+    {
+        public BaseUploader(SysInfoEnum sysInfo)
+        {
+            SysInfo = sysInfo;
+        }
+
+        public SysInfoEnum SysInfo { get; private set; }
+
+        private string Site
+        {
+            get { return SysInfoGetter.GetSysNameByEnum(SysInfo); }
+        }
+
+        /// <summary>
+        /// Sends the product row or the order row with the operation.
+        /// </summary>
+        public void Upload(Entity shop, ContentTypeEnum contentType, DataOpeType dataOpeType, Entity entity, string detailUrl, int operateId)
+        {
+            if (entity == null)
+            {
+                throw new ArgumentException("上传的数据已在本地删除");
+            }
+            if (contentType == ContentTypeEnum.Product)
+            {
+                UploadItem(shop, dataOpeType.Code, entity.GetInt("id"));
+            }
+            else if (contentType == ContentTypeEnum.OrderInfo)
+            {
+                UploadOrderOperation(shop, dataOpeType.Code, entity);
+            }
+            else
+            {
+                throw new NotSupportedException("不支持上传这类数据: " + contentType);
+            }
+        }
+
+        /// <summary>
+        /// A new product is added and keeps the id the platform gives it; a change, putting on
+        /// sale and into stock change the platform's record of that id.
+        /// </summary>
+        private void UploadItem(Entity shop, string code, int itemId)
+        {
+            Entity item = new Entity("sp_item").FindByKey(itemId);
+            string onLineKey = item.GetString("onLineKey");
+            if (code == "product_add")
+            {
+                JObject record = ItemRecord(shop, item);
+                if (!string.IsNullOrEmpty(onLineKey))
+                {
+                    record["id"] = onLineKey;
+                }
+                JObject saved = PlatformApi.Post(Site, "items", record);
+                DbUtil.ExecuteSql("update sp_item set onLineKey={0} where id={1}", (string)saved["id"], itemId);
+                return;
+            }
+            if (string.IsNullOrEmpty(onLineKey))
+            {
+                throw new InvalidOperationException("商品【" + item.GetString("name") + "】还没有上传到网店");
+            }
+            JObject fields;
+            if (code == "product_update")
+            {
+                fields = ItemRecord(shop, item);
+            }
+            else if (code == "product_onsale" || code == "product_instock")
+            {
+                fields = new JObject { { "approveStatus", code == "product_onsale" ? "onsale" : "instock" } };
+            }
+            else
+            {
+                throw new NotSupportedException("不支持的商品操作: " + code);
+            }
+            PlatformApi.Put(Site, "items", onLineKey, fields);
+        }
+
+        private static JObject ItemRecord(Entity shop, Entity item)
+        {
+            return new JObject
+            {
+                { "sellerId", shop.GetString("sellerId") },
+                { "title", item.GetString("name") },
+                { "outerId", item.GetString("code") },
+                { "price", item.GetDecimal("price") },
+                { "num", item.GetInt("nums") },
+                { "approveStatus", item.GetInt("state") == (int)ProductStateEnum.出售中 ? "onsale" : "instock" },
+                { "desc", DbUtil.GetStringBySql("select content from sp_itemContent where itemId={0}", item.GetInt("id")) ?? "" }
+            };
+        }
+
+        /// <summary>
+        /// The operation as the order row holds it now (a rating: the order's last).
+        /// </summary>
+        private void UploadOrderOperation(Entity shop, string code, Entity order)
+        {
+            string orderCode = order.GetString("orderCode");
+            JObject record = new JObject { { "id", orderCode }, { "tid", orderCode }, { "sellerId", shop.GetString("sellerId") } };
+            string collection;
+            switch (code)
+            {
+                case "order_remark":
+                    collection = "remarks";
+                    record["memo"] = order.GetString("orderRemark");
+                    break;
+                case "order_appraise":
+                    collection = "ratings";
+                    Entity rating = new Entity("bill_appraise").GetFirstByWhere("bill_order_id={0} order by id desc", order.GetInt("id"));
+                    record["result"] = rating == null ? null : rating.GetString("appraiseLevel");
+                    record["content"] = rating == null ? null : rating.GetString("content");
+                    break;
+                case "order_delivery":
+                    collection = "shipments";
+                    record["companyName"] = order.GetString("logisticsCompany");
+                    record["outSid"] = order.GetString("logisticsNo");
+                    break;
+                case "order_price":
+                    collection = "prices";
+                    record["payment"] = order.GetDecimal("payment");
+                    record["postFee"] = order.GetDecimal("postFee");
+                    break;
+                case "order_close":
+                    collection = "closes";
+                    record["reason"] = order.GetString("closeReason");
+                    break;
+                case "order_delay":
+                    collection = "delays";
+                    record["receiveEndTime"] = order.GetDateTime("receiveEndTime");
+                    break;
+                default:
+                    throw new NotSupportedException("不支持的订单操作: " + code);
+            }
+            PlatformApi.Post(Site, collection, record);
+        }
+    }
+}

@@ -1,0 +1,329 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Threading;
+using DataUtil;
+using NetShop.Client.Controller;
+using NetShop.Client.DTO;
+using NetShop.OperateUtil;
+using NetShopClientDTO;
+using NetShopClientIView;
+using NetShopClientPresenter;
+using NetShopEngine;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace NetShop.Tests
+{
+    public class UploadTests : ProductTestBase
+    {
+        private class View : IUploadOnlineView
+        {
+            public readonly ManualResetEvent Done = new ManualResetEvent(false);
+            public readonly List<bool> AutoStates = new List<bool>();
+            public Action<bool> OnAuto;
+            public bool IsSuc;
+            public string ErrMsg;
+
+            public void AfterUpload(bool isSuc, string errMsg)
+            {
+                IsSuc = isSuc;
+                ErrMsg = errMsg;
+                Done.Set();
+            }
+
+            public void AutoExcSateChange(bool autoExcState)
+            {
+                AutoStates.Add(autoExcState);
+                if (OnAuto != null) OnAuto(autoExcState);
+            }
+        }
+
+        private static readonly IList<UplaodTypeDTO> ProductTypes = new List<UplaodTypeDTO>
+        {
+            new UplaodTypeDTO { ContentType = ContentTypeEnum.Product, ListDataOpeType = DataOpeTypeGetter.GetList(ContentTypeEnum.Product, OpeTypeEnum.Upload) }
+        };
+
+        private static int NewShop(int sysId, string name, string sellerId)
+        {
+            int id = NewShop(sysId, name);
+            DbUtil.ExecuteSql("update sys_shop set sellerId={0} where id={1}", sellerId, id);
+            return id;
+        }
+
+        private static IList<Entity> Shops(params int[] ids)
+        {
+            return ids.Select(id => new Entity("sys_shop").FindByKey(id)).ToList();
+        }
+
+        /// <summary>
+        /// The shops' waiting records as the upload screen finds them.
+        /// </summary>
+        private static List<WaitUploadDataDTO> Waiting(params int[] shopIds)
+        {
+            return ((IList<WaitUploadDataDTO>)Run(new UploadTaskController(), "getdata_search", ProductTypes, Shops(shopIds), null).ResultList[0]).ToList();
+        }
+
+        /// <summary>
+        /// Makes tasks of the records on the upload screen; gives the new tasks' ids.
+        /// </summary>
+        private static List<int> MakeTasks(List<WaitUploadDataDTO> records)
+        {
+            int last = DbUtil.GetIntBySql("select ifnull(max(id),0) from sys_uploadTaskDetail");
+            Assert.True(Run(new UploadTaskController(), "save", records).ExcSuc);
+            return DbUtil.FindDtBySql("select id from sys_uploadTaskDetail where id>{0} order by id", last).Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["id"])).ToList();
+        }
+
+        /// <summary>
+        /// Runs a task through the online presenter, as the browser form does.
+        /// </summary>
+        private static View RunTask(int taskId, Action<UploadOnlinePresenter, bool> onAuto = null)
+        {
+            View view = new View();
+            UploadOnlinePresenter presenter = new UploadOnlinePresenter(view);
+            if (onAuto != null) view.OnAuto = auto => onAuto(presenter, auto);
+            presenter.OnUploadOnline(new UploadOnlineDTO { TaskId = taskId });
+            Assert.True(view.Done.WaitOne(10000));
+            return view;
+        }
+
+        private static Entity Task(int taskId)
+        {
+            return new Entity("sys_uploadTaskDetail").FindByKey(taskId);
+        }
+
+        [Fact]
+        public void TwoNewProducts_AreQueuedStartedAndUploaded_TheServerHoldsThem()
+        {
+            int shopId = NewShop(1, "淘宝店", "seller1");
+            int a = NewProduct(shopId, "衬衫", "A1");
+            int b = NewProduct(shopId, "裤子", "B1");
+            List<int> tasks = MakeTasks(Waiting(shopId));
+            Assert.Equal(2, tasks.Count);
+            UploadTaskListController list = new UploadTaskListController();
+            list.ExcCode = "begin";
+            list.BeginExc(new object[] { tasks.ToDictionary(t => t, t => UploadStateEnum.RUNNING_WAIT) });
+
+            foreach (int t in tasks) Assert.True(RunTask(t).IsSuc);
+
+            List<JObject> items = Server.Load("taobao", "items");
+            Assert.Equal(new[] { "衬衫", "裤子" }, items.Select(i => (string)i["title"]).OrderBy(n => n, StringComparer.Ordinal).ToArray());
+            Assert.All(items, i => Assert.Equal(12.5m, (decimal)i["price"]));
+            Assert.All(items, i => Assert.Equal("seller1", (string)i["sellerId"]));
+            Assert.All(tasks, t => Assert.Equal((int)UploadStateEnum.Success, Task(t).GetInt("uploadState")));
+            Assert.Equal((string)items.Single(i => (string)i["title"] == "裤子")["id"], new Entity("sp_item").FindByKey(b).GetString("onLineKey"));
+            Assert.Equal(0, DbUtil.GetIntBySql("select count(*) from sp_listOperation where itemId in ({0},{1}) and isUpload<>1", a, b));
+        }
+
+        [Fact]
+        public void AnEditedAndDelistedProduct_IsUploadedAgain_TheServersItemChanges()
+        {
+            int shopId = NewShop(1, "淘宝店", "seller1");
+            int id = NewProduct(shopId, "旧名");
+            RunTask(MakeTasks(Waiting(shopId)).Single());
+            Entity item = null;
+            Assert.True(new ChangeNameController().SaveProductName(id.ToString(), "", "新名", ref item));
+            Run(new ProductListController(), "EnlistItem", new List<int> { id }, ListOperationEnum.InStock);
+
+            List<int> tasks = MakeTasks(Waiting(shopId));
+            Assert.Equal(new[] { "product_instock", "product_update" }, tasks.Select(t => Task(t).GetString("dataOperateCode")).OrderBy(c => c).ToArray());
+            foreach (int t in tasks) Assert.True(RunTask(t).IsSuc);
+
+            JObject online = Server.Load("taobao", "items").Single();
+            Assert.Equal("新名", (string)online["title"]);
+            Assert.Equal("instock", (string)online["approveStatus"]);
+        }
+
+        [Fact]
+        public void AShippedOrdersOperation_IsUploaded_TheServerHoldsTheShipment()
+        {
+            int shopId = NewShop(1, "淘宝店", "seller1");
+            Entity order = new Entity("bill_order");
+            order["shopId"] = shopId;
+            order["orderCode"] = "T100";
+            order["logisticsCompany"] = "顺丰速运";
+            order["logisticsNo"] = "123456789012";
+            int orderId = order.Insert();
+            WaitUploadDataDTO shipped = new WaitUploadDataDTO { ShopId = shopId, ContentType = 2, UploadEntityId = orderId, OperateId = 1, DataOperateCode = "order_delivery", DataName = "订单 T100", OperateName = "发货" };
+
+            int task = MakeTasks(new List<WaitUploadDataDTO> { shipped }).Single();
+            Assert.True(RunTask(task).IsSuc);
+
+            JObject shipment = Server.Load("taobao", "shipments").Single();
+            Assert.Equal("T100", (string)shipment["tid"]);
+            Assert.Equal("123456789012", (string)shipment["outSid"]);
+            Assert.Equal("顺丰速运", (string)shipment["companyName"]);
+            Assert.Equal((int)UploadStateEnum.Success, Task(task).GetInt("uploadState"));
+        }
+
+        [Fact]
+        public void AProductTheServerRefuses_EndsFailedWithItsMessage()
+        {
+            PlatformApi.Post("Taobao", "forbiddenWords", new { word = "假货" });
+            int shopId = NewShop(1, "淘宝店", "seller1");
+            int id = NewProduct(shopId, "假货手表");
+            int task = MakeTasks(Waiting(shopId)).Single();
+
+            View view = RunTask(task);
+
+            Assert.False(view.IsSuc);
+            Assert.Equal("商品标题含有违禁词: 假货", view.ErrMsg);
+            Assert.Equal((int)UploadStateEnum.Failed, Task(task).GetInt("uploadState"));
+            Assert.Equal("商品标题含有违禁词: 假货", Task(task).GetString("uploadFailMsg"));
+            Assert.Equal(-1, DbUtil.GetIntBySql("select isUpload from sp_listOperation where itemId={0}", id));
+            Assert.Empty(Server.Load("taobao", "items"));
+        }
+
+        [Fact]
+        public void ARunningTask_TurnedManualThenStopped_EndsWithoutSendingOrFinishing()
+        {
+            int shopId = NewShop(1, "淘宝店", "seller1");
+            NewProduct(shopId, "衬衫");
+            int task = MakeTasks(Waiting(shopId)).Single();
+
+            View view = RunTask(task, (presenter, auto) =>
+            {
+                if (auto) presenter.OnManualOpe();
+                else presenter.OnStopUpload();
+            });
+
+            Assert.False(view.IsSuc);
+            Assert.Null(view.ErrMsg);
+            Assert.Equal(new[] { true, false, false }, view.AutoStates.Take(3).ToArray());
+            Assert.Empty(Server.Load("taobao", "items"));
+            Assert.Equal((int)UploadStateEnum.WaitUpload, Task(task).GetInt("uploadState"));
+        }
+
+        [Fact]
+        public void AProductDeletedLocally_EndsItsTaskWithTheCodesMessage()
+        {
+            int shopId = NewShop(1, "淘宝店", "seller1");
+            int id = NewProduct(shopId, "衬衫");
+            int task = MakeTasks(Waiting(shopId)).Single();
+            DbUtil.ExecuteSql("delete from sp_item where id={0}", id);
+
+            View view = RunTask(task);
+
+            Assert.Equal("该商品已在本地删除", view.ErrMsg);
+            Assert.Equal("该商品已在本地删除", Task(task).GetString("uploadFailMsg"));
+        }
+
+        [Fact]
+        public void ThePictureMoveCheck_BlocksOnlyTheShopWhoseNewProductsHoldForeignPictures()
+        {
+            int foreign = NewShop(1, "甲店", "s1");
+            int own = NewShop(1, "乙店", "s2");
+            NewProduct(foreign, "衬衫", null, "<p><img src=\"http://pics.elsewhere.test/a.jpg\"></p>");
+            NewProduct(own, "裤子", null, "<p><img src=\"" + PlatformApi.SiteUrl("Taobao") + "files/b.jpg\"></p>");
+
+            Dictionary<int, string> info;
+            Dictionary<int, List<int>> blocked = new UploadTaskController().CheckPicMove(Waiting(foreign, own), out info);
+
+            Assert.Equal(new[] { foreign }, blocked.Keys.ToArray());
+            Assert.Equal(new[] { foreign }, info.Keys.ToArray());
+            Assert.Contains("【甲店】", info[foreign]);
+        }
+
+        [Fact]
+        public void SelectUploadData_ResetsAFailedTaskInsteadOfMakingAnother_AndCancelDropsTheRecords()
+        {
+            int shopId = NewShop(1, "淘宝店", "seller1");
+            int failed = NewProduct(shopId, "假货手表");
+            int fresh = NewProduct(shopId, "衬衫");
+            PlatformApi.Post("Taobao", "forbiddenWords", new { word = "假货" });
+            int task = MakeTasks(Waiting(shopId).Where(r => r.UploadEntityId == failed).ToList()).Single();
+            RunTask(task);
+            UploadTaskController controller = new UploadTaskController();
+
+            IList<WaitUploadDataDTO> toMake = controller.SelectUploadData(ProductTypes, Shops(shopId), new List<int> { failed, fresh });
+
+            Assert.Equal(new[] { fresh }, toMake.Select(r => r.UploadEntityId).ToArray());
+            Assert.Equal((int)UploadStateEnum.WaitUpload, Task(task).GetInt("uploadState"));
+            Assert.Null(Task(task).GetString("uploadFailMsg"));
+            controller.OnDeleteData(toMake.ToList());
+            Assert.DoesNotContain(Waiting(shopId), r => r.UploadEntityId == fresh);
+        }
+
+        [Fact]
+        public void TheTaskList_ListsPagesAndCountsTheShopsTasks_WithTheMessage()
+        {
+            int shopId = NewShop(1, "淘宝店", "seller1");
+            int other = NewShop(2, "拍拍店", "seller2");
+            NewProduct(shopId, "衬衫");
+            NewProduct(shopId, "裤子");
+            NewProduct(other, "帽子");
+            List<int> tasks = MakeTasks(Waiting(shopId, other));
+            new NetShopClientService.UploadOnlineService().SetUploadTaskState(tasks[0], (int)UploadStateEnum.Success, null);
+            UploadTaskListController controller = new UploadTaskListController();
+            UploadTaskListDTO dto = new UploadTaskListDTO { ShopId = shopId.ToString(), UploadState = NodeUploadStateEnum.未上传, PageSize = 1 };
+
+            DataTable page = null;
+            int count = 0;
+            string msg = null;
+            controller.OnBindingGrid(dto, ref page);
+            controller.OnChangePageCount(dto, ref count);
+            controller.OnShowUploadMsg(ref msg);
+
+            Assert.Equal(tasks[1], Convert.ToInt32(page.Rows.Cast<DataRow>().Single()["id"]));
+            Assert.Equal(1, count);
+            Assert.Equal(1, controller.GetUploadCount(shopId));
+            Assert.Equal("未开始2个，上传中0个，上传成功1个，上传失败0个，已停止0个", msg);
+        }
+
+        [Fact]
+        public void StartStopAndDelete_TouchOnlyTasksInTheirStates_TheRefreshReportsTheChanges()
+        {
+            int shopId = NewShop(1, "淘宝店", "seller1");
+            for (int i = 0; i < 3; i++) NewProduct(shopId, "商品" + i);
+            List<int> t = MakeTasks(Waiting(shopId));
+            UploadTaskListController controller = new UploadTaskListController();
+            UploadTaskListDTO dto = new UploadTaskListDTO();
+            DataTable rows = null, changed = null, deleted = null;
+            string msg = null;
+            controller.OnBindingGrid(dto, ref rows);
+            dto.RefreshTime = DateTime.Now;
+
+            Run(controller, "begin", new Dictionary<int, UploadStateEnum> { { t[0], UploadStateEnum.RUNNING_WAIT }, { t[1], UploadStateEnum.RUNNING_WAIT } });
+            Run(controller, "stop", new Dictionary<int, UploadStateEnum> { { t[0], UploadStateEnum.UPLOADWAIT }, { t[2], UploadStateEnum.RUNNING_WAIT } });
+            Run(controller, "delete", rows.Rows.Cast<DataRow>().Where(r => Convert.ToInt32(r["id"]) == t[2]).ToList());
+            controller.OnRefreshGrid(dto, ref rows, ref msg, ref changed, ref deleted);
+
+            Assert.Equal((int)UploadStateEnum.MANUALWPAUSE, Task(t[0]).GetInt("uploadState"));
+            Assert.Equal((int)UploadStateEnum.UPLOADWAIT, Task(t[1]).GetInt("uploadState"));
+            Assert.Equal(new[] { t[1], t[0] }, rows.Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["id"])).ToArray());
+            Assert.Equal(new[] { t[1], t[0] }, changed.Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["id"])).ToArray());
+            Assert.Equal(t[2], Convert.ToInt32(deleted.Rows[0]["id"]));
+        }
+
+        [Fact]
+        public void AnAmazonShopsProducts_MakeOneTaskWithADetailEach_DetailsStartStopRestartAndDelete()
+        {
+            int shopId = NewShop(5, "亚马逊店", "a1");
+            int a = NewProduct(shopId, "书");
+            int b = NewProduct(shopId, "笔");
+            int task = MakeTasks(Waiting(shopId)).Single();
+            Assert.StartsWith("卓越商品上传 ", Task(task).GetString("dataName"));
+            UploadDetailController controller = new UploadDetailController();
+            UploadDetailDTO dto = new UploadDetailDTO { CurrentUploadTaskId = task.ToString() };
+            Func<int, int> state = id => new Entity("sys_uploadTaskDetailList").FindByKey(id).GetInt("uploadState");
+            int[] d = controller.OnBindingGrid(dto).Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["id"])).ToArray();
+            Assert.Equal(new[] { a, b }, d.Select(id => new Entity("sys_uploadTaskDetailList").FindByKey(id).GetInt("targetId")).ToArray());
+
+            dto.DicUploadDetailIdAndUploadState = new Dictionary<int, UploadStateEnum> { { d[0], UploadStateEnum.未开始 }, { d[1], UploadStateEnum.Success } };
+            Run(controller, "stop", dto);
+            Assert.Equal(new[] { (int)UploadStateEnum.用户停止, (int)UploadStateEnum.未开始 }, d.Select(state).ToArray());
+            dto.DicUploadDetailIdAndUploadState = new Dictionary<int, UploadStateEnum> { { d[0], UploadStateEnum.用户停止 } };
+            Run(controller, "begin", dto);
+            Assert.Equal((int)UploadStateEnum.未开始, state(d[0]));
+            DbUtil.ExecuteSql("update sys_uploadTaskDetailList set uploadState=4, uploadFailMsg='x' where id={0}", d[1]);
+            dto.LstUploadDetailIds = new List<int> { d[1] };
+            Run(controller, "restart", dto);
+            Assert.Equal((int)UploadStateEnum.未开始, state(d[1]));
+            dto.DicUploadDetailIdAndUploadState = new Dictionary<int, UploadStateEnum> { { d[0], UploadStateEnum.未开始 } };
+            Run(controller, "delete", dto);
+            Assert.Equal(new Dictionary<int, int> { { (int)UploadStateEnum.未开始, 1 } }, controller.OnChangePageCount(dto));
+            Assert.True(controller.SelectData(task.ToString()));
+        }
+    }
+}
