@@ -139,10 +139,11 @@ namespace NetShop.Client.View
             {
                 NetShop.Common.ExcResult checkResult = Run("checkData", "检测商品", checkIds, new List<int>(), new Dictionary<int, string>());
                 Dictionary<int, int> passed = (Dictionary<int, int>)checkResult.ResultList[0];
-                int failed = chosen.RemoveAll(r => IsProductChange(r) && !passed.ContainsKey(r.UploadEntityId));
-                if (failed > 0)
+                int failed = chosen.Count(r => IsProductChange(r) && !passed.ContainsKey(r.UploadEntityId));
+                if (failed > 0 && MessageBox.Show(this, "有" + failed + "条商品数据未通过检测，仍然为它们创建上传任务吗？",
+                    Text, MessageBoxButtons.YesNo) != DialogResult.Yes)
                 {
-                    MessageBox.Show(this, "有" + failed + "条商品数据未通过检测，没有创建任务", Text);
+                    chosen.RemoveAll(r => IsProductChange(r) && !passed.ContainsKey(r.UploadEntityId));
                 }
             }
             // A new product's failed or stopped task is set back to waiting instead of making another.

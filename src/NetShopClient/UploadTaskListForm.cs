@@ -143,7 +143,7 @@ namespace NetShop.Client.View
         }
 
         /// <summary>
-        /// Starts the chosen tasks, then sends those now started, one after another. A task that
+        /// Starts the chosen tasks, then sends those now started, the oldest first. A task that
         /// gathers many records (an Amazon shop's) is not sent from here.
         /// </summary>
         private void Begin()
@@ -152,7 +152,7 @@ namespace NetShop.Client.View
             RunOnSelected("begin", "开始", SelectedStates());
             List<int> started = tasks.Rows.Cast<DataRow>()
                 .Where(r => ids.Contains(DataConvert.ToInt(r["id"])) && DataConvert.ToInt(r["uploadState"]) == (int)UploadStateEnum.UPLOADWAIT && DataConvert.ToInt(r["uploadEntityId"]) > 0)
-                .Select(r => DataConvert.ToInt(r["id"])).ToList();
+                .Select(r => DataConvert.ToInt(r["id"])).OrderBy(id => id).ToList();
             if (started.Count == 0) return;
             using (UploadOnlineForm f = new UploadOnlineForm(started))
             {
