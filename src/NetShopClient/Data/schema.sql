@@ -81,3 +81,19 @@ end;
 create view prd_sysSort as
 select id as productId, spSortId as sysSortId from sp_item where spSortId>0
 union select itemId, sysSortId from sp_sysSort;
+
+-- batch edit, the description editor and duplicate products (issue 5)
+-- afterSaleId: the product's after-sale description (sys_afterSaleTpl); shipTplId: its freight
+-- template (sys_shipTpl) when useShipTpl is '1'
+alter table sp_item add column afterSaleId nvarchar(50);
+alter table sp_item add column shipTplId int default 0;
+-- a shop's after-sale descriptions and freight templates, kept with the shop
+create table sys_afterSaleTpl (id integer primary key autoincrement, shopId int, afterSaleId nvarchar(50), afterSaleName nvarchar(200));
+create table sys_shipTpl (id integer primary key autoincrement, shopId int, tplName nvarchar(200));
+-- the presenters' name for the sell properties of a product
+create view prd_sellproperty as select id, itemId as productid, price from sp_sellProperty;
+-- the groups of duplicate products that the product check finds (sameType 0 same name, 1 same
+-- seller code; checkType 0 the whole check, else a sample) and their products (isSelect 1: the
+-- product chosen to keep)
+create table chk_sameName (id integer primary key autoincrement, checkType int default 0, sameType int default 0, shopId int, name nvarchar(200), code nvarchar(100), crtDate datetime);
+create table chk_sameNameDetail (id integer primary key autoincrement, sameNameId int, productId int, isSelect int default 0);

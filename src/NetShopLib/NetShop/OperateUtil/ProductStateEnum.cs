@@ -18,6 +18,11 @@ namespace NetShop.OperateUtil
         /// <summary>
         /// 仓库中
         /// </summary>
-        仓库中 = 2
+        仓库中 = 2,
+
+        /// <summary>
+        /// 亚马逊审核未通过: Amazon refused the product
+        /// </summary>
+        AmazonReject = -1
     }
 }
