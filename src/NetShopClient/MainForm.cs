@@ -37,6 +37,7 @@ namespace NetShop.Client.View
             AddEntry("商品", "商品列表", () => new ProductListForm());
             AddEntry("商品", "商品模板", () => new ProductTplForm());
             AddEntry("商品", "商品树", () => new ProductTreeForm());
+            AddEntry("商品", "同名商品", () => new SameNameForm());
             menu.Items.Add(new ToolStripMenuItem("上传", null, (s, e) => presenter.OnClickUpload(new List<WaitUploadData>())));
             Load += (s, e) => RefreshShops();
         }

@@ -75,6 +75,8 @@ namespace NetShop.Client.View
             bottom.Controls.Add(NewButton("更新类目属性", UpdateStaleProperties));
             // UpdateProperty hands its argument to PropertyAndValueUpdater.ReDownProperty, which takes a category id.
             bottom.Controls.Add(NewButton("重新下载类目属性", () => RunJob("UpdateProperty", "重新下载类目属性", SelectedSortId())));
+            bottom.Controls.Add(NewButton("批量编辑", () => OpenOnSelected((ids, sysId) => new BatchEditForm(ids, ShopId, sysId))));
+            bottom.Controls.Add(NewButton("批量修改描述", () => OpenOnSelected((ids, sysId) => new EditDescriptionForm(ids, sysId))));
 
             Controls.Add(grid);
             Controls.Add(bottom);
@@ -245,6 +247,20 @@ namespace NetShop.Client.View
             {
                 if (f.ShowDialog(this) == DialogResult.OK) ShowPage(query.PageIndex);
             }
+        }
+
+        /// <summary>
+        /// Opens a screen on the chosen products of the shop (with the shop's platform), then shows the page again.
+        /// </summary>
+        private void OpenOnSelected(Func<List<int>, int, Form> open)
+        {
+            List<int> ids = SelectedIds();
+            if (ids.Count == 0) return;
+            using (Form f = open(ids, controller.GetShopEntityByShopId(ShopId).GetInt("sysId")))
+            {
+                f.ShowDialog(this);
+            }
+            ShowPage(query.PageIndex);
         }
 
         private void ChangeName()
