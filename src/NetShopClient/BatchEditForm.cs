@@ -85,6 +85,7 @@ namespace NetShop.Client.View
             EditType type = Current;
             cboChoice.Items.Clear();
             cboChoice.Text = "";
+            txtA.Text = txtB.Text = txtC.Text = "";
             chkOption.Text = type.Option ?? "";
             chkOption.Visible = type.Option != null;
             lblHint.Text = type.Hint;

@@ -69,7 +69,6 @@ namespace NetShop.Client.View
             more.Controls.Add(NewButton("重置", Reset));
             more.Controls.Add(NewButton("保存", Save));
 
-            grid.DataSource = binding;
             grid.SelectionChanged += (s, e) => ShowPreview();
             Controls.Add(grid);
             Controls.Add(browser);
@@ -91,6 +90,8 @@ namespace NetShop.Client.View
         {
             dtos = list;
             binding.DataSource = dtos;
+            grid.DataSource = null;
+            grid.DataSource = binding;
         }
 
         /// <summary>

@@ -62,15 +62,16 @@ namespace NetShopClientPresenter
                 List<string> listMatch = comparator.Match(dto.Description, fragment);
                 if (listMatch.Count > 0)
                 {
+                    dto.TmpDescription = ignoreHTML ? comparator.stripHtml(dto.Description) : dto.Description;
                     foreach (string tmp in listMatch)
                     {
                         if (!ignoreHTML)
                         {
-                            dto.TmpDescription = dto.Description.Replace(tmp, replace);
+                            dto.TmpDescription = dto.TmpDescription.Replace(tmp, replace);
                         }
                         else
                         {
-                            dto.TmpDescription = comparator.stripHtml(dto.Description).Replace(tmp, replace);
+                            dto.TmpDescription = dto.TmpDescription.Replace(tmp, replace);
                         }
                     }
                 }

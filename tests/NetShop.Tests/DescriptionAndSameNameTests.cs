@@ -60,7 +60,7 @@ namespace NetShop.Tests
         }
 
         [Fact]
-        public void FindAndReplace_IgnoresCaseBlanksWidthAndHtmlOnlyWhenAsked()
+        public void FindAndReplace_IgnoresCaseBlanksWidthAndHtmlOnlyWhenAsked_AndReplacesEveryMatch()
         {
             int shopId = NewShop(1, "淘宝店");
             List<int> ids = new List<int> { NewProduct(shopId, "A", content: "<p>Red  Shirt</p><b>ＲＥＤ</b>shirt") };
@@ -76,12 +76,15 @@ namespace NetShop.Tests
                 return list[0].GetString("matchinfo");
             };
             presenter.FindAndReplace(true, true, true, false, true, "redshirt");
+            string matchInfo = view.List[0].MatchInfo;
+            presenter.ExeFindReplace(true, true, true, false, true, "redshirt", "T");
 
             Assert.Equal("查找到0个", find(false, false, false));
             Assert.Equal("查找到0个", find(true, false, false));
             Assert.Equal("查找到1个", find(true, true, false));
             Assert.Equal("查找到1个", find(true, true, true));
-            Assert.Equal("查找到2个", view.List[0].MatchInfo);
+            Assert.Equal("查找到2个", matchInfo);
+            Assert.Equal("TT", view.List[0].TmpDescription);
         }
 
         /// <summary>
