@@ -1,0 +1,81 @@
+using System.Collections.Generic;
+using System.Data;
+using DataUtil;
+using NetShop.Client.Service;
+using NetShop.OperateUtil;
+using NetShopClientDTO;
+
+namespace NetShopClientService
+{
+    /// <summary>
+    /// Closes the trade of an order or of some of its products; only an order the buyer has not
+    /// paid yet can be closed. The order closes when none of its products is left open.
+    /// </summary>
+    public class CloseOrderProductService : BaseService
+    {
+        /// <summary>
+        /// Fills the order's code, shop, buyer and payment into the DTO.
+        /// </summary>
+        public CloseOrderProductDTO GetOrderTraderProduct(CloseOrderProductDTO dto)
+        {
+            Entity order = new Entity("bill_order").FindByKey(dto.OrderId);
+            dto.OrderCode = order.GetString("orderCode");
+            dto.ShopId = order.GetInt("shopId");
+            dto.BuyerNick = order.GetString("buyerNick");
+            dto.Payment = order.GetDecimal("payment");
+            return dto;
+        }
+
+        /// <summary>
+        /// The order's products still open, and all of them.
+        /// </summary>
+        public void GetOrderProduct(CloseOrderProductDTO dto, out DataTable orderTraderProduct, out DataTable orderProduct)
+        {
+            const string sql = "select id, productName, productSellProperty, price, nums, curTotalPrice, productState from bill_orderProduct where bill_order_id={0}";
+            orderTraderProduct = DbUtil.FindDtBySql(sql + " and productState<>{1} order by id", dto.OrderId, (int)OrderProductStatusEnum.Closed);
+            orderProduct = DbUtil.FindDtBySql(sql + " order by id", dto.OrderId);
+        }
+
+        /// <summary>
+        /// The reasons for closing (dictionary "gbyy").
+        /// </summary>
+        public DataTable GetCloseReason()
+        {
+            return GetDtValueAndNameOfSysEnum(0, "gbyy");
+        }
+
+        /// <summary>
+        /// Closes the products of the ids, or all of them, with the reason and, when asked, queues
+        /// the closing's upload; false when the order is not waiting for payment.
+        /// </summary>
+        public bool SaveCloseOrderProduct(CloseOrderProductDTO dto, List<int> listOrderProductID, bool isAll, bool isUpload)
+        {
+            IDbHelper helper = DbHelperFactory.GetDbHelper();
+            helper.BeginTransaction();
+            try
+            {
+                Entity order = new Entity("bill_order", helper).FindByKey(dto.OrderId);
+                if (OrderStatusGetter.GetOrderStatus(order["state"]) != OrderStatusEnum.WaitBuyerPay)
+                {
+                    helper.Rollback();
+                    return false;
+                }
+                string products = isAll ? "" : " and id in (" + (listOrderProductID.Count == 0 ? "0" : string.Join(",", listOrderProductID)) + ")";
+                helper.ExecuteNonQuery("update bill_orderProduct set productState={0} where bill_order_id={1}" + products, (int)OrderProductStatusEnum.Closed, dto.OrderId);
+                int open = new Entity("bill_orderProduct", helper).CountByWhere("bill_order_id={0} and productState<>{1}", dto.OrderId, (int)OrderProductStatusEnum.Closed);
+                order["closeReason"] = dto.Reason;
+                if (open == 0) order["state"] = (int)OrderStatusEnum.Closed;
+                order["modifyTime"] = System.DateTime.Now;
+                order.UpdateByKey();
+                if (isUpload) OrderUploadTask.Add(helper, order, OrderUploadTask.Close, dto.OrderId);
+                helper.Commit();
+                return true;
+            }
+            catch
+            {
+                helper.Rollback();
+                throw;
+            }
+        }
+    }
+}
