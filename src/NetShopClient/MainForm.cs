@@ -34,6 +34,10 @@ namespace NetShop.Client.View
             Controls.Add(statusStrip);
             Controls.Add(menu);
             AddEntry("系统", "使用向导", () => new NavigateForm());
+            AddEntry("订单", "订单列表", () => new OrderListForm());
+            AddEntry("订单", "商品简称", () => new OrderItemShortNameForm());
+            AddEntry("订单", "选择订单添加物流单", () => new ChooseOrderBillForm());
+            AddEntry("订单", "交易统计", () => new TradeForm());
             menu.Items.Add(new ToolStripMenuItem("上传", null, (s, e) => presenter.OnClickUpload(new List<WaitUploadData>())));
             Load += (s, e) => RefreshShops();
         }

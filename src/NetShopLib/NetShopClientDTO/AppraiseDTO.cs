@@ -6,7 +6,6 @@ namespace NetShopClientDTO
     public class AppraiseDTO
     {
         public int OrderId { get; set; }
-        public int ShopId { get; set; }
         /// <summary>
         /// A value of the dictionary "pjdj".
         /// </summary>

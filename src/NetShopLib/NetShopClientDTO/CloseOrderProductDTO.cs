@@ -7,7 +7,6 @@ namespace NetShopClientDTO
     {
         public int OrderId { get; set; }
         public string OrderCode { get; set; }
-        public int ShopId { get; set; }
         public string BuyerNick { get; set; }
         public decimal Payment { get; set; }
         /// <summary>

@@ -9,7 +9,6 @@ namespace NetShopClientDTO
     {
         public int OrderId { get; set; }
         public string OrderCode { get; set; }
-        public int ShopId { get; set; }
         public string BuyerNick { get; set; }
         public DateTime? ReceiveEndTime { get; set; }
         public int DelayDays { get; set; }

@@ -8,7 +8,6 @@ namespace NetShopClientDTO
         public int OrderId { get; set; }
         public string OrderCode { get; set; }
         public int ShopId { get; set; }
-        public int SysId { get; set; }
         public string BuyerNick { get; set; }
         public string ReceiverInfo { get; set; }
         public int DeliveryAddressId { get; set; }

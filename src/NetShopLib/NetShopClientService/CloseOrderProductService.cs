@@ -14,13 +14,12 @@ namespace NetShopClientService
     public class CloseOrderProductService : BaseService
     {
         /// <summary>
-        /// Fills the order's code, shop, buyer and payment into the DTO.
+        /// Fills the order's code, buyer and payment into the DTO.
         /// </summary>
         public CloseOrderProductDTO GetOrderTraderProduct(CloseOrderProductDTO dto)
         {
             Entity order = new Entity("bill_order").FindByKey(dto.OrderId);
             dto.OrderCode = order.GetString("orderCode");
-            dto.ShopId = order.GetInt("shopId");
             dto.BuyerNick = order.GetString("buyerNick");
             dto.Payment = order.GetDecimal("payment");
             return dto;

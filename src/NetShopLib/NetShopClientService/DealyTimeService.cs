@@ -13,13 +13,12 @@ namespace NetShopClientService
     public class DealyTimeService : BaseService
     {
         /// <summary>
-        /// Fills the order's code, shop, buyer and receipt deadline into the DTO.
+        /// Fills the order's code, buyer and receipt deadline into the DTO.
         /// </summary>
         public DealyTimeDTO GetComplain(DealyTimeDTO dto)
         {
             Entity order = new Entity("bill_order").FindByKey(dto.OrderId);
             dto.OrderCode = order.GetString("orderCode");
-            dto.ShopId = order.GetInt("shopId");
             dto.BuyerNick = order.GetString("buyerNick");
             dto.ReceiveEndTime = order["receiveEndTime"] == null ? (DateTime?)null : order.GetDateTime("receiveEndTime");
             return dto;

@@ -21,7 +21,6 @@ namespace NetShopClientService
             Entity order = new Entity("bill_order").FindByKey(dto.OrderId);
             dto.OrderCode = order.GetString("orderCode");
             dto.ShopId = order.GetInt("shopId");
-            dto.SysId = DbUtil.GetIntBySql("select sysId from sys_shop where id={0}", dto.ShopId);
             dto.BuyerNick = order.GetString("buyerNick");
             dto.ReceiverInfo = order.GetString("receiverName") + " " + order.GetString("receiverDistrict") + order.GetString("receiverStreetAddress")
                 + " " + order.GetString("receiverMobile");

@@ -15,13 +15,12 @@ namespace NetShopClientService
     public class EditOrderPriceService : BaseService
     {
         /// <summary>
-        /// Fills the order's code, shop, buyer, postage and payment into the DTO.
+        /// Fills the order's code, buyer, postage and payment into the DTO.
         /// </summary>
         public EditOrderPriceDTO GetOrderPrice(EditOrderPriceDTO dto)
         {
             Entity order = new Entity("bill_order").FindByKey(dto.OrderId);
             dto.OrderCode = order.GetString("orderCode");
-            dto.ShopId = order.GetInt("shopId");
             dto.BuyerNick = order.GetString("buyerNick");
             dto.PostFee = order.GetDecimal("postFee");
             dto.Payment = order.GetDecimal("payment");

@@ -5,10 +5,6 @@ namespace NetShop.Client.DTO
     /// </summary>
     public class LoginsiticsBillProDTO
     {
-        /// <summary>
-        /// The order product (bill_orderProduct.id).
-        /// </summary>
-        public int Id { get; set; }
         public int BillOrderId { get; set; }
         public string ProductName { get; set; }
         public string ShortTitle { get; set; }
