@@ -119,3 +119,42 @@ end;
 create view prd_sysSort as
 select id as productId, spSortId as sysSortId from sp_item where spSortId>0
 union select itemId, sysSortId from sp_sysSort;
+
+-- CSV and file import and export of products and orders (issue 7)
+-- the columns of a product and its parts that the platforms' files carry
+alter table sp_item add column provinceName nvarchar(100);
+alter table sp_item add column cityName nvarchar(100);
+alter table sp_item add column sellTypeName nvarchar(50);
+alter table sp_item add column shipWayName nvarchar(50);
+alter table sp_item add column shipTplId int;
+alter table sp_item add column ticketName nvarchar(20);
+alter table sp_item add column repairName nvarchar(20);
+alter table sp_item add column discount nvarchar(10);
+alter table sp_item add column weight decimal(18,2);
+alter table sp_item add column size nvarchar(50);
+alter table sp_item add column subStock int;
+alter table sp_item add column afterSaleId int;
+alter table sp_item add column photoModified int default 0;
+alter table sp_item add column isPaipaiNewStock int default 0;
+alter table sp_property add column aliasName nvarchar(200);
+alter table sp_property add column modifyTime datetime;
+alter table sp_sellProperty add column remark nvarchar(400);
+alter table sp_sellProperty add column skuId nvarchar(50);
+alter table sp_sellProperty add column saleAttr nvarchar(400);
+alter table sp_customPropertyValue add column customPropertyId int;
+alter table sp_customPropertyValue add column customPropertyValueId nvarchar(50);
+alter table sp_customPropertyValue add column customPropertyAliasName nvarchar(200);
+alter table sp_customPropertyValue add column customPropertyValueName nvarchar(200);
+-- platform keys: of a shop category, of the parent's value that opens a child property; the values
+-- of the category properties (value is the platform's key of the value, "pid:vid" on Taobao)
+alter table sys_shopSort add column keys nvarchar(50);
+alter table sys_sysProperty add column parentPropertyValue nvarchar(100);
+create table sys_sysPropertyValue (id integer primary key autoincrement, sysId int, sortId int, propertyId int, name nvarchar(200), value nvarchar(100), hasChildProperty int default 0);
+insert into sys_sysEnum (sysId, code, name, value) values (1, 'xjcd', '全新', 'new');
+insert into sys_sysEnum (sysId, code, name, value) values (1, 'xjcd', '二手', 'second');
+insert into sys_sysEnum (sysId, code, name, value) values (1, 'xjcd', '个人闲置', 'unused');
+-- the product package copies the version row of the settings by sectionName
+alter table sys_userConfig add column sectionName nvarchar(100) as (section);
+-- the stock records of a Pellevo maker, by seller code (itemId 0 when no product has that code)
+create table pellevo_bkInfo (id integer primary key autoincrement, sszgUserName nvarchar(100), skuCode nvarchar(100), bmCode nvarchar(100), warehouseName nvarchar(100),
+  warehouseNums int default 0, waitSendNums int default 0, itemId int default 0, importTime datetime);

@@ -17,7 +17,7 @@ using System.Windows;
 
 namespace NetShop.Client.Controller
 {
-    public class CsvParseController
+    public partial class CsvParseController
     {
         public delegate void MessageEventHandler(object sender, NetShop.Client.Controller.CsvEventArgs e);
         public event MessageEventHandler MessageSend;

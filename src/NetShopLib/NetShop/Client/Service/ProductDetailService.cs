@@ -82,6 +82,56 @@ namespace NetShop.Client.Service
             return new Entity("sys_shopDefaultValue").GetFirstByWhere("shopId={0}", shopId);
         }
 
+        /// <summary>
+        /// The shop's product that an imported product replaces: the one with the same platform
+        /// number, seller code and name; null when there is none.
+        /// </summary>
+        public Entity GetItemEnt(string onlineKey, string code, string name, int shopId)
+        {
+            return new Entity("sp_item").GetFirstByWhere("shopId={0} and isTmp=0 and isDelete=0 and ifnull(onLineKey,'')={1} and ifnull(code,'')={2} and name={3} order by id",
+                shopId, onlineKey ?? "", code ?? "", name ?? "");
+        }
+
+        /// <summary>
+        /// Saves an imported product with its description inside the caller's transaction: a new
+        /// product when productDTO.id is 0, else over the product of that id. itemId is its id.
+        /// False, and nothing saved, when it has no name. The shop's default values were applied
+        /// by the importer as the user chose, so defaultValueDTO only comes along.
+        /// </summary>
+        public bool AddNewProduct(IDbHelper dbHelper, ShopDefaultValueDTO defaultValueDTO, ProductItemDTO productDTO, out int itemId)
+        {
+            itemId = productDTO.id;
+            if (string.IsNullOrEmpty(productDTO.name) || productDTO.name.Trim().Length == 0)
+            {
+                return false;
+            }
+            Entity item = new Entity("sp_item", dbHelper);
+            foreach (System.Reflection.PropertyInfo p in typeof(ProductItemDTO).GetProperties())
+            {
+                if (p.Name != "id" && p.Name != "renrafenUserName")
+                {
+                    item[p.Name] = p.GetValue(productDTO, null);
+                }
+            }
+            item["modifyDate"] = DateTime.Now;
+            if (productDTO.id > 0)
+            {
+                item["id"] = productDTO.id;
+                item.UpdateByKey();
+                SaveItemOperation(dbHelper, itemId, ListOperationEnum.Edit);
+            }
+            else
+            {
+                item["isTmp"] = 0;
+                item["isDelete"] = 0;
+                item["crtDate"] = DateTime.Now;
+                itemId = item.Insert();
+                SaveItemOperation(dbHelper, itemId, ListOperationEnum.Add);
+            }
+            SaveContent(dbHelper, itemId, productDTO.content);
+            return true;
+        }
+
         private static Entity Copy(IDbHelper dbHelper, Entity entity)
         {
             Entity item = new Entity("sp_item", dbHelper);

@@ -50,6 +50,31 @@ namespace NetShop.OperateUtil.CommonService
         }
 
         /// <summary>
+        /// Copies the product into shop targetShopId with all its parts, inside the caller's
+        /// transaction, as a new product recorded for upload: with the description desc and the
+        /// target shop's categories categoryIds (ids joined by commas, "0" for none). Returns the
+        /// new product's id, 0 when there is no such product.
+        /// </summary>
+        public int MoveProduct(IDbHelper dbHelper, int productId, int targetShopId, string desc, string categoryIds)
+        {
+            Entity source = new Entity("sp_item", dbHelper).FindByKey(productId);
+            if (source == null)
+            {
+                return 0;
+            }
+            Entity item = TranslateProductEntity(dbHelper, source, targetShopId);
+            if (!string.IsNullOrEmpty(categoryIds) && categoryIds != "0")
+            {
+                item["shopSortIds"] = categoryIds;
+            }
+            int newId = item.Insert();
+            ProductBase.CopyItemParts(dbHelper, productId, newId);
+            ProductBase.SaveContent(dbHelper, newId, desc);
+            new ProductBase().SaveItemOperation(dbHelper, newId, ListOperationEnum.Add);
+            return newId;
+        }
+
+        /// <summary>
         /// Pastes the product (or template, isTmp) spItemId into shop toShopId with all its parts,
         /// as a template when isPasttoTmp; a pasted product is recorded for upload. False when it
         /// fails, and then nothing is pasted.

@@ -1,0 +1,6 @@
+// TaobaoCsvParseController names the namespace NetShopCommon in a using line but uses none of its
+// types; declaring it here lets that line compile. (An empty namespace is not kept in a compiled
+// library, so the declaration stands in this project.)
+namespace NetShopCommon
+{
+}
