@@ -153,6 +153,27 @@ create table sys_sysPropertyValue (id integer primary key autoincrement, sysId i
 insert into sys_sysEnum (sysId, code, name, value) values (1, 'xjcd', '全新', 'new');
 insert into sys_sysEnum (sysId, code, name, value) values (1, 'xjcd', '二手', 'second');
 insert into sys_sysEnum (sysId, code, name, value) values (1, 'xjcd', '个人闲置', 'unused');
+-- the orders and their products, as issue 9 has them (these two lines go when issue 9 is in)
+create table if not exists bill_order (id integer primary key autoincrement, shopId int, orderCode nvarchar(50), state int default 0, tradeTime datetime, payTime datetime, consignTime datetime, receiveEndTime datetime, modifyTime datetime,
+  buyerNick nvarchar(100), buyerMessage ntext, sellerMessage ntext, orderRemark ntext, closeReason nvarchar(200), payment decimal(18,2) default 0, postFee decimal(18,2) default 0, payAcountType int, shippingType int default 0,
+  shipCompanyId int default 0, logisticsCompany nvarchar(100), logisticsNo nvarchar(50), deliveryAddressId int default 0, receiverName nvarchar(100), receiverDistrictId int, receiverDistrict nvarchar(200), receiverStreetAddress nvarchar(500),
+  receiverZip nvarchar(20), receiverPhone nvarchar(50), receiverMobile nvarchar(50), isPrint int default 0, isDeliveryPrint int default 0, isInvoice int default 0, isAppraise int default 0);
+create table if not exists bill_orderProduct (id integer primary key autoincrement, bill_order_id int, orderCode nvarchar(50), productGUID nvarchar(50), productName nvarchar(200), productSellProperty nvarchar(200), skuOuterCode nvarchar(100), photo nvarchar(500),
+  price decimal(18,2) default 0, nums int default 0, adjustFee decimal(18,2) default 0, totalPrice decimal(18,2) default 0, curAdjustFee decimal(18,2) default 0, curTotalPrice decimal(18,2) default 0, productState int default 0, invoiceTitle nvarchar(200));
+-- the columns of an order and its products that the order files carry
+alter table bill_order add column billType int default 0;
+alter table bill_order add column buyerPhone nvarchar(50);
+alter table bill_order add column buyerEmail nvarchar(100);
+alter table bill_order add column buyerIMAccount nvarchar(100);
+alter table bill_order add column tradeCode nvarchar(50);
+alter table bill_order add column payAcount nvarchar(100);
+alter table bill_order add column totalFee decimal(18,2) default 0;
+alter table bill_order add column curPayment decimal(18,2) default 0;
+alter table bill_orderProduct add column productId int;
+alter table bill_orderProduct add column invoiceRequirement nvarchar(50);
+alter table bill_orderProduct add column buyerSelectedInvoiceCategory nvarchar(50);
+alter table bill_orderProduct add column invoiceInformation nvarchar(200);
+alter table bill_orderProduct add column modifyTime datetime;
 -- the product package copies the version row of the settings by sectionName
 alter table sys_userConfig add column sectionName nvarchar(100) as (section);
 -- the stock records of a Pellevo maker, by seller code (itemId 0 when no product has that code)
