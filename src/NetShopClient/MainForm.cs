@@ -52,6 +52,9 @@ namespace NetShop.Client.View
             AddEntry("商品", "商品列表", () => new ProductListForm());
             AddEntry("商品", "商品模板", () => new ProductTplForm());
             AddEntry("商品", "商品树", () => new ProductTreeForm());
+            AddEntry("导入导出", "导入CSV", () => new CsvImportForm());
+            AddEntry("导入导出", "导出CSV", () => new CsvExportForm());
+            AddEntry("导入导出", "导入备货信息", () => new ImportPellevoBkInfoForm());
             menu.Items.Add(new ToolStripMenuItem("上传", null, (s, e) => presenter.OnClickUpload(new List<WaitUploadData>())));
             Load += (s, e) => RefreshShops();
         }

@@ -1,0 +1,151 @@
+using System;
+using System.ComponentModel;
+using System.Data;
+using System.Linq;
+using System.Windows.Forms;
+using CommonUtil;
+using NetShop.Client.Controller;
+using NetShop.Client.DTO;
+
+namespace NetShop.Client.View
+{
+    /// <summary>
+    /// Exports the chosen products of a shop (all of them when none is chosen) to a CSV file of
+    /// Taobao, Taobao assistant 5 or Paipai, the pictures in a folder beside it, with progress and
+    /// cancel.
+    /// </summary>
+    public class CsvExportForm : Form
+    {
+        private readonly ProductListController listController = new ProductListController();
+        private readonly ComboBox cboLayout = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Dock = DockStyle.Fill };
+        private readonly ComboBox cboShop = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Dock = DockStyle.Fill };
+        private readonly DataGridView grid = new DataGridView
+        {
+            Dock = DockStyle.Fill, ReadOnly = true, AllowUserToAddRows = false, SelectionMode = DataGridViewSelectionMode.FullRowSelect,
+            AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill
+        };
+        private readonly TextBox txtFile = new TextBox { Dock = DockStyle.Fill };
+        private readonly ProgressBar bar = new ProgressBar { Dock = DockStyle.Fill };
+        private readonly Label lblInfo = new Label { Dock = DockStyle.Fill, AutoSize = true };
+        private readonly Button btnExport = new Button { Text = "导出", AutoSize = true };
+        private readonly Button btnCancel = new Button { Text = "取消", AutoSize = true, Enabled = false };
+        private BackgroundWorker worker;
+
+        public CsvExportForm()
+        {
+            Text = "导出CSV（不选商品时导出店铺的全部商品）";
+            Width = 640;
+            Height = 520;
+            StartPosition = FormStartPosition.CenterParent;
+            cboLayout.Items.AddRange(new object[] { "淘宝", "淘宝助理5", "拍拍" });
+            cboLayout.SelectedIndex = 0;
+            Button btnFile = new Button { Text = "浏览...", AutoSize = true };
+            btnFile.Click += (s, e) => ChooseFile();
+            btnExport.Click += (s, e) => StartExport();
+            btnCancel.Click += (s, e) => worker.CancelAsync();
+            cboShop.SelectedIndexChanged += (s, e) => LoadProducts();
+
+            TableLayoutPanel panel = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 3, Padding = new Padding(8) };
+            panel.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
+            panel.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100));
+            panel.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
+            panel.RowStyles.Add(new RowStyle(SizeType.AutoSize));
+            panel.RowStyles.Add(new RowStyle(SizeType.AutoSize));
+            panel.RowStyles.Add(new RowStyle(SizeType.Percent, 100));
+            panel.Controls.Add(new Label { Text = "文件格式", AutoSize = true }, 0, 0);
+            panel.Controls.Add(cboLayout, 1, 0);
+            panel.Controls.Add(new Label { Text = "店铺", AutoSize = true }, 0, 1);
+            panel.Controls.Add(cboShop, 1, 1);
+            panel.Controls.Add(grid, 0, 2);
+            panel.SetColumnSpan(grid, 3);
+            panel.Controls.Add(new Label { Text = "CSV文件", AutoSize = true }, 0, 3);
+            panel.Controls.Add(txtFile, 1, 3);
+            panel.Controls.Add(btnFile, 2, 3);
+            panel.Controls.Add(new Label { Text = "进度", AutoSize = true }, 0, 4);
+            panel.Controls.Add(bar, 1, 4);
+            panel.Controls.Add(lblInfo, 1, 5);
+            FlowLayoutPanel buttons = new FlowLayoutPanel { AutoSize = true };
+            buttons.Controls.Add(btnExport);
+            buttons.Controls.Add(btnCancel);
+            panel.Controls.Add(buttons, 1, 6);
+            Controls.Add(panel);
+            Load += (s, e) =>
+            {
+                cboShop.DisplayMember = "name";
+                cboShop.ValueMember = "id";
+                cboShop.DataSource = listController.GetAllShopInfoContainsLocalShop();
+            };
+        }
+
+        private int ShopId
+        {
+            get { return DataConvert.ToInt(cboShop.SelectedValue); }
+        }
+
+        private void LoadProducts()
+        {
+            if (!(cboShop.SelectedValue is int)) return;
+            ProductListQuery query = new ProductListQuery { ShopId = ShopId, PageIndex = 1, PageSize = 1000 };
+            listController.ExcCode = "GetPrdInfo";
+            listController.BeginExc(new object[] { query });
+            grid.DataSource = listController.ExcResult.ExcSuc ? listController.ExcResult.ResultList[0] : null;
+        }
+
+        private void ChooseFile()
+        {
+            using (SaveFileDialog dialog = new SaveFileDialog { Filter = "CSV文件|*.csv", DefaultExt = "csv" })
+            {
+                if (dialog.ShowDialog(this) == DialogResult.OK) txtFile.Text = dialog.FileName;
+            }
+        }
+
+        private void StartExport()
+        {
+            if (txtFile.Text.Trim().Length == 0 || !txtFile.Text.Contains(".") || ShopId == 0)
+            {
+                MessageBox.Show(this, "请选择店铺和要保存的CSV文件", Text);
+                return;
+            }
+            string[] shopIds = { ShopId.ToString() };
+            string[] productIds = grid.SelectedRows.Count == 0 ? null
+                : grid.SelectedRows.Cast<DataGridViewRow>().Select(r => DataConvert.ToString(r.Cells["id"].Value)).ToArray();
+            CsvWriteController controller;
+            switch (cboLayout.SelectedIndex)
+            {
+                case 1:
+                    controller = new Taobao5CsvWriteController(txtFile.Text, shopIds, productIds);
+                    break;
+                case 2:
+                    controller = new PaipaiCsvWriteController(txtFile.Text, shopIds, productIds);
+                    break;
+                default:
+                    controller = new TaobaoCsvWriteController(txtFile.Text, shopIds, productIds);
+                    break;
+            }
+            controller.MessageSend += (s, e) => BeginInvoke(new Action(() => ShowMessage(e)));
+            worker = new BackgroundWorker { WorkerReportsProgress = true, WorkerSupportsCancellation = true };
+            worker.DoWork += controller.ExportData;
+            worker.ProgressChanged += (s, e) => bar.Value = Math.Min(bar.Maximum, e.ProgressPercentage);
+            worker.RunWorkerCompleted += (s, e) =>
+            {
+                btnExport.Enabled = true;
+                btnCancel.Enabled = false;
+                if (e.Cancelled) lblInfo.Text = "导出已取消";
+            };
+            bar.Value = 0;
+            btnExport.Enabled = false;
+            btnCancel.Enabled = true;
+            worker.RunWorkerAsync();
+        }
+
+        private void ShowMessage(MessageEventArgs e)
+        {
+            if (e.maxProgress >= 0)
+            {
+                bar.Maximum = Math.Max(1, e.maxProgress);
+                return;
+            }
+            lblInfo.Text = e.message + (e.successCount == null ? "" : "（" + e.successCount + "个商品）");
+        }
+    }
+}
