@@ -10,7 +10,7 @@ using NetShop.Client.DTO;
 namespace NetShop.Client.View
 {
     /// <summary>
-    /// Exports the chosen products of a shop (all of them when none is chosen) to a CSV file of
+    /// Exports the chosen products of a shop (or all of them) to a CSV file of
     /// Taobao, Taobao assistant 5 or Paipai, the pictures in a folder beside it, with progress and
     /// cancel.
     /// </summary>
@@ -24,6 +24,7 @@ namespace NetShop.Client.View
             Dock = DockStyle.Fill, ReadOnly = true, AllowUserToAddRows = false, SelectionMode = DataGridViewSelectionMode.FullRowSelect,
             AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill
         };
+        private readonly CheckBox chkAll = new CheckBox { Text = "导出店铺的全部商品（否则导出选中的商品）", AutoSize = true, Checked = true };
         private readonly TextBox txtFile = new TextBox { Dock = DockStyle.Fill };
         private readonly ProgressBar bar = new ProgressBar { Dock = DockStyle.Fill };
         private readonly Label lblInfo = new Label { Dock = DockStyle.Fill, AutoSize = true };
@@ -33,7 +34,7 @@ namespace NetShop.Client.View
 
         public CsvExportForm()
         {
-            Text = "导出CSV（不选商品时导出店铺的全部商品）";
+            Text = "导出CSV";
             Width = 640;
             Height = 520;
             StartPosition = FormStartPosition.CenterParent;
@@ -58,16 +59,21 @@ namespace NetShop.Client.View
             panel.Controls.Add(cboShop, 1, 1);
             panel.Controls.Add(grid, 0, 2);
             panel.SetColumnSpan(grid, 3);
-            panel.Controls.Add(new Label { Text = "CSV文件", AutoSize = true }, 0, 3);
-            panel.Controls.Add(txtFile, 1, 3);
-            panel.Controls.Add(btnFile, 2, 3);
-            panel.Controls.Add(new Label { Text = "进度", AutoSize = true }, 0, 4);
-            panel.Controls.Add(bar, 1, 4);
-            panel.Controls.Add(lblInfo, 1, 5);
+            panel.Controls.Add(chkAll, 1, 3);
+            panel.Controls.Add(new Label { Text = "CSV文件", AutoSize = true }, 0, 4);
+            panel.Controls.Add(txtFile, 1, 4);
+            panel.Controls.Add(btnFile, 2, 4);
+            panel.Controls.Add(new Label { Text = "进度", AutoSize = true }, 0, 5);
+            panel.Controls.Add(bar, 1, 5);
+            panel.Controls.Add(lblInfo, 1, 6);
             FlowLayoutPanel buttons = new FlowLayoutPanel { AutoSize = true };
             buttons.Controls.Add(btnExport);
             buttons.Controls.Add(btnCancel);
-            panel.Controls.Add(buttons, 1, 6);
+            Button btnClose = new Button { Text = "关闭", AutoSize = true, DialogResult = DialogResult.Cancel };
+            buttons.Controls.Add(btnClose);
+            CancelButton = btnClose;
+            FormClosing += (s, e) => e.Cancel = worker != null && worker.IsBusy;
+            panel.Controls.Add(buttons, 1, 7);
             Controls.Add(panel);
             Load += (s, e) =>
             {
@@ -107,7 +113,7 @@ namespace NetShop.Client.View
                 return;
             }
             string[] shopIds = { ShopId.ToString() };
-            string[] productIds = grid.SelectedRows.Count == 0 ? null
+            string[] productIds = chkAll.Checked ? null
                 : grid.SelectedRows.Cast<DataGridViewRow>().Select(r => DataConvert.ToString(r.Cells["id"].Value)).ToArray();
             CsvWriteController controller;
             switch (cboLayout.SelectedIndex)

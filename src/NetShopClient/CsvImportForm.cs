@@ -64,6 +64,10 @@ namespace NetShop.Client.View
             FlowLayoutPanel buttons = new FlowLayoutPanel { AutoSize = true };
             buttons.Controls.Add(btnImport);
             buttons.Controls.Add(btnCancel);
+            Button btnClose = new Button { Text = "关闭", AutoSize = true, DialogResult = DialogResult.Cancel };
+            buttons.Controls.Add(btnClose);
+            CancelButton = btnClose;
+            FormClosing += (s, e) => e.Cancel = worker != null && worker.IsBusy;
             panel.Controls.Add(buttons, 1, 10);
             Controls.Add(panel);
             Load += (s, e) =>

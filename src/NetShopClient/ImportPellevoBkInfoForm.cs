@@ -33,7 +33,12 @@ namespace NetShop.Client.View
             panel.Controls.Add(new Label { Text = "CSV文件", AutoSize = true }, 0, 0);
             panel.Controls.Add(txtFile, 1, 0);
             panel.Controls.Add(btnFile, 2, 0);
-            panel.Controls.Add(btnImport, 1, 1);
+            Button btnClose = new Button { Text = "关闭", AutoSize = true, DialogResult = DialogResult.Cancel };
+            CancelButton = btnClose;
+            FlowLayoutPanel buttons = new FlowLayoutPanel { AutoSize = true };
+            buttons.Controls.Add(btnImport);
+            buttons.Controls.Add(btnClose);
+            panel.Controls.Add(buttons, 1, 1);
             Controls.Add(panel);
         }
 
