@@ -52,14 +52,16 @@ namespace NetShop.Tests
         }
 
         [Fact]
-        public void ARowWithAMissingColumn_IsImportedWithThatFieldEmpty()
+        public void ARowWithAMissingColumn_IsImportedWithThatFieldEmpty_AlsoAfterTheDelimiterFallBack()
         {
             int shopId = NewShop(1, "淘宝店");
             string csv = WriteFile("short.csv", Header + "\r\nT恤,,19.9,5,A1,1001\r\n衬衫,,59\r\n");
+            string tabs = WriteFile("short-tabs.csv", Header.Replace(',', '\t') + "\r\n帽子\t\t25\r\n");
 
             Import(Importer(shopId, csv));
+            Import(Importer(shopId, tabs));
 
-            Assert.Equal(new[] { "T恤", "衬衫" }, Names(shopId));
+            Assert.Equal(new[] { "T恤", "衬衫", "帽子" }, Names(shopId));
             Assert.Equal("", DbUtil.GetStringBySql("select code from sp_item where name='衬衫'"));
             Assert.Equal(0, DbUtil.GetIntBySql("select nums from sp_item where name='衬衫'"));
         }

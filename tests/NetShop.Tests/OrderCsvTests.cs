@@ -10,7 +10,7 @@ namespace NetShop.Tests
 {
     public class OrderCsvTests : CsvTestBase
     {
-        private const string Header = "订单编号,订单状态,买家昵称,买家联系电话,收货人姓名,收货人详细地址,收货人手机，电话,商品名称,单价,数量,实收款\r\n";
+        private const string Header = "订单编号,订单状态,买家昵称,买家联系电话,收货人姓名,收货人详细地址,收货人手机，电话,商品名称,单价,数量,调价,实收款\r\n";
 
         private TaobaoOrderCsvPaserController Importer(int shopId, string csv)
         {
@@ -23,9 +23,9 @@ namespace NetShop.Tests
             int shopId = NewShop(1, "淘宝店");
             int product = NewProduct(shopId, "纯棉T恤");
             string csv = WriteFile("orders.csv", Header
-                + "1001,等待卖家发货,张三,0571-1,张三,杭州西湖,138,纯棉T恤,19.9,2,60\r\n"
-                + "1001,等待卖家发货,张三,0571-1,张三,杭州西湖,138,衬衫,20,1,60\r\n"
-                + "1002,交易成功,李四,021-2,李四,上海,139,纯棉T恤,19.9,1,19.9\r\n");
+                + "1001,等待卖家发货,张三,0571-1,张三,杭州西湖,138,纯棉T恤,19.9,2,-2,60\r\n"
+                + "1001,等待卖家发货,张三,0571-1,张三,杭州西湖,138,衬衫,20,1,0,60\r\n"
+                + "1002,交易成功,李四,021-2,李四,上海,139,纯棉T恤,19.9,1,0,19.9\r\n");
 
             Import(Importer(shopId, csv));
 
@@ -35,6 +35,7 @@ namespace NetShop.Tests
             DataTable items = DbUtil.FindDtBySql("select * from bill_orderProduct where bill_order_id={0} order by id", orders.Rows[0]["id"]);
             Assert.Equal(new[] { "纯棉T恤", "衬衫" }, items.Rows.Cast<DataRow>().Select(r => (string)r["productName"]));
             Assert.Equal(product, items.Rows[0]["productId"]);
+            Assert.Equal(-2m, items.Rows[0]["curAdjustFee"]);
             Assert.Equal(1, DbUtil.GetIntBySql("select count(*) from bill_orderProduct where bill_order_id={0}", orders.Rows[1]["id"]));
             Assert.Equal("总共有3条数据，成功导入了3条数据...", LastMessage);
         }

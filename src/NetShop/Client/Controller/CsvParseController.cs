@@ -242,7 +242,7 @@ namespace NetShop.Client.Controller
                         // statement still disposes only the original instance, so this new reader
                         // is disposed explicitly, either in the fallback below or when the next
                         // one replaces it.
-                        csvReader = new CsvReader(reader, true, this.delimiter == '\t' ? ',' : '\t');
+                        csvReader = new CsvReader(reader, true, this.delimiter == '\t' ? ',' : '\t') { MissingFieldAction = MissingFieldAction.ReplaceByEmpty };
                         int fieldCount = csvReader.FieldCount;
                     }
                     // A header that parses but yields one field or none also means the delimiter
@@ -268,7 +268,7 @@ namespace NetShop.Client.Controller
                         {
                             csvReader.Dispose();
                         }
-                        csvReader = new CsvReader(reader, true, this.delimiter == '\t' ? ',' : '\t');
+                        csvReader = new CsvReader(reader, true, this.delimiter == '\t' ? ',' : '\t') { MissingFieldAction = MissingFieldAction.ReplaceByEmpty };
                         int fieldCount = csvReader.FieldCount;
                     }
                     string[] headers = csvReader.GetFieldHeaders();

@@ -300,7 +300,7 @@ namespace NetShop.Client.Controller
                                                                                      ? record["商品属性"]
                                                                                      : String.Empty;
                 orderProductDTO.curTotalPrice = orderProductDTO.totalPrice;
-                orderProductDTO.curAdjustFee = orderProductDTO.curAdjustFee;
+                orderProductDTO.curAdjustFee = orderProductDTO.adjustFee;
                 orderProductDTO.modifyTime =DateTime.Now;
             }
             catch (Exception e)
