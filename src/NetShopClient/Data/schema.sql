@@ -70,7 +70,7 @@ create table sp_item (id integer primary key autoincrement, shopId int, sysId in
   limitNums int, validDate nvarchar(20), shipWay nvarchar(20), useShipTpl nvarchar(20), shipSlow decimal(18,2), shipFast decimal(18,2),
   shipEMS decimal(18,2), onSell nvarchar(20), onSellDate datetime, onSellHour nvarchar(10), onSellMin nvarchar(10), payType nvarchar(20),
   isRmd nvarchar(10), isReturn nvarchar(10), isTicket nvarchar(10), isRepair nvarchar(10), isAutoPub nvarchar(10),
-  sszgUserName nvarchar(100), crtDate datetime, modifyDate datetime);
+  sszgUserName nvarchar(100), crtDate datetime, modifyDate datetime, afterSaleId nvarchar(50), shipTplId int default 0);
 create table sp_itemContent (id integer primary key autoincrement, itemId int, content ntext);
 create table sp_property (id integer primary key autoincrement, itemId int, sysId int, propertyId int, name nvarchar(200), value nvarchar(400), isSellPro int default 0);
 create table sp_sellProperty (id integer primary key autoincrement, itemId int, sysId int, sellProInfos nvarchar(400), price decimal(18,2), nums int, code nvarchar(100));
@@ -120,20 +120,26 @@ create view prd_sysSort as
 select id as productId, spSortId as sysSortId from sp_item where spSortId>0
 union select itemId, sysSortId from sp_sysSort;
 
+-- batch edit, the description editor and duplicate products (issue 5)
+-- the presenters' name for the sell properties of a product
+create view prd_sellproperty as select id, itemId as productid, price from sp_sellProperty;
+-- the groups of duplicate products that the product check finds (sameType 0 same name, 1 same
+-- seller code; checkType 0 the whole check, else a sample) and their products (isSelect 1: the
+-- product chosen to keep)
+create table chk_sameName (id integer primary key autoincrement, checkType int default 0, sameType int default 0, shopId int, name nvarchar(200), code nvarchar(100), crtDate datetime);
+create table chk_sameNameDetail (id integer primary key autoincrement, sameNameId int, productId int, isSelect int default 0);
 -- CSV and file import and export of products and orders (issue 7)
 -- the columns of a product and its parts that the platforms' files carry
 alter table sp_item add column provinceName nvarchar(100);
 alter table sp_item add column cityName nvarchar(100);
 alter table sp_item add column sellTypeName nvarchar(50);
 alter table sp_item add column shipWayName nvarchar(50);
-alter table sp_item add column shipTplId int;
 alter table sp_item add column ticketName nvarchar(20);
 alter table sp_item add column repairName nvarchar(20);
 alter table sp_item add column discount nvarchar(10);
 alter table sp_item add column weight decimal(18,2);
 alter table sp_item add column size nvarchar(50);
 alter table sp_item add column subStock int;
-alter table sp_item add column afterSaleId int;
 alter table sp_item add column photoModified int default 0;
 alter table sp_item add column isPaipaiNewStock int default 0;
 alter table sp_property add column aliasName nvarchar(200);

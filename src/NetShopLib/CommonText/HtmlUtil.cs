@@ -1,10 +1,11 @@
 using System;
+using System.Text.RegularExpressions;
 using Microsoft.Win32;
 
 namespace CommonText
 {
     /// <summary>
-    /// Facts about the web browser of this computer.
+    /// HTML text helpers, and facts about the web browser of this computer.
     /// </summary>
     public static class HtmlUtil
     {
@@ -29,6 +30,14 @@ namespace CommonText
                 NetShopEngine.ExceptionLog.WriteLog(ex, "读取IE版本失败");
                 return 0;
             }
+        }
+
+        /// <summary>
+        /// The text with its HTML tags removed, e.g. "&lt;p&gt;棉&lt;b&gt;T恤&lt;/b&gt;&lt;/p&gt;" gives "棉T恤".
+        /// </summary>
+        public static string StripHtml(string html)
+        {
+            return html == null ? null : Regex.Replace(html, "<[^>]*>", string.Empty);
         }
     }
 }
