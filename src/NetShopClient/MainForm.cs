@@ -57,6 +57,9 @@ namespace NetShop.Client.View
             AddEntry("订单", "商品简称", () => new OrderItemShortNameForm());
             AddEntry("订单", "选择订单添加物流单", () => new ChooseOrderBillForm());
             AddEntry("订单", "交易统计", () => new TradeForm());
+            AddEntry("导入导出", "导入CSV", () => new CsvImportForm());
+            AddEntry("导入导出", "导出CSV", () => new CsvExportForm());
+            AddEntry("导入导出", "导入备货信息", () => new ImportPellevoBkInfoForm());
             menu.Items.Add(new ToolStripMenuItem("上传", null, (s, e) => presenter.OnClickUpload(new List<WaitUploadData>())));
             Load += (s, e) => RefreshShops();
         }

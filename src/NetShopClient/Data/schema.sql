@@ -2,7 +2,7 @@
 
 -- start: logins and per-user settings
 create table sys_loginUser (id integer primary key autoincrement, userName nvarchar(100), password nvarchar(400), lastLoginTime datetime);
-create table sys_userConfig (id integer primary key autoincrement, sszgUserName nvarchar(100), sectionGroup nvarchar(100), section nvarchar(100), configKey nvarchar(100), configValue ntext);
+create table sys_userConfig (id integer primary key autoincrement, sszgUserName nvarchar(100), sectionGroup nvarchar(100), section nvarchar(100), configKey nvarchar(100), configValue ntext, sectionName nvarchar(100) as (section));
 
 -- platforms and shops
 create table sys_sysInfo (id int primary key, name nvarchar(50));
@@ -13,13 +13,13 @@ insert into sys_sysInfo (id, name) values (5, '亚马逊');
 insert into sys_sysInfo (id, name) values (6, '品聚');
 insert into sys_sysInfo (id, name) values (8, 'QQ网购');
 create table sys_shop (id integer primary key autoincrement, sysId int, name nvarchar(100), sellerId nvarchar(100), sszgUserName nvarchar(100), isDelete int default 0, userName nvarchar(100), appKey nvarchar(100), appSecret nvarchar(200), awsSecret nvarchar(200), remark nvarchar(500));
-create table sys_shopSort (id integer primary key autoincrement, shopId int, sortName nvarchar(100), parentId int default 0);
+create table sys_shopSort (id integer primary key autoincrement, shopId int, sortName nvarchar(100), parentId int default 0, keys nvarchar(50));
 
 -- dictionaries
 create table sys_sysEnum (id integer primary key autoincrement, sysId int, code nvarchar(50), name nvarchar(100), value nvarchar(100));
 create table sys_sysDistrict (id integer primary key autoincrement, sysId int, parentId int default 0, parent nvarchar(100), district nvarchar(100), code nvarchar(50));
 create table sys_sysSort (id integer primary key autoincrement, sysId int, name nvarchar(200), parentId int default 0, keys nvarchar(100));
-create table sys_sysProperty (id integer primary key autoincrement, sysId int, sortId int, name nvarchar(200), keys nvarchar(100), value ntext, parentId int default 0, valueType int default 0, isSellPro int default 0);
+create table sys_sysProperty (id integer primary key autoincrement, sysId int, sortId int, name nvarchar(200), keys nvarchar(100), value ntext, parentId int default 0, valueType int default 0, isSellPro int default 0, parentPropertyValue nvarchar(100));
 create table sys_downloadPropertyInfo (id integer primary key autoincrement, sortId int, sortType int default 0, downloadState int default 0, updateState int default 0, latestUpdateTime datetime);
 
 -- shops, accounts and settings (issue 3)
@@ -70,13 +70,13 @@ create table sp_item (id integer primary key autoincrement, shopId int, sysId in
   limitNums int, validDate nvarchar(20), shipWay nvarchar(20), useShipTpl nvarchar(20), shipSlow decimal(18,2), shipFast decimal(18,2),
   shipEMS decimal(18,2), onSell nvarchar(20), onSellDate datetime, onSellHour nvarchar(10), onSellMin nvarchar(10), payType nvarchar(20),
   isRmd nvarchar(10), isReturn nvarchar(10), isTicket nvarchar(10), isRepair nvarchar(10), isAutoPub nvarchar(10),
-  sszgUserName nvarchar(100), crtDate datetime, modifyDate datetime, afterSaleId nvarchar(50), shipTplId int default 0);
+  sszgUserName nvarchar(100), crtDate datetime, modifyDate datetime, afterSaleId nvarchar(50), shipTplId int default 0, provinceName nvarchar(100), cityName nvarchar(100), sellTypeName nvarchar(50), shipWayName nvarchar(50), ticketName nvarchar(20), repairName nvarchar(20), discount nvarchar(10), weight decimal(18,2), size nvarchar(50), subStock int, photoModified int default 0, isPaipaiNewStock int default 0);
 create table sp_itemContent (id integer primary key autoincrement, itemId int, content ntext);
-create table sp_property (id integer primary key autoincrement, itemId int, sysId int, propertyId int, name nvarchar(200), value nvarchar(400), isSellPro int default 0);
-create table sp_sellProperty (id integer primary key autoincrement, itemId int, sysId int, sellProInfos nvarchar(400), price decimal(18,2), nums int, code nvarchar(100));
+create table sp_property (id integer primary key autoincrement, itemId int, sysId int, propertyId int, name nvarchar(200), value nvarchar(400), isSellPro int default 0, aliasName nvarchar(200), modifyTime datetime);
+create table sp_sellProperty (id integer primary key autoincrement, itemId int, sysId int, sellProInfos nvarchar(400), price decimal(18,2), nums int, code nvarchar(100), remark nvarchar(400), skuId nvarchar(50), saleAttr nvarchar(400));
 create table sp_sysSort (id integer primary key autoincrement, itemId int, sysId int, sysSortId int);
 create table sp_customProperty (id integer primary key autoincrement, itemId int, sysId int, customPropertyName nvarchar(200));
-create table sp_customPropertyValue (id integer primary key autoincrement, itemId int, sysId int, customPropertyName nvarchar(200), customPropertyValue nvarchar(400));
+create table sp_customPropertyValue (id integer primary key autoincrement, itemId int, sysId int, customPropertyName nvarchar(200), customPropertyValue nvarchar(400), customPropertyId int, customPropertyValueId nvarchar(50), customPropertyAliasName nvarchar(200), customPropertyValueName nvarchar(200));
 create table sp_pictures (id integer primary key autoincrement, itemId int, localPath nvarchar(400), keys bigint default 0, picIndex int default 0);
 create table sp_foodSecurity (id integer primary key autoincrement, itemId int, sysId int, prdLicenseNo nvarchar(100), designCode nvarchar(100),
   factory nvarchar(200), factorySite nvarchar(200), contact nvarchar(100), mix nvarchar(400), planStorage nvarchar(200), period nvarchar(50),
@@ -132,9 +132,9 @@ create table chk_sameNameDetail (id integer primary key autoincrement, sameNameI
 create table bill_order (id integer primary key autoincrement, shopId int, orderCode nvarchar(50), state int default 0, tradeTime datetime, payTime datetime, consignTime datetime, receiveEndTime datetime, modifyTime datetime,
   buyerNick nvarchar(100), buyerMessage ntext, sellerMessage ntext, orderRemark ntext, closeReason nvarchar(200), payment decimal(18,2) default 0, postFee decimal(18,2) default 0, payAcountType int, shippingType int default 0,
   shipCompanyId int default 0, logisticsCompany nvarchar(100), logisticsNo nvarchar(50), deliveryAddressId int default 0, receiverName nvarchar(100), receiverDistrictId int, receiverDistrict nvarchar(200), receiverStreetAddress nvarchar(500),
-  receiverZip nvarchar(20), receiverPhone nvarchar(50), receiverMobile nvarchar(50), isPrint int default 0, isDeliveryPrint int default 0, isInvoice int default 0, isAppraise int default 0);
+  receiverZip nvarchar(20), receiverPhone nvarchar(50), receiverMobile nvarchar(50), isPrint int default 0, isDeliveryPrint int default 0, isInvoice int default 0, isAppraise int default 0, billType int default 0, buyerPhone nvarchar(50), buyerEmail nvarchar(100), buyerIMAccount nvarchar(100), tradeCode nvarchar(50), payAcount nvarchar(100), totalFee decimal(18,2) default 0, curPayment decimal(18,2) default 0);
 create table bill_orderProduct (id integer primary key autoincrement, bill_order_id int, orderCode nvarchar(50), productGUID nvarchar(50), productName nvarchar(200), productSellProperty nvarchar(200), skuOuterCode nvarchar(100), photo nvarchar(500),
-  price decimal(18,2) default 0, nums int default 0, adjustFee decimal(18,2) default 0, totalPrice decimal(18,2) default 0, curAdjustFee decimal(18,2) default 0, curTotalPrice decimal(18,2) default 0, productState int default 0, invoiceTitle nvarchar(200));
+  price decimal(18,2) default 0, nums int default 0, adjustFee decimal(18,2) default 0, totalPrice decimal(18,2) default 0, curAdjustFee decimal(18,2) default 0, curTotalPrice decimal(18,2) default 0, productState int default 0, invoiceTitle nvarchar(200), productId int, invoiceRequirement nvarchar(50), buyerSelectedInvoiceCategory nvarchar(50), invoiceInformation nvarchar(200), modifyTime datetime);
 create table bill_refundment (id integer primary key autoincrement, bill_order_id int, orderCode nvarchar(50), refundCode nvarchar(50), refundState int, refundFee decimal(18,2) default 0, reason nvarchar(200), createTime datetime);
 create table bill_complain (id integer primary key autoincrement, orderCode nvarchar(50), complainCode nvarchar(50));
 create table bill_appraise (id integer primary key autoincrement, bill_order_id int, bill_orderProduct_id int, orderCode nvarchar(50), appraiseLevel nvarchar(20), badReason nvarchar(50), content ntext, appraiseTime datetime);
@@ -185,3 +185,14 @@ insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, so
 insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, sortIndex) select id, 'isDeliveryPrint', '已打发货单', 0, 14 from sys_gridView where controlName='gridOrders';
 insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, sortIndex) select id, 'isInvoice', '已开发票', 0, 15 from sys_gridView where controlName='gridOrders';
 insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, sortIndex) select id, 'isAppraise', '已评价', 1, 16 from sys_gridView where controlName='gridOrders';
+-- CSV and file import and export of products and orders (issue 7)
+-- the columns of a product and its parts that the platforms' files carry
+-- platform keys: of a shop category, of the parent's value that opens a child property; the values
+-- of the category properties (value is the platform's key of the value, "pid:vid" on Taobao)
+create table sys_sysPropertyValue (id integer primary key autoincrement, sysId int, sortId int, propertyId int, name nvarchar(200), value nvarchar(100), hasChildProperty int default 0);
+insert into sys_sysEnum (sysId, code, name, value) values (1, 'xjcd', '全新', 'new');
+insert into sys_sysEnum (sysId, code, name, value) values (1, 'xjcd', '二手', 'second');
+insert into sys_sysEnum (sysId, code, name, value) values (1, 'xjcd', '个人闲置', 'unused');
+-- the stock records of a Pellevo maker, by seller code (itemId 0 when no product has that code)
+create table pellevo_bkInfo (id integer primary key autoincrement, sszgUserName nvarchar(100), skuCode nvarchar(100), bmCode nvarchar(100), warehouseName nvarchar(100),
+  warehouseNums int default 0, waitSendNums int default 0, itemId int default 0, importTime datetime);
