@@ -52,6 +52,14 @@ namespace NetShop.Client.View
             AddEntry("商品", "商品列表", () => new ProductListForm());
             AddEntry("商品", "商品模板", () => new ProductTplForm());
             AddEntry("商品", "商品树", () => new ProductTreeForm());
+            AddEntry("商品", "同名商品", () => new SameNameForm());
+            AddEntry("订单", "订单列表", () => new OrderListForm());
+            AddEntry("订单", "商品简称", () => new OrderItemShortNameForm());
+            AddEntry("订单", "选择订单添加物流单", () => new ChooseOrderBillForm());
+            AddEntry("订单", "交易统计", () => new TradeForm());
+            AddEntry("导入导出", "导入CSV", () => new CsvImportForm());
+            AddEntry("导入导出", "导出CSV", () => new CsvExportForm());
+            AddEntry("导入导出", "导入备货信息", () => new ImportPellevoBkInfoForm());
             AddEntry("任务", "上传任务列表", () => new UploadTaskListForm());
             menu.Items.Add(new ToolStripMenuItem("上传", null, (s, e) => presenter.OnClickUpload(new List<WaitUploadData>())));
             Load += (s, e) => RefreshShops();

@@ -136,22 +136,25 @@ namespace NetShop.Tests
         }
 
         [Fact]
-        public void AShippedOrdersOperation_IsUploaded_TheServerHoldsTheShipment()
+        public void AnOrderShippedByTheOrderScreens_IsStartedAndUploaded_TheServerHoldsTheShipment()
         {
             int shopId = NewShop(1, "淘宝店", "seller1");
             Entity order = new Entity("bill_order");
             order["shopId"] = shopId;
             order["orderCode"] = "T100";
-            order["logisticsCompany"] = "顺丰速运";
-            order["logisticsNo"] = "123456789012";
+            order["state"] = 1;
             int orderId = order.Insert();
-            WaitUploadDataDTO shipped = new WaitUploadDataDTO { ShopId = shopId, ContentType = 2, UploadEntityId = orderId, OperateId = 1, DataOperateCode = "order_delivery", DataName = "订单 T100", OperateName = "发货" };
+            Dictionary<int, UploadStateEnum> begin;
+            new OrderBatchPostPrdController().SaveDelivery(new List<OrderSaveMessageDTO>
+                { new OrderSaveMessageDTO { OrderId = orderId, ShipCompanyId = 1, LogisticsCompany = "顺丰速运", LogisticsNo = "123456789012" } }, "淘宝店", 1, out begin);
 
-            int task = MakeTasks(new List<WaitUploadDataDTO> { shipped }).Single();
+            Assert.True(Run(new UploadTaskListController(), "begin", begin).ExcSuc);
+            int task = begin.Keys.Single();
             Assert.True(RunTask(task).IsSuc);
 
             JObject shipment = Server.Load("taobao", "shipments").Single();
             Assert.Equal("T100", (string)shipment["tid"]);
+            Assert.Equal("seller1", (string)shipment["sellerId"]);
             Assert.Equal("123456789012", (string)shipment["outSid"]);
             Assert.Equal("顺丰速运", (string)shipment["companyName"]);
             Assert.Equal((int)UploadStateEnum.Success, Task(task).GetInt("uploadState"));
