@@ -50,6 +50,7 @@ namespace NetShop.Client.View
         private void Bind()
         {
             grid.DataSource = controller.OnBindingGrid(dto);
+            UploadTaskListForm.ShowColumns(grid);
             dto.RefreshTime = DateTime.Now;
             ShowCounts();
         }
@@ -61,6 +62,7 @@ namespace NetShop.Client.View
             controller.OnRefreshGrid(dto, out details, out changed, out deleted, ids, null);
             dto.RefreshTime = DateTime.Now;
             grid.DataSource = details;
+            UploadTaskListForm.ShowColumns(grid);
             ShowCounts();
             lblCount.Text += "  (状态变化" + changed.Rows.Count + "个，删除" + deleted.Rows.Count + "个)";
         }

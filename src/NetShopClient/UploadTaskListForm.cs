@@ -94,6 +94,7 @@ namespace NetShop.Client.View
             controller.OnChangePage(query, ref tasks);
             query.RefreshTime = DateTime.Now;
             grid.DataSource = tasks;
+            ShowColumns(grid);
             lblPage.Text = "第" + query.PageIndex + "/" + pageCount + "页 共" + count + "个";
             string msg = null;
             controller.OnShowUploadMsg(ref msg);
@@ -107,8 +108,27 @@ namespace NetShop.Client.View
             controller.OnRefreshGrid(query, ref tasks, ref msg, ref changed, ref deleted);
             query.RefreshTime = DateTime.Now;
             grid.DataSource = tasks;
+            ShowColumns(grid);
             lblMsg.Text = msg + "  (状态变化" + changed.Rows.Count + "个，删除" + deleted.Rows.Count + "个)";
             LoadShopCounts();
+        }
+
+        private static readonly Dictionary<string, string> Headers = new Dictionary<string, string>
+        {
+            { "id", "编号" }, { "shopName", "店铺" }, { "dataName", "数据" }, { "operateName", "操作" }, { "uploadStateName", "状态" },
+            { "uploadFailMsg", "失败原因" }, { "createTime", "创建时间" }, { "modifyTime", "修改时间" }
+        };
+
+        /// <summary>
+        /// Shows the columns of a task or detail list that mean something to the user.
+        /// </summary>
+        internal static void ShowColumns(DataGridView grid)
+        {
+            foreach (DataGridViewColumn column in grid.Columns)
+            {
+                column.Visible = Headers.ContainsKey(column.DataPropertyName);
+                if (column.Visible) column.HeaderText = Headers[column.DataPropertyName];
+            }
         }
 
         private void LoadShopCounts()
