@@ -32,7 +32,7 @@ create table sys_wareHouse (id integer primary key autoincrement, shopId int, co
 create table sys_tmallBrand (id integer primary key autoincrement, shopId int, code nvarchar(50), name nvarchar(100));
 create table sys_tmallProduct (id integer primary key autoincrement, shopId int, code nvarchar(50), name nvarchar(200), brandCode nvarchar(50));
 create table sys_downloadTask (id integer primary key autoincrement, shopId int, contentType int, state int default 0, createTime datetime);
-create table sys_uploadTaskDetail (id integer primary key autoincrement, shopId int, del int default 0, contentType int, dataOperateCode nvarchar(50), dataOperateValue int, operateId int, uploadEntityId int, dataName nvarchar(200), operateName nvarchar(100), uploadState int default 0, priority int default 0, createTime datetime);
+create table sys_uploadTaskDetail (id integer primary key autoincrement, shopId int, del int default 0, contentType int, dataOperateCode nvarchar(50), dataOperateValue int, operateId int, uploadEntityId int, dataName nvarchar(200), operateName nvarchar(100), uploadState int default 0, priority int default 0, createTime datetime, detailUrl nvarchar(500), uploadFailMsg ntext, modifyTime datetime);
 create table sys_synchData (id integer primary key autoincrement, shopId int, contentType int, state int default 0, synchKey nvarchar(50), openTime datetime, closeTime datetime);
 create table sys_role (id integer primary key autoincrement, roleName nvarchar(50), pwd nvarchar(200), functionIds nvarchar(500), sszgUserName nvarchar(100));
 create table sys_function (id int primary key, name nvarchar(50));
@@ -202,8 +202,5 @@ create table pellevo_bkInfo (id integer primary key autoincrement, sszgUserName 
 -- uploadEntityId the product (sp_item) or order (bill_order), operateId the change (sp_listOperation) or the
 -- operation on the order. A task of an Amazon shop gathers many records, each a row of sys_uploadTaskDetailList
 -- (targetId the product or order).
-alter table sys_uploadTaskDetail add column detailUrl nvarchar(500);
-alter table sys_uploadTaskDetail add column uploadFailMsg ntext;
-alter table sys_uploadTaskDetail add column modifyTime datetime;
 create table sys_uploadTaskDetailList (id integer primary key autoincrement, uploadTaskId int, shopId int, contentType int, dataOperateCode nvarchar(50),
   operateId int, targetId int, dataName nvarchar(200), uploadState int default 0, uploadFailMsg ntext, del int default 0, modifyTime datetime);
