@@ -119,3 +119,60 @@ end;
 create view prd_sysSort as
 select id as productId, spSortId as sysSortId from sp_item where spSortId>0
 union select itemId, sysSortId from sp_sysSort;
+-- download tasks (issue 12). A task of a shop (sys_downloadTask) takes the shop's products or orders that
+-- its conditions let through (sys_downloadPrdCondition, sys_downloadOrderCondition; codes of the platform),
+-- or the chosen ones (isSpecific=1); each record it takes is a detail with a state of its own. isDelete=1:
+-- in the recycle bin. States: DownloadStateEnum, shown names "xzzt". sys_downloadMsg: what the engine did.
+alter table sys_downloadTask add column isDelete int default 0;
+alter table sys_downloadTask add column isSpecific int default 0;
+alter table sys_downloadTask add column msg nvarchar(500);
+alter table sys_downloadTask add column modifyTime datetime;
+create table sys_downloadPrdCondition (id integer primary key autoincrement, taskId int, shopSortId int default 0, prdState nvarchar(20), isRmd nvarchar(10));
+create table sys_downloadOrderCondition (id integer primary key autoincrement, taskId int, orderState nvarchar(50), complainState nvarchar(50), refundState nvarchar(50));
+create table sys_downloadTaskDetail (id integer primary key autoincrement, taskId int, dataKey nvarchar(100), dataName nvarchar(200), dataId int default 0, state int, msg nvarchar(500), createTime datetime, modifyTime datetime);
+create table sys_downloadMsg (id integer primary key autoincrement, sszgUserName nvarchar(100), taskId int, msg nvarchar(500), createTime datetime);
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '新建', '0');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '等待', '1');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '正在下载', '2');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '正在停止', '3');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '已停止', '4');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '已暂停', '5');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '已完成', '6');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '等待下载', '10');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '正在下载', '11');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '下载成功', '12');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '已停止', '13');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '下载失败', '14');
+-- the download forms' lists: product states (bbzt), shop-window recommendation (tjbb), order states (ddzt),
+-- complaint states (tszt) and after-sale states (shzt), valued by the platforms' codes
+insert into sys_sysEnum (sysId, code, name, value) select id, 'bbzt', '出售中', 'onsale' from sys_sysInfo where id>0;
+insert into sys_sysEnum (sysId, code, name, value) select id, 'bbzt', '仓库中', 'instock' from sys_sysInfo where id>0;
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'tjbb', '橱窗推荐', 'true');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'tjbb', '未推荐', 'false');
+insert into sys_sysEnum (sysId, code, name, value) select id, 'ddzt', '等待买家付款', 'WAIT_BUYER_PAY' from sys_sysInfo where id in (1, 6, 8);
+insert into sys_sysEnum (sysId, code, name, value) select id, 'ddzt', '等待卖家发货', 'WAIT_SELLER_SEND_GOODS' from sys_sysInfo where id in (1, 6, 8);
+insert into sys_sysEnum (sysId, code, name, value) select id, 'ddzt', '等待买家确认收货', 'WAIT_BUYER_CONFIRM_GOODS' from sys_sysInfo where id in (1, 6, 8);
+insert into sys_sysEnum (sysId, code, name, value) select id, 'ddzt', '交易成功', 'TRADE_FINISHED' from sys_sysInfo where id in (1, 6, 8);
+insert into sys_sysEnum (sysId, code, name, value) select id, 'ddzt', '交易关闭', 'TRADE_CLOSED' from sys_sysInfo where id in (1, 6, 8);
+insert into sys_sysEnum (sysId, code, name, value) values (2, 'ddzt', '等待买家付款', 'DS_WAIT_BUYER_PAY');
+insert into sys_sysEnum (sysId, code, name, value) values (2, 'ddzt', '等待卖家发货', 'DS_WAIT_SELLER_DELIVERY');
+insert into sys_sysEnum (sysId, code, name, value) values (2, 'ddzt', '等待买家确认收货', 'DS_WAIT_BUYER_RECEIVE');
+insert into sys_sysEnum (sysId, code, name, value) values (2, 'ddzt', '交易成功', 'DS_DEAL_END_NORMAL');
+insert into sys_sysEnum (sysId, code, name, value) values (2, 'ddzt', '交易关闭', 'DS_DEAL_CANCELLED');
+insert into sys_sysEnum (sysId, code, name, value) values (5, 'ddzt', '等待付款', 'Pending');
+insert into sys_sysEnum (sysId, code, name, value) values (5, 'ddzt', '未发货', 'Unshipped');
+insert into sys_sysEnum (sysId, code, name, value) values (5, 'ddzt', '部分发货', 'PartiallyShipped');
+insert into sys_sysEnum (sysId, code, name, value) values (5, 'ddzt', '已发货', 'Shipped');
+insert into sys_sysEnum (sysId, code, name, value) values (5, 'ddzt', '已取消', 'Canceled');
+insert into sys_sysEnum (sysId, code, name, value) select id, 'tszt', '投诉中', 'COMPLAINING' from sys_sysInfo where id>0;
+insert into sys_sysEnum (sysId, code, name, value) select id, 'tszt', '投诉已处理', 'COMPLAIN_FINISHED' from sys_sysInfo where id>0;
+insert into sys_sysEnum (sysId, code, name, value) select id, 'shzt', '退款中', 'REFUNDING' from sys_sysInfo where id>0;
+insert into sys_sysEnum (sysId, code, name, value) select id, 'shzt', '退款成功', 'REFUND_SUCCESS' from sys_sysInfo where id>0;
+insert into sys_sysEnum (sysId, code, name, value) select id, 'shzt', '退款关闭', 'REFUND_CLOSED' from sys_sysInfo where id>0;
+-- the downloaded orders go into the order tables of the orders area (issue 9), the same columns
+create table if not exists bill_order (id integer primary key autoincrement, shopId int, orderCode nvarchar(50), state int default 0, tradeTime datetime, payTime datetime, consignTime datetime, receiveEndTime datetime, modifyTime datetime,
+  buyerNick nvarchar(100), buyerMessage ntext, sellerMessage ntext, orderRemark ntext, closeReason nvarchar(200), payment decimal(18,2) default 0, postFee decimal(18,2) default 0, payAcountType int, shippingType int default 0,
+  shipCompanyId int default 0, logisticsCompany nvarchar(100), logisticsNo nvarchar(50), deliveryAddressId int default 0, receiverName nvarchar(100), receiverDistrictId int, receiverDistrict nvarchar(200), receiverStreetAddress nvarchar(500),
+  receiverZip nvarchar(20), receiverPhone nvarchar(50), receiverMobile nvarchar(50), isPrint int default 0, isDeliveryPrint int default 0, isInvoice int default 0, isAppraise int default 0);
+create table if not exists bill_orderProduct (id integer primary key autoincrement, bill_order_id int, orderCode nvarchar(50), productGUID nvarchar(50), productName nvarchar(200), productSellProperty nvarchar(200), skuOuterCode nvarchar(100), photo nvarchar(500),
+  price decimal(18,2) default 0, nums int default 0, adjustFee decimal(18,2) default 0, totalPrice decimal(18,2) default 0, curAdjustFee decimal(18,2) default 0, curTotalPrice decimal(18,2) default 0, productState int default 0, invoiceTitle nvarchar(200));
