@@ -52,6 +52,9 @@ namespace NetShop.Client.View
             AddEntry("商品", "商品列表", () => new ProductListForm());
             AddEntry("商品", "商品模板", () => new ProductTplForm());
             AddEntry("商品", "商品树", () => new ProductTreeForm());
+            AddEntry("下载", "新建下载任务", () => new DownloadTaskForm());
+            AddEntry("下载", "下载任务", () => new DownloadTaskListForm());
+            AddEntry("下载", "指定商品下载", () => new SpecificProductDownloadForm());
             menu.Items.Add(new ToolStripMenuItem("上传", null, (s, e) => presenter.OnClickUpload(new List<WaitUploadData>())));
             Load += (s, e) => RefreshShops();
         }

@@ -7,7 +7,8 @@ namespace NetShop.Client.View
     public static class Program
     {
         /// <summary>
-        /// Creates the database when it is missing, signs in, then opens the main window.
+        /// Creates the database when it is missing, signs in, starts the download engine, then opens
+        /// the main window.
         /// </summary>
         [STAThread]
         public static void Main()
@@ -19,6 +20,7 @@ namespace NetShop.Client.View
             {
                 if (login.ShowDialog() != DialogResult.OK) return;
             }
+            NetShop.OperateUtil.DownloadTaskRunner.Start();
             Application.Run(new MainForm());
         }
     }
