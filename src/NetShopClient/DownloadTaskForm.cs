@@ -71,7 +71,7 @@ namespace NetShop.Client.View
 
         private static void AddRow(TableLayoutPanel panel, string label, Control control)
         {
-            panel.Controls.Add(new Label { Text = label, AutoSize = true, Anchor = AnchorStyles.Left });
+            panel.Controls.Add(new Label { Text = label, AutoSize = true, Anchor = AnchorStyles.Left | AnchorStyles.Top });
             panel.Controls.Add(control);
         }
 

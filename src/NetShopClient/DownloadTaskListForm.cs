@@ -127,7 +127,10 @@ namespace NetShop.Client.View
             controller.OnRefreshGrid(dto, out tasks, out msg, string.Join(",", shown.Rows.Cast<DataRow>().Select(Id)), out changed, out left);
             lastRefresh = now;
             tasks.PrimaryKey = new[] { tasks.Columns["id"] };
-            tasks.Merge(changed);
+            foreach (DataRow row in changed.Rows)
+            {
+                tasks.LoadDataRow(row.ItemArray, true);
+            }
             foreach (DataRow row in left.Rows)
             {
                 DataRow gone = tasks.Rows.Find(row["id"]);
@@ -148,6 +151,9 @@ namespace NetShop.Client.View
             grid.DataSource = tasks;
             string[] hidden = { "shopId", "sysId", "contentType", "isSpecific", "state" };
             foreach (string name in hidden) grid.Columns[name].Visible = false;
+            string[,] headers = { { "id", "编号" }, { "shopName", "店铺" }, { "contentTypeName", "内容" }, { "stateName", "状态" }, { "total", "记录数" }, { "done", "成功" },
+                { "failed", "失败" }, { "msg", "消息" }, { "createTime", "创建时间" }, { "modifyTime", "更新时间" } };
+            for (int i = 0; i < headers.GetLength(0); i++) grid.Columns[headers[i, 0]].HeaderText = headers[i, 1];
             grid.ClearSelection();
             foreach (DataGridViewRow row in grid.Rows)
             {

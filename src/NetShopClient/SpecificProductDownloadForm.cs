@@ -36,8 +36,8 @@ namespace NetShop.Client.View
             Button save = new Button { Text = "保存", Dock = DockStyle.Bottom };
             save.Click += (s, e) => Save();
             Controls.Add(txtKeys);
-            Controls.Add(lblAction);
             Controls.Add(lblMessage);
+            Controls.Add(lblAction);
             Controls.Add(save);
             Controls.Add(top);
             Load += (s, e) =>

@@ -18,7 +18,8 @@ namespace NetShop.Client.Service
     /// </summary>
     public class DownloadTaskListService : BaseService
     {
-        private const string TaskColumns = @"select t.id, t.shopId, s.name as shopName, s.sysId, t.contentType, t.isSpecific, t.state, e.name as stateName,
+        private const string TaskColumns = @"select t.id, t.shopId, s.name as shopName, s.sysId, t.contentType, case t.contentType when {4} then {5} else {6} end as contentTypeName,
+            t.isSpecific, t.state, e.name as stateName,
             (select count(*) from sys_downloadTaskDetail d where d.taskId=t.id) as total,
             (select count(*) from sys_downloadTaskDetail d where d.taskId=t.id and d.state={1}) as done,
             (select count(*) from sys_downloadTaskDetail d where d.taskId=t.id and d.state={2}) as failed,
@@ -29,7 +30,7 @@ namespace NetShop.Client.Service
 
         private static List<object> TaskArgs()
         {
-            return new List<object> { UserName, (int)DownloadStateEnum.AlreadyDownload, (int)DownloadStateEnum.AbortToDownload, "xzzt" };
+            return new List<object> { UserName, (int)DownloadStateEnum.AlreadyDownload, (int)DownloadStateEnum.AbortToDownload, "xzzt", (int)ContentTypeEnum.OrderInfo, "订单", "商品" };
         }
 
         /// <summary>
