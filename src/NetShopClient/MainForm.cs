@@ -61,6 +61,9 @@ namespace NetShop.Client.View
             AddEntry("导入导出", "导出CSV", () => new CsvExportForm());
             AddEntry("导入导出", "导入备货信息", () => new ImportPellevoBkInfoForm());
             AddEntry("任务", "上传任务列表", () => new UploadTaskListForm());
+            AddEntry("下载", "新建下载任务", () => new DownloadTaskForm());
+            AddEntry("下载", "下载任务", () => new DownloadTaskListForm());
+            AddEntry("下载", "指定商品下载", () => new SpecificProductDownloadForm());
             menu.Items.Add(new ToolStripMenuItem("上传", null, (s, e) => presenter.OnClickUpload(new List<WaitUploadData>())));
             Load += (s, e) => RefreshShops();
         }

@@ -31,7 +31,7 @@ create table sys_precedence (id integer primary key autoincrement, shopId int, c
 create table sys_wareHouse (id integer primary key autoincrement, shopId int, code nvarchar(50), name nvarchar(100));
 create table sys_tmallBrand (id integer primary key autoincrement, shopId int, code nvarchar(50), name nvarchar(100));
 create table sys_tmallProduct (id integer primary key autoincrement, shopId int, code nvarchar(50), name nvarchar(200), brandCode nvarchar(50));
-create table sys_downloadTask (id integer primary key autoincrement, shopId int, contentType int, state int default 0, createTime datetime);
+create table sys_downloadTask (id integer primary key autoincrement, shopId int, contentType int, state int default 0, createTime datetime, isDelete int default 0, isSpecific int default 0, msg nvarchar(500), modifyTime datetime);
 create table sys_uploadTaskDetail (id integer primary key autoincrement, shopId int, del int default 0, contentType int, dataOperateCode nvarchar(50), dataOperateValue int, operateId int, uploadEntityId int, dataName nvarchar(200), operateName nvarchar(100), uploadState int default 0, priority int default 0, createTime datetime, detailUrl nvarchar(500), uploadFailMsg ntext, modifyTime datetime);
 create table sys_synchData (id integer primary key autoincrement, shopId int, contentType int, state int default 0, synchKey nvarchar(50), openTime datetime, closeTime datetime);
 create table sys_role (id integer primary key autoincrement, roleName nvarchar(50), pwd nvarchar(200), functionIds nvarchar(500), sszgUserName nvarchar(100));
@@ -204,3 +204,50 @@ create table pellevo_bkInfo (id integer primary key autoincrement, sszgUserName 
 -- (targetId the product or order).
 create table sys_uploadTaskDetailList (id integer primary key autoincrement, uploadTaskId int, shopId int, contentType int, dataOperateCode nvarchar(50),
   operateId int, targetId int, dataName nvarchar(200), uploadState int default 0, uploadFailMsg ntext, del int default 0, modifyTime datetime);
+-- download tasks (issue 12). A task of a shop (sys_downloadTask) takes the shop's products or orders that
+-- its conditions let through (sys_downloadPrdCondition, sys_downloadOrderCondition; codes of the platform),
+-- or the chosen ones (isSpecific=1); each record it takes is a detail with a state of its own. isDelete=1:
+-- in the recycle bin. States: DownloadStateEnum, shown names "xzzt". sys_downloadMsg: what the engine did.
+create table sys_downloadPrdCondition (id integer primary key autoincrement, taskId int, shopSortId int default 0, prdState nvarchar(20), isRmd nvarchar(10));
+create table sys_downloadOrderCondition (id integer primary key autoincrement, taskId int, orderState nvarchar(50), complainState nvarchar(50), refundState nvarchar(50));
+create table sys_downloadTaskDetail (id integer primary key autoincrement, taskId int, dataKey nvarchar(100), dataName nvarchar(200), dataId int default 0, state int, msg nvarchar(500), createTime datetime, modifyTime datetime);
+create table sys_downloadMsg (id integer primary key autoincrement, sszgUserName nvarchar(100), taskId int, msg nvarchar(500), createTime datetime);
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '新建', '0');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '等待', '1');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '正在下载', '2');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '正在停止', '3');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '已停止', '4');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '已暂停', '5');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '已完成', '6');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '等待下载', '10');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '正在下载', '11');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '下载成功', '12');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '已停止', '13');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '下载失败', '14');
+-- the download forms' lists: product states (bbzt), shop-window recommendation (tjbb), order states (ddzt),
+-- complaint states (tszt) and after-sale states (shzt), valued by the platforms' codes
+insert into sys_sysEnum (sysId, code, name, value) select id, 'bbzt', '出售中', 'onsale' from sys_sysInfo where id>0;
+insert into sys_sysEnum (sysId, code, name, value) select id, 'bbzt', '仓库中', 'instock' from sys_sysInfo where id>0;
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'tjbb', '橱窗推荐', 'true');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'tjbb', '未推荐', 'false');
+insert into sys_sysEnum (sysId, code, name, value) select id, 'ddzt', '等待买家付款', 'WAIT_BUYER_PAY' from sys_sysInfo where id in (1, 6, 8);
+insert into sys_sysEnum (sysId, code, name, value) select id, 'ddzt', '等待卖家发货', 'WAIT_SELLER_SEND_GOODS' from sys_sysInfo where id in (1, 6, 8);
+insert into sys_sysEnum (sysId, code, name, value) select id, 'ddzt', '等待买家确认收货', 'WAIT_BUYER_CONFIRM_GOODS' from sys_sysInfo where id in (1, 6, 8);
+insert into sys_sysEnum (sysId, code, name, value) select id, 'ddzt', '交易成功', 'TRADE_FINISHED' from sys_sysInfo where id in (1, 6, 8);
+insert into sys_sysEnum (sysId, code, name, value) select id, 'ddzt', '交易关闭', 'TRADE_CLOSED' from sys_sysInfo where id in (1, 6, 8);
+insert into sys_sysEnum (sysId, code, name, value) values (2, 'ddzt', '等待买家付款', 'DS_WAIT_BUYER_PAY');
+insert into sys_sysEnum (sysId, code, name, value) values (2, 'ddzt', '等待卖家发货', 'DS_WAIT_SELLER_DELIVERY');
+insert into sys_sysEnum (sysId, code, name, value) values (2, 'ddzt', '等待买家确认收货', 'DS_WAIT_BUYER_RECEIVE');
+insert into sys_sysEnum (sysId, code, name, value) values (2, 'ddzt', '交易成功', 'DS_DEAL_END_NORMAL');
+insert into sys_sysEnum (sysId, code, name, value) values (2, 'ddzt', '交易关闭', 'DS_DEAL_CANCELLED');
+insert into sys_sysEnum (sysId, code, name, value) values (5, 'ddzt', '等待付款', 'Pending');
+insert into sys_sysEnum (sysId, code, name, value) values (5, 'ddzt', '未发货', 'Unshipped');
+insert into sys_sysEnum (sysId, code, name, value) values (5, 'ddzt', '部分发货', 'PartiallyShipped');
+insert into sys_sysEnum (sysId, code, name, value) values (5, 'ddzt', '已发货', 'Shipped');
+insert into sys_sysEnum (sysId, code, name, value) values (5, 'ddzt', '已取消', 'Canceled');
+insert into sys_sysEnum (sysId, code, name, value) select id, 'tszt', '投诉中', 'COMPLAINING' from sys_sysInfo where id>0;
+insert into sys_sysEnum (sysId, code, name, value) select id, 'tszt', '投诉已处理', 'COMPLAIN_FINISHED' from sys_sysInfo where id>0;
+insert into sys_sysEnum (sysId, code, name, value) select id, 'shzt', '退款中', 'REFUNDING' from sys_sysInfo where id>0;
+insert into sys_sysEnum (sysId, code, name, value) select id, 'shzt', '退款成功', 'REFUND_SUCCESS' from sys_sysInfo where id>0;
+insert into sys_sysEnum (sysId, code, name, value) select id, 'shzt', '退款关闭', 'REFUND_CLOSED' from sys_sysInfo where id>0;
+-- the downloaded orders go into the order tables (bill_order, bill_orderProduct)

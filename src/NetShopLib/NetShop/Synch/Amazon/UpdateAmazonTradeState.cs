@@ -10,7 +10,7 @@ namespace NetShop.Synch.Amazon
     /// </summary>
     public class UpdateAmazonTradeState : OrderStateDownload
     {
-        private static readonly Dictionary<string, OrderStatusEnum> AmazonStates = new Dictionary<string, OrderStatusEnum>
+        internal static readonly Dictionary<string, OrderStatusEnum> AmazonStates = new Dictionary<string, OrderStatusEnum>
         {
             { "Pending", OrderStatusEnum.WaitBuyerPay },
             { "Unshipped", OrderStatusEnum.WaitSellerSend },
