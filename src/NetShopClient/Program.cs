@@ -15,6 +15,9 @@ namespace NetShop.Client.View
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
             DbHelperFactory.CreateDatabaseIfMissing();
+            // Windows always has this key; the product check reads it (CheckBaseController.GetRegValue
+            // throws when it is missing), and Mono's registry starts empty.
+            Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Internet Settings").Close();
             using (LoginForm login = new LoginForm())
             {
                 if (login.ShowDialog() != DialogResult.OK) return;

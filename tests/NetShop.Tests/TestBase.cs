@@ -36,6 +36,7 @@ namespace NetShop.Tests
             foreach (string site in Sites) AppConfig.SetConfig("AppConfig", "Remote", site, Server.BaseUrl + site.ToLower() + "/");
             foreach (string key in SvrUrls) AppConfig.SetConfig("AppConfig", "SvrUrl", key, Regex.Replace(AppConfig.GetConfig("AppConfig", "SvrUrl", key), "^http://[^/]+/", Server.BaseUrl));
             LoginOnLine.CurLoginUser = new LoginUser { UserName = "tester" };
+            Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Internet Settings").Close();
         }
 
         private static int FreePort()

@@ -119,3 +119,22 @@ end;
 create view prd_sysSort as
 select id as productId, spSortId as sysSortId from sp_item where spSortId>0
 union select itemId, sysSortId from sp_sysSort;
+
+-- product checks (issue 6): the results of the checks, per user; checkType 0 a check of all products, 1 of chosen ones.
+-- chk_sameName: groups (groupId) of products of a shop with the same name (isSameNameOrSameCode 0) or seller code (1).
+create table chk_sameName (id integer primary key autoincrement, groupId int, productId int, shopId int, name nvarchar(200), code nvarchar(100),
+  state int, isSameNameOrSameCode int, checkType int, sszgUserName nvarchar(100));
+-- chk_productPic: each img tag of a description (picIndex from 1); pictureState 1 normal, 2 missing or unreachable, 3 no quoted src, 4 no src.
+create table chk_productPic (id integer primary key autoincrement, productId int, productName nvarchar(200), picIndex int, pictureState int, sszgUserName nvarchar(100));
+-- chk_productComplete: the required-field check of a product (id is the product's id); valid 0 when invalidReason names what is missing.
+create table chk_productComplete (id int primary key, productName nvarchar(200), shopId int, valid int, invalidReason ntext, checkType int, sszgUserName nvarchar(100));
+-- the kinds of check the check screen offers (the value is the kind the check runs)
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'ProductCheckType', '全部检测', '0');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'ProductCheckType', '重复商品', '3');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'ProductCheckType', '描述图片', '2');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'ProductCheckType', '必填项', '1');
+-- the Amazon parts of a product that the required-field check looks for (the Amazon screens add their columns)
+create table amazon_sp_item (id integer primary key autoincrement, itemId int);
+create table amazon_sp_itemWarranty (id integer primary key autoincrement, itemId int);
+create table amazon_sp_itemWarnings (id integer primary key autoincrement, itemId int);
+create table amazon_sp_itemKeyWords (id integer primary key autoincrement, itemId int);

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
 
@@ -56,6 +57,31 @@ namespace NetShopEngine
             catch (Exception ex)
             {
                 ExceptionLog.WriteLog(ex, "读取内存信息失败");
+            }
+        }
+
+        /// <summary>
+        /// The load of all processors now, in percent (sampled over 0.1 s); 0 when it can't be
+        /// read here.
+        /// </summary>
+        public static float CurrentCpu
+        {
+            get
+            {
+                try
+                {
+                    using (PerformanceCounter counter = new PerformanceCounter("Processor", "% Processor Time", "_Total"))
+                    {
+                        counter.NextValue();
+                        System.Threading.Thread.Sleep(100);
+                        return counter.NextValue();
+                    }
+                }
+                catch (Exception ex)
+                {
+                    ExceptionLog.WriteLog(ex, "读取CPU使用率失败");
+                    return 0;
+                }
             }
         }
     }

@@ -54,11 +54,11 @@ namespace NetShop.Client.Controller
             }
 
             // Item id maps to content text. For duplicate item ids, the first content wins.
-            foreach (Entity content in listContent)
+            foreach (Entity itemContent in listContent)
             {
-                if (!contentDic.ContainsKey(content.GetInt("itemId")))
+                if (!contentDic.ContainsKey(itemContent.GetInt("itemId")))
                 {
-                    contentDic.Add(content.GetInt("itemId"), content.GetString("content"));
+                    contentDic.Add(itemContent.GetInt("itemId"), itemContent.GetString("content"));
                 }
             }
             string checkInfo = "";

@@ -1,0 +1,13 @@
+namespace NetShop.Client.DTO
+{
+    /// <summary>
+    /// The kind of a product check message (ProductCheckDTO.Type).
+    /// </summary>
+    public enum ProductCheckType
+    {
+        /// <summary>
+        /// The check has finished.
+        /// </summary>
+        CheckBusinessSuccess = 5
+    }
+}

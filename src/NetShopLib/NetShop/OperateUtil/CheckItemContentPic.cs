@@ -1,0 +1,43 @@
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
+using System.Web;
+
+namespace NetShop.OperateUtil
+{
+    /// <summary>
+    /// Finds the pictures of a product description: its img tags and their sources.
+    /// </summary>
+    public static class CheckItemContentPic
+    {
+        private static readonly Regex ImgTag = new Regex(@"<img\b[^<>]*>", RegexOptions.IgnoreCase);
+        private static readonly Regex Src = new Regex(@"\bsrc\s*=\s*(?:""(?<url>[^""]*)""|'(?<url>[^']*)'|(?<url>[^\s""'<>]+))", RegexOptions.IgnoreCase);
+
+        /// <summary>
+        /// Every img tag of the description, with or without a source.
+        /// </summary>
+        public static MatchCollection GetMatchPicPath(string content)
+        {
+            return ImgTag.Matches(content ?? string.Empty);
+        }
+
+        /// <summary>
+        /// The sources of an img tag: the address (HTML-decoded) and the text that stands for it
+        /// in the tag, which is what a replacement of the address must replace. Empty sources are
+        /// left out.
+        /// </summary>
+        public static Dictionary<string, string> GetSourceUrlDic(string imgTag)
+        {
+            Dictionary<string, string> dic = new Dictionary<string, string>();
+            foreach (Match m in Src.Matches(imgTag ?? string.Empty))
+            {
+                string text = m.Groups["url"].Value;
+                string url = HttpUtility.HtmlDecode(text).Trim();
+                if (url.Length > 0 && !dic.ContainsKey(url))
+                {
+                    dic.Add(url, text);
+                }
+            }
+            return dic;
+        }
+    }
+}
