@@ -52,6 +52,10 @@ namespace NetShop.Client.View
             AddEntry("商品", "商品列表", () => new ProductListForm());
             AddEntry("商品", "商品模板", () => new ProductTplForm());
             AddEntry("商品", "商品树", () => new ProductTreeForm());
+            AddEntry("检测", "商品体检", () => new ProductCheckForm());
+            AddEntry("检测", "单个商品检测", () => new CheckOneProductForm());
+            AddEntry("检测", "图片检测结果", () => new CheckPicRsltForm());
+            AddEntry("检测", "必填项检测结果", () => new CheckCompleteRsltForm());
             menu.Items.Add(new ToolStripMenuItem("上传", null, (s, e) => presenter.OnClickUpload(new List<WaitUploadData>())));
             Load += (s, e) => RefreshShops();
         }
