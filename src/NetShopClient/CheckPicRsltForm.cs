@@ -191,6 +191,8 @@ namespace NetShop.Client.View
         public void AfterDelDetail(bool result, int index)
         {
             if (!result || index >= gridProducts.Rows.Count) return;
+            gridPictures.DataSource = null;
+            lblProduct.Text = "";
             ((DataTable)gridProducts.DataSource).Rows.RemoveAt(index);
             rsltPresenter.GetPicOfShop();
         }

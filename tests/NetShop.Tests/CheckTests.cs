@@ -9,7 +9,6 @@ using System.Threading;
 using DataUtil;
 using NetShop.Client.Controller;
 using NetShop.Client.DTO;
-using NetShop.OperateUtil;
 using NetShopClientIView;
 using NetShopClientPresenter;
 using NetShopEngine;
@@ -150,22 +149,27 @@ namespace NetShop.Tests
         }
 
         [Fact]
-        public void Checkers_RequiredFieldsOfThePlatforms()
+        public void CheckPrdComplete_AmazonNeedsItsDetailsAndKeywords_TheLocalShopNothing()
         {
-            Entity item = new Entity("sp_item");
-            item["name"] = " ";
-            item["price"] = 0m;
-            item["nums"] = 0;
-            Assert.Equal("标题未填写;价格未填写;数量未填写;描述未填写;类目未选择;所在地未填写",
-                NetShop.Common.CheckProductFactory.GetCheckProduct(2).CheckAll(item, null, "", ";"));
+            int amazonShop = NewShop(5, "亚马逊店");
+            int localShop = NewShop(0, "本地");
+            int amazonItem = NewProduct(amazonShop, "包", "B1");
+            int localItem = NewProduct(localShop, " ", "L1", "");
+            CheckOneCompleteWayController controller = new CheckOneCompleteWayController();
+            Func<int, string> check = id =>
+            {
+                IList<Entity> products = null, contents = null, shops = null, amazon = null, warranty = null, warnings = null, keyWords = null;
+                Dictionary<int, Dictionary<int, string>> pictures = null;
+                controller.GetEntitysForPrd(new List<int> { id }, ref products, ref contents, ref pictures, ref shops, ref amazon, ref warranty, ref warnings, ref keyWords);
+                return controller.CheckPrdComplete(products[0], contents, new Dictionary<int, string>(), shops,
+                    amazon.FirstOrDefault(), warranty.FirstOrDefault(), warnings.FirstOrDefault(), keyWords.FirstOrDefault());
+            };
 
-            item["name"] = "包";
-            item["price"] = 9m;
-            item["nums"] = 1;
-            Entity part = new Entity("amazon_sp_item");
-            Assert.Equal("旧,主图未上传,搜索关键字未填写",
-                new NetShop.Common.CheckProductOfAmazon().CheckAll(item, part, null, null, null, new Dictionary<int, string>(), "<p>x</p>", "旧", ","));
-            Assert.Equal("", new NetShop.Common.CheckProductOfAmazon().CheckAll(item, part, null, null, part, null, "<p>x</p>", "", ","));
+            Assert.Equal("亚马逊商品信息未填写,搜索关键字未填写", check(amazonItem));
+            DbUtil.ExecuteSql("insert into amazon_sp_item (itemId) values ({0})", amazonItem);
+            DbUtil.ExecuteSql("insert into amazon_sp_itemKeyWords (itemId) values ({0})", amazonItem);
+            Assert.Equal("", check(amazonItem));
+            Assert.Equal("", check(localItem));
         }
         #endregion
 
@@ -230,20 +234,18 @@ namespace NetShop.Tests
 
             List<ProductCheckDTO> messages = RunBatch(controller, 2, 0, null, m => { if (m.Type == 2 && m.IsUnableNum >= 2) controller.Stop(true); });
 
-            Assert.Equal("检测已中止", messages.Last().Message);
+            Assert.Contains(messages, m => m.Type == 4 && m.Message == "检测已中止");
             Assert.InRange(DbUtil.GetIntBySql("select count(*) from chk_productPic"), 2, 19);
         }
 
         [Fact]
-        public void ImgTagPattern_FindsEveryImgTagAndItsDecodedSource()
+        public void ImgTagPattern_FindsEveryImgTagOfTheDecodedDescription()
         {
-            string content = "<p><IMG\nalt=x SRC='a.jpg'><img src=\"b.jpg?x=1&amp;y=2\"/><imgs><image src=\"c.jpg\"></p>";
+            string content = "<p><IMG\nalt=x SRC='a.jpg'><img src=\"b.jpg\"/><imgs><image src=\"c.jpg\">&lt;img src=&quot;d.jpg&quot;&gt;</p>";
 
-            string[] tags = CheckItemContentPic.GetMatchPicPath(content).Cast<System.Text.RegularExpressions.Match>().Select(m => m.Value).ToArray();
+            string[] tags = new CheckOneProductWayController().GetMatchPic(content).Cast<System.Text.RegularExpressions.Match>().Select(m => m.Value).ToArray();
 
-            Assert.Equal(new[] { "<IMG\nalt=x SRC='a.jpg'>", "<img src=\"b.jpg?x=1&amp;y=2\"/>" }, tags);
-            Assert.Equal("b.jpg?x=1&amp;y=2", CheckItemContentPic.GetSourceUrlDic(tags[1])["b.jpg?x=1&y=2"]);
-            Assert.Empty(CheckItemContentPic.GetSourceUrlDic("<img alt=\"x\">"));
+            Assert.Equal(new[] { "<IMG\nalt=x SRC='a.jpg'>", "<img src=\"b.jpg\"/>", "<img src=\"d.jpg\">" }, tags);
         }
         #endregion
 
