@@ -186,9 +186,12 @@ namespace NetShop.Tests
             List<ProductCheckDTO> messages = RunBatch(new CheckProductWayController(), 0, 0, null);
 
             Assert.Equal("全部检测已完成", messages.Last().Message);
-            Assert.Equal(new[] { first, second }, DbUtil.FindDtBySql("select productId from chk_sameName where isSameNameOrSameCode=0 order by productId")
-                .Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r[0])));
-            Assert.Equal(0, DbUtil.GetIntBySql("select count(*) from chk_sameName where isSameNameOrSameCode=1"));
+            DataTable groups = new DataTable();
+            new SameNameController().GetCheckSameNameInfo("", 0, ref groups, 2);
+            Assert.Equal("T恤", groups.Rows.Cast<DataRow>().Single()["name"]);
+            DataTable products = new DataTable();
+            new SameNameController().GetCheckSameNameInfoByID(groups.Rows[0]["id"].ToString(), ref products);
+            Assert.Equal(new[] { first, second }, products.Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["productId"])));
             Assert.Equal(new[] { 1 }, PicStates(first));
             Assert.Equal(new[] { 2 }, PicStates(broken));
             Assert.Equal(incomplete, DbUtil.GetIntBySql("select id from chk_productComplete where valid=0 and checkType=0"));
@@ -209,7 +212,9 @@ namespace NetShop.Tests
             RunBatch(new CheckProductWayController(), 3, 1, chosenList);
             RunBatch(new CheckProductWayController(), 1, 1, chosenList);
 
-            Assert.Equal(new[] { "T恤", "T恤" }, DbUtil.FindDtBySql("select name from chk_sameName where checkType=1").Rows.Cast<DataRow>().Select(r => (string)r[0]));
+            DataTable groups = new DataTable();
+            new SameNameController().GetCheckSameNameInfo("", 1, ref groups, 2);
+            Assert.Equal("T恤", groups.Rows.Cast<DataRow>().Single()["name"]);
             Assert.Equal(0, DbUtil.GetIntBySql("select count(*) from chk_productComplete"));
         }
 

@@ -12,10 +12,10 @@ namespace NetShop.Client.Service
     /// <summary>
     /// The data of the product checks. A check covers the products of the user's shops (not
     /// templates, not in the recycle bin), all of them or those of a filter. Its results are kept
-    /// per user: chk_sameName (groups of products of a shop with the same name or seller code),
-    /// chk_productPic (the state of each img tag of a description) and chk_productComplete (the
-    /// required-field check, one row per product, keyed by the product id). checkType of a
-    /// result: 0 a check of all products, 1 of chosen products.
+    /// per user: chk_sameName with chk_sameNameDetail (groups of products of a shop with the same
+    /// name or seller code), chk_productPic (the state of each img tag of a description) and
+    /// chk_productComplete (the required-field check, one row per product, keyed by the product
+    /// id). checkType of a result: 0 a check of all products, 1 of chosen products.
     /// </summary>
     public class ProductCheckService : BaseService
     {
@@ -160,8 +160,8 @@ namespace NetShop.Client.Service
         }
 
         /// <summary>
-        /// Saves each table as one group of duplicates (column IsSameNameOrSameCode: 0 same name,
-        /// 1 same seller code).
+        /// Saves each table as one group of duplicates (chk_sameName, with its products in
+        /// chk_sameNameDetail; column IsSameNameOrSameCode: 0 same name, 1 same seller code).
         /// </summary>
         public void InsertSameNameData(IList<DataTable> data, int checkType)
         {
@@ -171,19 +171,20 @@ namespace NetShop.Client.Service
             {
                 foreach (DataTable dt in data)
                 {
-                    int groupId = DataConvert.ToInt(helper.ExecuteScalar("select ifnull(max(groupId), 0) + 1 from chk_sameName"));
+                    DataRow first = dt.Rows[0];
+                    Entity group = new Entity("chk_sameName", helper);
+                    group["checkType"] = checkType;
+                    group["sameType"] = DataConvert.ToInt(first["IsSameNameOrSameCode"]);
+                    group["shopId"] = first["shopId"];
+                    group["name"] = first["name"];
+                    group["code"] = first["code"];
+                    group["crtDate"] = DateTime.Now;
+                    int groupId = group.Insert();
                     foreach (DataRow row in dt.Rows)
                     {
-                        Entity e = new Entity("chk_sameName", helper);
-                        e["groupId"] = groupId;
+                        Entity e = new Entity("chk_sameNameDetail", helper);
+                        e["sameNameId"] = groupId;
                         e["productId"] = row["id"];
-                        e["shopId"] = row["shopId"];
-                        e["name"] = row["name"];
-                        e["code"] = row["code"];
-                        e["state"] = row["state"];
-                        e["isSameNameOrSameCode"] = DataConvert.ToInt(row["IsSameNameOrSameCode"]);
-                        e["checkType"] = checkType;
-                        e["sszgUserName"] = UserName;
                         e.Insert();
                     }
                 }
@@ -412,7 +413,9 @@ namespace NetShop.Client.Service
             }
             if (type == 0 || type == 3)
             {
-                new Entity("chk_sameName").DeleteByWhere(where, args);
+                string groups = "select id from chk_sameName where shopId in (select id from sys_shop where sszgUserName={0})" + (args.Length > 1 ? " and checkType={1}" : "");
+                new Entity("chk_sameNameDetail").DeleteByWhere("sameNameId in (" + groups + ")", args);
+                new Entity("chk_sameName").DeleteByWhere("id in (" + groups + ")", args);
             }
         }
 
