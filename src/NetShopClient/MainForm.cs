@@ -60,6 +60,7 @@ namespace NetShop.Client.View
             AddEntry("导入导出", "导入CSV", () => new CsvImportForm());
             AddEntry("导入导出", "导出CSV", () => new CsvExportForm());
             AddEntry("导入导出", "导入备货信息", () => new ImportPellevoBkInfoForm());
+            AddEntry("任务", "上传任务列表", () => new UploadTaskListForm());
             AddEntry("检测", "商品体检", () => new ProductCheckForm());
             AddEntry("检测", "单个商品检测", () => new CheckOneProductForm());
             AddEntry("检测", "图片检测结果", () => new CheckPicRsltForm());
@@ -106,7 +107,7 @@ namespace NetShop.Client.View
 
         public void AfterClickUpload(IList<WaitUploadData> lstWaitUploadData)
         {
-            status.Text = "待上传: " + lstWaitUploadData.Count;
+            using (UploadTaskForm f = new UploadTaskForm(lstWaitUploadData)) f.ShowDialog(this);
         }
     }
 }

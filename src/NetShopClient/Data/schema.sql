@@ -197,6 +197,17 @@ insert into sys_sysEnum (sysId, code, name, value) values (1, 'xjcd', '个人闲
 create table pellevo_bkInfo (id integer primary key autoincrement, sszgUserName nvarchar(100), skuCode nvarchar(100), bmCode nvarchar(100), warehouseName nvarchar(100),
   warehouseNums int default 0, waitSendNums int default 0, itemId int default 0, importTime datetime);
 
+-- upload tasks (issue 13). A task is a row of sys_uploadTaskDetail: uploadState is an UploadStateEnum (1 made,
+-- 2 started, 3 sent, 4 failed with uploadFailMsg, 5 stopped), dataOperateCode/dataOperateValue its operation,
+-- uploadEntityId the product (sp_item) or order (bill_order), operateId the change (sp_listOperation) or the
+-- operation on the order. A task of an Amazon shop gathers many records, each a row of sys_uploadTaskDetailList
+-- (targetId the product or order).
+alter table sys_uploadTaskDetail add column detailUrl nvarchar(500);
+alter table sys_uploadTaskDetail add column uploadFailMsg ntext;
+alter table sys_uploadTaskDetail add column modifyTime datetime;
+create table sys_uploadTaskDetailList (id integer primary key autoincrement, uploadTaskId int, shopId int, contentType int, dataOperateCode nvarchar(50),
+  operateId int, targetId int, dataName nvarchar(200), uploadState int default 0, uploadFailMsg ntext, del int default 0, modifyTime datetime);
+
 -- product checks (issue 6): the results of the checks, per user; checkType 0 a check of all products, 1 of chosen ones
 -- (the duplicates go into issue 5's chk_sameName and chk_sameNameDetail).
 -- chk_productPic: each img tag of a description (picIndex from 1); pictureState 1 normal, 2 missing or unreachable, 3 no quoted src, 4 no src.

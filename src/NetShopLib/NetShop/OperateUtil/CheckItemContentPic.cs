@@ -1,6 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.Web;
+using DataUtil;
+using NetShopEngine;
 
 namespace NetShop.OperateUtil
 {
@@ -38,6 +41,32 @@ namespace NetShop.OperateUtil
                 }
             }
             return dic;
+        }
+
+        /// <summary>
+        /// Whether the description holds pictures that must first be moved to the picture space of
+        /// the shop's platform: for Taobao (1) and Paipai (2), a picture that the platform's host
+        /// does not keep (under files/ of its address).
+        /// </summary>
+        public static bool NeedMovePhoto(string content, Entity shop)
+        {
+            SysInfoEnum sysInfo = SysInfoGetter.GetSysInfo(shop.GetInt("sysId"));
+            if (sysInfo != SysInfoEnum.TAOBAO && sysInfo != SysInfoEnum.Paipai)
+            {
+                return false;
+            }
+            string own = PlatformApi.SiteUrl(SysInfoGetter.GetSysNameByEnum(sysInfo)) + "files/";
+            foreach (Match tag in GetMatchPicPath(content))
+            {
+                foreach (string url in GetSourceUrlDic(tag.Value).Keys)
+                {
+                    if (!url.StartsWith(own, StringComparison.OrdinalIgnoreCase))
+                    {
+                        return true;
+                    }
+                }
+            }
+            return false;
         }
     }
 }
