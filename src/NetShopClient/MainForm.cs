@@ -64,6 +64,10 @@ namespace NetShop.Client.View
             AddEntry("下载", "新建下载任务", () => new DownloadTaskForm());
             AddEntry("下载", "下载任务", () => new DownloadTaskListForm());
             AddEntry("下载", "指定商品下载", () => new SpecificProductDownloadForm());
+            AddEntry("检测", "商品体检", () => new ProductCheckForm());
+            AddEntry("检测", "单个商品检测", () => new CheckOneProductForm());
+            AddEntry("检测", "图片检测结果", () => new CheckPicRsltForm());
+            AddEntry("检测", "必填项检测结果", () => new CheckCompleteRsltForm());
             menu.Items.Add(new ToolStripMenuItem("上传", null, (s, e) => presenter.OnClickUpload(new List<WaitUploadData>())));
             Load += (s, e) => RefreshShops();
         }

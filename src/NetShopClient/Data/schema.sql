@@ -251,3 +251,20 @@ insert into sys_sysEnum (sysId, code, name, value) select id, 'shzt', '退款中
 insert into sys_sysEnum (sysId, code, name, value) select id, 'shzt', '退款成功', 'REFUND_SUCCESS' from sys_sysInfo where id>0;
 insert into sys_sysEnum (sysId, code, name, value) select id, 'shzt', '退款关闭', 'REFUND_CLOSED' from sys_sysInfo where id>0;
 -- the downloaded orders go into the order tables (bill_order, bill_orderProduct)
+
+-- product checks (issue 6): the results of the checks, per user; checkType 0 a check of all products, 1 of chosen ones
+-- (the duplicates go into issue 5's chk_sameName and chk_sameNameDetail).
+-- chk_productPic: each img tag of a description (picIndex from 1); pictureState 1 normal, 2 missing or unreachable, 3 no quoted src, 4 no src.
+create table chk_productPic (id integer primary key autoincrement, productId int, productName nvarchar(200), picIndex int, pictureState int, sszgUserName nvarchar(100));
+-- chk_productComplete: the required-field check of a product (id is the product's id); valid 0 when invalidReason names what is missing.
+create table chk_productComplete (id int primary key, productName nvarchar(200), shopId int, valid int, invalidReason ntext, checkType int, sszgUserName nvarchar(100));
+-- the kinds of check the check screen offers (the value is the kind the check runs)
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'ProductCheckType', '全部检测', '0');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'ProductCheckType', '重复商品', '3');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'ProductCheckType', '描述图片', '2');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'ProductCheckType', '必填项', '1');
+-- the Amazon parts of a product that the required-field check looks for (the Amazon screens add their columns)
+create table amazon_sp_item (id integer primary key autoincrement, itemId int);
+create table amazon_sp_itemWarranty (id integer primary key autoincrement, itemId int);
+create table amazon_sp_itemWarnings (id integer primary key autoincrement, itemId int);
+create table amazon_sp_itemKeyWords (id integer primary key autoincrement, itemId int);
