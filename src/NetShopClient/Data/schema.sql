@@ -81,3 +81,37 @@ end;
 create view prd_sysSort as
 select id as productId, spSortId as sysSortId from sp_item where spSortId>0
 union select itemId, sysSortId from sp_sysSort;
+
+-- platform product screens (issue 8)
+-- Amazon: a product's Amazon parts, one row of each per product (itemId); its Amazon categories
+-- (browse nodes) are sys_sysSort rows of platform 5, the first in sp_item.spSortId, all in sp_sysSort.
+create table amazon_sp_item (id integer primary key autoincrement, itemId int, asin nvarchar(20), brand nvarchar(100), manufacturer nvarchar(100), picUrl nvarchar(400));
+create table amazon_sp_itemWarranty (id integer primary key autoincrement, itemId int, warranty ntext);
+create table amazon_sp_itemWarnings (id integer primary key autoincrement, itemId int, warnings ntext);
+create table amazon_sp_itemKeyWords (id integer primary key autoincrement, itemId int, keyWords nvarchar(1000));
+insert into sys_sysSort (sysId, name, parentId, keys) values (5, '图书', 0, 'books');
+insert into sys_sysSort (sysId, name, parentId, keys) select 5, '小说', id, 'fiction' from sys_sysSort where sysId=5 and keys='books';
+insert into sys_sysSort (sysId, name, parentId, keys) select 5, '计算机与互联网', id, 'computers' from sys_sysSort where sysId=5 and keys='books';
+insert into sys_sysSort (sysId, name, parentId, keys) values (5, '手机', 0, 'wireless');
+insert into sys_sysSort (sysId, name, parentId, keys) select 5, '手机配件', id, 'wireless-accessories' from sys_sysSort where sysId=5 and keys='wireless';
+-- QQ buy: its products are sp_item rows of platform 8 (a group: the head and its children, parentId),
+-- seen through qq_item; their pictures, shop categories, properties and stock per warehouse are
+-- rows keyed by itemId (prices in fen); qq_stockInfo holds the warehouses of a shop (from the platform).
+create view qq_item as select i.*, i.spSortId as sysSortId from sp_item i where i.sysId=8;
+create table qq_itemPic (id integer primary key autoincrement, itemId int, picIndex int, picType int default 0, url nvarchar(400), localUrl nvarchar(400));
+create table qq_itemSellerSort (id integer primary key autoincrement, itemId int, shopSort nvarchar(100), shopSortId int);
+create table qq_itemProperty (id integer primary key autoincrement, itemId int, isKeyProperty int default 0, isSellProperty int default 0, name nvarchar(200), propertyId int, value nvarchar(400), propertyKeys nvarchar(100));
+create table qq_itemStock (id integer primary key autoincrement, itemId int, stockInfoId int, stockHouseId int, stockSaleState nvarchar(50), stockCount int default 0, price int default 0, stockLocalCode nvarchar(100), stockEstimateDispatch nvarchar(20));
+create table qq_stockInfo (id integer primary key autoincrement, shopId int, storeHouseId int, storeHouseName nvarchar(100));
+-- a category property shows only when its parent property (parentId) has the value parentPropertyValue;
+-- sys_sysPropertyValue holds the values a property offers.
+alter table sys_sysProperty add column allowNull int default 1;
+alter table sys_sysProperty add column parentPropertyValue nvarchar(200);
+create table sys_sysPropertyValue (id integer primary key autoincrement, sortId int, propertyId int, name nvarchar(200), value nvarchar(200), hasChildProperty int default 0, isStandardProduct int default 0);
+insert into sys_sysSort (sysId, name, parentId, keys) values (8, '女装', 0, '8001');
+insert into sys_sysProperty (sysId, sortId, name, keys, parentId, valueType, allowNull) select 8, id, '材质', '101', 0, 0, 0 from sys_sysSort where sysId=8 and keys='8001';
+insert into sys_sysProperty (sysId, sortId, name, keys, parentId, valueType, allowNull, parentPropertyValue) select 8, p.sortId, '棉含量', '102', p.id, 0, 0, '1' from sys_sysProperty p where p.sysId=8 and p.keys='101';
+insert into sys_sysPropertyValue (sortId, propertyId, name, value, hasChildProperty) select sortId, id, '棉', '1', 1 from sys_sysProperty where sysId=8 and keys='101';
+insert into sys_sysPropertyValue (sortId, propertyId, name, value, hasChildProperty) select sortId, id, '涤纶', '2', 0 from sys_sysProperty where sysId=8 and keys='101';
+insert into sys_sysPropertyValue (sortId, propertyId, name, value) select sortId, id, '95%以上', '1' from sys_sysProperty where sysId=8 and keys='102';
+insert into sys_sysPropertyValue (sortId, propertyId, name, value) select sortId, id, '50%-95%', '2' from sys_sysProperty where sysId=8 and keys='102';

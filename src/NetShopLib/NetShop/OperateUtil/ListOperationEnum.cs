@@ -33,6 +33,21 @@ namespace NetShop.OperateUtil
         /// <summary>
         /// 删除
         /// </summary>
-        Delete = 5
+        Delete = 5,
+
+        /// <summary>
+        /// 其他: any other handling, nothing of its own to send (the Pinju list's name)
+        /// </summary>
+        其他 = 不处理,
+
+        /// <summary>
+        /// The same under the QQ buy list's name.
+        /// </summary>
+        None = 不处理,
+
+        /// <summary>
+        /// The product's latest information goes out to its platform (a QQ buy batch edit): a change.
+        /// </summary>
+        Out = Edit
     }
 }

@@ -23,6 +23,26 @@ namespace NetShop.OperateUtil
         /// <summary>
         /// 回收站
         /// </summary>
-        OnRecycleBin = 3
+        OnRecycleBin = 3,
+
+        /// <summary>
+        /// 已上传: the products that are on their platform (they have an online id)
+        /// </summary>
+        Published = 4,
+
+        /// <summary>
+        /// The recycle bin under the name of the Pinju list.
+        /// </summary>
+        已删除 = OnRecycleBin,
+
+        /// <summary>
+        /// The products on the platform under the name of the QQ buy list.
+        /// </summary>
+        已上传 = Published,
+
+        /// <summary>
+        /// The products on the platform under the name of the Amazon list.
+        /// </summary>
+        PublishedList = Published
     }
 }

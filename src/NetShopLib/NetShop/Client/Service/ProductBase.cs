@@ -23,7 +23,8 @@ namespace NetShop.Client.Service
         /// <summary>
         /// The tables that hold the parts of a product, each row keyed by itemId.
         /// </summary>
-        internal static readonly string[] PartTables = { "sp_itemContent", "sp_property", "sp_sellProperty", "sp_sysSort", "sp_customProperty", "sp_customPropertyValue", "sp_pictures", "sp_foodSecurity" };
+        internal static readonly string[] PartTables = new[] { "sp_itemContent", "sp_property", "sp_sellProperty", "sp_sysSort", "sp_customProperty", "sp_customPropertyValue", "sp_pictures", "sp_foodSecurity" }
+            .Concat(NetShop.BLL.Model.Amazon.AmazonItemParts.Tables).Concat(NetShop.DAL.QQ.QQItemDal.Tables).ToArray();
 
         #region product and parts
         /// <summary>

@@ -1,0 +1,9 @@
+// Stand-in for Amazon's MWS Products client library (MarketplaceWebServiceProducts): the members
+// the program calls, answered from the products the stand-in server (stubs/PlatformServer) holds.
+namespace MarketplaceWebServiceProducts.Model
+{
+    public class ASINIdentifier
+    {
+        public string ASIN { get; set; }
+    }
+}

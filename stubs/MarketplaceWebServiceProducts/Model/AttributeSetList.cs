@@ -1,0 +1,14 @@
+// Stand-in for Amazon's MWS Products client library (MarketplaceWebServiceProducts): the members
+// the program calls, answered from the products the stand-in server (stubs/PlatformServer) holds.
+namespace MarketplaceWebServiceProducts.Model
+{
+    public class AttributeSetList
+    {
+        public ItemAttributes ItemAttributes { get; set; }
+
+        public bool IsSetItemAttributes()
+        {
+            return ItemAttributes != null;
+        }
+    }
+}

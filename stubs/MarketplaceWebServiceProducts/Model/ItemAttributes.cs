@@ -1,0 +1,12 @@
+// Stand-in for Amazon's MWS Products client library (MarketplaceWebServiceProducts): the members
+// the program calls, answered from the products the stand-in server (stubs/PlatformServer) holds.
+namespace MarketplaceWebServiceProducts.Model
+{
+    public class ItemAttributes
+    {
+        /// <summary>
+        /// Null when the product has no picture.
+        /// </summary>
+        public Image SmallImage { get; set; }
+    }
+}
