@@ -37,6 +37,13 @@ namespace NetShop.Client.View
             AddEntry("商品", "商品列表", () => new ProductListForm());
             AddEntry("商品", "商品模板", () => new ProductTplForm());
             AddEntry("商品", "商品树", () => new ProductTreeForm());
+            AddEntry("商品", "亚马逊商品", () => new AmazonProductListForm());
+            AddEntry("商品", "亚马逊商品模板", () => new AmazonProductTplForm());
+            AddEntry("商品", "亚马逊类目", () => new AmazonProductCatalogForm());
+            AddEntry("商品", "品聚商品", () => new PinjuProductListForm());
+            AddEntry("商品", "品聚商品模板", () => new PinjuProductTplForm());
+            AddEntry("商品", "QQ网购商品", () => new QQBuyProductListForm());
+            AddEntry("商品", "上传到天猫", () => new TmallProductForm());
             menu.Items.Add(new ToolStripMenuItem("上传", null, (s, e) => presenter.OnClickUpload(new List<WaitUploadData>())));
             Load += (s, e) => RefreshShops();
         }
