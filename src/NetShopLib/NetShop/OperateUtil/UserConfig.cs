@@ -12,5 +12,13 @@ namespace NetShop.OperateUtil
         {
             return new BaseService().GetUserConfig(sectionGroup, section, configKey, defaultConfigValue, userName);
         }
+
+        /// <summary>
+        /// The setting of the signed-in user.
+        /// </summary>
+        public static string GetUserConfig(string sectionGroup, string section, string configKey, string defaultConfigValue)
+        {
+            return new BaseService().GetUserConfig(sectionGroup, section, configKey, defaultConfigValue);
+        }
     }
 }
