@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
 using System.Linq;
@@ -11,8 +12,8 @@ namespace NetShop.Client.View
 {
     /// <summary>
     /// Exports the chosen products of a shop (or all of them) to a CSV file of
-    /// Taobao, Taobao assistant 5 or Paipai, the pictures in a folder beside it, with progress and
-    /// cancel.
+    /// Taobao, Taobao assistant 5 or Paipai, the pictures in a folder beside it, or into a package
+    /// (a database file with the pictures, zipped), with progress and cancel.
     /// </summary>
     public class CsvExportForm : Form
     {
@@ -38,7 +39,7 @@ namespace NetShop.Client.View
             Width = 640;
             Height = 520;
             StartPosition = FormStartPosition.CenterParent;
-            cboLayout.Items.AddRange(new object[] { "淘宝", "淘宝助理5", "拍拍" });
+            cboLayout.Items.AddRange(new object[] { "淘宝", "淘宝助理5", "拍拍", "数据包" });
             cboLayout.SelectedIndex = 0;
             Button btnFile = new Button { Text = "浏览...", AutoSize = true };
             btnFile.Click += (s, e) => ChooseFile();
@@ -99,7 +100,7 @@ namespace NetShop.Client.View
 
         private void ChooseFile()
         {
-            using (SaveFileDialog dialog = new SaveFileDialog { Filter = "CSV文件|*.csv", DefaultExt = "csv" })
+            using (SaveFileDialog dialog = new SaveFileDialog { Filter = "CSV文件|*.csv|数据包|*.sszg", DefaultExt = "csv" })
             {
                 if (dialog.ShowDialog(this) == DialogResult.OK) txtFile.Text = dialog.FileName;
             }
@@ -123,6 +124,10 @@ namespace NetShop.Client.View
                     break;
                 case 2:
                     controller = new PaipaiCsvWriteController(txtFile.Text, shopIds, productIds);
+                    break;
+                case 3:
+                    IEnumerable<DataGridViewRow> rows = chkAll.Checked ? grid.Rows.Cast<DataGridViewRow>() : grid.SelectedRows.Cast<DataGridViewRow>();
+                    controller = new SszgWriteController(rows.Select(r => DataConvert.ToString(r.Cells["id"].Value)).ToArray(), txtFile.Text);
                     break;
                 default:
                     controller = new TaobaoCsvWriteController(txtFile.Text, shopIds, productIds);

@@ -50,6 +50,13 @@ namespace NetShop.Client.View
             AddButton(bottom, "彻底删除", () => Run("deleteForever", "彻底删除任务", SelectedRows().Select(Id).ToList()));
             AddButton(bottom, "清空所有任务", ClearAll);
             AddButton(bottom, "查看条件", LookTask);
+            AddButton(bottom, "明细", () =>
+            {
+                DataRow row = SelectedRows().FirstOrDefault();
+                if (row == null) return;
+                using (DownloadDetailForm f = new DownloadDetailForm(Id(row))) f.ShowDialog(this);
+                BindGrid();
+            });
             Controls.Add(grid);
             Controls.Add(bottom);
             Controls.Add(lblEngine);

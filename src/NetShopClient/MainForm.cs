@@ -60,6 +60,7 @@ namespace NetShop.Client.View
             AddEntry("导入导出", "导入CSV", () => new CsvImportForm());
             AddEntry("导入导出", "导出CSV", () => new CsvExportForm());
             AddEntry("导入导出", "导入备货信息", () => new ImportPellevoBkInfoForm());
+            AddEntry("导入导出", "数据包店铺", () => new PackageShopsForm());
             AddEntry("任务", "上传任务列表", () => new UploadTaskListForm());
             AddEntry("下载", "新建下载任务", () => new DownloadTaskForm());
             AddEntry("下载", "下载任务", () => new DownloadTaskListForm());

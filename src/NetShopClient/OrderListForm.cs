@@ -48,6 +48,7 @@ namespace NetShop.Client.View
             ToolStrip tools = new ToolStrip { Dock = DockStyle.Top };
             AddTool(tools, "详情", () => OpenOne(r => new OrderDetailForm(Id(r))));
             AddTool(tools, "备注", () => OpenOne(r => new OrderRemarkForm(Id(r))));
+            AddTool(tools, "批量备注", () => OpenMany(rows => new OrderBatchRemarkForm(rows)));
             AddTool(tools, "批量修改", () => OpenMany(rows => new BatchBillEditForm(rows.Select(Id).ToList())));
             AddTool(tools, "评价", () => OpenMany(rows => new OrderAppraiseForm(rows)));
             AddTool(tools, "填写运单号", () => OpenMany(rows => new LogisticsNoForm(rows)));

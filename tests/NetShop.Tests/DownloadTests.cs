@@ -3,6 +3,7 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Text;
+using CommonUtil;
 using DataUtil;
 using NetShop.Client.Controller;
 using NetShop.Client.DTO;
@@ -303,5 +304,64 @@ namespace NetShop.Tests
             Assert.True(isNoLimit);
             Assert.Equal(11, used);
         }
-}
+
+        private static NetShop.Common.ExcResult RunDetails(string code, DownloadDetailDTO dto)
+        {
+            DownloadDetailController controller = new DownloadDetailController { ExcCode = code };
+            controller.BeginExc(new object[] { dto });
+            return controller.ExcResult;
+        }
+
+        [Fact]
+        public void TaskRecords_PagedByState_StoppedBegunRestartedAndDeleted()
+        {
+            int shopId = NewSellerShop("s1");
+            PostShopData();
+            int taskId = SaveTasks(new DownloadTaskDTO { ShopId = shopId, ContentType = (int)ContentTypeEnum.Product })[0].Id;
+            DownloadTaskRunner.RunWaitingTasks();
+            DownloadDetailController controller = new DownloadDetailController();
+            DownloadDetailDTO dto = new DownloadDetailDTO { TaskId = taskId, PageIndex = 2, PageSize = 2 };
+
+            Assert.Equal(3, controller.OnChangePageCount(dto)[0]);
+            int last = DataConvert.ToInt(controller.OnBindingGrid(dto).Rows.Cast<DataRow>().Single()["id"]);
+            dto.LstDownloadDetailIds.Add(last);
+            Assert.True(RunDetails("restart", dto).ExcSuc);
+            Assert.Equal(DownloadStateEnum.WAIT, State(taskId));
+
+            dto.DicDownloadDetailIdAndDownloadState[last] = DownloadStateEnum.Wait;
+            Assert.True(RunDetails("stop", dto).ExcSuc);
+            dto.State = (int)DownloadStateEnum.AlreadyStop;
+            dto.PageIndex = 1;
+            Assert.Equal(last, DataConvert.ToInt(controller.OnBindingGrid(dto).Rows.Cast<DataRow>().Single()["id"]));
+
+            dto.DicDownloadDetailIdAndDownloadState[last] = DownloadStateEnum.AlreadyStop;
+            Assert.True(RunDetails("begin", dto).ExcSuc);
+            DownloadTaskRunner.RunWaitingTasks();
+            Assert.Equal(DownloadStateEnum.FINISH, State(taskId));
+            Assert.Equal(3, controller.OnChangePageCount(dto)[(int)DownloadStateEnum.AlreadyDownload]);
+
+            Assert.True(RunDetails("delete", dto).ExcSuc);
+            Assert.Equal(2, controller.OnChangePageCount(dto)[0]);
+        }
+
+        [Fact]
+        public void TaskRecords_StopTakesOnlyWaitingOrRunningOnes_BeginOnlyStoppedOrFailedOnes()
+        {
+            int shopId = NewSellerShop("s1");
+            PostShopData();
+            int taskId = SaveTasks(new DownloadTaskDTO { ShopId = shopId, ContentType = (int)ContentTypeEnum.Product })[0].Id;
+            DownloadTaskRunner.RunWaitingTasks();
+            DownloadDetailDTO dto = new DownloadDetailDTO { TaskId = taskId, PageIndex = 1, PageSize = 10 };
+            foreach (DataRow row in new DownloadDetailController().OnBindingGrid(dto).Rows)
+            {
+                dto.DicDownloadDetailIdAndDownloadState[DataConvert.ToInt(row["id"])] = DownloadStateEnum.AlreadyDownload;
+            }
+
+            Assert.True(RunDetails("stop", dto).ExcSuc);
+            Assert.True(RunDetails("begin", dto).ExcSuc);
+
+            Assert.Equal(3, new DownloadDetailController().OnChangePageCount(dto)[(int)DownloadStateEnum.AlreadyDownload]);
+            Assert.Equal(DownloadStateEnum.FINISH, State(taskId));
+        }
+    }
 }

@@ -44,12 +44,13 @@ namespace NetShop.Tests
             Assert.Equal("发顺丰", Order(a).GetString("orderRemark"));
             Assert.Equal(1, UploadTasks("order_remark"));
 
-            OrderBatchRemarkDTO batch = new OrderBatchRemarkDTO { Orders = Rows(a, b), Remark = "加急" };
-            Assert.Equal(0, new OrderBatchRemarkService().BatchRemark(batch.Orders[0], false, batch));
-            Assert.True(new OrderBatchRemarkService().BatchRemark(batch.Orders[1], true, batch) > 0);
+            OrderBatchRemarkController batchController = new OrderBatchRemarkController { ExcCode = "OnCommit" };
+            batchController.BeginExc(new object[] { new OrderBatchRemarkDTO { Orders = Rows(a, b), Remark = "加急" }, true });
+            Assert.True(batchController.ExcResult.ExcSuc);
+            Assert.Equal(2, ((List<int>)batchController.ExcResult.ResultList.Last()).Count);
             Assert.Equal("加急", Order(a).GetString("orderRemark"));
             Assert.Equal("加急", Order(b).GetString("orderRemark"));
-            Assert.Equal(2, UploadTasks("order_remark"));
+            Assert.Equal(3, UploadTasks("order_remark"));
         }
 
         [Fact]
@@ -65,8 +66,10 @@ namespace NetShop.Tests
             Assert.False(enableSave);
             Assert.Null(Order(a).GetString("orderRemark"));
             Assert.Equal(0, UploadTasks("order_remark"));
-            OrderBatchRemarkDTO batch = new OrderBatchRemarkDTO { Orders = Rows(a), Remark = "" };
-            Assert.Throws<ArgumentException>(() => new OrderBatchRemarkService().BatchRemark(batch.Orders[0], false, batch));
+            OrderBatchRemarkController batchController = new OrderBatchRemarkController { ExcCode = "OnCommit" };
+            batchController.BeginExc(new object[] { new OrderBatchRemarkDTO { Orders = Rows(a), Remark = "" }, false });
+            Assert.Equal("共有1个订单没有保存成功", batchController.ExcResult.Ex.Message);
+            Assert.Equal(a, ((DataRow)batchController.ExcResult.ResultList[0])["id"]);
         }
 
         private class AppraiseView : IAppraiseView

@@ -292,3 +292,6 @@ insert into sys_sysPropertyValue (sortId, propertyId, name, value, hasChildPrope
 insert into sys_sysPropertyValue (sortId, propertyId, name, value, hasChildProperty) select sortId, id, '涤纶', '2', 0 from sys_sysProperty where sysId=8 and keys='101';
 insert into sys_sysPropertyValue (sortId, propertyId, name, value) select sortId, id, '95%以上', '1' from sys_sysProperty where sysId=8 and keys='102';
 insert into sys_sysPropertyValue (sortId, propertyId, name, value) select sortId, id, '50%-95%', '2' from sys_sysProperty where sysId=8 and keys='102';
+
+-- the product package (MakeZip.cs) copies the shops' shipping settings whole
+create table sys_shopShip (id integer primary key autoincrement, shopId int);
