@@ -77,6 +77,7 @@ namespace NetShop.Client.View
             bottom.Controls.Add(NewButton("重新下载类目属性", () => RunJob("UpdateProperty", "重新下载类目属性", SelectedSortId())));
             bottom.Controls.Add(NewButton("批量编辑", () => OpenOnSelected((ids, sysId) => new BatchEditForm(ids, ShopId, sysId))));
             bottom.Controls.Add(NewButton("批量修改描述", () => OpenOnSelected((ids, sysId) => new EditDescriptionForm(ids, sysId))));
+            bottom.Controls.Add(NewButton("图片搬家", () => OpenOnSelected((ids, sysId) => new PhotoMoveForm(ids, ShopId))));
 
             Controls.Add(grid);
             Controls.Add(bottom);

@@ -344,9 +344,8 @@ namespace NetShopClientPresenter
                 decimal.TryParse(remainPicturesSizeNode.InnerText, out RemainSpace);
                 decimal allSize = 0;
                 decimal.TryParse(e.Result.ToString(), out allSize);
-                // This mixes units: the used space is in KB while allSize is in bytes, and the sum
-                // is divided by 1024 twice when shown.
-                decimal totalNeedSize = (maxCapacity - RemainSpace) + allSize;
+                // The used space is in KB and allSize in bytes: the sum is in bytes.
+                decimal totalNeedSize = (maxCapacity - RemainSpace) * 1024 + allSize;
                 view.AddInfoItem(string.Format("估算容量完成,总共需要{0:f2}M容量空间,您的剩余空间为({1:f2}M)",totalNeedSize / (1024.00M * 1024.00M), RemainSpace / 1024.00M));
                 // The remaining space in KB divided by 1024 gives MB, which is compared with the
                 // total need in MB.

@@ -15,12 +15,20 @@
 //                                    given keys when it is new; an empty account is refused
 //   POST|PUT of an item (store "items") whose title holds a word of the site's store
 //                                    "forbiddenWords" ({word}) is refused: 400 naming the word
+//   GET  /{site}/space               {maxSize, usedSize, remainSize} of the site's files (bytes): the
+//                                    capacity is maxSize of the site's store "capacity", else 50 MB;
+//                                    a file that would pass it is refused (400 "图片空间容量不足")
+//   POST /{site}/picupload           {desc, picCategoryId, autoClearFailPic}: a picture-move job that
+//                                    copies the pictures this server holds into the Taobao picture
+//                                    space (site taobao) and keeps its result in store "uploads"
+// It answers on 127.0.0.1 and on localhost (the picture space's host name in the settings).
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -39,6 +47,7 @@ namespace PlatformServer
             Port = port;
             Directory.CreateDirectory(DataDir);
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            listener.Prefixes.Add("http://localhost:" + port + "/");
         }
 
         public string DataDir { get; private set; }
@@ -126,6 +135,17 @@ namespace PlatformServer
             if (parts.Length == 2 && parts[1] == "deletepic" && method == "POST")
             {
                 DeletePictures(ctx, parts[0], body);
+                return;
+            }
+            if (parts.Length == 2 && parts[1] == "space" && method == "GET")
+            {
+                long max = MaxSize(parts[0]), used = UsedSize(parts[0]);
+                Reply(ctx, 200, new JObject { { "maxSize", max }, { "usedSize", used }, { "remainSize", max - used } });
+                return;
+            }
+            if (parts.Length == 2 && parts[1] == "picupload" && method == "POST")
+            {
+                PicUpload(ctx, parts[0], body);
                 return;
             }
             Reply(ctx, 404, new JObject { { "message", "no such route" } });
@@ -315,9 +335,14 @@ namespace PlatformServer
             string file = Path.Combine(root, string.Join(Path.DirectorySeparatorChar.ToString(), path.Split('/').Select(Safe)));
             if (method == "POST" || method == "PUT")
             {
+                if (UsedSize(site) - (File.Exists(file) ? new FileInfo(file).Length : 0) + body.Length > MaxSize(site))
+                {
+                    Reply(ctx, 400, new JObject { { "message", "图片空间容量不足" } });
+                    return;
+                }
                 Directory.CreateDirectory(Path.GetDirectoryName(file));
                 File.WriteAllBytes(file, body);
-                Reply(ctx, 200, new JObject { { "path", path }, { "size", body.Length }, { "url", BaseUrl + site + "/files/" + path } });
+                Reply(ctx, 200, new JObject { { "path", path }, { "size", body.Length }, { "url", ctx.Request.Url.GetLeftPart(UriPartial.Authority) + "/" + site + "/files/" + path } });
                 return;
             }
             if (!File.Exists(file))
@@ -391,6 +416,81 @@ namespace PlatformServer
                 }
             }
             ReplyText(ctx, "text/xml; charset=utf-8", "<result><errorCode>0</errorCode><errorMsg></errorMsg><deleted>" + count + "</deleted></result>");
+        }
+
+        /// <summary>
+        /// The capacity of the site's files: maxSize of its store "capacity", else 50 MB.
+        /// </summary>
+        private long MaxSize(string site)
+        {
+            JObject capacity = Load(site, "capacity").FirstOrDefault();
+            return capacity != null && capacity["maxSize"] != null ? (long)capacity["maxSize"] : 50L * 1024 * 1024;
+        }
+
+        private long UsedSize(string site)
+        {
+            string root = Path.Combine(DataDir, Safe(site), "files");
+            return Directory.Exists(root) ? Directory.GetFiles(root, "*", SearchOption.AllDirectories).Sum(f => new FileInfo(f).Length) : 0;
+        }
+
+        /// <summary>
+        /// The file this server holds at a picture address (http://127.0.0.1 or localhost, this
+        /// port, /{site}/files/{path}), null for any other address or a missing file.
+        /// </summary>
+        private string HeldFile(string url)
+        {
+            Uri uri;
+            if (!Uri.TryCreate(url, UriKind.Absolute, out uri) || uri.Port != Port || (uri.Host != "127.0.0.1" && uri.Host != "localhost")) return null;
+            string[] p = uri.AbsolutePath.Trim('/').Split('/').Select(Uri.UnescapeDataString).ToArray();
+            if (p.Length < 3 || p[1] != "files") return null;
+            string file = Path.Combine(DataDir, Safe(p[0]), "files", string.Join(Path.DirectorySeparatorChar.ToString(), p.Skip(2).Select(Safe)));
+            return File.Exists(file) ? file : null;
+        }
+
+        /// <summary>
+        /// A picture-move job: each picture of the description that this server holds is copied
+        /// into the Taobao picture space (category picCategoryId, 0 the root) and its address
+        /// replaced; one it doesn't hold is not found (its address emptied with autoClearFailPic);
+        /// a full space stops the job with an urgent error. The result is kept in store "uploads".
+        /// </summary>
+        private void PicUpload(HttpListenerContext ctx, string site, byte[] body)
+        {
+            JObject o = Json(body);
+            string desc = (string)o["desc"] ?? "";
+            long category = o["picCategoryId"] == null ? 0 : (long)o["picCategoryId"];
+            bool clear = o["autoClearFailPic"] != null && (bool)o["autoClearFailPic"];
+            string taobaoFiles = BaseUrl + "taobao/files/";
+            int notFind = 0;
+            string urgentInfo = "";
+            foreach (string src in Regex.Matches(desc, "<img\\b[^<>]*?\\bsrc\\s*=\\s*[\"']?([^\"'\\s<>]+)", RegexOptions.IgnoreCase)
+                .Cast<Match>().Select(m => m.Groups[1].Value).Distinct().ToList())
+            {
+                if (src.StartsWith(taobaoFiles)) continue;
+                string file = HeldFile(src);
+                if (file == null)
+                {
+                    notFind++;
+                    if (clear) desc = desc.Replace(src, "");
+                    continue;
+                }
+                byte[] data = File.ReadAllBytes(file);
+                if (UsedSize("taobao") + data.Length > MaxSize("taobao"))
+                {
+                    urgentInfo = "淘宝图片空间已满，请扩容图片空间";
+                    break;
+                }
+                string path = (category > 0 ? category + "/" : "") + Guid.NewGuid().ToString("N") + Path.GetExtension(file).ToLowerInvariant();
+                string target = Path.Combine(DataDir, "taobao", "files", path.Replace('/', Path.DirectorySeparatorChar));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.WriteAllBytes(target, data);
+                desc = desc.Replace(src, taobaoFiles + path);
+            }
+            List<JObject> uploads = Load(site, "uploads");
+            JObject job = new JObject { { "id", uploads.Count + 1 }, { "newDes", desc }, { "timeOut", 0 }, { "notfind", notFind },
+                { "urgentErrOccor", urgentInfo.Length > 0 }, { "urgentErrInfo", urgentInfo } };
+            uploads.Add(job);
+            Save(site, "uploads", uploads);
+            Reply(ctx, 200, new JObject { { "isOk", true }, { "picUploadId", job["id"] } });
         }
 
         private static void ReplyText(HttpListenerContext ctx, string contentType, string text)

@@ -19,8 +19,8 @@ namespace NetShop.Tests
     /// </summary>
     public abstract class TestBase : IDisposable
     {
-        private static readonly string[] Sites = { "Taobao", "Paipai", "Amazon", "Pinju", "QQBuy" };
-        private static readonly string[] SvrUrls = { "PropertyService", "PhotoSpace", "DeletePicService", "ProductHelper" };
+        private static readonly string[] Sites = { "Taobao", "Paipai", "Amazon", "Pinju", "QQBuy", "Yupoo", "Zcm" };
+        private static readonly string[] SvrUrls = { "PropertyService", "PhotoSpace", "DeletePicService", "ProductHelper", "PicMove" };
         protected readonly string Dir;
         protected readonly PlatformServer.Server Server;
 
@@ -34,7 +34,7 @@ namespace NetShop.Tests
             Server.Start();
             AppConfig.SetConfig("AppConfig", "Login", "Site", Server.BaseUrl + "account/");
             foreach (string site in Sites) AppConfig.SetConfig("AppConfig", "Remote", site, Server.BaseUrl + site.ToLower() + "/");
-            foreach (string key in SvrUrls) AppConfig.SetConfig("AppConfig", "SvrUrl", key, Regex.Replace(AppConfig.GetConfig("AppConfig", "SvrUrl", key), "^http://[^/]+/", Server.BaseUrl));
+            foreach (string key in SvrUrls) AppConfig.SetConfig("AppConfig", "SvrUrl", key, Regex.Replace(AppConfig.GetConfig("AppConfig", "SvrUrl", key), "^(http://[^/:]+):\\d+", "${1}:" + Server.Port));
             LoginOnLine.CurLoginUser = new LoginUser { UserName = "tester" };
         }
 

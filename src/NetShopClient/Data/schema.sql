@@ -204,3 +204,7 @@ create table pellevo_bkInfo (id integer primary key autoincrement, sszgUserName 
 -- (targetId the product or order).
 create table sys_uploadTaskDetailList (id integer primary key autoincrement, uploadTaskId int, shopId int, contentType int, dataOperateCode nvarchar(50),
   operateId int, targetId int, dataName nvarchar(200), uploadState int default 0, uploadFailMsg ntext, del int default 0, modifyTime datetime);
+
+-- picture moves and shop copies (issue 14)
+-- the picture-move job of a product's description on the picture-move service (0: none waiting)
+alter table sp_item add column picUploadId int default 0;

@@ -16,5 +16,13 @@ namespace CommonUtil
         {
             NetShopEngine.ExceptionLog.WriteLog(errInfo);
         }
+
+        /// <summary>
+        /// Logs an error with a heading that tells what was being done.
+        /// </summary>
+        public static void ErrorHandler(string errorHead, Exception ex)
+        {
+            NetShopEngine.ExceptionLog.WriteLog(errorHead + ": " + ex);
+        }
     }
 }

@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using System.Net;
 
 namespace CommonUtil
@@ -16,6 +18,29 @@ namespace CommonUtil
             request.Proxy = null;
             request.Timeout = 30000;
             return request;
+        }
+
+        /// <summary>
+        /// The address without the query parameter name (every occurrence).
+        /// </summary>
+        public static string RemoveParmFromUrl(string url, string name)
+        {
+            int q = url.IndexOf('?');
+            if (q < 0)
+            {
+                return url;
+            }
+            string[] kept = url.Substring(q + 1).Split('&')
+                .Where(p => p.Length > 0 && !string.Equals(p.Split('=')[0], name, StringComparison.OrdinalIgnoreCase)).ToArray();
+            return kept.Length == 0 ? url.Substring(0, q) : url.Substring(0, q + 1) + string.Join("&", kept);
+        }
+
+        /// <summary>
+        /// The address with the query parameter name=value added (the value escaped).
+        /// </summary>
+        public static string AddParmToUrl(string url, string name, string value)
+        {
+            return url + (url.IndexOf('?') < 0 ? "?" : "&") + name + "=" + Uri.EscapeDataString(value ?? "");
         }
     }
 }

@@ -268,12 +268,12 @@ namespace NetShop.Client.Controller
 
                     Thread thread = new Thread(this.MoveItemContentPic);
                     thread.IsBackground = true;
+                    this.AddThread();
                     thread.Start(itemId);
                 }
 
-                // Each worker increments the counter itself once it starts. This pause gives the
-                // last threads time to do that before the wait loop reads ThreadCount; without it
-                // the loop could see 0 and return while items are still moving.
+                // Each started thread was counted by the loop above; this pause comes before the
+                // wait loop reads ThreadCount.
                 Thread.Sleep(2000);
                 // Only cancellation cuts this wait short. An urgent error does not, so threads
                 // already running still finish.
@@ -303,10 +303,9 @@ namespace NetShop.Client.Controller
         //搬家指定商品的图片(内容中的图片)
         private void MoveItemContentPic(object obj)
         {
-             // AddThread runs on the new thread, not on the dispatcher. The matching RemoveThread
-             // is in the finally block, so the count goes back down even when the method returns
-             // early or throws.
-             this.AddThread();
+             // The dispatcher counts the thread before starting it (counted here, the dispatcher
+             // could start more than three first). The matching RemoveThread is in the finally
+             // block, so the count goes back down even when the method returns early or throws.
             try
             {
                 int itemId = (int)obj;

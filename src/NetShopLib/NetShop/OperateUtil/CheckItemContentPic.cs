@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.Web;
 using DataUtil;
+using NetShop.OperateUtil.Sszg;
 using NetShopEngine;
 
 namespace NetShop.OperateUtil
@@ -67,6 +68,63 @@ namespace NetShop.OperateUtil
                 }
             }
             return false;
+        }
+
+        /// <summary>
+        /// Whether a picture must be moved to the picture host spaceType: true when the address (or,
+        /// for a description, the address of any of its img tags) is not already on that host. The
+        /// shop, its sign and the flag do not change the answer: a picture on the host counts as
+        /// moved whoever put it there.
+        /// </summary>
+        public static bool CanMovePhoto(string content, int shopId, PhotoSpaceTypeEnum spaceType, string shopSign, bool ownSignOnly)
+        {
+            string own = PictureHost.FilesUrl(spaceType);
+            foreach (string url in Sources(content))
+            {
+                if (!url.StartsWith(own, StringComparison.OrdinalIgnoreCase))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// How many sources of the description's img tags must be moved to the picture host
+        /// spaceType (a picture in several tags counts each time).
+        /// </summary>
+        public static int GetPhotoNumWhichCanMove(string content, PhotoSpaceTypeEnum spaceType, Entity shop, bool ownSignOnly)
+        {
+            int count = 0;
+            foreach (Match tag in GetMatchPicPath(content))
+            {
+                foreach (string url in GetSourceUrlDic(tag.Value).Keys)
+                {
+                    if (CanMovePhoto(url, shop == null ? 0 : shop.GetInt("id"), spaceType, null, ownSignOnly))
+                    {
+                        count++;
+                    }
+                }
+            }
+            return count;
+        }
+
+        /// <summary>
+        /// The picture addresses of a description, or the address itself when it has no img tag.
+        /// </summary>
+        private static List<string> Sources(string content)
+        {
+            List<string> urls = new List<string>();
+            MatchCollection tags = GetMatchPicPath(content);
+            foreach (Match tag in tags)
+            {
+                urls.AddRange(GetSourceUrlDic(tag.Value).Keys);
+            }
+            if (tags.Count == 0 && !string.IsNullOrEmpty(content) && content.Trim().Length > 0)
+            {
+                urls.Add(content.Trim());
+            }
+            return urls;
         }
     }
 }

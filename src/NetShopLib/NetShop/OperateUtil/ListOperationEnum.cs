@@ -31,6 +31,11 @@ namespace NetShop.OperateUtil
         Edit = 4,
 
         /// <summary>
+        /// The same under the picture move's name: a changed description goes out.
+        /// </summary>
+        Update = Edit,
+
+        /// <summary>
         /// 删除
         /// </summary>
         Delete = 5

@@ -22,5 +22,13 @@ namespace NetShop.OperateUtil
         {
             get { return AppConfig.GetConfig("AppConfig", "SvrUrl", "PhotoSpace"); }
         }
+
+        /// <summary>
+        /// A proxy of the picture space's service.
+        /// </summary>
+        public static PhotoSpaceService.PhotoService PhotoService
+        {
+            get { return new PhotoSpaceService.PhotoService(); }
+        }
     }
 }

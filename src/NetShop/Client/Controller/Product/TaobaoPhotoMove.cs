@@ -92,13 +92,13 @@ namespace NetShop.Client.Controller.Product
         public static Sszg.ApiClient.TopPicMove.SavePicUploadInfoResponse SavePicUploadInfo(string oldDesc, long picCategoryId, bool autoClearFailPic, bool isMoveweiboPicStr, string session)
         {
             // The domain is static, so it is reset before each call.
-            TopPicMoveService.Domain = "http://tp.picmove.example";
+            TopPicMoveService.Domain = AppConfig.GetConfig("AppConfig", "SvrUrl", "PicMove");
             return TopPicMoveService.SavePicUploadInfo(oldDesc, picCategoryId, autoClearFailPic, isMoveweiboPicStr, session);
         }
 
         public static Sszg.ApiClient.TopPicMove.GetPicUploadInfoResponse GetPicUploadInfo(int picUploadId)
         {
-            TopPicMoveService.Domain = "http://tp.picmove.example";
+            TopPicMoveService.Domain = AppConfig.GetConfig("AppConfig", "SvrUrl", "PicMove");
             return TopPicMoveService.GetPicUploadInfo(picUploadId);
         }
     }
