@@ -19,7 +19,7 @@ create table sys_shopSort (id integer primary key autoincrement, shopId int, sor
 create table sys_sysEnum (id integer primary key autoincrement, sysId int, code nvarchar(50), name nvarchar(100), value nvarchar(100));
 create table sys_sysDistrict (id integer primary key autoincrement, sysId int, parentId int default 0, parent nvarchar(100), district nvarchar(100), code nvarchar(50));
 create table sys_sysSort (id integer primary key autoincrement, sysId int, name nvarchar(200), parentId int default 0, keys nvarchar(100));
-create table sys_sysProperty (id integer primary key autoincrement, sysId int, sortId int, name nvarchar(200), keys nvarchar(100), value ntext, parentId int default 0, valueType int default 0, isSellPro int default 0, parentPropertyValue nvarchar(100));
+create table sys_sysProperty (id integer primary key autoincrement, sysId int, sortId int, name nvarchar(200), keys nvarchar(100), value ntext, parentId int default 0, valueType int default 0, isSellPro int default 0, parentPropertyValue nvarchar(200), allowNull int default 1);
 create table sys_downloadPropertyInfo (id integer primary key autoincrement, sortId int, sortType int default 0, downloadState int default 0, updateState int default 0, latestUpdateTime datetime);
 
 -- shops, accounts and settings (issue 3)
@@ -31,7 +31,7 @@ create table sys_precedence (id integer primary key autoincrement, shopId int, c
 create table sys_wareHouse (id integer primary key autoincrement, shopId int, code nvarchar(50), name nvarchar(100));
 create table sys_tmallBrand (id integer primary key autoincrement, shopId int, code nvarchar(50), name nvarchar(100));
 create table sys_tmallProduct (id integer primary key autoincrement, shopId int, code nvarchar(50), name nvarchar(200), brandCode nvarchar(50));
-create table sys_downloadTask (id integer primary key autoincrement, shopId int, contentType int, state int default 0, createTime datetime);
+create table sys_downloadTask (id integer primary key autoincrement, shopId int, contentType int, state int default 0, createTime datetime, isDelete int default 0, isSpecific int default 0, msg nvarchar(500), modifyTime datetime);
 create table sys_uploadTaskDetail (id integer primary key autoincrement, shopId int, del int default 0, contentType int, dataOperateCode nvarchar(50), dataOperateValue int, operateId int, uploadEntityId int, dataName nvarchar(200), operateName nvarchar(100), uploadState int default 0, priority int default 0, createTime datetime, detailUrl nvarchar(500), uploadFailMsg ntext, modifyTime datetime);
 create table sys_synchData (id integer primary key autoincrement, shopId int, contentType int, state int default 0, synchKey nvarchar(50), openTime datetime, closeTime datetime);
 create table sys_role (id integer primary key autoincrement, roleName nvarchar(50), pwd nvarchar(200), functionIds nvarchar(500), sszgUserName nvarchar(100));
@@ -189,7 +189,7 @@ insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, so
 -- the columns of a product and its parts that the platforms' files carry
 -- platform keys: of a shop category, of the parent's value that opens a child property; the values
 -- of the category properties (value is the platform's key of the value, "pid:vid" on Taobao)
-create table sys_sysPropertyValue (id integer primary key autoincrement, sysId int, sortId int, propertyId int, name nvarchar(200), value nvarchar(100), hasChildProperty int default 0);
+create table sys_sysPropertyValue (id integer primary key autoincrement, sysId int, sortId int, propertyId int, name nvarchar(200), value nvarchar(200), hasChildProperty int default 0, isStandardProduct int default 0);
 insert into sys_sysEnum (sysId, code, name, value) values (1, 'xjcd', '全新', 'new');
 insert into sys_sysEnum (sysId, code, name, value) values (1, 'xjcd', '二手', 'second');
 insert into sys_sysEnum (sysId, code, name, value) values (1, 'xjcd', '个人闲置', 'unused');
@@ -204,6 +204,94 @@ create table pellevo_bkInfo (id integer primary key autoincrement, sszgUserName 
 -- (targetId the product or order).
 create table sys_uploadTaskDetailList (id integer primary key autoincrement, uploadTaskId int, shopId int, contentType int, dataOperateCode nvarchar(50),
   operateId int, targetId int, dataName nvarchar(200), uploadState int default 0, uploadFailMsg ntext, del int default 0, modifyTime datetime);
+-- download tasks (issue 12). A task of a shop (sys_downloadTask) takes the shop's products or orders that
+-- its conditions let through (sys_downloadPrdCondition, sys_downloadOrderCondition; codes of the platform),
+-- or the chosen ones (isSpecific=1); each record it takes is a detail with a state of its own. isDelete=1:
+-- in the recycle bin. States: DownloadStateEnum, shown names "xzzt". sys_downloadMsg: what the engine did.
+create table sys_downloadPrdCondition (id integer primary key autoincrement, taskId int, shopSortId int default 0, prdState nvarchar(20), isRmd nvarchar(10));
+create table sys_downloadOrderCondition (id integer primary key autoincrement, taskId int, orderState nvarchar(50), complainState nvarchar(50), refundState nvarchar(50));
+create table sys_downloadTaskDetail (id integer primary key autoincrement, taskId int, dataKey nvarchar(100), dataName nvarchar(200), dataId int default 0, state int, msg nvarchar(500), createTime datetime, modifyTime datetime);
+create table sys_downloadMsg (id integer primary key autoincrement, sszgUserName nvarchar(100), taskId int, msg nvarchar(500), createTime datetime);
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '新建', '0');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '等待', '1');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '正在下载', '2');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '正在停止', '3');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '已停止', '4');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '已暂停', '5');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '已完成', '6');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '等待下载', '10');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '正在下载', '11');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '下载成功', '12');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '已停止', '13');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '下载失败', '14');
+-- the download forms' lists: product states (bbzt), shop-window recommendation (tjbb), order states (ddzt),
+-- complaint states (tszt) and after-sale states (shzt), valued by the platforms' codes
+insert into sys_sysEnum (sysId, code, name, value) select id, 'bbzt', '出售中', 'onsale' from sys_sysInfo where id>0;
+insert into sys_sysEnum (sysId, code, name, value) select id, 'bbzt', '仓库中', 'instock' from sys_sysInfo where id>0;
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'tjbb', '橱窗推荐', 'true');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'tjbb', '未推荐', 'false');
+insert into sys_sysEnum (sysId, code, name, value) select id, 'ddzt', '等待买家付款', 'WAIT_BUYER_PAY' from sys_sysInfo where id in (1, 6, 8);
+insert into sys_sysEnum (sysId, code, name, value) select id, 'ddzt', '等待卖家发货', 'WAIT_SELLER_SEND_GOODS' from sys_sysInfo where id in (1, 6, 8);
+insert into sys_sysEnum (sysId, code, name, value) select id, 'ddzt', '等待买家确认收货', 'WAIT_BUYER_CONFIRM_GOODS' from sys_sysInfo where id in (1, 6, 8);
+insert into sys_sysEnum (sysId, code, name, value) select id, 'ddzt', '交易成功', 'TRADE_FINISHED' from sys_sysInfo where id in (1, 6, 8);
+insert into sys_sysEnum (sysId, code, name, value) select id, 'ddzt', '交易关闭', 'TRADE_CLOSED' from sys_sysInfo where id in (1, 6, 8);
+insert into sys_sysEnum (sysId, code, name, value) values (2, 'ddzt', '等待买家付款', 'DS_WAIT_BUYER_PAY');
+insert into sys_sysEnum (sysId, code, name, value) values (2, 'ddzt', '等待卖家发货', 'DS_WAIT_SELLER_DELIVERY');
+insert into sys_sysEnum (sysId, code, name, value) values (2, 'ddzt', '等待买家确认收货', 'DS_WAIT_BUYER_RECEIVE');
+insert into sys_sysEnum (sysId, code, name, value) values (2, 'ddzt', '交易成功', 'DS_DEAL_END_NORMAL');
+insert into sys_sysEnum (sysId, code, name, value) values (2, 'ddzt', '交易关闭', 'DS_DEAL_CANCELLED');
+insert into sys_sysEnum (sysId, code, name, value) values (5, 'ddzt', '等待付款', 'Pending');
+insert into sys_sysEnum (sysId, code, name, value) values (5, 'ddzt', '未发货', 'Unshipped');
+insert into sys_sysEnum (sysId, code, name, value) values (5, 'ddzt', '部分发货', 'PartiallyShipped');
+insert into sys_sysEnum (sysId, code, name, value) values (5, 'ddzt', '已发货', 'Shipped');
+insert into sys_sysEnum (sysId, code, name, value) values (5, 'ddzt', '已取消', 'Canceled');
+insert into sys_sysEnum (sysId, code, name, value) select id, 'tszt', '投诉中', 'COMPLAINING' from sys_sysInfo where id>0;
+insert into sys_sysEnum (sysId, code, name, value) select id, 'tszt', '投诉已处理', 'COMPLAIN_FINISHED' from sys_sysInfo where id>0;
+insert into sys_sysEnum (sysId, code, name, value) select id, 'shzt', '退款中', 'REFUNDING' from sys_sysInfo where id>0;
+insert into sys_sysEnum (sysId, code, name, value) select id, 'shzt', '退款成功', 'REFUND_SUCCESS' from sys_sysInfo where id>0;
+insert into sys_sysEnum (sysId, code, name, value) select id, 'shzt', '退款关闭', 'REFUND_CLOSED' from sys_sysInfo where id>0;
+-- the downloaded orders go into the order tables (bill_order, bill_orderProduct)
+
+-- product checks (issue 6): the results of the checks, per user; checkType 0 a check of all products, 1 of chosen ones
+-- (the duplicates go into issue 5's chk_sameName and chk_sameNameDetail).
+-- chk_productPic: each img tag of a description (picIndex from 1); pictureState 1 normal, 2 missing or unreachable, 3 no quoted src, 4 no src.
+create table chk_productPic (id integer primary key autoincrement, productId int, productName nvarchar(200), picIndex int, pictureState int, sszgUserName nvarchar(100));
+-- chk_productComplete: the required-field check of a product (id is the product's id); valid 0 when invalidReason names what is missing.
+create table chk_productComplete (id int primary key, productName nvarchar(200), shopId int, valid int, invalidReason ntext, checkType int, sszgUserName nvarchar(100));
+-- the kinds of check the check screen offers (the value is the kind the check runs)
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'ProductCheckType', '全部检测', '0');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'ProductCheckType', '重复商品', '3');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'ProductCheckType', '描述图片', '2');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'ProductCheckType', '必填项', '1');
+-- platform product screens (issue 8)
+-- Amazon: a product's Amazon parts, one row of each per product (itemId); its Amazon categories
+-- (browse nodes) are sys_sysSort rows of platform 5, the first in sp_item.spSortId, all in sp_sysSort.
+create table amazon_sp_item (id integer primary key autoincrement, itemId int, asin nvarchar(20), brand nvarchar(100), manufacturer nvarchar(100), picUrl nvarchar(400));
+create table amazon_sp_itemWarranty (id integer primary key autoincrement, itemId int, warranty ntext);
+create table amazon_sp_itemWarnings (id integer primary key autoincrement, itemId int, warnings ntext);
+create table amazon_sp_itemKeyWords (id integer primary key autoincrement, itemId int, keyWords nvarchar(1000));
+insert into sys_sysSort (sysId, name, parentId, keys) values (5, '图书', 0, 'books');
+insert into sys_sysSort (sysId, name, parentId, keys) select 5, '小说', id, 'fiction' from sys_sysSort where sysId=5 and keys='books';
+insert into sys_sysSort (sysId, name, parentId, keys) select 5, '计算机与互联网', id, 'computers' from sys_sysSort where sysId=5 and keys='books';
+insert into sys_sysSort (sysId, name, parentId, keys) values (5, '手机', 0, 'wireless');
+insert into sys_sysSort (sysId, name, parentId, keys) select 5, '手机配件', id, 'wireless-accessories' from sys_sysSort where sysId=5 and keys='wireless';
+-- QQ buy: its products are sp_item rows of platform 8 (a group: the head and its children, parentId),
+-- seen through qq_item; their pictures, shop categories, properties and stock per warehouse are
+-- rows keyed by itemId (prices in fen); qq_stockInfo holds the warehouses of a shop (from the platform).
+create view qq_item as select i.*, i.spSortId as sysSortId from sp_item i where i.sysId=8;
+create table qq_itemPic (id integer primary key autoincrement, itemId int, picIndex int, picType int default 0, url nvarchar(400), localUrl nvarchar(400));
+create table qq_itemSellerSort (id integer primary key autoincrement, itemId int, shopSort nvarchar(100), shopSortId int);
+create table qq_itemProperty (id integer primary key autoincrement, itemId int, isKeyProperty int default 0, isSellProperty int default 0, name nvarchar(200), propertyId int, value nvarchar(400), propertyKeys nvarchar(100));
+create table qq_itemStock (id integer primary key autoincrement, itemId int, stockInfoId int, stockHouseId int, stockSaleState nvarchar(50), stockCount int default 0, price int default 0, stockLocalCode nvarchar(100), stockEstimateDispatch nvarchar(20));
+create table qq_stockInfo (id integer primary key autoincrement, shopId int, storeHouseId int, storeHouseName nvarchar(100));
+-- a category property shows only when its parent property (parentId) has the value parentPropertyValue;
+insert into sys_sysSort (sysId, name, parentId, keys) values (8, '女装', 0, '8001');
+insert into sys_sysProperty (sysId, sortId, name, keys, parentId, valueType, allowNull) select 8, id, '材质', '101', 0, 0, 0 from sys_sysSort where sysId=8 and keys='8001';
+insert into sys_sysProperty (sysId, sortId, name, keys, parentId, valueType, allowNull, parentPropertyValue) select 8, p.sortId, '棉含量', '102', p.id, 0, 0, '1' from sys_sysProperty p where p.sysId=8 and p.keys='101';
+insert into sys_sysPropertyValue (sortId, propertyId, name, value, hasChildProperty) select sortId, id, '棉', '1', 1 from sys_sysProperty where sysId=8 and keys='101';
+insert into sys_sysPropertyValue (sortId, propertyId, name, value, hasChildProperty) select sortId, id, '涤纶', '2', 0 from sys_sysProperty where sysId=8 and keys='101';
+insert into sys_sysPropertyValue (sortId, propertyId, name, value) select sortId, id, '95%以上', '1' from sys_sysProperty where sysId=8 and keys='102';
+insert into sys_sysPropertyValue (sortId, propertyId, name, value) select sortId, id, '50%-95%', '2' from sys_sysProperty where sysId=8 and keys='102';
 
 -- picture moves and shop copies (issue 14)
 -- the picture-move job of a product's description on the picture-move service (0: none waiting)
