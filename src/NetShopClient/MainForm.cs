@@ -75,6 +75,8 @@ namespace NetShop.Client.View
             AddEntry("商品", "品聚商品模板", () => new PinjuProductTplForm());
             AddEntry("商品", "QQ网购商品", () => new QQBuyProductListForm());
             AddEntry("商品", "上传到天猫", () => new TmallProductForm());
+            AddEntry("店铺", "店铺复制", () => new ShopCopyForm());
+            AddEntry("商品", "商品搬家", () => new MoveProductForm());
             menu.Items.Add(new ToolStripMenuItem("上传", null, (s, e) => presenter.OnClickUpload(new List<WaitUploadData>())));
             Load += (s, e) => RefreshShops();
         }

@@ -8,6 +8,11 @@ namespace NetShopEngine
         /// <summary>
         /// Sent to the shop's platform by the upload engine.
         /// </summary>
-        Upload = 1
+        Upload = 1,
+
+        /// <summary>
+        /// The same under the shop copy's name: made into upload tasks.
+        /// </summary>
+        AddToUploadTask = Upload
     }
 }

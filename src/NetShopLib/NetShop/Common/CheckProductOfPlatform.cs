@@ -7,7 +7,7 @@ namespace NetShop.Common
     /// The required fields of a product of Taobao, Paipai or Pinju: title, price, stock, main
     /// picture, description, platform category and location.
     /// </summary>
-    public class CheckProductOfPlatform : ICheckProduct
+    public class CheckProductOfPlatform : Client.Common.ICheckProduct
     {
         public string CheckAll(Entity item, Dictionary<int, string> pictures, string content, string split)
         {

@@ -21,5 +21,11 @@ namespace NetShop.Client.DTO
         public DateTime RefreshTime { get; set; }
         public Dictionary<int, UploadStateEnum> DicUploadDetailIdAndUploadState { get; set; }
         public List<int> LstUploadDetailIds { get; set; }
+
+        /// <summary>
+        /// What the task uploads, and the shop it belongs to (as the shop copy asks for them).
+        /// </summary>
+        public NetShopEngine.ContentTypeEnum CurrentContentType { get; set; }
+        public int ShopId { get; set; }
     }
 }

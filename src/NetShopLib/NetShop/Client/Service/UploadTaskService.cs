@@ -229,26 +229,35 @@ namespace NetShop.Client.Service
             {
                 foreach (AmazonUploadTaskDTO dto in tasks)
                 {
-                    Entity task = NewTask(helper, dto.ShopId, dto.ContentType, dto.DataName, dto.OperateName);
-                    task["uploadEntityId"] = 0;
-                    int taskId = task.Insert();
-                    foreach (WaitUploadDataDTO data in dto.amazonUploadTaskList)
-                    {
-                        Entity detail = new Entity("sys_uploadTaskDetailList", helper);
-                        detail["uploadTaskId"] = taskId;
-                        detail["shopId"] = data.ShopId;
-                        detail["contentType"] = data.ContentType;
-                        detail["dataOperateCode"] = data.DataOperateCode;
-                        detail["operateId"] = data.OperateId;
-                        detail["targetId"] = data.UploadEntityId;
-                        detail["dataName"] = data.DataName;
-                        detail["uploadState"] = (int)UploadStateEnum.未开始;
-                        detail["del"] = 0;
-                        detail["modifyTime"] = DateTime.Now;
-                        detail.Insert();
-                    }
+                    SaveTask(helper, dto);
                 }
             }
+        }
+
+        /// <summary>
+        /// Makes the task of an Amazon shop with a detail for each of its records; gives its id.
+        /// </summary>
+        public int SaveTask(IDbHelper helper, AmazonUploadTaskDTO dto)
+        {
+            Entity task = NewTask(helper, dto.ShopId, dto.ContentType, dto.DataName, dto.OperateName);
+            task["uploadEntityId"] = 0;
+            int taskId = task.Insert();
+            foreach (WaitUploadDataDTO data in dto.amazonUploadTaskList)
+            {
+                Entity detail = new Entity("sys_uploadTaskDetailList", helper);
+                detail["uploadTaskId"] = taskId;
+                detail["shopId"] = data.ShopId;
+                detail["contentType"] = data.ContentType;
+                detail["dataOperateCode"] = data.DataOperateCode;
+                detail["operateId"] = data.OperateId;
+                detail["targetId"] = data.UploadEntityId;
+                detail["dataName"] = data.DataName;
+                detail["uploadState"] = (int)UploadStateEnum.未开始;
+                detail["del"] = 0;
+                detail["modifyTime"] = DateTime.Now;
+                detail.Insert();
+            }
+            return taskId;
         }
 
         private static Entity NewTask(IDbHelper helper, int shopId, int contentType, string dataName, string operateName)
