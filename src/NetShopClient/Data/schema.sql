@@ -196,3 +196,37 @@ insert into sys_sysEnum (sysId, code, name, value) values (1, 'xjcd', '个人闲
 -- the stock records of a Pellevo maker, by seller code (itemId 0 when no product has that code)
 create table pellevo_bkInfo (id integer primary key autoincrement, sszgUserName nvarchar(100), skuCode nvarchar(100), bmCode nvarchar(100), warehouseName nvarchar(100),
   warehouseNums int default 0, waitSendNums int default 0, itemId int default 0, importTime datetime);
+-- after-sales: complaints and refunds (issue 10)
+-- a complaint about an order: complainType the name of its type (dictionary "tslx" of platform 0)
+-- and complainTypeValue the platform's value of it, complainState by the platform's code ("tszt");
+-- complainCode is empty until the platform has it. Its messages: sender 卖家 or the buyer's nick,
+-- isUpload 1 once queued for upload.
+alter table bill_complain add column shopId int;
+alter table bill_complain add column bill_order_id int;
+alter table bill_complain add column complainType nvarchar(50);
+alter table bill_complain add column complainTypeValue int default 0;
+alter table bill_complain add column complainState nvarchar(50);
+alter table bill_complain add column content ntext;
+alter table bill_complain add column buyerNick nvarchar(100);
+alter table bill_complain add column createTime datetime;
+create table bill_complainMessage (id integer primary key autoincrement, complainId int, sender nvarchar(100), content ntext, createTime datetime, isUpload int default 0);
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'tslx', '违背承诺', '1');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'tslx', '恶意骚扰', '2');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'tslx', '恶意评价', '3');
+insert into sys_sysEnum (sysId, code, name, value) select id, 'tslx', '违背承诺', id * 100 + 1 from sys_sysInfo where id in (1, 2);
+insert into sys_sysEnum (sysId, code, name, value) select id, 'tslx', '恶意骚扰', id * 100 + 2 from sys_sysInfo where id in (1, 2);
+insert into sys_sysEnum (sysId, code, name, value) select id, 'tslx', '恶意评价', id * 100 + 3 from sys_sysInfo where id = 1;
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'tszt', '投诉中', 'COMPLAINING');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'tszt', '投诉已处理', 'COMPLAIN_FINISHED');
+-- a refund of an order: goodsStatus 0 the buyer has not received the goods, 1 received, 2 sent
+-- back; its products are those of the order with its refundCode. The seller's operations on it:
+-- operateCode the upload code of an answer (refund_agree, refund_refuse, refund_message; empty for
+-- a remark only), isUpload 0 while it is only here (at most one such row per refund), 1 once sent.
+alter table bill_refundment add column goodsStatus int default 0;
+alter table bill_refundment add column buyerNick nvarchar(100);
+alter table bill_orderProduct add column refundCode nvarchar(50);
+create table bill_refundOperation (id integer primary key autoincrement, refundmentId int, orderCode nvarchar(50), refundCode nvarchar(50), operateCode nvarchar(50), remark ntext,
+  message ntext, refuseReason nvarchar(200), deliveryAddressId int default 0, isUpload int default 0, operateTime datetime);
+-- the conditions of a complaint download task (sys_downloadTask of content type 3): the type's name
+-- and the state's code, empty for all
+create table sys_downloadComplainCondition (id integer primary key autoincrement, taskId int, complainType nvarchar(50), complainState nvarchar(50));

@@ -17,12 +17,22 @@ namespace NetShop.Client.Service
         /// </summary>
         public const int OrderContentType = 2;
 
+        /// <summary>
+        /// The content type of complaints in the task tables (NetShopEngine.ContentTypeEnum.Complain).
+        /// </summary>
+        public const int ComplainContentType = 3;
+
         public const string Remark = "order_remark";
         public const string Appraise = "order_appraise";
         public const string Delivery = "order_delivery";
         public const string Price = "order_price";
         public const string Close = "order_close";
         public const string Delay = "order_delay";
+        public const string RefundAgree = "refund_agree";
+        public const string RefundRefuse = "refund_refuse";
+        public const string RefundMessage = "refund_message";
+        public const string Complain = "complain_add";
+        public const string ComplainMessage = "complain_message";
 
         /// <summary>
         /// Each operation code with its value (dataOperateValue) and shown name.
@@ -34,7 +44,12 @@ namespace NetShop.Client.Service
             { Delivery, new KeyValuePair<int, string>(3, "发货") },
             { Price, new KeyValuePair<int, string>(4, "修改价格") },
             { Close, new KeyValuePair<int, string>(5, "关闭交易") },
-            { Delay, new KeyValuePair<int, string>(6, "延长收货时间") }
+            { Delay, new KeyValuePair<int, string>(6, "延长收货时间") },
+            { RefundAgree, new KeyValuePair<int, string>(7, "同意退款") },
+            { RefundRefuse, new KeyValuePair<int, string>(8, "拒绝退款") },
+            { RefundMessage, new KeyValuePair<int, string>(9, "退款留言") },
+            { Complain, new KeyValuePair<int, string>(1, "投诉") },
+            { ComplainMessage, new KeyValuePair<int, string>(2, "投诉留言") }
         };
 
         /// <summary>
@@ -60,6 +75,24 @@ namespace NetShop.Client.Service
         public static int Add(IDbHelper helper, Entity order, string dataOperateCode, int operateId)
         {
             return Add(helper, NewData(order, dataOperateCode, operateId));
+        }
+
+        /// <summary>
+        /// Queues an operation on the complaint (bill_complain): filing it, or a message (operateId
+        /// the bill_complainMessage row); gives the task's id.
+        /// </summary>
+        public static int AddComplain(IDbHelper helper, Entity complain, string dataOperateCode, int operateId)
+        {
+            return Add(helper, new WaitUploadDataDTO
+            {
+                ShopId = complain.GetInt("shopId"),
+                ContentType = ComplainContentType,
+                UploadEntityId = complain.GetInt("id"),
+                OperateId = operateId,
+                DataOperateCode = dataOperateCode,
+                DataName = "订单 " + complain.GetString("orderCode") + " 的投诉",
+                OperateName = Operations[dataOperateCode].Value
+            });
         }
 
         /// <summary>
