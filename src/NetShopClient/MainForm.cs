@@ -57,6 +57,8 @@ namespace NetShop.Client.View
             AddEntry("订单", "商品简称", () => new OrderItemShortNameForm());
             AddEntry("订单", "选择订单添加物流单", () => new ChooseOrderBillForm());
             AddEntry("订单", "交易统计", () => new TradeForm());
+            AddEntry("订单", "投诉管理", () => new ComplainViewForm());
+            AddEntry("店铺", "下载售后模板", () => new DownLoadAfterSaleTemplateForm());
             AddEntry("导入导出", "导入CSV", () => new CsvImportForm());
             AddEntry("导入导出", "导出CSV", () => new CsvExportForm());
             AddEntry("导入导出", "导入备货信息", () => new ImportPellevoBkInfoForm());

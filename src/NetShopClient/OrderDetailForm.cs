@@ -43,6 +43,7 @@ namespace NetShop.Client.View
             Controls.Add(gridRefunds);
             Controls.Add(edit);
             Controls.Add(txtOrder);
+            gridRefunds.CellDoubleClick += (s, e) => { if (e.RowIndex >= 0) { using (RefundDetailForm f = new RefundDetailForm(DataConvert.ToInt(((DataRowView)gridRefunds.Rows[e.RowIndex].DataBoundItem).Row["id"]))) f.ShowDialog(this); Bind(); } };
             Load += (s, e) => Bind();
         }
 

@@ -59,6 +59,7 @@ namespace NetShop.Client.View
             AddTool(tools, "标记已开发票", () => OnSelected(ids => controller.UpdateInvoice(ids)));
             AddTool(tools, "导出", Export);
             AddTool(tools, "删除", Delete);
+            AddTool(tools, "投诉", () => OpenOne(r => new ComplainForm(DataConvert.ToInt(r["shopId"]), Id(r))));
             AddTool(tools, "查看维权", () => { DataRow row = Selected().FirstOrDefault(); if (row != null) presenter.OnClickAleadyComplaint(DataConvert.ToString(row["orderCode"])); });
             AddTool(tools, "下载订单", NewDownload);
             AddTool(tools, "更新订单状态", () => { using (UpdateTradeForm f = new UpdateTradeForm(SelectedShopId())) f.ShowDialog(this); BindGrid(); });
