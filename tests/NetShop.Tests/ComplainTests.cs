@@ -1,0 +1,221 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using DataUtil;
+using NetShopClientDTO;
+using NetShopClientIView;
+using NetShopClientPresenter;
+using Xunit;
+
+namespace NetShop.Tests
+{
+    public class ComplainTests : OrderTestBase
+    {
+        private class ListView : IComplainViewView
+        {
+            public DataTable Dt, Shops, Products;
+            public int Count;
+            public string DelResult;
+            public bool NewVisible, HistoryVisible, NewResult;
+            public void AfterLoad(DataTable dt, int count) { Dt = dt; Count = count; }
+            public void AfterBindShop(DataTable dt) { Shops = dt; }
+            public void AfterBindGridView(DataTable dt, int count) { Dt = dt; Count = count; }
+            public void AfterChangePage(DataTable dt, int count) { Dt = dt; Count = count; }
+            public void AfterBindOrderProduct(DataTable dt) { Products = dt; }
+            public void AfterDelData(string result) { DelResult = result; }
+            public void AfterbindComplainButton(bool newVisible, bool callHistoryVisible) { NewVisible = newVisible; HistoryVisible = callHistoryVisible; }
+            public void AfterNewComplainOperation(bool result) { NewResult = result; }
+        }
+
+        private class MessageView : IComplainMessageView
+        {
+            public ComplainMessageDTO Dto;
+            public Exception Ex;
+            public bool Suc;
+            public void AfterCommit(Exception ex, bool suc) { Ex = ex; Suc = suc; }
+            public void AfterLoad(ComplainMessageDTO dto) { Dto = dto; }
+        }
+
+        private class FileView : IComplainView
+        {
+            public DataTable Types;
+            public ComplainDTO Dto;
+            public IList<EntityCustom> Products;
+            public Exception Ex;
+            public bool Suc;
+            public void Initial(DataTable dtComplainType, ComplainDTO dto, Exception ex) { Types = dtComplainType; Dto = dto; Ex = ex; }
+            public void AfterLoad(ComplainDTO dto, Exception ex) { Dto = dto; Ex = ex; }
+            public void AfterCommit(Exception ex, bool suc) { Ex = ex; Suc = suc; }
+            public void DisplayProduct(IList<EntityCustom> products) { Products = products; }
+        }
+
+        private static int AddComplain(int shopId, int orderId, string orderCode, string code, string state)
+        {
+            Entity c = new Entity("bill_complain");
+            c["shopId"] = shopId;
+            c["bill_order_id"] = orderId;
+            c["orderCode"] = orderCode;
+            c["complainCode"] = code;
+            c["complainType"] = "违背承诺";
+            c["complainState"] = state;
+            c["content"] = "没有按时发货";
+            return c.Insert();
+        }
+
+        private static int UploadTasks(string code, int uploadEntityId)
+        {
+            return DbUtil.GetIntBySql("select count(*) from sys_uploadTaskDetail where contentType=3 and uploadState=1 and dataOperateCode={0} and uploadEntityId={1}", code, uploadEntityId);
+        }
+
+        [Fact]
+        public void ComplainList_ListsTheUsersComplaintsByShopAndPage_WithTheOrdersProducts()
+        {
+            int shop1 = AddShop(1), shop2 = AddShop(2, "seller2");
+            int a = AddOrder(shop1, "T1", 2), b = AddOrder(shop2, "T2", 2);
+            AddComplain(shop1, a, "T1", "C1", "COMPLAINING");
+            AddComplain(shop2, b, "T2", "C2", "COMPLAIN_FINISHED");
+            int other = AddShop(1, "other");
+            DbUtil.ExecuteSql("update sys_shop set sszgUserName='someone' where id={0}", other);
+            AddComplain(other, AddOrder(other, "T3", 2), "T3", "C3", "COMPLAINING");
+            ListView view = new ListView();
+            ComplainViewPresenter presenter = new ComplainViewPresenter(view);
+
+            presenter.getShopData();
+            presenter.OnLoad(new ComplainViewDTO { PageIndex = 1, PageSize = 1 });
+            Assert.Equal(2, view.Shops.Rows.Count);
+            Assert.Equal(2, view.Count);
+            Assert.Equal("C2", view.Dt.Rows.Cast<DataRow>().Single()["complainCode"]);
+            Assert.Equal("投诉已处理", view.Dt.Rows[0]["complainStateName"]);
+
+            presenter.OnChangePage(new ComplainViewDTO { PageIndex = 2, PageSize = 1 });
+            Assert.Equal("C1", view.Dt.Rows.Cast<DataRow>().Single()["complainCode"]);
+            presenter.BindGridView(new ComplainViewDTO { ShopId = shop2 });
+            Assert.Equal(new object[] { "C2" }, view.Dt.Rows.Cast<DataRow>().Select(r => r["complainCode"]));
+            presenter.GetOrderProduct("T1");
+            Assert.Equal(new object[] { "连衣裙", "腰带" }, view.Products.Rows.Cast<DataRow>().Select(r => r["productName"]));
+        }
+
+        [Fact]
+        public void Complain_FiledOnAnOrderWithUpload_TakesThePlatformsValueOfItsType()
+        {
+            int shopId = AddShop(1);
+            int a = AddOrder(shopId, "T1", 2);
+            FileView view = new FileView();
+            ComplainPresenter presenter = new ComplainPresenter(view);
+
+            presenter.OnLoad(shopId, a);
+            Assert.Equal(new object[] { "违背承诺", "恶意骚扰", "恶意评价" }, view.Types.Rows.Cast<DataRow>().Select(r => r["name"]));
+            ComplainDTO dto = view.Dto;
+            dto.OrderId = a;
+            presenter.OnLoad(dto);
+            presenter.OnDisplayProduct(dto);
+            Assert.Equal("buyerT1", view.Dto.BuyerNick);
+            Assert.Equal(2, view.Products.Count);
+            dto.ComplainTypeId = 2;
+            dto.SysComplainValue = presenter.GetSysComplainValue(2, presenter.GetSysIdByShopId(shopId));
+            dto.Content = "买家反复骚扰";
+            presenter.OnCommit(dto, true);
+
+            Assert.Null(view.Ex);
+            Assert.True(view.Suc);
+            Entity c = new Entity("bill_complain").FindByKey(dto.ComplainId);
+            Assert.Equal(new object[] { "T1", "恶意骚扰", "102", "COMPLAINING" }, new object[] { c.GetString("orderCode"), c.GetString("complainType"), c.GetString("complainTypeValue"), c.GetString("complainState") });
+            Assert.Equal(1, UploadTasks("complain_add", dto.ComplainId));
+            Assert.Equal(0, presenter.GetSysComplainValue(3, 2));
+        }
+
+        [Fact]
+        public void Complain_WithoutTypeOrContent_IsNotSaved_AndAnUnsentOneIsEditedAgain()
+        {
+            int shopId = AddShop(1);
+            int a = AddOrder(shopId, "T1", 2);
+            FileView view = new FileView();
+            ComplainPresenter presenter = new ComplainPresenter(view);
+
+            presenter.OnCommit(new ComplainDTO { OrderId = a, ComplainTypeId = 1, Content = " " }, false);
+            Assert.False(view.Suc);
+            presenter.OnCommit(new ComplainDTO { OrderId = a, Content = "内容" }, false);
+            Assert.False(view.Suc);
+            Assert.Equal(0, new Entity("bill_complain").CountByWhere("1=1"));
+
+            presenter.OnCommit(new ComplainDTO { OrderId = a, ComplainTypeId = 1, Content = "第一次" }, false);
+            presenter.OnLoad(new ComplainDTO { OrderId = a });
+            view.Dto.Content = "改过的";
+            presenter.OnCommit(view.Dto, false);
+            Assert.Equal(new object[] { "改过的" }, new Entity("bill_complain").GetAll().Select(e => e.GetString("content")));
+            Assert.Equal(0, new Entity("sys_uploadTaskDetail").CountByWhere("1=1"));
+        }
+
+        [Fact]
+        public void ComplainMessage_AddedWithUpload_IsQueuedAndListed()
+        {
+            int shopId = AddShop(1);
+            int c = AddComplain(shopId, AddOrder(shopId, "T1", 2), "T1", "C1", "COMPLAINING");
+            MessageView view = new MessageView();
+            ComplainMessagePresenter presenter = new ComplainMessagePresenter(view);
+
+            presenter.SaveComplainMessage(new ComplainMessageDTO { ComplainId = c, Message = "已补发，请查收" }, true);
+            presenter.getComplainMessage(new ComplainMessageDTO { ComplainId = c });
+
+            Assert.Null(view.Ex);
+            Assert.True(view.Suc);
+            Assert.Equal("投诉中", view.Dto.ComplainState);
+            DataRow m = view.Dto.Messages.Rows.Cast<DataRow>().Single();
+            Assert.Equal(new object[] { "卖家", "已补发，请查收", 1 }, new[] { m["sender"], m["content"], m["isUpload"] });
+            int messageId = new Entity("bill_complainMessage").GetAll().Single().GetInt("id");
+            Assert.Equal(messageId, DbUtil.GetIntBySql("select operateId from sys_uploadTaskDetail where dataOperateCode='complain_message' and uploadEntityId={0}", c));
+        }
+
+        [Fact]
+        public void ComplainOperations_OpenComplaintIsAnswered_ClosedOneIsNot_UnsentAnswersAndComplaintsDeleted()
+        {
+            int shopId = AddShop(1);
+            int open = AddComplain(shopId, AddOrder(shopId, "T1", 2), "T1", "C1", "COMPLAINING");
+            int closed = AddComplain(shopId, AddOrder(shopId, "T2", 2), "T2", "C2", "COMPLAIN_FINISHED");
+            ListView view = new ListView();
+            ComplainViewPresenter presenter = new ComplainViewPresenter(view);
+
+            presenter.getDoComplainOperation(open);
+            Assert.Equal(new[] { true, false }, new[] { view.NewVisible, view.HistoryVisible });
+            presenter.newComplainOperation(new ComplainViewDTO { ComplainId = open, Content = "稍后答复" }, false);
+            Assert.True(view.NewResult);
+            presenter.newComplainOperation(new ComplainViewDTO { ComplainId = open, Content = "已答复" }, true);
+            presenter.getDoComplainOperation(open);
+            Assert.Equal(new[] { true, true }, new[] { view.NewVisible, view.HistoryVisible });
+            presenter.newComplainOperation(new ComplainViewDTO { ComplainId = closed, Content = "答复" }, true);
+            Assert.False(view.NewResult);
+            presenter.getDoComplainOperation(closed);
+            Assert.False(view.NewVisible);
+
+            presenter.delComplainOperation(open);
+            Assert.Equal(new[] { "已答复" }, new Entity("bill_complainMessage").GetAll().Select(e => e.GetString("content")));
+            presenter.delComplainData(open + "," + closed);
+            Assert.Equal("成功删除2条投诉", view.DelResult);
+            Assert.Equal(0, new Entity("bill_complainMessage").CountByWhere("1=1"));
+        }
+
+        private class DownloadView : IDownloadComplainView
+        {
+            public DataTable Types, States;
+            public void AfterComplainInit(DataTable typeList, DataTable stateList) { Types = typeList; States = stateList; }
+        }
+
+        [Fact]
+        public void ComplainDownload_ListsTheConditions_AndQueuesATaskWithThem()
+        {
+            int shopId = AddShop(1);
+            DownloadView view = new DownloadView();
+            new DownloadComplainPresenter(view).getComplainInit();
+            Assert.Equal(new object[] { "违背承诺", "恶意骚扰", "恶意评价" }, view.Types.Rows.Cast<DataRow>().Select(r => r["name"]));
+            Assert.Equal(new object[] { "COMPLAINING", "COMPLAIN_FINISHED" }, view.States.Rows.Cast<DataRow>().Select(r => r["value"]));
+
+            new ComplainViewPresenter(new ListView()).newDownload(new List<DownloadTaskDTO> { new DownloadTaskDTO { ShopId = shopId, ContentType = 3, ComplainState = "COMPLAINING" } });
+
+            Entity task = new Entity("sys_downloadTask").GetAll().Single();
+            Assert.Equal(new[] { shopId, 3 }, new[] { task.GetInt("shopId"), task.GetInt("contentType") });
+            Entity c = new Entity("sys_downloadComplainCondition").GetAll().Single();
+            Assert.Equal(new object[] { task.GetInt("id"), null, "COMPLAINING" }, new object[] { c.GetInt("taskId"), c.GetString("complainType"), c.GetString("complainState") });
+        }
+    }
+}
