@@ -62,6 +62,7 @@ namespace NetShop.Client.View
             AddEntry("导入导出", "导入CSV", () => new CsvImportForm());
             AddEntry("导入导出", "导出CSV", () => new CsvExportForm());
             AddEntry("导入导出", "导入备货信息", () => new ImportPellevoBkInfoForm());
+            AddEntry("任务", "上传任务列表", () => new UploadTaskListForm());
             menu.Items.Add(new ToolStripMenuItem("上传", null, (s, e) => presenter.OnClickUpload(new List<WaitUploadData>())));
             Load += (s, e) => RefreshShops();
         }
@@ -104,7 +105,7 @@ namespace NetShop.Client.View
 
         public void AfterClickUpload(IList<WaitUploadData> lstWaitUploadData)
         {
-            status.Text = "待上传: " + lstWaitUploadData.Count;
+            using (UploadTaskForm f = new UploadTaskForm(lstWaitUploadData)) f.ShowDialog(this);
         }
     }
 }

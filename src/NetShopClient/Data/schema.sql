@@ -32,7 +32,7 @@ create table sys_wareHouse (id integer primary key autoincrement, shopId int, co
 create table sys_tmallBrand (id integer primary key autoincrement, shopId int, code nvarchar(50), name nvarchar(100));
 create table sys_tmallProduct (id integer primary key autoincrement, shopId int, code nvarchar(50), name nvarchar(200), brandCode nvarchar(50));
 create table sys_downloadTask (id integer primary key autoincrement, shopId int, contentType int, state int default 0, createTime datetime);
-create table sys_uploadTaskDetail (id integer primary key autoincrement, shopId int, del int default 0, contentType int, dataOperateCode nvarchar(50), dataOperateValue int, operateId int, uploadEntityId int, dataName nvarchar(200), operateName nvarchar(100), uploadState int default 0, priority int default 0, createTime datetime);
+create table sys_uploadTaskDetail (id integer primary key autoincrement, shopId int, del int default 0, contentType int, dataOperateCode nvarchar(50), dataOperateValue int, operateId int, uploadEntityId int, dataName nvarchar(200), operateName nvarchar(100), uploadState int default 0, priority int default 0, createTime datetime, detailUrl nvarchar(500), uploadFailMsg ntext, modifyTime datetime);
 create table sys_synchData (id integer primary key autoincrement, shopId int, contentType int, state int default 0, synchKey nvarchar(50), openTime datetime, closeTime datetime);
 create table sys_role (id integer primary key autoincrement, roleName nvarchar(50), pwd nvarchar(200), functionIds nvarchar(500), sszgUserName nvarchar(100));
 create table sys_function (id int primary key, name nvarchar(50));
@@ -196,6 +196,14 @@ insert into sys_sysEnum (sysId, code, name, value) values (1, 'xjcd', '个人闲
 -- the stock records of a Pellevo maker, by seller code (itemId 0 when no product has that code)
 create table pellevo_bkInfo (id integer primary key autoincrement, sszgUserName nvarchar(100), skuCode nvarchar(100), bmCode nvarchar(100), warehouseName nvarchar(100),
   warehouseNums int default 0, waitSendNums int default 0, itemId int default 0, importTime datetime);
+
+-- upload tasks (issue 13). A task is a row of sys_uploadTaskDetail: uploadState is an UploadStateEnum (1 made,
+-- 2 started, 3 sent, 4 failed with uploadFailMsg, 5 stopped), dataOperateCode/dataOperateValue its operation,
+-- uploadEntityId the product (sp_item) or order (bill_order), operateId the change (sp_listOperation) or the
+-- operation on the order. A task of an Amazon shop gathers many records, each a row of sys_uploadTaskDetailList
+-- (targetId the product or order).
+create table sys_uploadTaskDetailList (id integer primary key autoincrement, uploadTaskId int, shopId int, contentType int, dataOperateCode nvarchar(50),
+  operateId int, targetId int, dataName nvarchar(200), uploadState int default 0, uploadFailMsg ntext, del int default 0, modifyTime datetime);
 -- after-sales: complaints and refunds (issue 10)
 -- a complaint about an order: complainType the name of its type (dictionary "tslx" of platform 0)
 -- and complainTypeValue the platform's value of it, complainState by the platform's code ("tszt");
