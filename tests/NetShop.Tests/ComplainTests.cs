@@ -6,11 +6,13 @@ using DataUtil;
 using NetShopClientDTO;
 using NetShopClientIView;
 using NetShopClientPresenter;
+using NetShopEngine;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace NetShop.Tests
 {
-    public class ComplainTests : OrderTestBase
+    public class ComplainTests : AfterSaleTestBase
     {
         private class ListView : IComplainViewView
         {
@@ -61,11 +63,6 @@ namespace NetShop.Tests
             c["complainState"] = state;
             c["content"] = "没有按时发货";
             return c.Insert();
-        }
-
-        private static int UploadTasks(string code, int uploadEntityId)
-        {
-            return DbUtil.GetIntBySql("select count(*) from sys_uploadTaskDetail where contentType=3 and uploadState=1 and dataOperateCode={0} and uploadEntityId={1}", code, uploadEntityId);
         }
 
         [Fact]
@@ -121,8 +118,11 @@ namespace NetShop.Tests
             Assert.True(view.Suc);
             Entity c = new Entity("bill_complain").FindByKey(dto.ComplainId);
             Assert.Equal(new object[] { "T1", "恶意骚扰", "102", "COMPLAINING" }, new object[] { c.GetString("orderCode"), c.GetString("complainType"), c.GetString("complainTypeValue"), c.GetString("complainState") });
-            Assert.Equal(1, UploadTasks("complain_add", dto.ComplainId));
             Assert.Equal(0, presenter.GetSysComplainValue(3, 2));
+            Assert.Null(Upload(DbUtil.GetIntBySql("select id from sys_uploadTaskDetail where dataOperateCode='complain_add' and uploadEntityId={0}", dto.ComplainId)));
+            JObject online = Server.Load("taobao", "complains").Single();
+            Assert.Equal(new object[] { "seller1", "T1", "恶意骚扰", "买家反复骚扰" }, new object[] { (string)online["sellerId"], (string)online["tid"], (string)online["type"], (string)online["content"] });
+            Assert.Equal((string)online["id"], new Entity("bill_complain").FindByKey(dto.ComplainId).GetString("complainCode"));
         }
 
         [Fact]
@@ -148,9 +148,10 @@ namespace NetShop.Tests
         }
 
         [Fact]
-        public void ComplainMessage_AddedWithUpload_IsQueuedAndListed()
+        public void ComplainMessage_AddedAndUploaded_IsListedHereAndOnTheServersComplaint()
         {
             int shopId = AddShop(1);
+            PlatformApi.Post("Taobao", "complains", new { id = "C1", sellerId = "seller1", tid = "T1", status = "COMPLAINING" });
             int c = AddComplain(shopId, AddOrder(shopId, "T1", 2), "T1", "C1", "COMPLAINING");
             MessageView view = new MessageView();
             ComplainMessagePresenter presenter = new ComplainMessagePresenter(view);
@@ -164,7 +165,9 @@ namespace NetShop.Tests
             DataRow m = view.Dto.Messages.Rows.Cast<DataRow>().Single();
             Assert.Equal(new object[] { "卖家", "已补发，请查收", 1 }, new[] { m["sender"], m["content"], m["isUpload"] });
             int messageId = new Entity("bill_complainMessage").GetAll().Single().GetInt("id");
-            Assert.Equal(messageId, DbUtil.GetIntBySql("select operateId from sys_uploadTaskDetail where dataOperateCode='complain_message' and uploadEntityId={0}", c));
+            Assert.Null(Upload(DbUtil.GetIntBySql("select id from sys_uploadTaskDetail where dataOperateCode='complain_message' and operateId={0}", messageId)));
+            JObject sent = (JObject)Server.Load("taobao", "complains").Single()["messages"].Single();
+            Assert.Equal(new[] { "seller1", "已补发，请查收" }, new[] { (string)sent["sender"], (string)sent["content"] });
         }
 
         [Fact]

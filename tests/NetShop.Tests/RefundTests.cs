@@ -5,11 +5,13 @@ using DataUtil;
 using NetShopClientDTO;
 using NetShopClientIView;
 using NetShopClientPresenter;
+using NetShopEngine;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace NetShop.Tests
 {
-    public class RefundTests : OrderTestBase
+    public class RefundTests : AfterSaleTestBase
     {
         private class DetailView : IRefundDetailView
         {
@@ -117,6 +119,7 @@ namespace NetShop.Tests
         public void Agree_WithUpload_SendsTheLocalOperationWithItsRemark_AndTheRefundSucceeds()
         {
             int shopId = AddShop(1);
+            PlatformApi.Post("Taobao", "refunds", new { id = "R1", sellerId = "seller1", tid = "T1", status = "WAIT_SELLER_AGREE" });
             int a = AddOrder(shopId, "T1", 2);
             int r = AddRefund(a, "T1", "R1", 0);
             DetailView detail = new DetailView();
@@ -136,7 +139,8 @@ namespace NetShop.Tests
             Assert.Equal(5, Refund(r).GetInt("refundState"));
             Entity op = new Entity("bill_refundOperation").GetAll().Single();
             Assert.Equal(new object[] { "refund_agree", "已核实", 1 }, new object[] { op.GetString("operateCode"), op.GetString("remark"), op.GetInt("isUpload") });
-            Assert.Equal(op.GetInt("id"), DbUtil.GetIntBySql("select operateId from sys_uploadTaskDetail where contentType=2 and dataOperateCode='refund_agree' and uploadEntityId={0}", a));
+            Assert.Null(Upload(DbUtil.GetIntBySql("select id from sys_uploadTaskDetail where contentType=2 and dataOperateCode='refund_agree' and operateId={0}", op.GetInt("id"))));
+            Assert.Equal("SUCCESS", (string)Server.Load("taobao", "refunds").Single()["status"]);
             presenter.OnCommit(dto, true);
             Assert.False(view.Suc);
         }
@@ -172,8 +176,9 @@ namespace NetShop.Tests
         }
 
         [Fact]
-        public void Refuse_WithAReasonAndUpload_IsQueued_WithoutAReasonNothingIsSaved()
+        public void Refuse_WithAReason_IsUploaded_WithoutAReasonNothingIsSaved()
         {
+            PlatformApi.Post("Taobao", "refunds", new { id = "R1", sellerId = "seller1", tid = "T1", status = "WAIT_SELLER_AGREE" });
             int a = AddOrder(AddShop(1), "T1", 2);
             int r = AddRefund(a, "T1", "R1", 0);
             OperationView view = new OperationView();
@@ -193,7 +198,9 @@ namespace NetShop.Tests
             Assert.True(view.Suc);
             Assert.Equal(3, Refund(r).GetInt("refundState"));
             Assert.Equal("商品已使用，不支持退款", new Entity("bill_refundOperation").GetAll().Single().GetString("refuseReason"));
-            Assert.Equal(1, UploadTasks("refund_refuse"));
+            Assert.Null(Upload(DbUtil.GetIntBySql("select id from sys_uploadTaskDetail where dataOperateCode='refund_refuse'")));
+            JObject online = Server.Load("taobao", "refunds").Single();
+            Assert.Equal(new[] { "SELLER_REFUSE_BUYER", "商品已使用，不支持退款" }, new[] { (string)online["status"], (string)online["refuseReason"] });
         }
 
         [Fact]

@@ -22,7 +22,14 @@ namespace NetShopEngine
             new DataOpeType(ContentTypeEnum.OrderInfo, OpeTypeEnum.Upload, "order_delivery", "发货", 3),
             new DataOpeType(ContentTypeEnum.OrderInfo, OpeTypeEnum.Upload, "order_price", "修改价格", 4),
             new DataOpeType(ContentTypeEnum.OrderInfo, OpeTypeEnum.Upload, "order_close", "关闭交易", 5),
-            new DataOpeType(ContentTypeEnum.OrderInfo, OpeTypeEnum.Upload, "order_delay", "延长收货时间", 6)
+            new DataOpeType(ContentTypeEnum.OrderInfo, OpeTypeEnum.Upload, "order_delay", "延长收货时间", 6),
+            // The answers to a refund, queued by the refund screens as operations on its order.
+            new DataOpeType(ContentTypeEnum.OrderInfo, OpeTypeEnum.Upload, "refund_agree", "同意退款", 7),
+            new DataOpeType(ContentTypeEnum.OrderInfo, OpeTypeEnum.Upload, "refund_refuse", "拒绝退款", 8),
+            new DataOpeType(ContentTypeEnum.OrderInfo, OpeTypeEnum.Upload, "refund_message", "退款留言", 9),
+            // A complaint filed here and the seller's messages on a complaint.
+            new DataOpeType(ContentTypeEnum.Complain, OpeTypeEnum.Upload, "complain_add", "投诉", 1),
+            new DataOpeType(ContentTypeEnum.Complain, OpeTypeEnum.Upload, "complain_message", "投诉留言", 2)
         };
 
         /// <summary>
