@@ -13,7 +13,7 @@ namespace NetShop.OperateUtil
     /// </summary>
     public class OrderStateDownload
     {
-        private static readonly Dictionary<string, OrderStatusEnum> TaobaoStates = new Dictionary<string, OrderStatusEnum>
+        internal static readonly Dictionary<string, OrderStatusEnum> TaobaoStates = new Dictionary<string, OrderStatusEnum>
         {
             { "WAIT_BUYER_PAY", OrderStatusEnum.WaitBuyerPay },
             { "WAIT_SELLER_SEND_GOODS", OrderStatusEnum.WaitSellerSend },
@@ -23,7 +23,7 @@ namespace NetShop.OperateUtil
             { "TRADE_CLOSED_BY_TAOBAO", OrderStatusEnum.Closed }
         };
 
-        private static readonly Dictionary<string, OrderStatusEnum> PaipaiStates = new Dictionary<string, OrderStatusEnum>
+        internal static readonly Dictionary<string, OrderStatusEnum> PaipaiStates = new Dictionary<string, OrderStatusEnum>
         {
             { "DS_WAIT_BUYER_PAY", OrderStatusEnum.WaitBuyerPay },
             { "DS_WAIT_SELLER_DELIVERY", OrderStatusEnum.WaitSellerSend },
