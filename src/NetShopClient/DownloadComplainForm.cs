@@ -54,7 +54,7 @@ namespace NetShop.Client.View
                     int shopId = DataConvert.ToInt(shop["id"]);
                     if (shopId > 0 && (chosen == 0 || chosen == shopId))
                     {
-                        tasks.Add(new DownloadTaskDTO { ShopId = shopId, ContentType = NetShop.Client.Service.OrderUploadTask.ComplainContentType,
+                        tasks.Add(new DownloadTaskDTO { ShopId = shopId, ContentType = (int)NetShopEngine.ContentTypeEnum.Complain,
                             ComplainType = DataConvert.ToString(cboType.SelectedValue), ComplainState = DataConvert.ToString(cboState.SelectedValue) });
                     }
                 }

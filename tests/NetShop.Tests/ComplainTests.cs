@@ -6,6 +6,7 @@ using DataUtil;
 using NetShopClientDTO;
 using NetShopClientIView;
 using NetShopClientPresenter;
+using NetShop.OperateUtil;
 using NetShopEngine;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -205,20 +206,26 @@ namespace NetShop.Tests
         }
 
         [Fact]
-        public void ComplainDownload_ListsTheConditions_AndQueuesATaskWithThem()
+        public void ComplainDownload_TaskWithTheChosenState_TakesThoseComplaintsWithTheirMessages()
         {
             int shopId = AddShop(1);
+            int a = AddOrder(shopId, "T1", 2);
             DownloadView view = new DownloadView();
             new DownloadComplainPresenter(view).getComplainInit();
             Assert.Equal(new object[] { "违背承诺", "恶意骚扰", "恶意评价" }, view.Types.Rows.Cast<DataRow>().Select(r => r["name"]));
             Assert.Equal(new object[] { "COMPLAINING", "COMPLAIN_FINISHED" }, view.States.Rows.Cast<DataRow>().Select(r => r["value"]));
+            PlatformApi.Post("Taobao", "complains", new { id = "C1", sellerId = "seller1", tid = "T1", buyerNick = "buyerT1", type = "违背承诺", status = "COMPLAINING", content = "没有按时发货",
+                messages = new[] { new { sender = "buyerT1", content = "请尽快处理" }, new { sender = "seller1", content = "已发货" } } });
+            PlatformApi.Post("Taobao", "complains", new { id = "C2", sellerId = "seller1", tid = "T9", status = "COMPLAIN_FINISHED" });
 
             new ComplainViewPresenter(new ListView()).newDownload(new List<DownloadTaskDTO> { new DownloadTaskDTO { ShopId = shopId, ContentType = 3, ComplainState = "COMPLAINING" } });
+            DownloadTaskRunner.RunWaitingTasks();
 
-            Entity task = new Entity("sys_downloadTask").GetAll().Single();
-            Assert.Equal(new[] { shopId, 3 }, new[] { task.GetInt("shopId"), task.GetInt("contentType") });
-            Entity c = new Entity("sys_downloadComplainCondition").GetAll().Single();
-            Assert.Equal(new object[] { task.GetInt("id"), null, "COMPLAINING" }, new object[] { c.GetInt("taskId"), c.GetString("complainType"), c.GetString("complainState") });
+            Entity c = new Entity("bill_complain").GetAll().Single();
+            Assert.Equal(new object[] { "C1", a, "违背承诺", "COMPLAINING", "没有按时发货" },
+                new object[] { c.GetString("complainCode"), c.GetInt("bill_order_id"), c.GetString("complainType"), c.GetString("complainState"), c.GetString("content") });
+            Assert.Equal(new[] { "buyerT1:请尽快处理", "卖家:已发货" }, new Entity("bill_complainMessage").GetAll().Select(m => m.GetString("sender") + ":" + m.GetString("content")));
+            Assert.Equal("已完成", DbUtil.GetStringBySql("select e.name from sys_downloadTask t inner join sys_sysEnum e on e.code='xzzt' and e.value=cast(t.state as text)"));
         }
     }
 }

@@ -5,6 +5,7 @@ using DataUtil;
 using NetShopClientDTO;
 using NetShopClientIView;
 using NetShopClientPresenter;
+using NetShop.OperateUtil;
 using NetShopEngine;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -225,6 +226,26 @@ namespace NetShop.Tests
             Assert.Equal(0, Pending(r));
             Assert.Equal(1, UploadTasks("refund_message"));
             Assert.Equal(0, Refund(r).GetInt("refundState"));
+        }
+
+        [Fact]
+        public void OrderDownload_TakesTheOrdersRefundsWithTheirProducts()
+        {
+            int shopId = AddShop(1);
+            PlatformApi.Post("Taobao", "orders", new { id = "T7", sellerId = "seller1", status = "WAIT_BUYER_CONFIRM_GOODS", buyerNick = "小王",
+                items = new[] { new { productName = "连衣裙", price = 30m, nums = 1 }, new { productName = "腰带", price = 20m, nums = 1 } } });
+            PlatformApi.Post("Taobao", "refunds", new { id = "R7", sellerId = "seller1", tid = "T7", status = "WAIT_SELLER_AGREE", goodsStatus = "BUYER_RECEIVED",
+                refundFee = 30m, reason = "颜色不对", items = new[] { "连衣裙" } });
+            new NetShop.Client.Service.DownloadTaskService().SaveDownLoadTask(new[] { new NetShop.Client.DTO.DownloadTaskDTO { ShopId = shopId, ContentType = 2 } });
+
+            DownloadTaskRunner.RunWaitingTasks();
+
+            Entity refund = new Entity("bill_refundment").GetAll().Single();
+            Assert.Equal(new object[] { "T7", 0, 1, 30m, "颜色不对" },
+                new object[] { refund.GetString("orderCode"), refund.GetInt("refundState"), refund.GetInt("goodsStatus"), refund.GetDecimal("refundFee"), refund.GetString("reason") });
+            DetailView view = new DetailView();
+            new RefundDetailPresenter(view).BindRefundProductsByRefundmentId(refund.GetInt("id"));
+            Assert.Equal(new object[] { "连衣裙" }, view.Products.Rows.Cast<DataRow>().Select(p => p["productName"]));
         }
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
@@ -124,28 +123,11 @@ namespace NetShopClientService
         }
 
         /// <summary>
-        /// Queues the download tasks; a complaint task keeps its conditions
-        /// (sys_downloadComplainCondition).
+        /// Saves the download tasks with their conditions, as the download task screen does.
         /// </summary>
         public void newDownload(IList<DownloadTaskDTO> list)
         {
-            foreach (DownloadTaskDTO dto in list)
-            {
-                Entity task = new Entity("sys_downloadTask");
-                task["shopId"] = dto.ShopId;
-                task["contentType"] = dto.ContentType;
-                task["state"] = 0;
-                task["createTime"] = DateTime.Now;
-                int taskId = task.Insert();
-                if (dto.ContentType == NetShop.Client.Service.OrderUploadTask.ComplainContentType)
-                {
-                    Entity c = new Entity("sys_downloadComplainCondition");
-                    c["taskId"] = taskId;
-                    c["complainType"] = dto.ComplainType;
-                    c["complainState"] = dto.ComplainState;
-                    c.Insert();
-                }
-            }
+            new NetShop.Client.Service.DownloadTaskService().SaveDownLoadTask(list.Cast<NetShop.Client.DTO.DownloadTaskDTO>().ToList());
         }
     }
 }

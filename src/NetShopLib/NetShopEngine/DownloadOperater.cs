@@ -7,8 +7,8 @@ using Newtonsoft.Json.Linq;
 namespace NetShopEngine
 {
     /// <summary>
-    /// Lists what a download task takes from a platform: the products ("items") or the orders
-    /// ("orders") of the seller account whose fields hold every condition's value; a condition's
+    /// Lists what a download task takes from a platform: the products ("items"), the orders
+    /// ("orders") or the complaints ("complains") of the seller account whose fields hold every condition's value; a condition's
     /// code is the field's name, and a field may hold several values joined by commas. Gives one
     /// table "list" of the records' keys and names.
     /// </summary>
@@ -26,7 +26,8 @@ namespace NetShopEngine
                 throw new InvalidOperationException("店铺没有店铺编号，无法读取平台数据");
             }
             bool isOrder = contentType == ContentTypeEnum.OrderInfo;
-            JArray records = PlatformApi.Query(Site, isOrder ? "orders" : "items", new Dictionary<string, object> { { "sellerId", account } });
+            bool isComplain = contentType == ContentTypeEnum.Complain;
+            JArray records = PlatformApi.Query(Site, isComplain ? "complains" : isOrder ? "orders" : "items", new Dictionary<string, object> { { "sellerId", account } });
             DataTable dt = new DataTable("list");
             dt.Columns.Add("key");
             dt.Columns.Add("name");
@@ -34,7 +35,7 @@ namespace NetShopEngine
             {
                 if (conditions.Values.All(c => Holds(r, c)))
                 {
-                    dt.Rows.Add((string)r["id"], (string)r[isOrder ? "buyerNick" : "name"]);
+                    dt.Rows.Add((string)r["id"], (string)r[isOrder || isComplain ? "buyerNick" : "name"]);
                 }
             }
             DataSet ds = new DataSet();

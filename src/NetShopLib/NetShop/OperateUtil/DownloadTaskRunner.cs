@@ -104,7 +104,7 @@ namespace NetShop.OperateUtil
             }
             Entity shop = new Entity("sys_shop").FindByKey(task.GetInt("shopId"));
             ContentTypeEnum contentType = (ContentTypeEnum)task.GetInt("contentType");
-            string title = shop.GetString("name") + (contentType == ContentTypeEnum.OrderInfo ? "的订单" : "的商品");
+            string title = shop.GetString("name") + (contentType == ContentTypeEnum.OrderInfo ? "的订单" : contentType == ContentTypeEnum.Complain ? "的投诉" : "的商品");
             curMsg = "正在读取" + title;
             try
             {
@@ -145,6 +145,8 @@ namespace NetShop.OperateUtil
                 {
                     int dataId = contentType == ContentTypeEnum.OrderInfo
                         ? new OrderDownload().Download(shop, detail.GetString("dataKey"))
+                        : contentType == ContentTypeEnum.Complain
+                        ? new ComplainDownload().Download(shop, detail.GetString("dataKey"))
                         : new ProductDownload().Download(shop, detail.GetString("dataKey"));
                     SetDetail(detail.GetInt("id"), DownloadStateEnum.AlreadyDownload, dataId, null);
                 }
@@ -211,6 +213,15 @@ namespace NetShop.OperateUtil
                     conditions.Add(Condition(contentType, "status", "订单状态", c.GetString("orderState")));
                     conditions.Add(Condition(contentType, "complainState", "投诉状态", c.GetString("complainState")));
                     conditions.Add(Condition(contentType, "refundState", "售后状态", c.GetString("refundState")));
+                }
+            }
+            else if (contentType == ContentTypeEnum.Complain)
+            {
+                Entity c = new Entity("sys_downloadComplainCondition").GetFirstByWhere("taskId={0}", taskId);
+                if (c != null)
+                {
+                    conditions.Add(Condition(contentType, "type", "投诉类型", c.GetString("complainType")));
+                    conditions.Add(Condition(contentType, "status", "投诉状态", c.GetString("complainState")));
                 }
             }
             else

@@ -15,7 +15,7 @@ namespace NetShop.OperateUtil
     /// code), complainState, refundState, buyerNick, buyerMessage, tradeTime, payTime, payment,
     /// postFee, receiverName, receiverDistrict, receiverStreetAddress, receiverZip, receiverPhone,
     /// receiverMobile, items [{productName, productSellProperty, skuOuterCode, photo, price, nums,
-    /// totalPrice}].
+    /// totalPrice}]. Its refunds come with it (RefundDownload).
     /// </summary>
     public class OrderDownload
     {
@@ -90,6 +90,7 @@ namespace NetShop.OperateUtil
                     helper.ExecuteNonQuery("update bill_orderProduct set productState={0} where bill_order_id={1} and productState<>{2}",
                         state, order.GetInt("id"), Closed);
                 }
+                new RefundDownload().Download(helper, site, shop, order.GetInt("id"), key);
                 helper.Commit();
                 return order.GetInt("id");
             }

@@ -40,9 +40,14 @@ namespace NetShop.Client.DTO
         public string OrderState { get; set; }
 
         /// <summary>
-        /// The orders' complaint state ("tszt").
+        /// The orders' complaint state ("tszt"); of a complaint task, the complaints' state.
         /// </summary>
         public string ComplainState { get; set; }
+
+        /// <summary>
+        /// The type of the complaints of a complaint task (its name, "tslx").
+        /// </summary>
+        public string ComplainType { get; set; }
 
         /// <summary>
         /// The orders' after-sale (refund) state ("shzt").

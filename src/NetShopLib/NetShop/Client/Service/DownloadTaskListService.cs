@@ -18,7 +18,7 @@ namespace NetShop.Client.Service
     /// </summary>
     public class DownloadTaskListService : BaseService
     {
-        private const string TaskColumns = @"select t.id, t.shopId, s.name as shopName, s.sysId, t.contentType, case t.contentType when {4} then {5} else {6} end as contentTypeName,
+        private const string TaskColumns = @"select t.id, t.shopId, s.name as shopName, s.sysId, t.contentType, case t.contentType when {4} then {5} when {7} then {8} else {6} end as contentTypeName,
             t.isSpecific, t.state, e.name as stateName,
             (select count(*) from sys_downloadTaskDetail d where d.taskId=t.id) as total,
             (select count(*) from sys_downloadTaskDetail d where d.taskId=t.id and d.state={1}) as done,
@@ -30,7 +30,7 @@ namespace NetShop.Client.Service
 
         private static List<object> TaskArgs()
         {
-            return new List<object> { UserName, (int)DownloadStateEnum.AlreadyDownload, (int)DownloadStateEnum.AbortToDownload, "xzzt", (int)ContentTypeEnum.OrderInfo, "订单", "商品" };
+            return new List<object> { UserName, (int)DownloadStateEnum.AlreadyDownload, (int)DownloadStateEnum.AbortToDownload, "xzzt", (int)ContentTypeEnum.OrderInfo, "订单", "商品", (int)ContentTypeEnum.Complain, "投诉" };
         }
 
         /// <summary>

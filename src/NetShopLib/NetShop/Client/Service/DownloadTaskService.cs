@@ -84,6 +84,12 @@ namespace NetShop.Client.Service
                         c["complainState"] = dto.ComplainState;
                         c["refundState"] = dto.SalesServiceState;
                     }
+                    else if (dto.ContentType == (int)ContentTypeEnum.Complain)
+                    {
+                        c = new Entity("sys_downloadComplainCondition", helper);
+                        c["complainType"] = dto.ComplainType;
+                        c["complainState"] = dto.ComplainState;
+                    }
                     else
                     {
                         c = new Entity("sys_downloadPrdCondition", helper);
