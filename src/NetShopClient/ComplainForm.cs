@@ -39,6 +39,7 @@ namespace NetShop.Client.View
             top.Controls.AddRange(new Control[] { new Label { Text = "投诉类型", AutoSize = true }, cboType, new Label { Text = "投诉内容：", AutoSize = true } });
             FlowLayoutPanel bottom = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true };
             bottom.Controls.AddRange(new Control[] { chkUpload, btnSave });
+            GridHeaders.Apply(grid, "productName", "商品", "productSellProperty", "属性", "price", "单价", "nums", "数量", "curTotalPrice", "实收款");
             Controls.Add(grid);
             Controls.Add(txtContent);
             Controls.Add(top);

@@ -30,6 +30,7 @@ namespace NetShop.Client.View
             btnSend.Click += (s, e) => presenter.SaveComplainMessage(new ComplainMessageDTO { ComplainId = complainId, Message = txtMessage.Text }, chkUpload.Checked);
             FlowLayoutPanel bottom = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true };
             bottom.Controls.AddRange(new Control[] { txtMessage, chkUpload, btnSend });
+            GridHeaders.Apply(grid, "sender", "留言人", "content", "内容", "createTime", "时间", "isUpload", "已上传");
             Controls.Add(grid);
             Controls.Add(txtInfo);
             Controls.Add(bottom);

@@ -57,6 +57,9 @@ namespace NetShop.Client.View
             FlowLayoutPanel bottom = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true };
             bottom.Controls.AddRange(new Control[] { new Label { Text = "答复内容", AutoSize = true }, txtAnswer, chkUpload, btnAnswer, btnHistory, btnDelAnswer });
             grid.SelectionChanged += (s, e) => OnSelect();
+            GridHeaders.Apply(grid, "shopName", "店铺", "orderCode", "订单编号", "complainCode", "投诉单号", "complainType", "投诉类型", "complainStateName", "状态",
+                "buyerNick", "买家", "content", "投诉内容", "messageCount", "留言数", "createTime", "投诉时间");
+            GridHeaders.Apply(gridProducts, "productName", "商品", "productSellProperty", "属性", "price", "单价", "nums", "数量", "curTotalPrice", "实收款");
             Controls.Add(grid);
             Controls.Add(gridProducts);
             Controls.Add(bottom);

@@ -24,6 +24,7 @@ namespace NetShop.Client.View
             btnDownload.Click += (s, e) => Download();
             FlowLayoutPanel top = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
             top.Controls.AddRange(new Control[] { new Label { Text = "店铺", AutoSize = true }, cboShop, btnDownload });
+            GridHeaders.Apply(grid, "code", "编号", "name", "售后模板");
             Controls.Add(grid);
             Controls.Add(top);
             cboShop.DisplayMember = "name";

@@ -42,6 +42,7 @@ namespace NetShop.Client.View
             FlowLayoutPanel bottom = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true };
             bottom.Controls.AddRange(new Control[] { new Label { Text = "备注", AutoSize = true }, txtRemark, btnRemark, btnAgree, btnRefuse, btnMessage, btnUrl });
             grid.DataBindingComplete += (s, e) => { if (grid.Columns.Contains("firstImg")) grid.Columns["firstImg"].DefaultCellStyle.NullValue = null; };
+            GridHeaders.Apply(grid, "firstImg", "图片", "productName", "商品", "productSellProperty", "属性", "price", "单价", "nums", "数量", "curTotalPrice", "实收款", "statename", "状态");
             Controls.Add(grid);
             Controls.Add(txtInfo);
             Controls.Add(bottom);

@@ -32,6 +32,7 @@ namespace NetShop.Client.View
             btnSave.Click += (s, e) => presenter.OnCommit(new RefundMessageDTO { RefundmentId = refundmentId, Message = txtMessage.Text }, chkUpload.Checked);
             FlowLayoutPanel bottom = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true };
             bottom.Controls.AddRange(new Control[] { lblSys, txtMessage, chkUpload, btnSave });
+            GridHeaders.Apply(grid, "message", "留言", "operateTime", "时间");
             Controls.Add(grid);
             Controls.Add(txtInfo);
             Controls.Add(bottom);
