@@ -66,6 +66,17 @@ namespace NetShop.Client.View
             AddEntry("下载", "新建下载任务", () => new DownloadTaskForm());
             AddEntry("下载", "下载任务", () => new DownloadTaskListForm());
             AddEntry("下载", "指定商品下载", () => new SpecificProductDownloadForm());
+            AddEntry("检测", "商品体检", () => new ProductCheckForm());
+            AddEntry("检测", "单个商品检测", () => new CheckOneProductForm());
+            AddEntry("检测", "图片检测结果", () => new CheckPicRsltForm());
+            AddEntry("检测", "必填项检测结果", () => new CheckCompleteRsltForm());
+            AddEntry("商品", "亚马逊商品", () => new AmazonProductListForm());
+            AddEntry("商品", "亚马逊商品模板", () => new AmazonProductTplForm());
+            AddEntry("商品", "亚马逊类目", () => new AmazonProductCatalogForm());
+            AddEntry("商品", "品聚商品", () => new PinjuProductListForm());
+            AddEntry("商品", "品聚商品模板", () => new PinjuProductTplForm());
+            AddEntry("商品", "QQ网购商品", () => new QQBuyProductListForm());
+            AddEntry("商品", "上传到天猫", () => new TmallProductForm());
             menu.Items.Add(new ToolStripMenuItem("上传", null, (s, e) => presenter.OnClickUpload(new List<WaitUploadData>())));
             Load += (s, e) => RefreshShops();
         }

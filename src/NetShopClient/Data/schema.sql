@@ -19,7 +19,7 @@ create table sys_shopSort (id integer primary key autoincrement, shopId int, sor
 create table sys_sysEnum (id integer primary key autoincrement, sysId int, code nvarchar(50), name nvarchar(100), value nvarchar(100));
 create table sys_sysDistrict (id integer primary key autoincrement, sysId int, parentId int default 0, parent nvarchar(100), district nvarchar(100), code nvarchar(50));
 create table sys_sysSort (id integer primary key autoincrement, sysId int, name nvarchar(200), parentId int default 0, keys nvarchar(100));
-create table sys_sysProperty (id integer primary key autoincrement, sysId int, sortId int, name nvarchar(200), keys nvarchar(100), value ntext, parentId int default 0, valueType int default 0, isSellPro int default 0, parentPropertyValue nvarchar(100));
+create table sys_sysProperty (id integer primary key autoincrement, sysId int, sortId int, name nvarchar(200), keys nvarchar(100), value ntext, parentId int default 0, valueType int default 0, isSellPro int default 0, parentPropertyValue nvarchar(200), allowNull int default 1);
 create table sys_downloadPropertyInfo (id integer primary key autoincrement, sortId int, sortType int default 0, downloadState int default 0, updateState int default 0, latestUpdateTime datetime);
 
 -- shops, accounts and settings (issue 3)
@@ -189,7 +189,7 @@ insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, so
 -- the columns of a product and its parts that the platforms' files carry
 -- platform keys: of a shop category, of the parent's value that opens a child property; the values
 -- of the category properties (value is the platform's key of the value, "pid:vid" on Taobao)
-create table sys_sysPropertyValue (id integer primary key autoincrement, sysId int, sortId int, propertyId int, name nvarchar(200), value nvarchar(100), hasChildProperty int default 0);
+create table sys_sysPropertyValue (id integer primary key autoincrement, sysId int, sortId int, propertyId int, name nvarchar(200), value nvarchar(200), hasChildProperty int default 0, isStandardProduct int default 0);
 insert into sys_sysEnum (sysId, code, name, value) values (1, 'xjcd', '全新', 'new');
 insert into sys_sysEnum (sysId, code, name, value) values (1, 'xjcd', '二手', 'second');
 insert into sys_sysEnum (sysId, code, name, value) values (1, 'xjcd', '个人闲置', 'unused');
@@ -251,6 +251,47 @@ insert into sys_sysEnum (sysId, code, name, value) select id, 'shzt', '退款中
 insert into sys_sysEnum (sysId, code, name, value) select id, 'shzt', '退款成功', 'REFUND_SUCCESS' from sys_sysInfo where id>0;
 insert into sys_sysEnum (sysId, code, name, value) select id, 'shzt', '退款关闭', 'REFUND_CLOSED' from sys_sysInfo where id>0;
 -- the downloaded orders go into the order tables (bill_order, bill_orderProduct)
+
+-- product checks (issue 6): the results of the checks, per user; checkType 0 a check of all products, 1 of chosen ones
+-- (the duplicates go into issue 5's chk_sameName and chk_sameNameDetail).
+-- chk_productPic: each img tag of a description (picIndex from 1); pictureState 1 normal, 2 missing or unreachable, 3 no quoted src, 4 no src.
+create table chk_productPic (id integer primary key autoincrement, productId int, productName nvarchar(200), picIndex int, pictureState int, sszgUserName nvarchar(100));
+-- chk_productComplete: the required-field check of a product (id is the product's id); valid 0 when invalidReason names what is missing.
+create table chk_productComplete (id int primary key, productName nvarchar(200), shopId int, valid int, invalidReason ntext, checkType int, sszgUserName nvarchar(100));
+-- the kinds of check the check screen offers (the value is the kind the check runs)
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'ProductCheckType', '全部检测', '0');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'ProductCheckType', '重复商品', '3');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'ProductCheckType', '描述图片', '2');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'ProductCheckType', '必填项', '1');
+-- platform product screens (issue 8)
+-- Amazon: a product's Amazon parts, one row of each per product (itemId); its Amazon categories
+-- (browse nodes) are sys_sysSort rows of platform 5, the first in sp_item.spSortId, all in sp_sysSort.
+create table amazon_sp_item (id integer primary key autoincrement, itemId int, asin nvarchar(20), brand nvarchar(100), manufacturer nvarchar(100), picUrl nvarchar(400));
+create table amazon_sp_itemWarranty (id integer primary key autoincrement, itemId int, warranty ntext);
+create table amazon_sp_itemWarnings (id integer primary key autoincrement, itemId int, warnings ntext);
+create table amazon_sp_itemKeyWords (id integer primary key autoincrement, itemId int, keyWords nvarchar(1000));
+insert into sys_sysSort (sysId, name, parentId, keys) values (5, '图书', 0, 'books');
+insert into sys_sysSort (sysId, name, parentId, keys) select 5, '小说', id, 'fiction' from sys_sysSort where sysId=5 and keys='books';
+insert into sys_sysSort (sysId, name, parentId, keys) select 5, '计算机与互联网', id, 'computers' from sys_sysSort where sysId=5 and keys='books';
+insert into sys_sysSort (sysId, name, parentId, keys) values (5, '手机', 0, 'wireless');
+insert into sys_sysSort (sysId, name, parentId, keys) select 5, '手机配件', id, 'wireless-accessories' from sys_sysSort where sysId=5 and keys='wireless';
+-- QQ buy: its products are sp_item rows of platform 8 (a group: the head and its children, parentId),
+-- seen through qq_item; their pictures, shop categories, properties and stock per warehouse are
+-- rows keyed by itemId (prices in fen); qq_stockInfo holds the warehouses of a shop (from the platform).
+create view qq_item as select i.*, i.spSortId as sysSortId from sp_item i where i.sysId=8;
+create table qq_itemPic (id integer primary key autoincrement, itemId int, picIndex int, picType int default 0, url nvarchar(400), localUrl nvarchar(400));
+create table qq_itemSellerSort (id integer primary key autoincrement, itemId int, shopSort nvarchar(100), shopSortId int);
+create table qq_itemProperty (id integer primary key autoincrement, itemId int, isKeyProperty int default 0, isSellProperty int default 0, name nvarchar(200), propertyId int, value nvarchar(400), propertyKeys nvarchar(100));
+create table qq_itemStock (id integer primary key autoincrement, itemId int, stockInfoId int, stockHouseId int, stockSaleState nvarchar(50), stockCount int default 0, price int default 0, stockLocalCode nvarchar(100), stockEstimateDispatch nvarchar(20));
+create table qq_stockInfo (id integer primary key autoincrement, shopId int, storeHouseId int, storeHouseName nvarchar(100));
+-- a category property shows only when its parent property (parentId) has the value parentPropertyValue;
+insert into sys_sysSort (sysId, name, parentId, keys) values (8, '女装', 0, '8001');
+insert into sys_sysProperty (sysId, sortId, name, keys, parentId, valueType, allowNull) select 8, id, '材质', '101', 0, 0, 0 from sys_sysSort where sysId=8 and keys='8001';
+insert into sys_sysProperty (sysId, sortId, name, keys, parentId, valueType, allowNull, parentPropertyValue) select 8, p.sortId, '棉含量', '102', p.id, 0, 0, '1' from sys_sysProperty p where p.sysId=8 and p.keys='101';
+insert into sys_sysPropertyValue (sortId, propertyId, name, value, hasChildProperty) select sortId, id, '棉', '1', 1 from sys_sysProperty where sysId=8 and keys='101';
+insert into sys_sysPropertyValue (sortId, propertyId, name, value, hasChildProperty) select sortId, id, '涤纶', '2', 0 from sys_sysProperty where sysId=8 and keys='101';
+insert into sys_sysPropertyValue (sortId, propertyId, name, value) select sortId, id, '95%以上', '1' from sys_sysProperty where sysId=8 and keys='102';
+insert into sys_sysPropertyValue (sortId, propertyId, name, value) select sortId, id, '50%-95%', '2' from sys_sysProperty where sysId=8 and keys='102';
 -- after-sales: complaints and refunds (issue 10)
 -- a complaint about an order: complainType the name of its type (dictionary "tslx" of platform 0)
 -- and complainTypeValue the platform's value of it, complainState by the platform's code ("tszt");
