@@ -134,9 +134,9 @@ create table bill_order (id integer primary key autoincrement, shopId int, order
   shipCompanyId int default 0, logisticsCompany nvarchar(100), logisticsNo nvarchar(50), deliveryAddressId int default 0, receiverName nvarchar(100), receiverDistrictId int, receiverDistrict nvarchar(200), receiverStreetAddress nvarchar(500),
   receiverZip nvarchar(20), receiverPhone nvarchar(50), receiverMobile nvarchar(50), isPrint int default 0, isDeliveryPrint int default 0, isInvoice int default 0, isAppraise int default 0, billType int default 0, buyerPhone nvarchar(50), buyerEmail nvarchar(100), buyerIMAccount nvarchar(100), tradeCode nvarchar(50), payAcount nvarchar(100), totalFee decimal(18,2) default 0, curPayment decimal(18,2) default 0);
 create table bill_orderProduct (id integer primary key autoincrement, bill_order_id int, orderCode nvarchar(50), productGUID nvarchar(50), productName nvarchar(200), productSellProperty nvarchar(200), skuOuterCode nvarchar(100), photo nvarchar(500),
-  price decimal(18,2) default 0, nums int default 0, adjustFee decimal(18,2) default 0, totalPrice decimal(18,2) default 0, curAdjustFee decimal(18,2) default 0, curTotalPrice decimal(18,2) default 0, productState int default 0, invoiceTitle nvarchar(200), productId int, invoiceRequirement nvarchar(50), buyerSelectedInvoiceCategory nvarchar(50), invoiceInformation nvarchar(200), modifyTime datetime);
-create table bill_refundment (id integer primary key autoincrement, bill_order_id int, orderCode nvarchar(50), refundCode nvarchar(50), refundState int, refundFee decimal(18,2) default 0, reason nvarchar(200), createTime datetime);
-create table bill_complain (id integer primary key autoincrement, orderCode nvarchar(50), complainCode nvarchar(50));
+  price decimal(18,2) default 0, nums int default 0, adjustFee decimal(18,2) default 0, totalPrice decimal(18,2) default 0, curAdjustFee decimal(18,2) default 0, curTotalPrice decimal(18,2) default 0, productState int default 0, invoiceTitle nvarchar(200), productId int, invoiceRequirement nvarchar(50), buyerSelectedInvoiceCategory nvarchar(50), invoiceInformation nvarchar(200), modifyTime datetime, refundCode nvarchar(50));
+create table bill_refundment (id integer primary key autoincrement, bill_order_id int, orderCode nvarchar(50), refundCode nvarchar(50), refundState int, refundFee decimal(18,2) default 0, reason nvarchar(200), createTime datetime, goodsStatus int default 0, buyerNick nvarchar(100));
+create table bill_complain (id integer primary key autoincrement, orderCode nvarchar(50), complainCode nvarchar(50), shopId int, bill_order_id int, complainType nvarchar(50), complainTypeValue int default 0, complainState nvarchar(50), content ntext, buyerNick nvarchar(100), createTime datetime);
 create table bill_appraise (id integer primary key autoincrement, bill_order_id int, bill_orderProduct_id int, orderCode nvarchar(50), appraiseLevel nvarchar(20), badReason nvarchar(50), content ntext, appraiseTime datetime);
 create table bill_sendGoodsOperation (id integer primary key autoincrement, shipCompanyId int, logisticsCompany nvarchar(100), logisticsType int, deliveryAddressId int, expectedArriveTime nvarchar(20), operator nvarchar(100), operateTime datetime);
 create table bill_sendGoodsRelOrder (id integer primary key autoincrement, bill_sendGoodsOperation_id int, bill_order_id int, orderCode nvarchar(50), orderState int, logisticsNo nvarchar(50), receiverName nvarchar(100), receiverAddress nvarchar(700), receiverPhone nvarchar(50));
@@ -297,14 +297,6 @@ insert into sys_sysPropertyValue (sortId, propertyId, name, value) select sortId
 -- and complainTypeValue the platform's value of it, complainState by the platform's code ("tszt");
 -- complainCode is empty until the platform has it. Its messages: sender 卖家 or the buyer's nick,
 -- isUpload 1 once queued for upload.
-alter table bill_complain add column shopId int;
-alter table bill_complain add column bill_order_id int;
-alter table bill_complain add column complainType nvarchar(50);
-alter table bill_complain add column complainTypeValue int default 0;
-alter table bill_complain add column complainState nvarchar(50);
-alter table bill_complain add column content ntext;
-alter table bill_complain add column buyerNick nvarchar(100);
-alter table bill_complain add column createTime datetime;
 create table bill_complainMessage (id integer primary key autoincrement, complainId int, sender nvarchar(100), content ntext, createTime datetime, isUpload int default 0);
 insert into sys_sysEnum (sysId, code, name, value) values (0, 'tslx', '违背承诺', '1');
 insert into sys_sysEnum (sysId, code, name, value) values (0, 'tslx', '恶意骚扰', '2');
@@ -318,9 +310,6 @@ insert into sys_sysEnum (sysId, code, name, value) values (0, 'tszt', '投诉已
 -- back; its products are those of the order with its refundCode. The seller's operations on it:
 -- operateCode the upload code of an answer (refund_agree, refund_refuse, refund_message; empty for
 -- a remark only), isUpload 0 while it is only here (at most one such row per refund), 1 once sent.
-alter table bill_refundment add column goodsStatus int default 0;
-alter table bill_refundment add column buyerNick nvarchar(100);
-alter table bill_orderProduct add column refundCode nvarchar(50);
 create table bill_refundOperation (id integer primary key autoincrement, refundmentId int, orderCode nvarchar(50), refundCode nvarchar(50), operateCode nvarchar(50), remark ntext,
   message ntext, refuseReason nvarchar(200), deliveryAddressId int default 0, isUpload int default 0, operateTime datetime);
 -- the conditions of a complaint download task (sys_downloadTask of content type 3): the type's name
