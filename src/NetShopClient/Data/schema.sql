@@ -134,9 +134,9 @@ create table bill_order (id integer primary key autoincrement, shopId int, order
   shipCompanyId int default 0, logisticsCompany nvarchar(100), logisticsNo nvarchar(50), deliveryAddressId int default 0, receiverName nvarchar(100), receiverDistrictId int, receiverDistrict nvarchar(200), receiverStreetAddress nvarchar(500),
   receiverZip nvarchar(20), receiverPhone nvarchar(50), receiverMobile nvarchar(50), isPrint int default 0, isDeliveryPrint int default 0, isInvoice int default 0, isAppraise int default 0, billType int default 0, buyerPhone nvarchar(50), buyerEmail nvarchar(100), buyerIMAccount nvarchar(100), tradeCode nvarchar(50), payAcount nvarchar(100), totalFee decimal(18,2) default 0, curPayment decimal(18,2) default 0);
 create table bill_orderProduct (id integer primary key autoincrement, bill_order_id int, orderCode nvarchar(50), productGUID nvarchar(50), productName nvarchar(200), productSellProperty nvarchar(200), skuOuterCode nvarchar(100), photo nvarchar(500),
-  price decimal(18,2) default 0, nums int default 0, adjustFee decimal(18,2) default 0, totalPrice decimal(18,2) default 0, curAdjustFee decimal(18,2) default 0, curTotalPrice decimal(18,2) default 0, productState int default 0, invoiceTitle nvarchar(200), productId int, invoiceRequirement nvarchar(50), buyerSelectedInvoiceCategory nvarchar(50), invoiceInformation nvarchar(200), modifyTime datetime);
-create table bill_refundment (id integer primary key autoincrement, bill_order_id int, orderCode nvarchar(50), refundCode nvarchar(50), refundState int, refundFee decimal(18,2) default 0, reason nvarchar(200), createTime datetime);
-create table bill_complain (id integer primary key autoincrement, orderCode nvarchar(50), complainCode nvarchar(50));
+  price decimal(18,2) default 0, nums int default 0, adjustFee decimal(18,2) default 0, totalPrice decimal(18,2) default 0, curAdjustFee decimal(18,2) default 0, curTotalPrice decimal(18,2) default 0, productState int default 0, invoiceTitle nvarchar(200), productId int, invoiceRequirement nvarchar(50), buyerSelectedInvoiceCategory nvarchar(50), invoiceInformation nvarchar(200), modifyTime datetime, refundCode nvarchar(50));
+create table bill_refundment (id integer primary key autoincrement, bill_order_id int, orderCode nvarchar(50), refundCode nvarchar(50), refundState int, refundFee decimal(18,2) default 0, reason nvarchar(200), createTime datetime, goodsStatus int default 0, buyerNick nvarchar(100));
+create table bill_complain (id integer primary key autoincrement, orderCode nvarchar(50), complainCode nvarchar(50), shopId int, bill_order_id int, complainType nvarchar(50), complainTypeValue int default 0, complainState nvarchar(50), content ntext, buyerNick nvarchar(100), createTime datetime);
 create table bill_appraise (id integer primary key autoincrement, bill_order_id int, bill_orderProduct_id int, orderCode nvarchar(50), appraiseLevel nvarchar(20), badReason nvarchar(50), content ntext, appraiseTime datetime);
 create table bill_sendGoodsOperation (id integer primary key autoincrement, shipCompanyId int, logisticsCompany nvarchar(100), logisticsType int, deliveryAddressId int, expectedArriveTime nvarchar(20), operator nvarchar(100), operateTime datetime);
 create table bill_sendGoodsRelOrder (id integer primary key autoincrement, bill_sendGoodsOperation_id int, bill_order_id int, orderCode nvarchar(50), orderState int, logisticsNo nvarchar(50), receiverName nvarchar(100), receiverAddress nvarchar(700), receiverPhone nvarchar(50));
@@ -292,6 +292,29 @@ insert into sys_sysPropertyValue (sortId, propertyId, name, value, hasChildPrope
 insert into sys_sysPropertyValue (sortId, propertyId, name, value, hasChildProperty) select sortId, id, '涤纶', '2', 0 from sys_sysProperty where sysId=8 and keys='101';
 insert into sys_sysPropertyValue (sortId, propertyId, name, value) select sortId, id, '95%以上', '1' from sys_sysProperty where sysId=8 and keys='102';
 insert into sys_sysPropertyValue (sortId, propertyId, name, value) select sortId, id, '50%-95%', '2' from sys_sysProperty where sysId=8 and keys='102';
+-- after-sales: complaints and refunds (issue 10)
+-- a complaint about an order: complainType the name of its type (dictionary "tslx" of platform 0)
+-- and complainTypeValue the platform's value of it, complainState by the platform's code ("tszt");
+-- complainCode is empty until the platform has it. Its messages: sender 卖家 or the buyer's nick,
+-- isUpload 1 once queued for upload.
+create table bill_complainMessage (id integer primary key autoincrement, complainId int, sender nvarchar(100), content ntext, createTime datetime, isUpload int default 0);
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'tslx', '违背承诺', '1');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'tslx', '恶意骚扰', '2');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'tslx', '恶意评价', '3');
+insert into sys_sysEnum (sysId, code, name, value) select id, 'tslx', '违背承诺', id * 100 + 1 from sys_sysInfo where id in (1, 2);
+insert into sys_sysEnum (sysId, code, name, value) select id, 'tslx', '恶意骚扰', id * 100 + 2 from sys_sysInfo where id in (1, 2);
+insert into sys_sysEnum (sysId, code, name, value) select id, 'tslx', '恶意评价', id * 100 + 3 from sys_sysInfo where id = 1;
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'tszt', '投诉中', 'COMPLAINING');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'tszt', '投诉已处理', 'COMPLAIN_FINISHED');
+-- a refund of an order: goodsStatus 0 the buyer has not received the goods, 1 received, 2 sent
+-- back; its products are those of the order with its refundCode. The seller's operations on it:
+-- operateCode the upload code of an answer (refund_agree, refund_refuse, refund_message; empty for
+-- a remark only), isUpload 0 while it is only here (at most one such row per refund), 1 once sent.
+create table bill_refundOperation (id integer primary key autoincrement, refundmentId int, orderCode nvarchar(50), refundCode nvarchar(50), operateCode nvarchar(50), remark ntext,
+  message ntext, refuseReason nvarchar(200), deliveryAddressId int default 0, isUpload int default 0, operateTime datetime);
+-- the conditions of a complaint download task (sys_downloadTask of content type 3): the type's name
+-- and the state's code, empty for all
+create table sys_downloadComplainCondition (id integer primary key autoincrement, taskId int, complainType nvarchar(50), complainState nvarchar(50));
 
 -- picture moves and shop copies (issue 14)
 -- the picture-move job of a product's description on the picture-move service (0: none waiting)
