@@ -70,7 +70,7 @@ create table sp_item (id integer primary key autoincrement, shopId int, sysId in
   limitNums int, validDate nvarchar(20), shipWay nvarchar(20), useShipTpl nvarchar(20), shipSlow decimal(18,2), shipFast decimal(18,2),
   shipEMS decimal(18,2), onSell nvarchar(20), onSellDate datetime, onSellHour nvarchar(10), onSellMin nvarchar(10), payType nvarchar(20),
   isRmd nvarchar(10), isReturn nvarchar(10), isTicket nvarchar(10), isRepair nvarchar(10), isAutoPub nvarchar(10),
-  sszgUserName nvarchar(100), crtDate datetime, modifyDate datetime, afterSaleId nvarchar(50), shipTplId int default 0, provinceName nvarchar(100), cityName nvarchar(100), sellTypeName nvarchar(50), shipWayName nvarchar(50), ticketName nvarchar(20), repairName nvarchar(20), discount nvarchar(10), weight decimal(18,2), size nvarchar(50), subStock int, photoModified int default 0, isPaipaiNewStock int default 0);
+  sszgUserName nvarchar(100), crtDate datetime, modifyDate datetime, afterSaleId nvarchar(50), shipTplId int default 0, provinceName nvarchar(100), cityName nvarchar(100), sellTypeName nvarchar(50), shipWayName nvarchar(50), ticketName nvarchar(20), repairName nvarchar(20), discount nvarchar(10), weight decimal(18,2), size nvarchar(50), subStock int, photoModified int default 0, isPaipaiNewStock int default 0, picUploadId int default 0);
 create table sp_itemContent (id integer primary key autoincrement, itemId int, content ntext);
 create table sp_property (id integer primary key autoincrement, itemId int, sysId int, propertyId int, name nvarchar(200), value nvarchar(400), isSellPro int default 0, aliasName nvarchar(200), modifyTime datetime);
 create table sp_sellProperty (id integer primary key autoincrement, itemId int, sysId int, sellProInfos nvarchar(400), price decimal(18,2), nums int, code nvarchar(100), remark nvarchar(400), skuId nvarchar(50), saleAttr nvarchar(400));
@@ -318,4 +318,3 @@ create table sys_downloadComplainCondition (id integer primary key autoincrement
 
 -- picture moves and shop copies (issue 14)
 -- the picture-move job of a product's description on the picture-move service (0: none waiting)
-alter table sp_item add column picUploadId int default 0;
