@@ -185,3 +185,53 @@ insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, so
 insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, sortIndex) select id, 'isDeliveryPrint', '已打发货单', 0, 14 from sys_gridView where controlName='gridOrders';
 insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, sortIndex) select id, 'isInvoice', '已开发票', 0, 15 from sys_gridView where controlName='gridOrders';
 insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, sortIndex) select id, 'isAppraise', '已评价', 1, 16 from sys_gridView where controlName='gridOrders';
+-- logistics: courier-bill and delivery-note templates, courier bills, printing (issue 11)
+-- courier-bill templates: a system template (isBase=1, of no user) per courier company and the users'
+-- own copies (prototypeId: the system template copied); sizes and positions in millimetres. An item
+-- prints the label-table column fieldName; the items 直接打印1..3 print their remark.
+create table sys_shipTemplate (id integer primary key autoincrement, sszgUserName nvarchar(100), name nvarchar(100), shipCompanyId int, isBase int default 0, prototypeId int default 0, isShow int default 1,
+  width int, height int, proNameIsShow int default 1, proShortNameIsShow int default 0, proCodeIsShow int default 0, proSellPropertyIsShow int default 1, proNumsIsShow int default 1, modifyTime datetime);
+create table sys_shipTemplateItem (id integer primary key autoincrement, shipTemplateId int, name nvarchar(50), fieldName nvarchar(50), posX int, posY int, width int, height int, remark nvarchar(200));
+insert into sys_shipTemplate (name, shipCompanyId, isBase, width, height) select name, id, 1, 230, 127 from sys_shipCompany order by id;
+insert into sys_shipTemplateItem (shipTemplateId, name, fieldName, posX, posY, width, height, remark) select id, '寄件人姓名', 'senderName', 20, 20, 40, 6, '' from sys_shipTemplate where isBase=1;
+insert into sys_shipTemplateItem (shipTemplateId, name, fieldName, posX, posY, width, height, remark) select id, '寄件人电话', 'senderPhone', 20, 28, 45, 6, '' from sys_shipTemplate where isBase=1;
+insert into sys_shipTemplateItem (shipTemplateId, name, fieldName, posX, posY, width, height, remark) select id, '寄件人手机', 'senderMobile', 65, 28, 45, 6, '' from sys_shipTemplate where isBase=1;
+insert into sys_shipTemplateItem (shipTemplateId, name, fieldName, posX, posY, width, height, remark) select id, '寄件人公司', 'senderCompanyName', 20, 36, 90, 6, '' from sys_shipTemplate where isBase=1;
+insert into sys_shipTemplateItem (shipTemplateId, name, fieldName, posX, posY, width, height, remark) select id, '寄件人地址', 'senderAddress', 20, 44, 90, 12, '' from sys_shipTemplate where isBase=1;
+insert into sys_shipTemplateItem (shipTemplateId, name, fieldName, posX, posY, width, height, remark) select id, '始发地', 'startCity', 20, 58, 40, 6, '' from sys_shipTemplate where isBase=1;
+insert into sys_shipTemplateItem (shipTemplateId, name, fieldName, posX, posY, width, height, remark) select id, '收件人姓名', 'receiverName', 120, 20, 40, 6, '' from sys_shipTemplate where isBase=1;
+insert into sys_shipTemplateItem (shipTemplateId, name, fieldName, posX, posY, width, height, remark) select id, '收件人电话', 'receiverPhone', 120, 28, 45, 6, '' from sys_shipTemplate where isBase=1;
+insert into sys_shipTemplateItem (shipTemplateId, name, fieldName, posX, posY, width, height, remark) select id, '收件人手机', 'receiverMobile', 165, 28, 45, 6, '' from sys_shipTemplate where isBase=1;
+insert into sys_shipTemplateItem (shipTemplateId, name, fieldName, posX, posY, width, height, remark) select id, '收件人地址', 'receiverAddress', 120, 36, 100, 12, '' from sys_shipTemplate where isBase=1;
+insert into sys_shipTemplateItem (shipTemplateId, name, fieldName, posX, posY, width, height, remark) select id, '收件人邮编', 'receiverZip', 120, 50, 30, 6, '' from sys_shipTemplate where isBase=1;
+insert into sys_shipTemplateItem (shipTemplateId, name, fieldName, posX, posY, width, height, remark) select id, '目的地', 'receiverCity', 165, 50, 45, 6, '' from sys_shipTemplate where isBase=1;
+insert into sys_shipTemplateItem (shipTemplateId, name, fieldName, posX, posY, width, height, remark) select id, '商品信息', 'itemInfo', 20, 68, 95, 40, '' from sys_shipTemplate where isBase=1;
+insert into sys_shipTemplateItem (shipTemplateId, name, fieldName, posX, posY, width, height, remark) select id, '发货日期', 'sendDate', 120, 70, 40, 6, '' from sys_shipTemplate where isBase=1;
+insert into sys_shipTemplateItem (shipTemplateId, name, fieldName, posX, posY, width, height, remark) select id, '直接打印1', 'staticInfo1', 120, 80, 90, 6, '' from sys_shipTemplate where isBase=1;
+insert into sys_shipTemplateItem (shipTemplateId, name, fieldName, posX, posY, width, height, remark) select id, '直接打印2', 'staticInfo2', 120, 88, 90, 6, '' from sys_shipTemplate where isBase=1;
+insert into sys_shipTemplateItem (shipTemplateId, name, fieldName, posX, posY, width, height, remark) select id, '直接打印3', 'staticInfo3', 120, 96, 90, 6, '' from sys_shipTemplate where isBase=1;
+-- delivery-note templates: the columns of the delivery-note table that a note prints
+create table sys_deliveryTemplate (id integer primary key autoincrement, sszgUserName nvarchar(100), name nvarchar(100), isSystem int default 0, isShow int default 1, columnNames nvarchar(1000));
+insert into sys_deliveryTemplate (name, isSystem, columnNames) values ('标准发货单', 1, 'rowNumber,itemName,itemSkuCode,nums,price,amount');
+insert into sys_deliveryTemplate (name, isSystem, columnNames) values ('简洁发货单', 1, 'rowNumber,itemName,nums');
+-- courier bills: the waybill of an order (bill_order_id 0: a parcel without one) of a shop
+create table bill_logistics (id integer primary key autoincrement, shopId int, bill_order_id int default 0, orderCode nvarchar(50), shipCompanyId int default 0, logisticsCompany nvarchar(100), logisticsNo nvarchar(50),
+  shipTemplateId int default 0, deliveryAddressId int default 0, receiverName nvarchar(100), receiverDistrict nvarchar(200), receiverStreetAddress nvarchar(500), receiverZip nvarchar(20), receiverPhone nvarchar(50),
+  receiverMobile nvarchar(50), remark nvarchar(500), isPrint int default 0, createTime datetime);
+-- the numbers the program gives out, per kind (ruleType, a CodeRuleEnum) and day
+create table sys_codeRule (id integer primary key autoincrement, ruleType int, codeDate nvarchar(8), lastNo int default 0);
+-- the courier-bill list grid
+insert into sys_gridView (controlName, fileName) values ('gridBills', 'LogisiticsBillListForm');
+insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, sortIndex) select id, 'shopName', '店铺', 1, 0 from sys_gridView where controlName='gridBills';
+insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, sortIndex) select id, 'orderCode', '订单编号', 1, 1 from sys_gridView where controlName='gridBills';
+insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, sortIndex) select id, 'receiverName', '收货人', 1, 2 from sys_gridView where controlName='gridBills';
+insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, sortIndex) select id, 'receiverDistrict', '地区', 1, 3 from sys_gridView where controlName='gridBills';
+insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, sortIndex) select id, 'receiverStreetAddress', '地址', 1, 4 from sys_gridView where controlName='gridBills';
+insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, sortIndex) select id, 'receiverMobile', '手机', 1, 5 from sys_gridView where controlName='gridBills';
+insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, sortIndex) select id, 'logisticsCompany', '物流公司', 1, 6 from sys_gridView where controlName='gridBills';
+insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, sortIndex) select id, 'logisticsNo', '运单号', 1, 7 from sys_gridView where controlName='gridBills';
+insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, sortIndex) select id, 'isPrint', '已打印', 1, 8 from sys_gridView where controlName='gridBills';
+insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, sortIndex) select id, 'createTime', '创建时间', 0, 9 from sys_gridView where controlName='gridBills';
+-- the stock records of a Pellevo maker, by seller code (itemId 0 when no product has that code)
+create table pellevo_bkInfo (id integer primary key autoincrement, sszgUserName nvarchar(100), skuCode nvarchar(100), bmCode nvarchar(100), warehouseName nvarchar(100),
+  warehouseNums int default 0, waitSendNums int default 0, itemId int default 0, importTime datetime);

@@ -3,7 +3,7 @@ using System.Data;
 namespace NetShopClientService
 {
     /// <summary>
-    /// Finds orders to add a courier bill for.
+    /// Finds orders to add a courier bill for, and the lists a courier-bill query chooses from.
     /// </summary>
     public class LogisiticsBillQueryService : OrderListService
     {
@@ -14,6 +14,14 @@ namespace NetShopClientService
         public DataTable GetOrderByOrderListDTO(NetShopClientDTO.OrderListDTO orderListDTO, string strWhere)
         {
             return FindOrders(orderListDTO, false, strWhere);
+        }
+
+        /// <summary>
+        /// The courier companies (id, name).
+        /// </summary>
+        public DataTable GetLogisticsCompanyList()
+        {
+            return new NetShop.Client.Service.AddLgstTmpService().GetlogisticsCompany();
         }
     }
 }

@@ -36,7 +36,7 @@ namespace NetShop.Client.Controller
             catch (Exception ex)
             {
                 result = ex;
-                BaseController.WriteLog(ex, "获取模板列表出现异常");
+                this.WriteLog(ex, "获取模板列表出现异常");
             }
             return result;
         }
@@ -51,7 +51,7 @@ namespace NetShop.Client.Controller
             }
             catch (Exception ex)
             {
-                BaseController.WriteLog(ex);
+                this.WriteLog(ex);
             }
         }
         public Exception OnSave(LogisticsTemplateDTO logisticsTemplateDTO)
@@ -78,7 +78,7 @@ namespace NetShop.Client.Controller
             catch (Exception ex)
             {
                 result = ex;
-                BaseController.WriteLog(result, "删除模板失败");
+                this.WriteLog(result, "删除模板失败");
             }
             return result;
         }
@@ -95,7 +95,7 @@ namespace NetShop.Client.Controller
             catch (Exception ex2)
             {
                 ex = ex2;
-                BaseController.WriteLog(ex2, "获取留言信息出现异常");
+                this.WriteLog(ex2, "获取留言信息出现异常");
             }
             return logisticsTemplateDTO;
         }
@@ -113,7 +113,7 @@ namespace NetShop.Client.Controller
             catch (Exception ex2)
             {
                 ex = ex2;
-                BaseController.WriteLog(ex2, "获取所属物流公司出现异常！");
+                this.WriteLog(ex2, "获取所属物流公司出现异常！");
             }
             return result;
         }

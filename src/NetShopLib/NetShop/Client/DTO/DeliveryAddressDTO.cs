@@ -22,5 +22,19 @@ namespace NetShop.Client.DTO
         public string Telephone { get; set; }
         public string Mobile { get; set; }
         public string CompanyName { get; set; }
+        /// <summary>
+        /// The province and city, as the sender's address starts.
+        /// </summary>
+        public string Address { get; set; }
+        /// <summary>
+        /// The name the sender signs with.
+        /// </summary>
+        public string DeliveryName { get; set; }
+        /// <summary>
+        /// The sender's own texts of a label (Custom1 to Custom3); the address library keeps none.
+        /// </summary>
+        public string Custom1 { get; set; }
+        public string Custom2 { get; set; }
+        public string Custom3 { get; set; }
     }
 }

@@ -81,5 +81,13 @@ namespace NetShop.Client.Service
             if (login["id"] == null) login.Insert();
             else login.UpdateByKey();
         }
+
+        /// <summary>
+        /// Whether the user works for a Pellevo maker: he has its stock records (pellevo_bkInfo).
+        /// </summary>
+        public bool IsPellevoUser()
+        {
+            return new Entity("pellevo_bkInfo").CountByWhere("sszgUserName={0}", UserName) > 0;
+        }
     }
 }
