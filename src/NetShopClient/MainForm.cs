@@ -57,6 +57,10 @@ namespace NetShop.Client.View
             AddEntry("订单", "商品简称", () => new OrderItemShortNameForm());
             AddEntry("订单", "选择订单添加物流单", () => new ChooseOrderBillForm());
             AddEntry("订单", "交易统计", () => new TradeForm());
+            AddEntry("物流", "快递单模板", () => new LogisticsTemplateForm());
+            AddEntry("物流", "发货单模板", () => new DeliveryTmpForm());
+            AddEntry("物流", "快递单", () => new LogisiticsBillListForm());
+            AddEntry("物流", "下载地址和运费模板", () => new DownloadShipAddressForm());
             menu.Items.Add(new ToolStripMenuItem("上传", null, (s, e) => presenter.OnClickUpload(new List<WaitUploadData>())));
             Load += (s, e) => RefreshShops();
         }

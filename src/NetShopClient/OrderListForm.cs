@@ -52,6 +52,8 @@ namespace NetShop.Client.View
             AddTool(tools, "评价", () => OpenMany(rows => new OrderAppraiseForm(rows)));
             AddTool(tools, "填写运单号", () => OpenMany(rows => new LogisticsNoForm(rows)));
             AddTool(tools, "发货", () => OpenMany(rows => new DeliveryForm(rows)));
+            AddTool(tools, "打印快递单/发货单", () => OpenMany(rows => new DeliveryAndLogisticsPrintForm(rows.Select(Id))));
+            AddTool(tools, "高级打印快递单", () => OpenOne(r => new LogisiticsBillAdvancedPrintForm(r)));
             AddTool(tools, "改价", () => OpenOne(r => new EditOrderPriceForm(Id(r))));
             AddTool(tools, "关闭交易", () => OpenOne(r => new CloseOrderProductForm(Id(r))));
             AddTool(tools, "延长收货", () => OpenOne(r => new DealyTimeForm(Id(r))));
