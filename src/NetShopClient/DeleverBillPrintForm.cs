@@ -40,7 +40,8 @@ namespace NetShop.Client.View
             btnPreview.Click += (s, e) => Preview();
             FlowLayoutPanel top = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
             top.Controls.AddRange(new Control[] { new Label { Text = "联数", AutoSize = true }, numCopies, new Label { Text = "备注", AutoSize = true }, txtMemo, btnSettings, btnPreview });
-            SplitContainer split = new SplitContainer { Dock = DockStyle.Fill, Orientation = Orientation.Horizontal, SplitterDistance = 150 };
+            SplitContainer split = new SplitContainer { Dock = DockStyle.Fill, Orientation = Orientation.Horizontal };
+            Load += (s, e) => split.SplitterDistance = 150;
             split.Panel1.Controls.Add(grid);
             split.Panel2.Controls.Add(preview);
             Controls.Add(split);

@@ -19,13 +19,13 @@ namespace NetShop.Client.View
         };
 
         /// <summary>
-        /// One page per note and copy: the rows of a delivery number and copy, with the note's head
-        /// and totals.
+        /// One page per note and copy: the rows of a delivery number, its orders and a copy, with the
+        /// note's head and totals.
         /// </summary>
         public static TablePrintDocument Document(DataTable notes, string[] columns)
         {
             List<TablePrintDocument.Page> pages = new List<TablePrintDocument.Page>();
-            foreach (IGrouping<string, DataRow> note in notes.Rows.Cast<DataRow>().GroupBy(r => r["saleCheckCode"] + "|" + r["copy"]))
+            foreach (IGrouping<string, DataRow> note in notes.Rows.Cast<DataRow>().GroupBy(r => r["saleCheckCode"] + "|" + r["ordernos"] + "|" + r["copy"]))
             {
                 DataRow first = note.First();
                 TablePrintDocument.Page page = new TablePrintDocument.Page { Title = first["title"] + "  " + first["memoBox"] };

@@ -41,7 +41,8 @@ namespace NetShop.Client.View
             };
             FlowLayoutPanel editor = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
             editor.Controls.AddRange(new Control[] { new Label { Text = "名称", AutoSize = true }, txtName, chkShow, new Label { Text = "打印的列：", AutoSize = true } });
-            SplitContainer split = new SplitContainer { Dock = DockStyle.Fill, SplitterDistance = 420 };
+            SplitContainer split = new SplitContainer { Dock = DockStyle.Fill };
+            Load += (s, e) => split.SplitterDistance = 420;
             split.Panel1.Controls.Add(grid);
             split.Panel1.Controls.Add(chkShownOnly);
             chkShownOnly.Dock = DockStyle.Top;

@@ -59,7 +59,8 @@ namespace NetShop.Client.View
             Panel right = new Panel { Dock = DockStyle.Fill };
             right.Controls.Add(gridItems);
             right.Controls.Add(editor);
-            SplitContainer split = new SplitContainer { Dock = DockStyle.Fill, SplitterDistance = 380 };
+            SplitContainer split = new SplitContainer { Dock = DockStyle.Fill };
+            Load += (s, e) => split.SplitterDistance = 380;
             split.Panel1.Controls.Add(gridTemplates);
             split.Panel1.Controls.Add(chkShownOnly);
             chkShownOnly.Dock = DockStyle.Top;
