@@ -57,6 +57,26 @@ namespace NetShop.Client.View
             AddEntry("订单", "商品简称", () => new OrderItemShortNameForm());
             AddEntry("订单", "选择订单添加物流单", () => new ChooseOrderBillForm());
             AddEntry("订单", "交易统计", () => new TradeForm());
+            AddEntry("订单", "投诉管理", () => new ComplainViewForm());
+            AddEntry("店铺", "下载售后模板", () => new DownLoadAfterSaleTemplateForm());
+            AddEntry("导入导出", "导入CSV", () => new CsvImportForm());
+            AddEntry("导入导出", "导出CSV", () => new CsvExportForm());
+            AddEntry("导入导出", "导入备货信息", () => new ImportPellevoBkInfoForm());
+            AddEntry("任务", "上传任务列表", () => new UploadTaskListForm());
+            AddEntry("下载", "新建下载任务", () => new DownloadTaskForm());
+            AddEntry("下载", "下载任务", () => new DownloadTaskListForm());
+            AddEntry("下载", "指定商品下载", () => new SpecificProductDownloadForm());
+            AddEntry("检测", "商品体检", () => new ProductCheckForm());
+            AddEntry("检测", "单个商品检测", () => new CheckOneProductForm());
+            AddEntry("检测", "图片检测结果", () => new CheckPicRsltForm());
+            AddEntry("检测", "必填项检测结果", () => new CheckCompleteRsltForm());
+            AddEntry("商品", "亚马逊商品", () => new AmazonProductListForm());
+            AddEntry("商品", "亚马逊商品模板", () => new AmazonProductTplForm());
+            AddEntry("商品", "亚马逊类目", () => new AmazonProductCatalogForm());
+            AddEntry("商品", "品聚商品", () => new PinjuProductListForm());
+            AddEntry("商品", "品聚商品模板", () => new PinjuProductTplForm());
+            AddEntry("商品", "QQ网购商品", () => new QQBuyProductListForm());
+            AddEntry("商品", "上传到天猫", () => new TmallProductForm());
             AddEntry("物流", "快递单模板", () => new LogisticsTemplateForm());
             AddEntry("物流", "发货单模板", () => new DeliveryTmpForm());
             AddEntry("物流", "快递单", () => new LogisiticsBillListForm());
@@ -103,7 +123,7 @@ namespace NetShop.Client.View
 
         public void AfterClickUpload(IList<WaitUploadData> lstWaitUploadData)
         {
-            status.Text = "待上传: " + lstWaitUploadData.Count;
+            using (UploadTaskForm f = new UploadTaskForm(lstWaitUploadData)) f.ShowDialog(this);
         }
     }
 }

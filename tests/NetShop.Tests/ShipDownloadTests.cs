@@ -13,13 +13,12 @@ namespace NetShop.Tests
         public void AShopsAddressesAndFreightTemplates_AreDownloadedFromItsPlatform_ReplacingThoseItHad()
         {
             int shopId = AddShop(1);
-            DbUtil.ExecuteSql("update sys_shop set userName='seller1' where id={0}", shopId);
             new Entity("sys_shipTpl") { ["shopId"] = shopId, ["code"] = "old", ["name"] = "旧模板" }.Insert();
-            PlatformApi.Post("Taobao", "deliveryAddresses", new { account = "seller1", addressType = 1, contact = "王五", province = "浙江省", city = "杭州市", streetAddress = "文三路2号", mobile = "13900000000", isDefault = true });
-            PlatformApi.Post("Taobao", "deliveryAddresses", new { account = "seller1", addressType = 2, contact = "退货组", province = "浙江省", city = "杭州市", streetAddress = "文三路3号" });
-            PlatformApi.Post("Taobao", "deliveryAddresses", new { account = "other", addressType = 1, contact = "别人" });
-            PlatformApi.Post("Taobao", "shipTemplates", new { account = "seller1", code = "101", name = "包邮" });
-            PlatformApi.Post("Paipai", "shipTemplates", new { account = "seller1", code = "201", name = "拍拍模板" });
+            PlatformApi.Post("Taobao", "deliveryAddresses", new { sellerId = "seller1", addressType = 1, contact = "王五", province = "浙江省", city = "杭州市", streetAddress = "文三路2号", mobile = "13900000000", isDefault = true });
+            PlatformApi.Post("Taobao", "deliveryAddresses", new { sellerId = "seller1", addressType = 2, contact = "退货组", province = "浙江省", city = "杭州市", streetAddress = "文三路3号" });
+            PlatformApi.Post("Taobao", "deliveryAddresses", new { sellerId = "other", addressType = 1, contact = "别人" });
+            PlatformApi.Post("Taobao", "shipTemplates", new { sellerId = "seller1", code = "101", name = "包邮" });
+            PlatformApi.Post("Paipai", "shipTemplates", new { sellerId = "seller1", code = "201", name = "拍拍模板" });
 
             Assert.Equal(2, new DownloadShipAddressService().DownloadShipAddress(shopId));
             Assert.Equal(1, new DownloadShipTemplateService().DownloadShipTemplate(shopId));

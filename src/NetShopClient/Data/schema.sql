@@ -2,7 +2,7 @@
 
 -- start: logins and per-user settings
 create table sys_loginUser (id integer primary key autoincrement, userName nvarchar(100), password nvarchar(400), lastLoginTime datetime);
-create table sys_userConfig (id integer primary key autoincrement, sszgUserName nvarchar(100), sectionGroup nvarchar(100), section nvarchar(100), configKey nvarchar(100), configValue ntext);
+create table sys_userConfig (id integer primary key autoincrement, sszgUserName nvarchar(100), sectionGroup nvarchar(100), section nvarchar(100), configKey nvarchar(100), configValue ntext, sectionName nvarchar(100) as (section));
 
 -- platforms and shops
 create table sys_sysInfo (id int primary key, name nvarchar(50));
@@ -13,13 +13,13 @@ insert into sys_sysInfo (id, name) values (5, '亚马逊');
 insert into sys_sysInfo (id, name) values (6, '品聚');
 insert into sys_sysInfo (id, name) values (8, 'QQ网购');
 create table sys_shop (id integer primary key autoincrement, sysId int, name nvarchar(100), sellerId nvarchar(100), sszgUserName nvarchar(100), isDelete int default 0, userName nvarchar(100), appKey nvarchar(100), appSecret nvarchar(200), awsSecret nvarchar(200), remark nvarchar(500));
-create table sys_shopSort (id integer primary key autoincrement, shopId int, sortName nvarchar(100), parentId int default 0);
+create table sys_shopSort (id integer primary key autoincrement, shopId int, sortName nvarchar(100), parentId int default 0, keys nvarchar(50));
 
 -- dictionaries
 create table sys_sysEnum (id integer primary key autoincrement, sysId int, code nvarchar(50), name nvarchar(100), value nvarchar(100));
 create table sys_sysDistrict (id integer primary key autoincrement, sysId int, parentId int default 0, parent nvarchar(100), district nvarchar(100), code nvarchar(50));
 create table sys_sysSort (id integer primary key autoincrement, sysId int, name nvarchar(200), parentId int default 0, keys nvarchar(100));
-create table sys_sysProperty (id integer primary key autoincrement, sysId int, sortId int, name nvarchar(200), keys nvarchar(100), value ntext, parentId int default 0, valueType int default 0, isSellPro int default 0);
+create table sys_sysProperty (id integer primary key autoincrement, sysId int, sortId int, name nvarchar(200), keys nvarchar(100), value ntext, parentId int default 0, valueType int default 0, isSellPro int default 0, parentPropertyValue nvarchar(200), allowNull int default 1);
 create table sys_downloadPropertyInfo (id integer primary key autoincrement, sortId int, sortType int default 0, downloadState int default 0, updateState int default 0, latestUpdateTime datetime);
 
 -- shops, accounts and settings (issue 3)
@@ -31,8 +31,8 @@ create table sys_precedence (id integer primary key autoincrement, shopId int, c
 create table sys_wareHouse (id integer primary key autoincrement, shopId int, code nvarchar(50), name nvarchar(100));
 create table sys_tmallBrand (id integer primary key autoincrement, shopId int, code nvarchar(50), name nvarchar(100));
 create table sys_tmallProduct (id integer primary key autoincrement, shopId int, code nvarchar(50), name nvarchar(200), brandCode nvarchar(50));
-create table sys_downloadTask (id integer primary key autoincrement, shopId int, contentType int, state int default 0, createTime datetime);
-create table sys_uploadTaskDetail (id integer primary key autoincrement, shopId int, del int default 0, contentType int, dataOperateCode nvarchar(50), dataOperateValue int, operateId int, uploadEntityId int, dataName nvarchar(200), operateName nvarchar(100), uploadState int default 0, priority int default 0, createTime datetime);
+create table sys_downloadTask (id integer primary key autoincrement, shopId int, contentType int, state int default 0, createTime datetime, isDelete int default 0, isSpecific int default 0, msg nvarchar(500), modifyTime datetime);
+create table sys_uploadTaskDetail (id integer primary key autoincrement, shopId int, del int default 0, contentType int, dataOperateCode nvarchar(50), dataOperateValue int, operateId int, uploadEntityId int, dataName nvarchar(200), operateName nvarchar(100), uploadState int default 0, priority int default 0, createTime datetime, detailUrl nvarchar(500), uploadFailMsg ntext, modifyTime datetime);
 create table sys_synchData (id integer primary key autoincrement, shopId int, contentType int, state int default 0, synchKey nvarchar(50), openTime datetime, closeTime datetime);
 create table sys_role (id integer primary key autoincrement, roleName nvarchar(50), pwd nvarchar(200), functionIds nvarchar(500), sszgUserName nvarchar(100));
 create table sys_function (id int primary key, name nvarchar(50));
@@ -70,13 +70,13 @@ create table sp_item (id integer primary key autoincrement, shopId int, sysId in
   limitNums int, validDate nvarchar(20), shipWay nvarchar(20), useShipTpl nvarchar(20), shipSlow decimal(18,2), shipFast decimal(18,2),
   shipEMS decimal(18,2), onSell nvarchar(20), onSellDate datetime, onSellHour nvarchar(10), onSellMin nvarchar(10), payType nvarchar(20),
   isRmd nvarchar(10), isReturn nvarchar(10), isTicket nvarchar(10), isRepair nvarchar(10), isAutoPub nvarchar(10),
-  sszgUserName nvarchar(100), crtDate datetime, modifyDate datetime, afterSaleId nvarchar(50), shipTplId int default 0);
+  sszgUserName nvarchar(100), crtDate datetime, modifyDate datetime, afterSaleId nvarchar(50), shipTplId int default 0, provinceName nvarchar(100), cityName nvarchar(100), sellTypeName nvarchar(50), shipWayName nvarchar(50), ticketName nvarchar(20), repairName nvarchar(20), discount nvarchar(10), weight decimal(18,2), size nvarchar(50), subStock int, photoModified int default 0, isPaipaiNewStock int default 0);
 create table sp_itemContent (id integer primary key autoincrement, itemId int, content ntext);
-create table sp_property (id integer primary key autoincrement, itemId int, sysId int, propertyId int, name nvarchar(200), value nvarchar(400), isSellPro int default 0);
-create table sp_sellProperty (id integer primary key autoincrement, itemId int, sysId int, sellProInfos nvarchar(400), price decimal(18,2), nums int, code nvarchar(100));
+create table sp_property (id integer primary key autoincrement, itemId int, sysId int, propertyId int, name nvarchar(200), value nvarchar(400), isSellPro int default 0, aliasName nvarchar(200), modifyTime datetime);
+create table sp_sellProperty (id integer primary key autoincrement, itemId int, sysId int, sellProInfos nvarchar(400), price decimal(18,2), nums int, code nvarchar(100), remark nvarchar(400), skuId nvarchar(50), saleAttr nvarchar(400));
 create table sp_sysSort (id integer primary key autoincrement, itemId int, sysId int, sysSortId int);
 create table sp_customProperty (id integer primary key autoincrement, itemId int, sysId int, customPropertyName nvarchar(200));
-create table sp_customPropertyValue (id integer primary key autoincrement, itemId int, sysId int, customPropertyName nvarchar(200), customPropertyValue nvarchar(400));
+create table sp_customPropertyValue (id integer primary key autoincrement, itemId int, sysId int, customPropertyName nvarchar(200), customPropertyValue nvarchar(400), customPropertyId int, customPropertyValueId nvarchar(50), customPropertyAliasName nvarchar(200), customPropertyValueName nvarchar(200));
 create table sp_pictures (id integer primary key autoincrement, itemId int, localPath nvarchar(400), keys bigint default 0, picIndex int default 0);
 create table sp_foodSecurity (id integer primary key autoincrement, itemId int, sysId int, prdLicenseNo nvarchar(100), designCode nvarchar(100),
   factory nvarchar(200), factorySite nvarchar(200), contact nvarchar(100), mix nvarchar(400), planStorage nvarchar(200), period nvarchar(50),
@@ -132,11 +132,11 @@ create table chk_sameNameDetail (id integer primary key autoincrement, sameNameI
 create table bill_order (id integer primary key autoincrement, shopId int, orderCode nvarchar(50), state int default 0, tradeTime datetime, payTime datetime, consignTime datetime, receiveEndTime datetime, modifyTime datetime,
   buyerNick nvarchar(100), buyerMessage ntext, sellerMessage ntext, orderRemark ntext, closeReason nvarchar(200), payment decimal(18,2) default 0, postFee decimal(18,2) default 0, payAcountType int, shippingType int default 0,
   shipCompanyId int default 0, logisticsCompany nvarchar(100), logisticsNo nvarchar(50), deliveryAddressId int default 0, receiverName nvarchar(100), receiverDistrictId int, receiverDistrict nvarchar(200), receiverStreetAddress nvarchar(500),
-  receiverZip nvarchar(20), receiverPhone nvarchar(50), receiverMobile nvarchar(50), isPrint int default 0, isDeliveryPrint int default 0, isInvoice int default 0, isAppraise int default 0);
+  receiverZip nvarchar(20), receiverPhone nvarchar(50), receiverMobile nvarchar(50), isPrint int default 0, isDeliveryPrint int default 0, isInvoice int default 0, isAppraise int default 0, billType int default 0, buyerPhone nvarchar(50), buyerEmail nvarchar(100), buyerIMAccount nvarchar(100), tradeCode nvarchar(50), payAcount nvarchar(100), totalFee decimal(18,2) default 0, curPayment decimal(18,2) default 0);
 create table bill_orderProduct (id integer primary key autoincrement, bill_order_id int, orderCode nvarchar(50), productGUID nvarchar(50), productName nvarchar(200), productSellProperty nvarchar(200), skuOuterCode nvarchar(100), photo nvarchar(500),
-  price decimal(18,2) default 0, nums int default 0, adjustFee decimal(18,2) default 0, totalPrice decimal(18,2) default 0, curAdjustFee decimal(18,2) default 0, curTotalPrice decimal(18,2) default 0, productState int default 0, invoiceTitle nvarchar(200));
-create table bill_refundment (id integer primary key autoincrement, bill_order_id int, orderCode nvarchar(50), refundCode nvarchar(50), refundState int, refundFee decimal(18,2) default 0, reason nvarchar(200), createTime datetime);
-create table bill_complain (id integer primary key autoincrement, orderCode nvarchar(50), complainCode nvarchar(50));
+  price decimal(18,2) default 0, nums int default 0, adjustFee decimal(18,2) default 0, totalPrice decimal(18,2) default 0, curAdjustFee decimal(18,2) default 0, curTotalPrice decimal(18,2) default 0, productState int default 0, invoiceTitle nvarchar(200), productId int, invoiceRequirement nvarchar(50), buyerSelectedInvoiceCategory nvarchar(50), invoiceInformation nvarchar(200), modifyTime datetime, refundCode nvarchar(50));
+create table bill_refundment (id integer primary key autoincrement, bill_order_id int, orderCode nvarchar(50), refundCode nvarchar(50), refundState int, refundFee decimal(18,2) default 0, reason nvarchar(200), createTime datetime, goodsStatus int default 0, buyerNick nvarchar(100));
+create table bill_complain (id integer primary key autoincrement, orderCode nvarchar(50), complainCode nvarchar(50), shopId int, bill_order_id int, complainType nvarchar(50), complainTypeValue int default 0, complainState nvarchar(50), content ntext, buyerNick nvarchar(100), createTime datetime);
 create table bill_appraise (id integer primary key autoincrement, bill_order_id int, bill_orderProduct_id int, orderCode nvarchar(50), appraiseLevel nvarchar(20), badReason nvarchar(50), content ntext, appraiseTime datetime);
 create table bill_sendGoodsOperation (id integer primary key autoincrement, shipCompanyId int, logisticsCompany nvarchar(100), logisticsType int, deliveryAddressId int, expectedArriveTime nvarchar(20), operator nvarchar(100), operateTime datetime);
 create table bill_sendGoodsRelOrder (id integer primary key autoincrement, bill_sendGoodsOperation_id int, bill_order_id int, orderCode nvarchar(50), orderState int, logisticsNo nvarchar(50), receiverName nvarchar(100), receiverAddress nvarchar(700), receiverPhone nvarchar(50));
@@ -185,6 +185,136 @@ insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, so
 insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, sortIndex) select id, 'isDeliveryPrint', '已打发货单', 0, 14 from sys_gridView where controlName='gridOrders';
 insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, sortIndex) select id, 'isInvoice', '已开发票', 0, 15 from sys_gridView where controlName='gridOrders';
 insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, sortIndex) select id, 'isAppraise', '已评价', 1, 16 from sys_gridView where controlName='gridOrders';
+-- CSV and file import and export of products and orders (issue 7)
+-- the columns of a product and its parts that the platforms' files carry
+-- platform keys: of a shop category, of the parent's value that opens a child property; the values
+-- of the category properties (value is the platform's key of the value, "pid:vid" on Taobao)
+create table sys_sysPropertyValue (id integer primary key autoincrement, sysId int, sortId int, propertyId int, name nvarchar(200), value nvarchar(200), hasChildProperty int default 0, isStandardProduct int default 0);
+insert into sys_sysEnum (sysId, code, name, value) values (1, 'xjcd', '全新', 'new');
+insert into sys_sysEnum (sysId, code, name, value) values (1, 'xjcd', '二手', 'second');
+insert into sys_sysEnum (sysId, code, name, value) values (1, 'xjcd', '个人闲置', 'unused');
+-- the stock records of a Pellevo maker, by seller code (itemId 0 when no product has that code)
+create table pellevo_bkInfo (id integer primary key autoincrement, sszgUserName nvarchar(100), skuCode nvarchar(100), bmCode nvarchar(100), warehouseName nvarchar(100),
+  warehouseNums int default 0, waitSendNums int default 0, itemId int default 0, importTime datetime);
+
+-- upload tasks (issue 13). A task is a row of sys_uploadTaskDetail: uploadState is an UploadStateEnum (1 made,
+-- 2 started, 3 sent, 4 failed with uploadFailMsg, 5 stopped), dataOperateCode/dataOperateValue its operation,
+-- uploadEntityId the product (sp_item) or order (bill_order), operateId the change (sp_listOperation) or the
+-- operation on the order. A task of an Amazon shop gathers many records, each a row of sys_uploadTaskDetailList
+-- (targetId the product or order).
+create table sys_uploadTaskDetailList (id integer primary key autoincrement, uploadTaskId int, shopId int, contentType int, dataOperateCode nvarchar(50),
+  operateId int, targetId int, dataName nvarchar(200), uploadState int default 0, uploadFailMsg ntext, del int default 0, modifyTime datetime);
+-- download tasks (issue 12). A task of a shop (sys_downloadTask) takes the shop's products or orders that
+-- its conditions let through (sys_downloadPrdCondition, sys_downloadOrderCondition; codes of the platform),
+-- or the chosen ones (isSpecific=1); each record it takes is a detail with a state of its own. isDelete=1:
+-- in the recycle bin. States: DownloadStateEnum, shown names "xzzt". sys_downloadMsg: what the engine did.
+create table sys_downloadPrdCondition (id integer primary key autoincrement, taskId int, shopSortId int default 0, prdState nvarchar(20), isRmd nvarchar(10));
+create table sys_downloadOrderCondition (id integer primary key autoincrement, taskId int, orderState nvarchar(50), complainState nvarchar(50), refundState nvarchar(50));
+create table sys_downloadTaskDetail (id integer primary key autoincrement, taskId int, dataKey nvarchar(100), dataName nvarchar(200), dataId int default 0, state int, msg nvarchar(500), createTime datetime, modifyTime datetime);
+create table sys_downloadMsg (id integer primary key autoincrement, sszgUserName nvarchar(100), taskId int, msg nvarchar(500), createTime datetime);
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '新建', '0');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '等待', '1');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '正在下载', '2');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '正在停止', '3');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '已停止', '4');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '已暂停', '5');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '已完成', '6');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '等待下载', '10');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '正在下载', '11');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '下载成功', '12');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '已停止', '13');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'xzzt', '下载失败', '14');
+-- the download forms' lists: product states (bbzt), shop-window recommendation (tjbb), order states (ddzt),
+-- complaint states (tszt) and after-sale states (shzt), valued by the platforms' codes
+insert into sys_sysEnum (sysId, code, name, value) select id, 'bbzt', '出售中', 'onsale' from sys_sysInfo where id>0;
+insert into sys_sysEnum (sysId, code, name, value) select id, 'bbzt', '仓库中', 'instock' from sys_sysInfo where id>0;
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'tjbb', '橱窗推荐', 'true');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'tjbb', '未推荐', 'false');
+insert into sys_sysEnum (sysId, code, name, value) select id, 'ddzt', '等待买家付款', 'WAIT_BUYER_PAY' from sys_sysInfo where id in (1, 6, 8);
+insert into sys_sysEnum (sysId, code, name, value) select id, 'ddzt', '等待卖家发货', 'WAIT_SELLER_SEND_GOODS' from sys_sysInfo where id in (1, 6, 8);
+insert into sys_sysEnum (sysId, code, name, value) select id, 'ddzt', '等待买家确认收货', 'WAIT_BUYER_CONFIRM_GOODS' from sys_sysInfo where id in (1, 6, 8);
+insert into sys_sysEnum (sysId, code, name, value) select id, 'ddzt', '交易成功', 'TRADE_FINISHED' from sys_sysInfo where id in (1, 6, 8);
+insert into sys_sysEnum (sysId, code, name, value) select id, 'ddzt', '交易关闭', 'TRADE_CLOSED' from sys_sysInfo where id in (1, 6, 8);
+insert into sys_sysEnum (sysId, code, name, value) values (2, 'ddzt', '等待买家付款', 'DS_WAIT_BUYER_PAY');
+insert into sys_sysEnum (sysId, code, name, value) values (2, 'ddzt', '等待卖家发货', 'DS_WAIT_SELLER_DELIVERY');
+insert into sys_sysEnum (sysId, code, name, value) values (2, 'ddzt', '等待买家确认收货', 'DS_WAIT_BUYER_RECEIVE');
+insert into sys_sysEnum (sysId, code, name, value) values (2, 'ddzt', '交易成功', 'DS_DEAL_END_NORMAL');
+insert into sys_sysEnum (sysId, code, name, value) values (2, 'ddzt', '交易关闭', 'DS_DEAL_CANCELLED');
+insert into sys_sysEnum (sysId, code, name, value) values (5, 'ddzt', '等待付款', 'Pending');
+insert into sys_sysEnum (sysId, code, name, value) values (5, 'ddzt', '未发货', 'Unshipped');
+insert into sys_sysEnum (sysId, code, name, value) values (5, 'ddzt', '部分发货', 'PartiallyShipped');
+insert into sys_sysEnum (sysId, code, name, value) values (5, 'ddzt', '已发货', 'Shipped');
+insert into sys_sysEnum (sysId, code, name, value) values (5, 'ddzt', '已取消', 'Canceled');
+insert into sys_sysEnum (sysId, code, name, value) select id, 'tszt', '投诉中', 'COMPLAINING' from sys_sysInfo where id>0;
+insert into sys_sysEnum (sysId, code, name, value) select id, 'tszt', '投诉已处理', 'COMPLAIN_FINISHED' from sys_sysInfo where id>0;
+insert into sys_sysEnum (sysId, code, name, value) select id, 'shzt', '退款中', 'REFUNDING' from sys_sysInfo where id>0;
+insert into sys_sysEnum (sysId, code, name, value) select id, 'shzt', '退款成功', 'REFUND_SUCCESS' from sys_sysInfo where id>0;
+insert into sys_sysEnum (sysId, code, name, value) select id, 'shzt', '退款关闭', 'REFUND_CLOSED' from sys_sysInfo where id>0;
+-- the downloaded orders go into the order tables (bill_order, bill_orderProduct)
+
+-- product checks (issue 6): the results of the checks, per user; checkType 0 a check of all products, 1 of chosen ones
+-- (the duplicates go into issue 5's chk_sameName and chk_sameNameDetail).
+-- chk_productPic: each img tag of a description (picIndex from 1); pictureState 1 normal, 2 missing or unreachable, 3 no quoted src, 4 no src.
+create table chk_productPic (id integer primary key autoincrement, productId int, productName nvarchar(200), picIndex int, pictureState int, sszgUserName nvarchar(100));
+-- chk_productComplete: the required-field check of a product (id is the product's id); valid 0 when invalidReason names what is missing.
+create table chk_productComplete (id int primary key, productName nvarchar(200), shopId int, valid int, invalidReason ntext, checkType int, sszgUserName nvarchar(100));
+-- the kinds of check the check screen offers (the value is the kind the check runs)
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'ProductCheckType', '全部检测', '0');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'ProductCheckType', '重复商品', '3');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'ProductCheckType', '描述图片', '2');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'ProductCheckType', '必填项', '1');
+-- platform product screens (issue 8)
+-- Amazon: a product's Amazon parts, one row of each per product (itemId); its Amazon categories
+-- (browse nodes) are sys_sysSort rows of platform 5, the first in sp_item.spSortId, all in sp_sysSort.
+create table amazon_sp_item (id integer primary key autoincrement, itemId int, asin nvarchar(20), brand nvarchar(100), manufacturer nvarchar(100), picUrl nvarchar(400));
+create table amazon_sp_itemWarranty (id integer primary key autoincrement, itemId int, warranty ntext);
+create table amazon_sp_itemWarnings (id integer primary key autoincrement, itemId int, warnings ntext);
+create table amazon_sp_itemKeyWords (id integer primary key autoincrement, itemId int, keyWords nvarchar(1000));
+insert into sys_sysSort (sysId, name, parentId, keys) values (5, '图书', 0, 'books');
+insert into sys_sysSort (sysId, name, parentId, keys) select 5, '小说', id, 'fiction' from sys_sysSort where sysId=5 and keys='books';
+insert into sys_sysSort (sysId, name, parentId, keys) select 5, '计算机与互联网', id, 'computers' from sys_sysSort where sysId=5 and keys='books';
+insert into sys_sysSort (sysId, name, parentId, keys) values (5, '手机', 0, 'wireless');
+insert into sys_sysSort (sysId, name, parentId, keys) select 5, '手机配件', id, 'wireless-accessories' from sys_sysSort where sysId=5 and keys='wireless';
+-- QQ buy: its products are sp_item rows of platform 8 (a group: the head and its children, parentId),
+-- seen through qq_item; their pictures, shop categories, properties and stock per warehouse are
+-- rows keyed by itemId (prices in fen); qq_stockInfo holds the warehouses of a shop (from the platform).
+create view qq_item as select i.*, i.spSortId as sysSortId from sp_item i where i.sysId=8;
+create table qq_itemPic (id integer primary key autoincrement, itemId int, picIndex int, picType int default 0, url nvarchar(400), localUrl nvarchar(400));
+create table qq_itemSellerSort (id integer primary key autoincrement, itemId int, shopSort nvarchar(100), shopSortId int);
+create table qq_itemProperty (id integer primary key autoincrement, itemId int, isKeyProperty int default 0, isSellProperty int default 0, name nvarchar(200), propertyId int, value nvarchar(400), propertyKeys nvarchar(100));
+create table qq_itemStock (id integer primary key autoincrement, itemId int, stockInfoId int, stockHouseId int, stockSaleState nvarchar(50), stockCount int default 0, price int default 0, stockLocalCode nvarchar(100), stockEstimateDispatch nvarchar(20));
+create table qq_stockInfo (id integer primary key autoincrement, shopId int, storeHouseId int, storeHouseName nvarchar(100));
+-- a category property shows only when its parent property (parentId) has the value parentPropertyValue;
+insert into sys_sysSort (sysId, name, parentId, keys) values (8, '女装', 0, '8001');
+insert into sys_sysProperty (sysId, sortId, name, keys, parentId, valueType, allowNull) select 8, id, '材质', '101', 0, 0, 0 from sys_sysSort where sysId=8 and keys='8001';
+insert into sys_sysProperty (sysId, sortId, name, keys, parentId, valueType, allowNull, parentPropertyValue) select 8, p.sortId, '棉含量', '102', p.id, 0, 0, '1' from sys_sysProperty p where p.sysId=8 and p.keys='101';
+insert into sys_sysPropertyValue (sortId, propertyId, name, value, hasChildProperty) select sortId, id, '棉', '1', 1 from sys_sysProperty where sysId=8 and keys='101';
+insert into sys_sysPropertyValue (sortId, propertyId, name, value, hasChildProperty) select sortId, id, '涤纶', '2', 0 from sys_sysProperty where sysId=8 and keys='101';
+insert into sys_sysPropertyValue (sortId, propertyId, name, value) select sortId, id, '95%以上', '1' from sys_sysProperty where sysId=8 and keys='102';
+insert into sys_sysPropertyValue (sortId, propertyId, name, value) select sortId, id, '50%-95%', '2' from sys_sysProperty where sysId=8 and keys='102';
+-- after-sales: complaints and refunds (issue 10)
+-- a complaint about an order: complainType the name of its type (dictionary "tslx" of platform 0)
+-- and complainTypeValue the platform's value of it, complainState by the platform's code ("tszt");
+-- complainCode is empty until the platform has it. Its messages: sender 卖家 or the buyer's nick,
+-- isUpload 1 once queued for upload.
+create table bill_complainMessage (id integer primary key autoincrement, complainId int, sender nvarchar(100), content ntext, createTime datetime, isUpload int default 0);
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'tslx', '违背承诺', '1');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'tslx', '恶意骚扰', '2');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'tslx', '恶意评价', '3');
+insert into sys_sysEnum (sysId, code, name, value) select id, 'tslx', '违背承诺', id * 100 + 1 from sys_sysInfo where id in (1, 2);
+insert into sys_sysEnum (sysId, code, name, value) select id, 'tslx', '恶意骚扰', id * 100 + 2 from sys_sysInfo where id in (1, 2);
+insert into sys_sysEnum (sysId, code, name, value) select id, 'tslx', '恶意评价', id * 100 + 3 from sys_sysInfo where id = 1;
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'tszt', '投诉中', 'COMPLAINING');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'tszt', '投诉已处理', 'COMPLAIN_FINISHED');
+-- a refund of an order: goodsStatus 0 the buyer has not received the goods, 1 received, 2 sent
+-- back; its products are those of the order with its refundCode. The seller's operations on it:
+-- operateCode the upload code of an answer (refund_agree, refund_refuse, refund_message; empty for
+-- a remark only), isUpload 0 while it is only here (at most one such row per refund), 1 once sent.
+create table bill_refundOperation (id integer primary key autoincrement, refundmentId int, orderCode nvarchar(50), refundCode nvarchar(50), operateCode nvarchar(50), remark ntext,
+  message ntext, refuseReason nvarchar(200), deliveryAddressId int default 0, isUpload int default 0, operateTime datetime);
+-- the conditions of a complaint download task (sys_downloadTask of content type 3): the type's name
+-- and the state's code, empty for all
+create table sys_downloadComplainCondition (id integer primary key autoincrement, taskId int, complainType nvarchar(50), complainState nvarchar(50));
 -- logistics: courier-bill and delivery-note templates, courier bills, printing (issue 11)
 -- courier-bill templates: a system template (isBase=1, of no user) per courier company and the users'
 -- own copies (prototypeId: the system template copied); sizes and positions in millimetres. An item
@@ -232,6 +362,3 @@ insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, so
 insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, sortIndex) select id, 'logisticsNo', '运单号', 1, 7 from sys_gridView where controlName='gridBills';
 insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, sortIndex) select id, 'isPrint', '已打印', 1, 8 from sys_gridView where controlName='gridBills';
 insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, sortIndex) select id, 'createTime', '创建时间', 0, 9 from sys_gridView where controlName='gridBills';
--- the stock records of a Pellevo maker, by seller code (itemId 0 when no product has that code)
-create table pellevo_bkInfo (id integer primary key autoincrement, sszgUserName nvarchar(100), skuCode nvarchar(100), bmCode nvarchar(100), warehouseName nvarchar(100),
-  warehouseNums int default 0, waitSendNums int default 0, itemId int default 0, importTime datetime);

@@ -8,7 +8,7 @@ namespace NetShopClientService
 {
     /// <summary>
     /// Downloads a shop's delivery and return addresses from its platform (collection
-    /// deliveryAddresses, by the shop's account) into its address library (sys_deliveryAddress).
+    /// deliveryAddresses, by the shop's seller id) into its address library (sys_deliveryAddress).
     /// </summary>
     public class DownloadShipAddressService : BaseService
     {
@@ -23,7 +23,7 @@ namespace NetShopClientService
                 throw new Exception("店铺不存在");
             }
             JArray list = PlatformApi.Query(SysInfoGetter.GetSysNameByEnum(SysInfoGetter.GetSysInfo(shop.GetInt("sysId"))), "deliveryAddresses",
-                new Dictionary<string, object> { { "account", shop.GetString("userName") } });
+                new Dictionary<string, object> { { "sellerId", shop.GetString("sellerId") ?? "" } });
             IDbHelper helper = DbHelperFactory.GetDbHelper();
             helper.BeginTransaction();
             try

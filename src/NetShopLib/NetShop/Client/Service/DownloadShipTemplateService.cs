@@ -8,7 +8,7 @@ namespace NetShop.Client.Service
 {
     /// <summary>
     /// Downloads a shop's freight templates (运费模板) from its platform (collection shipTemplates,
-    /// by the shop's account) into sys_shipTpl, which the products' freight settings choose from.
+    /// by the shop's seller id) into sys_shipTpl, which the products' freight settings choose from.
     /// </summary>
     public class DownloadShipTemplateService : BaseService
     {
@@ -23,7 +23,7 @@ namespace NetShop.Client.Service
                 throw new Exception("店铺不存在");
             }
             JArray list = PlatformApi.Query(SysInfoGetter.GetSysNameByEnum(SysInfoGetter.GetSysInfo(shop.GetInt("sysId"))), "shipTemplates",
-                new Dictionary<string, object> { { "account", shop.GetString("userName") } });
+                new Dictionary<string, object> { { "sellerId", shop.GetString("sellerId") ?? "" } });
             IDbHelper helper = DbHelperFactory.GetDbHelper();
             helper.BeginTransaction();
             try

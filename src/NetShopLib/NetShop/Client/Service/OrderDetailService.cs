@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using DataUtil;
 using NetShop.Client.DTO;
@@ -8,7 +9,7 @@ namespace NetShop.Client.Service
 {
     /// <summary>
     /// One order in detail: the order, its products and its refunds; the seller's message, the
-    /// products' short titles and the invoice title.
+    /// products' short titles and the invoice title; new orders saved with their products.
     /// </summary>
     public class OrderDetailService : BaseService
     {
@@ -89,6 +90,48 @@ namespace NetShop.Client.Service
         public int GetIdByValue(string val)
         {
             return DbUtil.GetIntBySql("select id from sys_sysDistrict where district={0}", val);
+        }
+
+        /// <summary>
+        /// Saves the orders with their products inside the caller's helper. An order that the shop
+        /// already has (same code) is replaced with its products, so saving the same list again
+        /// adds nothing.
+        /// </summary>
+        public void AddNewOrder(IDbHelper dbHelper, List<OrderPropertyDTO> orderList)
+        {
+            foreach (OrderPropertyDTO order in orderList)
+            {
+                Entity row = new Entity("bill_order", dbHelper).GetFirstByWhere("shopId={0} and orderCode={1}", order.shopId, order.orderCode)
+                    ?? new Entity("bill_order", dbHelper);
+                foreach (System.Reflection.PropertyInfo p in typeof(OrderPropertyDTO).GetProperties())
+                {
+                    if (p.Name != "orderProducts")
+                    {
+                        row[p.Name] = p.GetValue(order, null);
+                    }
+                }
+                int orderId;
+                if (row["id"] == null)
+                {
+                    orderId = row.Insert();
+                }
+                else
+                {
+                    row.UpdateByKey();
+                    orderId = row.GetInt("id");
+                    new Entity("bill_orderProduct", dbHelper).DeleteByWhere("bill_order_id={0}", orderId);
+                }
+                foreach (OrderProductPropertyDTO product in order.orderProducts ?? new List<OrderProductPropertyDTO>())
+                {
+                    Entity line = new Entity("bill_orderProduct", dbHelper);
+                    foreach (System.Reflection.PropertyInfo p in typeof(OrderProductPropertyDTO).GetProperties())
+                    {
+                        line[p.Name] = p.GetValue(product, null);
+                    }
+                    line["bill_order_id"] = orderId;
+                    line.Insert();
+                }
+            }
         }
     }
 }
