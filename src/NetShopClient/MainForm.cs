@@ -79,6 +79,10 @@ namespace NetShop.Client.View
             AddEntry("商品", "上传到天猫", () => new TmallProductForm());
             AddEntry("店铺", "店铺复制", () => new ShopCopyForm());
             AddEntry("商品", "商品搬家", () => new MoveProductForm());
+            AddEntry("物流", "快递单模板", () => new LogisticsTemplateForm());
+            AddEntry("物流", "发货单模板", () => new DeliveryTmpForm());
+            AddEntry("物流", "快递单", () => new LogisiticsBillListForm());
+            AddEntry("物流", "下载地址和运费模板", () => new DownloadShipAddressForm());
             menu.Items.Add(new ToolStripMenuItem("上传", null, (s, e) => presenter.OnClickUpload(new List<WaitUploadData>())));
             Load += (s, e) => RefreshShops();
         }

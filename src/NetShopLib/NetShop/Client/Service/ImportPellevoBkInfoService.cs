@@ -134,5 +134,35 @@ namespace NetShop.Client.Service
             return DbUtil.GetIntBySql(@"select i.id from sp_item i where i.sszgUserName={0} and i.isTmp=0 and i.isDelete=0
                 and (i.code={1} or exists (select 1 from sp_sellProperty s where s.itemId=i.id and s.code={1})) order by i.id limit 1", UserName, code);
         }
+
+        /// <summary>
+        /// The maker's code and stock of the seller code as a delivery note prints them
+        /// ("bmCode(stock)"), with its warehouse and stock; "" when the user has no record of it.
+        /// </summary>
+        public string GetBkInfoFromDt(string skuCode, ref string warehouseName, ref string warehouseNums)
+        {
+            Entity e = GetBkInfo(skuCode);
+            if (e == null)
+            {
+                return string.Empty;
+            }
+            warehouseName = e.GetString("warehouseName");
+            warehouseNums = e.GetString("warehouseNums");
+            return e.GetString("bmCode") + "(" + warehouseNums + ")";
+        }
+
+        /// <summary>
+        /// The quantity of the seller code waiting to be sent (0 when the user has no record of it).
+        /// </summary>
+        public int GetWaitSendNums(string skuCode)
+        {
+            Entity e = GetBkInfo(skuCode);
+            return e == null ? 0 : e.GetInt("waitSendNums");
+        }
+
+        private static Entity GetBkInfo(string skuCode)
+        {
+            return new Entity("pellevo_bkInfo").GetFirstByWhere("sszgUserName={0} and skuCode={1} order by id desc", UserName, skuCode ?? "");
+        }
     }
 }
