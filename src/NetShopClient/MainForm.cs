@@ -57,6 +57,8 @@ namespace NetShop.Client.View
             AddEntry("订单", "商品简称", () => new OrderItemShortNameForm());
             AddEntry("订单", "选择订单添加物流单", () => new ChooseOrderBillForm());
             AddEntry("订单", "交易统计", () => new TradeForm());
+            AddEntry("订单", "投诉管理", () => new ComplainViewForm());
+            AddEntry("店铺", "下载售后模板", () => new DownLoadAfterSaleTemplateForm());
             AddEntry("导入导出", "导入CSV", () => new CsvImportForm());
             AddEntry("导入导出", "导出CSV", () => new CsvExportForm());
             AddEntry("导入导出", "导入备货信息", () => new ImportPellevoBkInfoForm());
@@ -76,6 +78,12 @@ namespace NetShop.Client.View
             AddEntry("商品", "品聚商品模板", () => new PinjuProductTplForm());
             AddEntry("商品", "QQ网购商品", () => new QQBuyProductListForm());
             AddEntry("商品", "上传到天猫", () => new TmallProductForm());
+            AddEntry("店铺", "店铺复制", () => new ShopCopyForm());
+            AddEntry("商品", "商品搬家", () => new MoveProductForm());
+            AddEntry("物流", "快递单模板", () => new LogisticsTemplateForm());
+            AddEntry("物流", "发货单模板", () => new DeliveryTmpForm());
+            AddEntry("物流", "快递单", () => new LogisiticsBillListForm());
+            AddEntry("物流", "下载地址和运费模板", () => new DownloadShipAddressForm());
             menu.Items.Add(new ToolStripMenuItem("上传", null, (s, e) => presenter.OnClickUpload(new List<WaitUploadData>())));
             Load += (s, e) => RefreshShops();
         }

@@ -53,6 +53,8 @@ namespace NetShop.Client.View
             AddTool(tools, "评价", () => OpenMany(rows => new OrderAppraiseForm(rows)));
             AddTool(tools, "填写运单号", () => OpenMany(rows => new LogisticsNoForm(rows)));
             AddTool(tools, "发货", () => OpenMany(rows => new DeliveryForm(rows)));
+            AddTool(tools, "打印快递单/发货单", () => OpenMany(rows => new DeliveryAndLogisticsPrintForm(rows.Select(Id))));
+            AddTool(tools, "高级打印快递单", () => OpenOne(r => new LogisiticsBillAdvancedPrintForm(r)));
             AddTool(tools, "改价", () => OpenOne(r => new EditOrderPriceForm(Id(r))));
             AddTool(tools, "关闭交易", () => OpenOne(r => new CloseOrderProductForm(Id(r))));
             AddTool(tools, "延长收货", () => OpenOne(r => new DealyTimeForm(Id(r))));
@@ -60,6 +62,7 @@ namespace NetShop.Client.View
             AddTool(tools, "标记已开发票", () => OnSelected(ids => controller.UpdateInvoice(ids)));
             AddTool(tools, "导出", Export);
             AddTool(tools, "删除", Delete);
+            AddTool(tools, "投诉", () => OpenOne(r => new ComplainForm(DataConvert.ToInt(r["shopId"]), Id(r))));
             AddTool(tools, "查看维权", () => { DataRow row = Selected().FirstOrDefault(); if (row != null) presenter.OnClickAleadyComplaint(DataConvert.ToString(row["orderCode"])); });
             AddTool(tools, "下载订单", NewDownload);
             AddTool(tools, "更新订单状态", () => { using (UpdateTradeForm f = new UpdateTradeForm(SelectedShopId())) f.ShowDialog(this); BindGrid(); });

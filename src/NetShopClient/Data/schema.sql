@@ -70,7 +70,7 @@ create table sp_item (id integer primary key autoincrement, shopId int, sysId in
   limitNums int, validDate nvarchar(20), shipWay nvarchar(20), useShipTpl nvarchar(20), shipSlow decimal(18,2), shipFast decimal(18,2),
   shipEMS decimal(18,2), onSell nvarchar(20), onSellDate datetime, onSellHour nvarchar(10), onSellMin nvarchar(10), payType nvarchar(20),
   isRmd nvarchar(10), isReturn nvarchar(10), isTicket nvarchar(10), isRepair nvarchar(10), isAutoPub nvarchar(10),
-  sszgUserName nvarchar(100), crtDate datetime, modifyDate datetime, afterSaleId nvarchar(50), shipTplId int default 0, provinceName nvarchar(100), cityName nvarchar(100), sellTypeName nvarchar(50), shipWayName nvarchar(50), ticketName nvarchar(20), repairName nvarchar(20), discount nvarchar(10), weight decimal(18,2), size nvarchar(50), subStock int, photoModified int default 0, isPaipaiNewStock int default 0);
+  sszgUserName nvarchar(100), crtDate datetime, modifyDate datetime, afterSaleId nvarchar(50), shipTplId int default 0, provinceName nvarchar(100), cityName nvarchar(100), sellTypeName nvarchar(50), shipWayName nvarchar(50), ticketName nvarchar(20), repairName nvarchar(20), discount nvarchar(10), weight decimal(18,2), size nvarchar(50), subStock int, photoModified int default 0, isPaipaiNewStock int default 0, picUploadId int default 0);
 create table sp_itemContent (id integer primary key autoincrement, itemId int, content ntext);
 create table sp_property (id integer primary key autoincrement, itemId int, sysId int, propertyId int, name nvarchar(200), value nvarchar(400), isSellPro int default 0, aliasName nvarchar(200), modifyTime datetime);
 create table sp_sellProperty (id integer primary key autoincrement, itemId int, sysId int, sellProInfos nvarchar(400), price decimal(18,2), nums int, code nvarchar(100), remark nvarchar(400), skuId nvarchar(50), saleAttr nvarchar(400));
@@ -134,9 +134,9 @@ create table bill_order (id integer primary key autoincrement, shopId int, order
   shipCompanyId int default 0, logisticsCompany nvarchar(100), logisticsNo nvarchar(50), deliveryAddressId int default 0, receiverName nvarchar(100), receiverDistrictId int, receiverDistrict nvarchar(200), receiverStreetAddress nvarchar(500),
   receiverZip nvarchar(20), receiverPhone nvarchar(50), receiverMobile nvarchar(50), isPrint int default 0, isDeliveryPrint int default 0, isInvoice int default 0, isAppraise int default 0, billType int default 0, buyerPhone nvarchar(50), buyerEmail nvarchar(100), buyerIMAccount nvarchar(100), tradeCode nvarchar(50), payAcount nvarchar(100), totalFee decimal(18,2) default 0, curPayment decimal(18,2) default 0);
 create table bill_orderProduct (id integer primary key autoincrement, bill_order_id int, orderCode nvarchar(50), productGUID nvarchar(50), productName nvarchar(200), productSellProperty nvarchar(200), skuOuterCode nvarchar(100), photo nvarchar(500),
-  price decimal(18,2) default 0, nums int default 0, adjustFee decimal(18,2) default 0, totalPrice decimal(18,2) default 0, curAdjustFee decimal(18,2) default 0, curTotalPrice decimal(18,2) default 0, productState int default 0, invoiceTitle nvarchar(200), productId int, invoiceRequirement nvarchar(50), buyerSelectedInvoiceCategory nvarchar(50), invoiceInformation nvarchar(200), modifyTime datetime);
-create table bill_refundment (id integer primary key autoincrement, bill_order_id int, orderCode nvarchar(50), refundCode nvarchar(50), refundState int, refundFee decimal(18,2) default 0, reason nvarchar(200), createTime datetime);
-create table bill_complain (id integer primary key autoincrement, orderCode nvarchar(50), complainCode nvarchar(50));
+  price decimal(18,2) default 0, nums int default 0, adjustFee decimal(18,2) default 0, totalPrice decimal(18,2) default 0, curAdjustFee decimal(18,2) default 0, curTotalPrice decimal(18,2) default 0, productState int default 0, invoiceTitle nvarchar(200), productId int, invoiceRequirement nvarchar(50), buyerSelectedInvoiceCategory nvarchar(50), invoiceInformation nvarchar(200), modifyTime datetime, refundCode nvarchar(50));
+create table bill_refundment (id integer primary key autoincrement, bill_order_id int, orderCode nvarchar(50), refundCode nvarchar(50), refundState int, refundFee decimal(18,2) default 0, reason nvarchar(200), createTime datetime, goodsStatus int default 0, buyerNick nvarchar(100));
+create table bill_complain (id integer primary key autoincrement, orderCode nvarchar(50), complainCode nvarchar(50), shopId int, bill_order_id int, complainType nvarchar(50), complainTypeValue int default 0, complainState nvarchar(50), content ntext, buyerNick nvarchar(100), createTime datetime);
 create table bill_appraise (id integer primary key autoincrement, bill_order_id int, bill_orderProduct_id int, orderCode nvarchar(50), appraiseLevel nvarchar(20), badReason nvarchar(50), content ntext, appraiseTime datetime);
 create table bill_sendGoodsOperation (id integer primary key autoincrement, shipCompanyId int, logisticsCompany nvarchar(100), logisticsType int, deliveryAddressId int, expectedArriveTime nvarchar(20), operator nvarchar(100), operateTime datetime);
 create table bill_sendGoodsRelOrder (id integer primary key autoincrement, bill_sendGoodsOperation_id int, bill_order_id int, orderCode nvarchar(50), orderState int, logisticsNo nvarchar(50), receiverName nvarchar(100), receiverAddress nvarchar(700), receiverPhone nvarchar(50));
@@ -292,6 +292,77 @@ insert into sys_sysPropertyValue (sortId, propertyId, name, value, hasChildPrope
 insert into sys_sysPropertyValue (sortId, propertyId, name, value, hasChildProperty) select sortId, id, '涤纶', '2', 0 from sys_sysProperty where sysId=8 and keys='101';
 insert into sys_sysPropertyValue (sortId, propertyId, name, value) select sortId, id, '95%以上', '1' from sys_sysProperty where sysId=8 and keys='102';
 insert into sys_sysPropertyValue (sortId, propertyId, name, value) select sortId, id, '50%-95%', '2' from sys_sysProperty where sysId=8 and keys='102';
+-- after-sales: complaints and refunds (issue 10)
+-- a complaint about an order: complainType the name of its type (dictionary "tslx" of platform 0)
+-- and complainTypeValue the platform's value of it, complainState by the platform's code ("tszt");
+-- complainCode is empty until the platform has it. Its messages: sender 卖家 or the buyer's nick,
+-- isUpload 1 once queued for upload.
+create table bill_complainMessage (id integer primary key autoincrement, complainId int, sender nvarchar(100), content ntext, createTime datetime, isUpload int default 0);
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'tslx', '违背承诺', '1');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'tslx', '恶意骚扰', '2');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'tslx', '恶意评价', '3');
+insert into sys_sysEnum (sysId, code, name, value) select id, 'tslx', '违背承诺', id * 100 + 1 from sys_sysInfo where id in (1, 2);
+insert into sys_sysEnum (sysId, code, name, value) select id, 'tslx', '恶意骚扰', id * 100 + 2 from sys_sysInfo where id in (1, 2);
+insert into sys_sysEnum (sysId, code, name, value) select id, 'tslx', '恶意评价', id * 100 + 3 from sys_sysInfo where id = 1;
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'tszt', '投诉中', 'COMPLAINING');
+insert into sys_sysEnum (sysId, code, name, value) values (0, 'tszt', '投诉已处理', 'COMPLAIN_FINISHED');
+-- a refund of an order: goodsStatus 0 the buyer has not received the goods, 1 received, 2 sent
+-- back; its products are those of the order with its refundCode. The seller's operations on it:
+-- operateCode the upload code of an answer (refund_agree, refund_refuse, refund_message; empty for
+-- a remark only), isUpload 0 while it is only here (at most one such row per refund), 1 once sent.
+create table bill_refundOperation (id integer primary key autoincrement, refundmentId int, orderCode nvarchar(50), refundCode nvarchar(50), operateCode nvarchar(50), remark ntext,
+  message ntext, refuseReason nvarchar(200), deliveryAddressId int default 0, isUpload int default 0, operateTime datetime);
+-- the conditions of a complaint download task (sys_downloadTask of content type 3): the type's name
+-- and the state's code, empty for all
+create table sys_downloadComplainCondition (id integer primary key autoincrement, taskId int, complainType nvarchar(50), complainState nvarchar(50));
+
+-- logistics: courier-bill and delivery-note templates, courier bills, printing (issue 11)
+-- courier-bill templates: a system template (isBase=1, of no user) per courier company and the users'
+-- own copies (prototypeId: the system template copied); sizes and positions in millimetres. An item
+-- prints the label-table column fieldName; the items 直接打印1..3 print their remark.
+create table sys_shipTemplate (id integer primary key autoincrement, sszgUserName nvarchar(100), name nvarchar(100), shipCompanyId int, isBase int default 0, prototypeId int default 0, isShow int default 1,
+  width int, height int, proNameIsShow int default 1, proShortNameIsShow int default 0, proCodeIsShow int default 0, proSellPropertyIsShow int default 1, proNumsIsShow int default 1, modifyTime datetime);
+create table sys_shipTemplateItem (id integer primary key autoincrement, shipTemplateId int, name nvarchar(50), fieldName nvarchar(50), posX int, posY int, width int, height int, remark nvarchar(200));
+insert into sys_shipTemplate (name, shipCompanyId, isBase, width, height) select name, id, 1, 230, 127 from sys_shipCompany order by id;
+insert into sys_shipTemplateItem (shipTemplateId, name, fieldName, posX, posY, width, height, remark) select id, '寄件人姓名', 'senderName', 20, 20, 40, 6, '' from sys_shipTemplate where isBase=1;
+insert into sys_shipTemplateItem (shipTemplateId, name, fieldName, posX, posY, width, height, remark) select id, '寄件人电话', 'senderPhone', 20, 28, 45, 6, '' from sys_shipTemplate where isBase=1;
+insert into sys_shipTemplateItem (shipTemplateId, name, fieldName, posX, posY, width, height, remark) select id, '寄件人手机', 'senderMobile', 65, 28, 45, 6, '' from sys_shipTemplate where isBase=1;
+insert into sys_shipTemplateItem (shipTemplateId, name, fieldName, posX, posY, width, height, remark) select id, '寄件人公司', 'senderCompanyName', 20, 36, 90, 6, '' from sys_shipTemplate where isBase=1;
+insert into sys_shipTemplateItem (shipTemplateId, name, fieldName, posX, posY, width, height, remark) select id, '寄件人地址', 'senderAddress', 20, 44, 90, 12, '' from sys_shipTemplate where isBase=1;
+insert into sys_shipTemplateItem (shipTemplateId, name, fieldName, posX, posY, width, height, remark) select id, '始发地', 'startCity', 20, 58, 40, 6, '' from sys_shipTemplate where isBase=1;
+insert into sys_shipTemplateItem (shipTemplateId, name, fieldName, posX, posY, width, height, remark) select id, '收件人姓名', 'receiverName', 120, 20, 40, 6, '' from sys_shipTemplate where isBase=1;
+insert into sys_shipTemplateItem (shipTemplateId, name, fieldName, posX, posY, width, height, remark) select id, '收件人电话', 'receiverPhone', 120, 28, 45, 6, '' from sys_shipTemplate where isBase=1;
+insert into sys_shipTemplateItem (shipTemplateId, name, fieldName, posX, posY, width, height, remark) select id, '收件人手机', 'receiverMobile', 165, 28, 45, 6, '' from sys_shipTemplate where isBase=1;
+insert into sys_shipTemplateItem (shipTemplateId, name, fieldName, posX, posY, width, height, remark) select id, '收件人地址', 'receiverAddress', 120, 36, 100, 12, '' from sys_shipTemplate where isBase=1;
+insert into sys_shipTemplateItem (shipTemplateId, name, fieldName, posX, posY, width, height, remark) select id, '收件人邮编', 'receiverZip', 120, 50, 30, 6, '' from sys_shipTemplate where isBase=1;
+insert into sys_shipTemplateItem (shipTemplateId, name, fieldName, posX, posY, width, height, remark) select id, '目的地', 'receiverCity', 165, 50, 45, 6, '' from sys_shipTemplate where isBase=1;
+insert into sys_shipTemplateItem (shipTemplateId, name, fieldName, posX, posY, width, height, remark) select id, '商品信息', 'itemInfo', 20, 68, 95, 40, '' from sys_shipTemplate where isBase=1;
+insert into sys_shipTemplateItem (shipTemplateId, name, fieldName, posX, posY, width, height, remark) select id, '发货日期', 'sendDate', 120, 70, 40, 6, '' from sys_shipTemplate where isBase=1;
+insert into sys_shipTemplateItem (shipTemplateId, name, fieldName, posX, posY, width, height, remark) select id, '直接打印1', 'staticInfo1', 120, 80, 90, 6, '' from sys_shipTemplate where isBase=1;
+insert into sys_shipTemplateItem (shipTemplateId, name, fieldName, posX, posY, width, height, remark) select id, '直接打印2', 'staticInfo2', 120, 88, 90, 6, '' from sys_shipTemplate where isBase=1;
+insert into sys_shipTemplateItem (shipTemplateId, name, fieldName, posX, posY, width, height, remark) select id, '直接打印3', 'staticInfo3', 120, 96, 90, 6, '' from sys_shipTemplate where isBase=1;
+-- delivery-note templates: the columns of the delivery-note table that a note prints
+create table sys_deliveryTemplate (id integer primary key autoincrement, sszgUserName nvarchar(100), name nvarchar(100), isSystem int default 0, isShow int default 1, columnNames nvarchar(1000));
+insert into sys_deliveryTemplate (name, isSystem, columnNames) values ('标准发货单', 1, 'rowNumber,itemName,itemSkuCode,nums,price,amount');
+insert into sys_deliveryTemplate (name, isSystem, columnNames) values ('简洁发货单', 1, 'rowNumber,itemName,nums');
+-- courier bills: the waybill of an order (bill_order_id 0: a parcel without one) of a shop
+create table bill_logistics (id integer primary key autoincrement, shopId int, bill_order_id int default 0, orderCode nvarchar(50), shipCompanyId int default 0, logisticsCompany nvarchar(100), logisticsNo nvarchar(50),
+  shipTemplateId int default 0, deliveryAddressId int default 0, receiverName nvarchar(100), receiverDistrict nvarchar(200), receiverStreetAddress nvarchar(500), receiverZip nvarchar(20), receiverPhone nvarchar(50),
+  receiverMobile nvarchar(50), remark nvarchar(500), isPrint int default 0, createTime datetime);
+-- the numbers the program gives out, per kind (ruleType, a CodeRuleEnum) and day
+create table sys_codeRule (id integer primary key autoincrement, ruleType int, codeDate nvarchar(8), lastNo int default 0);
+-- the courier-bill list grid
+insert into sys_gridView (controlName, fileName) values ('gridBills', 'LogisiticsBillListForm');
+insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, sortIndex) select id, 'shopName', '店铺', 1, 0 from sys_gridView where controlName='gridBills';
+insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, sortIndex) select id, 'orderCode', '订单编号', 1, 1 from sys_gridView where controlName='gridBills';
+insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, sortIndex) select id, 'receiverName', '收货人', 1, 2 from sys_gridView where controlName='gridBills';
+insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, sortIndex) select id, 'receiverDistrict', '地区', 1, 3 from sys_gridView where controlName='gridBills';
+insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, sortIndex) select id, 'receiverStreetAddress', '地址', 1, 4 from sys_gridView where controlName='gridBills';
+insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, sortIndex) select id, 'receiverMobile', '手机', 1, 5 from sys_gridView where controlName='gridBills';
+insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, sortIndex) select id, 'logisticsCompany', '物流公司', 1, 6 from sys_gridView where controlName='gridBills';
+insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, sortIndex) select id, 'logisticsNo', '运单号', 1, 7 from sys_gridView where controlName='gridBills';
+insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, sortIndex) select id, 'isPrint', '已打印', 1, 8 from sys_gridView where controlName='gridBills';
+insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, sortIndex) select id, 'createTime', '创建时间', 0, 9 from sys_gridView where controlName='gridBills';
 
 -- the product package (MakeZip.cs) copies the shops' shipping settings whole
 create table sys_shopShip (id integer primary key autoincrement, shopId int);
