@@ -22,7 +22,7 @@ create table sys_sysSort (id integer primary key autoincrement, sysId int, name 
 create table sys_sysProperty (id integer primary key autoincrement, sysId int, sortId int, name nvarchar(200), keys nvarchar(100), value ntext, parentId int default 0, valueType int default 0, isSellPro int default 0, parentPropertyValue nvarchar(200), allowNull int default 1);
 create table sys_downloadPropertyInfo (id integer primary key autoincrement, sortId int, sortType int default 0, downloadState int default 0, updateState int default 0, latestUpdateTime datetime);
 
--- shops, accounts and settings (issue 3)
+-- shops, accounts and settings
 create table sys_shopDefaultValue (id integer primary key autoincrement, shopId int, province nvarchar(50), provinceName nvarchar(100), city nvarchar(50), cityName nvarchar(100), shipWay int, shipWayName nvarchar(100), useShipTpl nvarchar(10), shipTplId int, shipSlow decimal(18,2), shipFast decimal(18,2), shipEMS decimal(18,2));
 create table sys_deliveryAddress (id integer primary key autoincrement, shopId int, addressType int, contact nvarchar(50), province nvarchar(50), city nvarchar(50), streetAddress nvarchar(200), zip nvarchar(20), telephone nvarchar(50), mobile nvarchar(50), companyName nvarchar(100), isDefault int default 0);
 create table sys_shipTpl (id integer primary key autoincrement, shopId int, code nvarchar(50), name nvarchar(100));
@@ -60,7 +60,7 @@ insert into sys_sysDistrict (sysId, parent, district, code) select id, '上海',
 insert into sys_sysDistrict (sysId, parent, district, code) select id, '', '广东省', '440000' from sys_sysInfo;
 insert into sys_sysDistrict (sysId, parent, district, code) select id, '广东省', '广州市', '440100' from sys_sysInfo;
 insert into sys_sysDistrict (sysId, parent, district, code) select id, '广东省', '深圳市', '440300' from sys_sysInfo;
--- products (issue 4). A product of a shop is a row of sp_item; a template is a row with isTmp=1, a
+-- products. A product of a shop is a row of sp_item; a template is a row with isTmp=1, a
 -- product in the recycle bin one with isDelete=1. spSortId is its platform category, shopSortIds and
 -- shopSortNames its shop categories (sys_shopSort, joined by commas). Its parts are rows keyed by itemId.
 create table sp_item (id integer primary key autoincrement, shopId int, sysId int, name nvarchar(200), code nvarchar(100),
@@ -120,7 +120,7 @@ create view prd_sysSort as
 select id as productId, spSortId as sysSortId from sp_item where spSortId>0
 union select itemId, sysSortId from sp_sysSort;
 
--- batch edit, the description editor and duplicate products (issue 5)
+-- batch edit, the description editor and duplicate products
 -- the presenters' name for the sell properties of a product
 create view prd_sellproperty as select id, itemId as productid, price from sp_sellProperty;
 -- the groups of duplicate products that the product check finds (sameType 0 same name, 1 same
@@ -128,7 +128,7 @@ create view prd_sellproperty as select id, itemId as productid, price from sp_se
 -- product chosen to keep)
 create table chk_sameName (id integer primary key autoincrement, checkType int default 0, sameType int default 0, shopId int, name nvarchar(200), code nvarchar(100), crtDate datetime);
 create table chk_sameNameDetail (id integer primary key autoincrement, sameNameId int, productId int, isSelect int default 0);
--- orders: list, detail, remarks, ratings, shipping, prices (issue 9)
+-- orders: list, detail, remarks, ratings, shipping, prices
 create table bill_order (id integer primary key autoincrement, shopId int, orderCode nvarchar(50), state int default 0, tradeTime datetime, payTime datetime, consignTime datetime, receiveEndTime datetime, modifyTime datetime,
   buyerNick nvarchar(100), buyerMessage ntext, sellerMessage ntext, orderRemark ntext, closeReason nvarchar(200), payment decimal(18,2) default 0, postFee decimal(18,2) default 0, payAcountType int, shippingType int default 0,
   shipCompanyId int default 0, logisticsCompany nvarchar(100), logisticsNo nvarchar(50), deliveryAddressId int default 0, receiverName nvarchar(100), receiverDistrictId int, receiverDistrict nvarchar(200), receiverStreetAddress nvarchar(500),
@@ -185,7 +185,7 @@ insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, so
 insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, sortIndex) select id, 'isDeliveryPrint', '已打发货单', 0, 14 from sys_gridView where controlName='gridOrders';
 insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, sortIndex) select id, 'isInvoice', '已开发票', 0, 15 from sys_gridView where controlName='gridOrders';
 insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, sortIndex) select id, 'isAppraise', '已评价', 1, 16 from sys_gridView where controlName='gridOrders';
--- CSV and file import and export of products and orders (issue 7)
+-- CSV and file import and export of products and orders
 -- the columns of a product and its parts that the platforms' files carry
 -- platform keys: of a shop category, of the parent's value that opens a child property; the values
 -- of the category properties (value is the platform's key of the value, "pid:vid" on Taobao)
@@ -197,14 +197,14 @@ insert into sys_sysEnum (sysId, code, name, value) values (1, 'xjcd', '个人闲
 create table pellevo_bkInfo (id integer primary key autoincrement, sszgUserName nvarchar(100), skuCode nvarchar(100), bmCode nvarchar(100), warehouseName nvarchar(100),
   warehouseNums int default 0, waitSendNums int default 0, itemId int default 0, importTime datetime);
 
--- upload tasks (issue 13). A task is a row of sys_uploadTaskDetail: uploadState is an UploadStateEnum (1 made,
+-- upload tasks. A task is a row of sys_uploadTaskDetail: uploadState is an UploadStateEnum (1 made,
 -- 2 started, 3 sent, 4 failed with uploadFailMsg, 5 stopped), dataOperateCode/dataOperateValue its operation,
 -- uploadEntityId the product (sp_item) or order (bill_order), operateId the change (sp_listOperation) or the
 -- operation on the order. A task of an Amazon shop gathers many records, each a row of sys_uploadTaskDetailList
 -- (targetId the product or order).
 create table sys_uploadTaskDetailList (id integer primary key autoincrement, uploadTaskId int, shopId int, contentType int, dataOperateCode nvarchar(50),
   operateId int, targetId int, dataName nvarchar(200), uploadState int default 0, uploadFailMsg ntext, del int default 0, modifyTime datetime);
--- download tasks (issue 12). A task of a shop (sys_downloadTask) takes the shop's products or orders that
+-- download tasks. A task of a shop (sys_downloadTask) takes the shop's products or orders that
 -- its conditions let through (sys_downloadPrdCondition, sys_downloadOrderCondition; codes of the platform),
 -- or the chosen ones (isSpecific=1); each record it takes is a detail with a state of its own. isDelete=1:
 -- in the recycle bin. States: DownloadStateEnum, shown names "xzzt". sys_downloadMsg: what the engine did.
@@ -252,8 +252,8 @@ insert into sys_sysEnum (sysId, code, name, value) select id, 'shzt', '退款成
 insert into sys_sysEnum (sysId, code, name, value) select id, 'shzt', '退款关闭', 'REFUND_CLOSED' from sys_sysInfo where id>0;
 -- the downloaded orders go into the order tables (bill_order, bill_orderProduct)
 
--- product checks (issue 6): the results of the checks, per user; checkType 0 a check of all products, 1 of chosen ones
--- (the duplicates go into issue 5's chk_sameName and chk_sameNameDetail).
+-- product checks: the results of the checks, per user; checkType 0 a check of all products, 1 of chosen ones
+-- (the duplicates go into chk_sameName and chk_sameNameDetail).
 -- chk_productPic: each img tag of a description (picIndex from 1); pictureState 1 normal, 2 missing or unreachable, 3 no quoted src, 4 no src.
 create table chk_productPic (id integer primary key autoincrement, productId int, productName nvarchar(200), picIndex int, pictureState int, sszgUserName nvarchar(100));
 -- chk_productComplete: the required-field check of a product (id is the product's id); valid 0 when invalidReason names what is missing.
@@ -263,7 +263,7 @@ insert into sys_sysEnum (sysId, code, name, value) values (0, 'ProductCheckType'
 insert into sys_sysEnum (sysId, code, name, value) values (0, 'ProductCheckType', '重复商品', '3');
 insert into sys_sysEnum (sysId, code, name, value) values (0, 'ProductCheckType', '描述图片', '2');
 insert into sys_sysEnum (sysId, code, name, value) values (0, 'ProductCheckType', '必填项', '1');
--- platform product screens (issue 8)
+-- platform product screens
 -- Amazon: a product's Amazon parts, one row of each per product (itemId); its Amazon categories
 -- (browse nodes) are sys_sysSort rows of platform 5, the first in sp_item.spSortId, all in sp_sysSort.
 create table amazon_sp_item (id integer primary key autoincrement, itemId int, asin nvarchar(20), brand nvarchar(100), manufacturer nvarchar(100), picUrl nvarchar(400));
@@ -292,7 +292,7 @@ insert into sys_sysPropertyValue (sortId, propertyId, name, value, hasChildPrope
 insert into sys_sysPropertyValue (sortId, propertyId, name, value, hasChildProperty) select sortId, id, '涤纶', '2', 0 from sys_sysProperty where sysId=8 and keys='101';
 insert into sys_sysPropertyValue (sortId, propertyId, name, value) select sortId, id, '95%以上', '1' from sys_sysProperty where sysId=8 and keys='102';
 insert into sys_sysPropertyValue (sortId, propertyId, name, value) select sortId, id, '50%-95%', '2' from sys_sysProperty where sysId=8 and keys='102';
--- after-sales: complaints and refunds (issue 10)
+-- after-sales: complaints and refunds
 -- a complaint about an order: complainType the name of its type (dictionary "tslx" of platform 0)
 -- and complainTypeValue the platform's value of it, complainState by the platform's code ("tszt");
 -- complainCode is empty until the platform has it. Its messages: sender 卖家 or the buyer's nick,
@@ -316,7 +316,7 @@ create table bill_refundOperation (id integer primary key autoincrement, refundm
 -- and the state's code, empty for all
 create table sys_downloadComplainCondition (id integer primary key autoincrement, taskId int, complainType nvarchar(50), complainState nvarchar(50));
 
--- logistics: courier-bill and delivery-note templates, courier bills, printing (issue 11)
+-- logistics: courier-bill and delivery-note templates, courier bills, printing
 -- courier-bill templates: a system template (isBase=1, of no user) per courier company and the users'
 -- own copies (prototypeId: the system template copied); sizes and positions in millimetres. An item
 -- prints the label-table column fieldName; the items 直接打印1..3 print their remark.
