@@ -6,15 +6,8 @@ namespace NetShopClientDTO
     /// Agreeing to a refund: the refund, and the address the buyer sends the goods back to when
     /// they must be returned.
     /// </summary>
-    public class RefundOperationDTO
+    public class RefundOperationDTO : RefundBaseDTO
     {
-        public int RefundmentId { get; set; }
-        public int ShopId { get; set; }
-        public string OrderCode { get; set; }
-        public string RefundCode { get; set; }
-        public string BuyerNick { get; set; }
-        public decimal RefundFee { get; set; }
-        public string Reason { get; set; }
         public int GoodsStatus { get; set; }
         public int RefundState { get; set; }
         /// <summary>

@@ -1,6 +1,8 @@
 using System;
 using DataUtil;
 using NetShop.Client.Service;
+using NetShop.OperateUtil;
+using NetShopClientDTO;
 
 namespace NetShopClientService
 {
@@ -34,11 +36,34 @@ namespace NetShopClientService
         }
 
         /// <summary>
+        /// The refund of the DTO, with the refund's own values filled into the DTO.
+        /// </summary>
+        protected static Entity FillRefund(IDbHelper helper, RefundBaseDTO dto)
+        {
+            Entity refund = GetRefundment(helper, dto.RefundmentId);
+            dto.ShopId = refund.GetInt("shopId");
+            dto.OrderCode = refund.GetString("orderCode");
+            dto.RefundCode = refund.GetString("refundCode");
+            dto.BuyerNick = BuyerNick(refund);
+            dto.RefundFee = refund.GetDecimal("refundFee");
+            dto.Reason = refund.GetString("reason");
+            return refund;
+        }
+
+        /// <summary>
         /// The buyer of the refund, or of its order when the refund has none.
         /// </summary>
         protected static string BuyerNick(Entity refund)
         {
             return string.IsNullOrEmpty(refund.GetString("buyerNick")) ? refund.GetString("orderBuyerNick") : refund.GetString("buyerNick");
+        }
+
+        /// <summary>
+        /// Whether a refund in the state waits for the seller to agree or refuse.
+        /// </summary>
+        protected static bool WaitsForSeller(RefundStateEnum state)
+        {
+            return state == RefundStateEnum.WaitSellerAgree || state == RefundStateEnum.WaitSellerConfirmGoods;
         }
 
         /// <summary>

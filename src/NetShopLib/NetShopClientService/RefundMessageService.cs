@@ -15,13 +15,7 @@ namespace NetShopClientService
         public RefundMessageDTO GetRefundMessage(RefundMessageDTO dto)
         {
             IDbHelper helper = DbHelperFactory.GetDbHelper();
-            Entity refund = GetRefundment(helper, dto.RefundmentId);
-            dto.ShopId = refund.GetInt("shopId");
-            dto.OrderCode = refund.GetString("orderCode");
-            dto.RefundCode = refund.GetString("refundCode");
-            dto.BuyerNick = BuyerNick(refund);
-            dto.RefundFee = refund.GetDecimal("refundFee");
-            dto.Reason = refund.GetString("reason");
+            Entity refund = FillRefund(helper, dto);
             dto.Messages = DbUtil.FindDtBySql("select message, operateTime from bill_refundOperation where refundmentId={0} and isUpload=1 and ifnull(message,'')<>'' order by id", dto.RefundmentId);
             dto.Message = PendingOperation(helper, refund).GetString("message");
             return dto;

@@ -17,13 +17,7 @@ namespace NetShopClientService
         public RefundOperationDTO GetRefundOperation(RefundOperationDTO dto)
         {
             IDbHelper helper = DbHelperFactory.GetDbHelper();
-            Entity refund = GetRefundment(helper, dto.RefundmentId);
-            dto.ShopId = refund.GetInt("shopId");
-            dto.OrderCode = refund.GetString("orderCode");
-            dto.RefundCode = refund.GetString("refundCode");
-            dto.BuyerNick = BuyerNick(refund);
-            dto.RefundFee = refund.GetDecimal("refundFee");
-            dto.Reason = refund.GetString("reason");
+            Entity refund = FillRefund(helper, dto);
             dto.GoodsStatus = refund.GetInt("goodsStatus");
             dto.RefundState = refund.GetInt("refundState");
             dto.Addresses = DbUtil.FindDtBySql("select id, contact from sys_deliveryAddress where shopId={0} order by isDefault desc, id", dto.ShopId);
@@ -53,7 +47,7 @@ namespace NetShopClientService
                     }
                     next = RefundStateEnum.WaitBuyerReturnGoods;
                 }
-                else if (state != RefundStateEnum.WaitSellerAgree && state != RefundStateEnum.WaitSellerConfirmGoods)
+                else if (!WaitsForSeller(state))
                 {
                     return false;
                 }

@@ -16,13 +16,7 @@ namespace NetShopClientService
         public RefusalRefundDTO GetRefundMessage(RefusalRefundDTO dto)
         {
             IDbHelper helper = DbHelperFactory.GetDbHelper();
-            Entity refund = GetRefundment(helper, dto.RefundmentId);
-            dto.ShopId = refund.GetInt("shopId");
-            dto.OrderCode = refund.GetString("orderCode");
-            dto.RefundCode = refund.GetString("refundCode");
-            dto.BuyerNick = BuyerNick(refund);
-            dto.RefundFee = refund.GetDecimal("refundFee");
-            dto.Reason = refund.GetString("reason");
+            Entity refund = FillRefund(helper, dto);
             dto.RefundState = refund.GetInt("refundState");
             dto.RefuseReason = PendingOperation(helper, refund).GetString("refuseReason");
             return dto;
@@ -42,7 +36,7 @@ namespace NetShopClientService
             {
                 Entity refund = GetRefundment(helper, dto.RefundmentId);
                 RefundStateEnum state = (RefundStateEnum)refund.GetInt("refundState");
-                if (state != RefundStateEnum.WaitSellerAgree && state != RefundStateEnum.WaitSellerConfirmGoods)
+                if (!WaitsForSeller(state))
                 {
                     return false;
                 }
