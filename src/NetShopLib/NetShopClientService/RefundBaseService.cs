@@ -114,32 +114,5 @@ namespace NetShopClientService
                 OrderUploadTask.Add(helper, order, op.GetString("operateCode"), op.GetInt("id"));
             }
         }
-
-        /// <summary>
-        /// Runs the work in one transaction.
-        /// </summary>
-        protected static bool InTransaction(Func<IDbHelper, bool> work)
-        {
-            IDbHelper helper = DbHelperFactory.GetDbHelper();
-            helper.BeginTransaction();
-            try
-            {
-                bool ok = work(helper);
-                if (ok)
-                {
-                    helper.Commit();
-                }
-                else
-                {
-                    helper.Rollback();
-                }
-                return ok;
-            }
-            catch
-            {
-                helper.Rollback();
-                throw;
-            }
-        }
     }
 }

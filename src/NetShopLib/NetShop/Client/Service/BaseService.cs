@@ -5,6 +5,7 @@ using System.Linq;
 using CommonUtil;
 using DataUtil;
 using NetShop.OperateUtil;
+using NetShopEngine;
 
 namespace NetShop.Client.Service
 {
@@ -210,6 +211,55 @@ namespace NetShop.Client.Service
             string ids = string.Join(",", (sortIds ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(s => DataConvert.ToInt(s)));
             if (ids.Length == 0) ids = "0";
             return DbUtil.FindDtBySql("select * from sys_sysProperty where sysId={0} and sortId in (" + ids + ") order by id", sysId);
+        }
+        #endregion
+
+        #region transactions
+        /// <summary>
+        /// Runs the work in one transaction: committed when it gives true, else rolled back; a
+        /// failure is rolled back and thrown on.
+        /// </summary>
+        protected static bool InTransaction(Func<IDbHelper, bool> work)
+        {
+            return InTransaction(work, false);
+        }
+
+        /// <summary>
+        /// Runs the work in one transaction as InTransaction does, but a failure is rolled back,
+        /// logged and gives false.
+        /// </summary>
+        internal static bool TryInTransaction(Func<IDbHelper, bool> work)
+        {
+            return InTransaction(work, true);
+        }
+
+        private static bool InTransaction(Func<IDbHelper, bool> work, bool logFailure)
+        {
+            IDbHelper helper = DbHelperFactory.GetDbHelper();
+            helper.BeginTransaction();
+            try
+            {
+                bool ok = work(helper);
+                if (ok)
+                {
+                    helper.Commit();
+                }
+                else
+                {
+                    helper.Rollback();
+                }
+                return ok;
+            }
+            catch (Exception ex)
+            {
+                helper.Rollback();
+                if (!logFailure)
+                {
+                    throw;
+                }
+                ExceptionLog.WriteLog(ex);
+                return false;
+            }
         }
         #endregion
     }

@@ -200,25 +200,11 @@ namespace NetShop.Client.Service
         /// </summary>
         private static bool Save(int itemId, Func<IDbHelper, Entity, bool> work)
         {
-            IDbHelper helper = DbHelperFactory.GetDbHelper();
-            helper.BeginTransaction();
-            try
+            return TryInTransaction(helper =>
             {
                 Entity item = new Entity("sp_item", helper).FindByKey(itemId);
-                if (item == null || !work(helper, item))
-                {
-                    helper.Rollback();
-                    return false;
-                }
-                helper.Commit();
-                return true;
-            }
-            catch (Exception ex)
-            {
-                helper.Rollback();
-                ExceptionLog.WriteLog(ex);
-                return false;
-            }
+                return item != null && work(helper, item);
+            });
         }
         #endregion
 

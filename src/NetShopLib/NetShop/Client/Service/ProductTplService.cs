@@ -4,7 +4,6 @@ using System.Data;
 using System.Linq;
 using DataUtil;
 using NetShop.Client.DTO;
-using NetShopEngine;
 
 namespace NetShop.Client.Service
 {
@@ -30,25 +29,15 @@ namespace NetShop.Client.Service
         /// </summary>
         public bool DelTmp(int tmpId)
         {
-            IDbHelper helper = DbHelperFactory.GetDbHelper();
-            helper.BeginTransaction();
-            try
+            return TryInTransaction(helper =>
             {
                 if (new Entity("sp_item", helper).CountByWhere("id={0} and isTmp=1", tmpId) == 0)
                 {
-                    helper.Rollback();
                     return false;
                 }
                 DeleteItemRows(helper, tmpId);
-                helper.Commit();
                 return true;
-            }
-            catch (Exception ex)
-            {
-                helper.Rollback();
-                ExceptionLog.WriteLog(ex);
-                return false;
-            }
+            });
         }
 
         /// <summary>

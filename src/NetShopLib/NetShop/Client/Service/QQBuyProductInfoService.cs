@@ -114,7 +114,7 @@ namespace NetShop.Client.Service
         /// </summary>
         public bool SaveChildItem(QQItemTablesDTO qqItemTables)
         {
-            return InTransaction(helper =>
+            return TryInTransaction(helper =>
             {
                 int id = qqItemTables.Item.GetInt("id");
                 Entity item = CopyItem(helper, qqItemTables.Item);
@@ -124,6 +124,7 @@ namespace NetShop.Client.Service
                 SaveShared(helper, id, qqItemTables);
                 QQItemDal.ReplaceRows(helper, QQItemDal.Stocks, id, qqItemTables.ItemStockList);
                 SaveQQBuyOperation(helper, id, ListOperationEnum.Edit);
+                return true;
             });
         }
 
@@ -133,7 +134,7 @@ namespace NetShop.Client.Service
         /// </summary>
         public void SaveOtherChildItems(QQItemTablesDTO qqItemTables, SaveOtherChildItemsEntityDTO viewEntity)
         {
-            if (!InTransaction(helper =>
+            if (!TryInTransaction(helper =>
             {
                 foreach (int id in viewEntity.ChildItemIds ?? new List<int>())
                 {
@@ -143,6 +144,7 @@ namespace NetShop.Client.Service
                     SaveShared(helper, id, CopyOfShared(qqItemTables));
                     SaveQQBuyOperation(helper, id, ListOperationEnum.Edit);
                 }
+                return true;
             }))
             {
                 throw new InvalidOperationException("保存同组商品失败");
@@ -159,7 +161,7 @@ namespace NetShop.Client.Service
             List<int> ids = new List<int>();
             Dictionary<QQBuyItemSellPropertyDTO, IList<Entity>> combinations = qqItemTables.DicItemStockList
                 ?? new Dictionary<QQBuyItemSellPropertyDTO, IList<Entity>> { { new QQBuyItemSellPropertyDTO(), null } };
-            bool ok = InTransaction(helper =>
+            bool ok = TryInTransaction(helper =>
             {
                 foreach (KeyValuePair<QQBuyItemSellPropertyDTO, IList<Entity>> combination in combinations)
                 {
@@ -199,6 +201,7 @@ namespace NetShop.Client.Service
                     QQItemDal.ReplaceRows(helper, QQItemDal.Stocks, id, QQItemDal.CopyOf(combination.Value));
                 }
                 SaveQQBuyOperation(helper, ids[0], ListOperationEnum.Add);
+                return true;
             });
             if (!ok)
             {
@@ -248,24 +251,6 @@ namespace NetShop.Client.Service
                 item[f.FieldName] = f.FieldValue;
             }
             return item;
-        }
-
-        private static bool InTransaction(Action<IDbHelper> work)
-        {
-            IDbHelper helper = DbHelperFactory.GetDbHelper();
-            helper.BeginTransaction();
-            try
-            {
-                work(helper);
-                helper.Commit();
-                return true;
-            }
-            catch (Exception ex)
-            {
-                helper.Rollback();
-                ExceptionLog.WriteLog(ex);
-                return false;
-            }
         }
     }
 }

@@ -6,7 +6,6 @@ using CommonUtil;
 using DataUtil;
 using NetShop.Client.Service;
 using NetShop.Client.View.ShopCopy;
-using NetShopEngine;
 
 namespace NetShop.OperateUtil.CommonService
 {
@@ -118,14 +117,11 @@ namespace NetShop.OperateUtil.CommonService
         /// </summary>
         public bool PastProduct(int spItemId, int toShopId, bool isTmp, bool isPasttoTmp)
         {
-            IDbHelper helper = DbHelperFactory.GetDbHelper();
-            helper.BeginTransaction();
-            try
+            return BaseService.TryInTransaction(helper =>
             {
                 Entity source = new Entity("sp_item", helper).GetFirstByWhere("id={0} and isTmp={1}", spItemId, isTmp ? 1 : 0);
                 if (source == null)
                 {
-                    helper.Rollback();
                     return false;
                 }
                 Entity item = TranslateProductEntity(helper, source, toShopId);
@@ -133,15 +129,8 @@ namespace NetShop.OperateUtil.CommonService
                 int newId = item.Insert();
                 ProductBase.CopyItemParts(helper, spItemId, newId);
                 new ProductBase().SaveItemOperation(helper, newId, ListOperationEnum.Add);
-                helper.Commit();
                 return true;
-            }
-            catch (Exception ex)
-            {
-                helper.Rollback();
-                ExceptionLog.WriteLog(ex);
-                return false;
-            }
+            });
         }
 
         #region products and categories of the shops
