@@ -11,7 +11,7 @@ namespace NetShopClientService
     /// Closes the trade of an order or of some of its products; only an order the buyer has not
     /// paid yet can be closed. The order closes when none of its products is left open.
     /// </summary>
-    public class CloseOrderProductService : BaseService
+    public class CloseOrderProductService : OrderOperationService
     {
         /// <summary>
         /// Fills the order's code, buyer and payment into the DTO.
@@ -49,32 +49,14 @@ namespace NetShopClientService
         /// </summary>
         public bool SaveCloseOrderProduct(CloseOrderProductDTO dto, List<int> listOrderProductID, bool isAll, bool isUpload)
         {
-            IDbHelper helper = DbHelperFactory.GetDbHelper();
-            helper.BeginTransaction();
-            try
+            return ChangeOrder(dto.OrderId, OrderStatusEnum.WaitBuyerPay, OrderUploadTask.Close, isUpload, (helper, order) =>
             {
-                Entity order = new Entity("bill_order", helper).FindByKey(dto.OrderId);
-                if (OrderStatusGetter.GetOrderStatus(order["state"]) != OrderStatusEnum.WaitBuyerPay)
-                {
-                    helper.Rollback();
-                    return false;
-                }
                 string products = isAll ? "" : " and id in (" + (listOrderProductID.Count == 0 ? "0" : string.Join(",", listOrderProductID)) + ")";
                 helper.ExecuteNonQuery("update bill_orderProduct set productState={0} where bill_order_id={1}" + products, (int)OrderProductStatusEnum.Closed, dto.OrderId);
                 int open = new Entity("bill_orderProduct", helper).CountByWhere("bill_order_id={0} and productState<>{1}", dto.OrderId, (int)OrderProductStatusEnum.Closed);
                 order["closeReason"] = dto.Reason;
                 if (open == 0) order["state"] = (int)OrderStatusEnum.Closed;
-                order["modifyTime"] = System.DateTime.Now;
-                order.UpdateByKey();
-                if (isUpload) OrderUploadTask.Add(helper, order, OrderUploadTask.Close, dto.OrderId);
-                helper.Commit();
-                return true;
-            }
-            catch
-            {
-                helper.Rollback();
-                throw;
-            }
+            });
         }
     }
 }

@@ -10,7 +10,7 @@ namespace NetShopClientService
     /// <summary>
     /// Gives the buyer of a sent order more days before the receipt is taken as confirmed.
     /// </summary>
-    public class DealyTimeService : BaseService
+    public class DealyTimeService : OrderOperationService
     {
         /// <summary>
         /// Fills the order's code, buyer and receipt deadline into the DTO.
@@ -38,30 +38,15 @@ namespace NetShopClientService
         /// </summary>
         public bool Save(DealyTimeDTO dto, bool isUpload)
         {
-            IDbHelper helper = DbHelperFactory.GetDbHelper();
-            helper.BeginTransaction();
-            try
+            DateTime receiveEndTime = DateTime.MinValue;
+            bool ok = ChangeOrder(dto.OrderId, OrderStatusEnum.WaitBuyerConfirm, OrderUploadTask.Delay, isUpload, (helper, order) =>
             {
-                Entity order = new Entity("bill_order", helper).FindByKey(dto.OrderId);
-                if (OrderStatusGetter.GetOrderStatus(order["state"]) != OrderStatusEnum.WaitBuyerConfirm)
-                {
-                    helper.Rollback();
-                    return false;
-                }
                 DateTime end = order["receiveEndTime"] == null ? DateTime.Now : order.GetDateTime("receiveEndTime");
-                order["receiveEndTime"] = end.AddDays(dto.DelayDays);
-                order["modifyTime"] = DateTime.Now;
-                order.UpdateByKey();
-                if (isUpload) OrderUploadTask.Add(helper, order, OrderUploadTask.Delay, dto.OrderId);
-                helper.Commit();
-                dto.ReceiveEndTime = end.AddDays(dto.DelayDays);
-                return true;
-            }
-            catch
-            {
-                helper.Rollback();
-                throw;
-            }
+                receiveEndTime = end.AddDays(dto.DelayDays);
+                order["receiveEndTime"] = receiveEndTime;
+            });
+            if (ok) dto.ReceiveEndTime = receiveEndTime;
+            return ok;
         }
     }
 }

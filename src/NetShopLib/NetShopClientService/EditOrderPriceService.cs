@@ -1,4 +1,3 @@
-using System;
 using System.Data;
 using CommonUtil;
 using DataUtil;
@@ -12,7 +11,7 @@ namespace NetShopClientService
     /// Changes what the buyer pays for an order not paid yet: each product's adjustment
     /// (curAdjustFee) and the postage.
     /// </summary>
-    public class EditOrderPriceService : BaseService
+    public class EditOrderPriceService : OrderOperationService
     {
         /// <summary>
         /// Fills the order's code, buyer, postage and payment into the DTO.
@@ -42,17 +41,9 @@ namespace NetShopClientService
         /// </summary>
         public bool SaveOrderPrice(EditOrderPriceDTO dto, DataTable dt, bool isUpload)
         {
-            IDbHelper helper = DbHelperFactory.GetDbHelper();
-            helper.BeginTransaction();
-            try
+            decimal sum = 0;
+            bool ok = ChangeOrder(dto.OrderId, OrderStatusEnum.WaitBuyerPay, OrderUploadTask.Price, isUpload, (helper, order) =>
             {
-                Entity order = new Entity("bill_order", helper).FindByKey(dto.OrderId);
-                if (OrderStatusGetter.GetOrderStatus(order["state"]) != OrderStatusEnum.WaitBuyerPay)
-                {
-                    helper.Rollback();
-                    return false;
-                }
-                decimal sum = 0;
                 foreach (DataRow row in dt.Rows)
                 {
                     decimal adjust = DataConvert.ToDecimal(row["curAdjustFee"]);
@@ -63,18 +54,9 @@ namespace NetShopClientService
                 }
                 order["postFee"] = dto.PostFee;
                 order["payment"] = sum + dto.PostFee;
-                order["modifyTime"] = DateTime.Now;
-                order.UpdateByKey();
-                if (isUpload) OrderUploadTask.Add(helper, order, OrderUploadTask.Price, dto.OrderId);
-                helper.Commit();
-                dto.Payment = sum + dto.PostFee;
-                return true;
-            }
-            catch
-            {
-                helper.Rollback();
-                throw;
-            }
+            });
+            if (ok) dto.Payment = sum + dto.PostFee;
+            return ok;
         }
     }
 }
