@@ -1,8 +1,3 @@
-using System.Collections.Generic;
-using DataUtil;
-using NetShopEngine;
-using Newtonsoft.Json.Linq;
-
 namespace NetShop.Client.Service
 {
     /// <summary>
@@ -17,30 +12,11 @@ namespace NetShop.Client.Service
         /// </summary>
         public int DownloadAfterSaleTemplate(int shopId)
         {
-            Entity shop = GetShopEntityByShopId(shopId);
-            JArray templates = PlatformApi.Query(SysInfoGetter.GetSysNameByEnum(SysInfoGetter.GetSysInfo(shop.GetInt("sysId"))), "afterSaleTemplates",
-                new Dictionary<string, object> { { "sellerId", shop.GetString("sellerId") ?? "" } });
-            IDbHelper helper = DbHelperFactory.GetDbHelper();
-            helper.BeginTransaction();
-            try
+            return DownloadShipTemplateService.DownloadShopRecords(GetShopEntityByShopId(shopId), "afterSaleTemplates", "sys_afterSaleTpl", (e, t) =>
             {
-                helper.ExecuteNonQuery("delete from sys_afterSaleTpl where shopId={0}", shopId);
-                foreach (JObject t in templates)
-                {
-                    Entity e = new Entity("sys_afterSaleTpl", helper);
-                    e["shopId"] = shopId;
-                    e["code"] = (string)t["id"];
-                    e["name"] = (string)t["name"];
-                    e.Insert();
-                }
-                helper.Commit();
-                return templates.Count;
-            }
-            catch
-            {
-                helper.Rollback();
-                throw;
-            }
+                e["code"] = (string)t["id"];
+                e["name"] = (string)t["name"];
+            });
         }
     }
 }

@@ -22,28 +22,35 @@ namespace NetShop.Client.Service
             {
                 throw new Exception("店铺不存在");
             }
-            JArray list = PlatformApi.Query(SysInfoGetter.GetSysNameByEnum(SysInfoGetter.GetSysInfo(shop.GetInt("sysId"))), "shipTemplates",
-                new Dictionary<string, object> { { "sellerId", shop.GetString("sellerId") ?? "" } });
-            IDbHelper helper = DbHelperFactory.GetDbHelper();
-            helper.BeginTransaction();
-            try
+            return DownloadShopRecords(shop, "shipTemplates", "sys_shipTpl", (e, o) =>
             {
-                new Entity("sys_shipTpl", helper).DeleteByWhere("shopId={0}", shopId);
+                e["code"] = (string)o["code"];
+                e["name"] = (string)o["name"];
+            });
+        }
+
+        /// <summary>
+        /// Replaces the shop's rows of the table by the records that its platform's collection
+        /// holds for the shop's seller, each row with the shop's id and what fill takes from its
+        /// record; the number downloaded.
+        /// </summary>
+        internal static int DownloadShopRecords(Entity shop, string collection, string table, Action<Entity, JObject> fill)
+        {
+            int shopId = shop.GetInt("id");
+            JArray list = PlatformApi.Query(SysInfoGetter.GetSysNameByEnum(SysInfoGetter.GetSysInfo(shop.GetInt("sysId"))), collection,
+                new Dictionary<string, object> { { "sellerId", shop.GetString("sellerId") ?? "" } });
+            InTransaction(helper =>
+            {
+                new Entity(table, helper).DeleteByWhere("shopId={0}", shopId);
                 foreach (JObject o in list)
                 {
-                    Entity e = new Entity("sys_shipTpl", helper);
+                    Entity e = new Entity(table, helper);
                     e["shopId"] = shopId;
-                    e["code"] = (string)o["code"];
-                    e["name"] = (string)o["name"];
+                    fill(e, o);
                     e.Insert();
                 }
-                helper.Commit();
-            }
-            catch
-            {
-                helper.Rollback();
-                throw;
-            }
+                return true;
+            });
             return list.Count;
         }
     }
