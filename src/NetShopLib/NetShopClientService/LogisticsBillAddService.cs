@@ -104,23 +104,7 @@ namespace NetShopClientService
 
         private static int Insert(LogisiticsBillDetailDTO dto)
         {
-            Entity e = new Entity("bill_logistics");
-            e["shopId"] = dto.ShopId;
-            e["bill_order_id"] = dto.OrderId;
-            e["orderCode"] = dto.OrderCode;
-            e["shipCompanyId"] = dto.ShipCompanyId;
-            e["logisticsCompany"] = dto.LogisticsCompany;
-            e["logisticsNo"] = dto.LogisticsNo;
-            e["shipTemplateId"] = dto.ShipTemplateId;
-            e["deliveryAddressId"] = dto.DeliveryAddressId;
-            e["receiverName"] = dto.ReceiverName;
-            e["receiverDistrict"] = dto.ReceiverDistrict;
-            e["receiverStreetAddress"] = dto.ReceiverStreetAddress;
-            e["receiverZip"] = dto.ReceiverZip;
-            e["receiverPhone"] = dto.ReceiverPhone;
-            e["receiverMobile"] = dto.ReceiverMobile;
-            e["remark"] = dto.Remark;
-            e["isPrint"] = dto.IsPrint ? 1 : 0;
+            Entity e = NetShop.Client.Service.LogisiticsBillPrintService.BillOf(dto);
             e["createTime"] = DateTime.Now;
             dto.Id = e.Insert();
             return dto.Id;

@@ -56,8 +56,17 @@ namespace NetShop.Client.Service
         /// </summary>
         public void EditLogisticsBill(LogisiticsBillDetailDTO dto)
         {
-            Entity e = new Entity("bill_logistics");
+            Entity e = BillOf(dto);
             e["id"] = dto.Id;
+            e.UpdateByKey();
+        }
+
+        /// <summary>
+        /// A bill_logistics row holding the bill's values (without its id).
+        /// </summary>
+        internal static Entity BillOf(LogisiticsBillDetailDTO dto)
+        {
+            Entity e = new Entity("bill_logistics");
             e["shopId"] = dto.ShopId;
             e["bill_order_id"] = dto.OrderId;
             e["orderCode"] = dto.OrderCode;
@@ -74,7 +83,7 @@ namespace NetShop.Client.Service
             e["receiverMobile"] = dto.ReceiverMobile;
             e["remark"] = dto.Remark;
             e["isPrint"] = dto.IsPrint ? 1 : 0;
-            e.UpdateByKey();
+            return e;
         }
 
         /// <summary>
