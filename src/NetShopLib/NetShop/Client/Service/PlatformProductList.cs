@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using DataUtil;
 using NetShop.Client.DTO;
 using NetShop.OperateUtil;
@@ -9,9 +10,9 @@ using NetShopEngine;
 namespace NetShop.Client.Service
 {
     /// <summary>
-    /// What the product lists of the Amazon and QQ buy shops share: a page of rows (with the parent
-    /// of each, parentid) chosen by the list's query or by a condition, the chosen rows, and the
-    /// deletion of a product that is on its platform.
+    /// What the product lists share: a page of rows chosen by the list's query (on the Amazon and
+    /// QQ buy lists also by a condition, with the parent of each row, parentid), the chosen rows,
+    /// and, on the Amazon and QQ buy lists, the deletion of a product that is on its platform.
     /// </summary>
     internal static class PlatformProductList
     {
@@ -69,15 +70,24 @@ namespace NetShop.Client.Service
 
         internal static Dictionary<int, EntityCustom> FindSelected(string rows, List<int> lstPrdIds, int sysId, ProductListService service)
         {
-            Dictionary<int, EntityCustom> dic = new Dictionary<int, EntityCustom>();
+            return FindSelected(lstPrdIds, sysId, service, id => new EntityCustom().FindBySql(rows + " where id={0}", id).FirstOrDefault());
+        }
+
+        /// <summary>
+        /// The products of the ids that find gives (null: none), by id, each with the url of its
+        /// page on the platform ("" before it is uploaded).
+        /// </summary>
+        internal static Dictionary<int, T> FindSelected<T>(List<int> lstPrdIds, int sysId, ProductListService service, Func<int, T> find) where T : Entity
+        {
+            Dictionary<int, T> dic = new Dictionary<int, T>();
             foreach (int id in lstPrdIds)
             {
-                IList<EntityCustom> found = new EntityCustom().FindBySql(rows + " where id={0}", id);
-                if (found.Count > 0)
+                T item = find(id);
+                if (item != null)
                 {
-                    string onLineKey = found[0].GetString("onLineKey");
-                    found[0]["url"] = string.IsNullOrEmpty(onLineKey) ? "" : service.GetUrl(sysId, onLineKey);
-                    dic[id] = found[0];
+                    string onLineKey = item.GetString("onLineKey");
+                    item["url"] = string.IsNullOrEmpty(onLineKey) ? "" : service.GetUrl(sysId, onLineKey);
+                    dic[id] = item;
                 }
             }
             return dic;

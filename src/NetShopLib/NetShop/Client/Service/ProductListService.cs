@@ -22,43 +22,7 @@ namespace NetShop.Client.Service
         /// </summary>
         public DataTable GetPrdInfo(ProductListQuery productListQuery)
         {
-            List<object> args = new List<object> { productListQuery.ShopId };
-            string where = "shopId={0} and isTmp=0";
-            switch (productListQuery.NodeState)
-            {
-                case NodeProductStateEnum.OnRecycleBin:
-                    where += " and isDelete=1";
-                    break;
-                case NodeProductStateEnum.OnSale:
-                    where += " and isDelete=0 and state=" + (int)ProductStateEnum.出售中;
-                    break;
-                case NodeProductStateEnum.InStock:
-                    where += " and isDelete=0 and state=" + (int)ProductStateEnum.仓库中;
-                    break;
-                default:
-                    where += " and isDelete=0";
-                    break;
-            }
-            if (productListQuery.ShopSortId > 0)
-            {
-                where += " and (','||shopSortIds||',') like '%,{" + args.Count + "},%'";
-                args.Add(productListQuery.ShopSortId);
-            }
-            if (!string.IsNullOrEmpty(productListQuery.Name))
-            {
-                where += " and name like '%{" + args.Count + "}%'";
-                args.Add(productListQuery.Name);
-            }
-
-            int pageSize = productListQuery.PageSize > 0 ? productListQuery.PageSize : 20;
-            productListQuery.TotalCount = DbUtil.GetIntBySql("select count(*) from sp_item where " + where, args.ToArray());
-            productListQuery.PageCount = (productListQuery.TotalCount + pageSize - 1) / pageSize;
-            int pageIndex = Math.Max(1, productListQuery.PageIndex);
-
-            args.Add(pageSize);
-            args.Add((pageIndex - 1) * pageSize);
-            return DbUtil.FindDtBySql("select id, name, code, price, nums, state, shopSortNames, onLineKey, modifyDate from sp_item where " + where
-                + " order by id desc limit {" + (args.Count - 2) + "} offset {" + (args.Count - 1) + "}", args.ToArray());
+            return PlatformProductList.FindRows("select id, name, code, price, nums, state, shopSortNames, onLineKey, modifyDate from sp_item", productListQuery);
         }
 
         /// <summary>
@@ -80,18 +44,7 @@ namespace NetShop.Client.Service
         /// </summary>
         public Dictionary<int, Entity> GetSelectedPrdInfo(List<int> lstPrdIds, int sysId)
         {
-            Dictionary<int, Entity> dic = new Dictionary<int, Entity>();
-            foreach (int id in lstPrdIds)
-            {
-                Entity item = new Entity("sp_item").FindByKey(id);
-                if (item != null)
-                {
-                    string onLineKey = item.GetString("onLineKey");
-                    item["url"] = string.IsNullOrEmpty(onLineKey) ? "" : GetUrl(sysId, onLineKey);
-                    dic[id] = item;
-                }
-            }
-            return dic;
+            return PlatformProductList.FindSelected(lstPrdIds, sysId, this, id => new Entity("sp_item").FindByKey(id));
         }
 
         /// <summary>
