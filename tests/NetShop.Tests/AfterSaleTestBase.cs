@@ -29,10 +29,7 @@ namespace NetShop.Tests
         /// </summary>
         protected static string Upload(int taskId)
         {
-            UploadTaskListController list = new UploadTaskListController();
-            list.ExcCode = "begin";
-            list.BeginExc(new object[] { new Dictionary<int, UploadStateEnum> { { taskId, UploadStateEnum.RUNNING_WAIT } } });
-            Assert.True(list.ExcResult.ExcSuc);
+            Assert.True(Run(new UploadTaskListController(), "begin", new Dictionary<int, UploadStateEnum> { { taskId, UploadStateEnum.RUNNING_WAIT } }).ExcSuc);
             UploadView view = new UploadView();
             new UploadOnlinePresenter(view).OnUploadOnline(new UploadOnlineDTO { TaskId = taskId });
             Assert.True(view.Done.WaitOne(10000));

@@ -14,9 +14,7 @@ namespace NetShop.Tests
     {
         private static int NewAmazonShop()
         {
-            int shopId = NewShop(5, "亚马逊店");
-            DbUtil.ExecuteSql("update sys_shop set sellerId='A1SELLER' where id={0}", shopId);
-            return shopId;
+            return NewShop(5, "亚马逊店", "A1SELLER");
         }
 
         private static Entity Part(string table, string column, object value)

@@ -19,13 +19,6 @@ namespace NetShop.Tests
             return DataConvert.ToDecimal(DbUtil.GetStringBySql("select price from sp_item where id={0}", id));
         }
 
-        private static ExcResult Run(BasePresenter presenter, string code, params object[] args)
-        {
-            presenter.ExcCode = code;
-            presenter.BeginExc(args);
-            return presenter.ExcResult;
-        }
-
         [Fact]
         public void BatchEdit_PriceRaisedOnThreeProducts_IsSavedAndRecordedForTheSync()
         {

@@ -4,7 +4,6 @@ using System.IO;
 using System.Text;
 using System.Windows.Forms;
 using CommonUtil;
-using DataUtil;
 using NetShop.Client.Controller;
 
 namespace NetShop.Tests
@@ -91,16 +90,6 @@ namespace NetShop.Tests
             Insert("sys_sysPropertyValue", "sysId", 1, "sortId", sortId, "propertyId", color, "name", "黑色", "value", "1627207:1");
             Insert("sys_sysPropertyValue", "sysId", 1, "sortId", sortId, "propertyId", color, "name", "白色", "value", "1627207:2");
             return sortId;
-        }
-
-        protected static int Insert(string table, params object[] namesAndValues)
-        {
-            Entity e = new Entity(table);
-            for (int i = 0; i < namesAndValues.Length; i += 2)
-            {
-                e[(string)namesAndValues[i]] = namesAndValues[i + 1];
-            }
-            return e.Insert();
         }
     }
 }

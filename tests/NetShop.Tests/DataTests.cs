@@ -19,10 +19,7 @@ namespace NetShop.Tests
     {
         private static Entity NewShop(string name, int sysId, string account)
         {
-            string error;
-            int shopId;
-            new ShopController().SaveShop(new ShopDTO { Name = name, SysId = sysId, UserName = account, SellerId = "A1", AppKey = "k", AppSecret = "s", AwsSecret = "w" }, out error, out shopId);
-            return new Entity("sys_shop").FindByKey(shopId);
+            return new Entity("sys_shop").FindByKey(SaveShop(new ShopDTO { Name = name, SysId = sysId, UserName = account, SellerId = "A1", AppKey = "k", AppSecret = "s", AwsSecret = "w" }));
         }
 
         [Fact]

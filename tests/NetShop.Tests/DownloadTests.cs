@@ -32,17 +32,6 @@ namespace NetShop.Tests
             }
         }
 
-        private static int NewSellerShop(string sellerId, int sysId = 1)
-        {
-            Entity shop = new Entity("sys_shop");
-            shop["sysId"] = sysId;
-            shop["name"] = "店" + sellerId;
-            shop["sellerId"] = sellerId;
-            shop["sszgUserName"] = "tester";
-            shop["isDelete"] = 0;
-            return shop.Insert();
-        }
-
         private void PostProduct(string id, string name, string status = "onsale", string shopSorts = "新品", string sellerId = "s1", bool withPicture = false)
         {
             List<string> pictures = new List<string>();
@@ -100,7 +89,7 @@ namespace NetShop.Tests
         [Fact]
         public void ProductAndOrderTasks_Run_TakeTheShopsProductsAndOrdersIntoTheDatabase()
         {
-            int shopId = NewSellerShop("s1");
+            int shopId = AddShop(1, "s1");
             PostShopData();
             List<DownloadTaskDTO> tasks = SaveTasks(new DownloadTaskDTO { ShopId = shopId, ContentType = (int)ContentTypeEnum.Product },
                 new DownloadTaskDTO { ShopId = shopId, ContentType = (int)ContentTypeEnum.OrderInfo });
@@ -135,7 +124,7 @@ namespace NetShop.Tests
         [Fact]
         public void TaskConditions_ReadBack_WithTheFormsLists()
         {
-            int shopId = NewSellerShop("s1", 2);
+            int shopId = AddShop(2, "s1");
             int sortId = NewShopSort(shopId, "新品");
             List<DownloadTaskDTO> tasks = SaveTasks(new DownloadTaskDTO { ShopId = shopId, ContentType = (int)ContentTypeEnum.Product, ShopSortId = sortId, ProductState = "onsale" },
                 new DownloadTaskDTO { ShopId = shopId, ContentType = (int)ContentTypeEnum.OrderInfo, OrderState = "DS_WAIT_SELLER_DELIVERY" });
@@ -166,7 +155,7 @@ namespace NetShop.Tests
         [Fact]
         public void Conditions_TakeOnlyTheRecordsThatHoldThem()
         {
-            int shopId = NewSellerShop("s1");
+            int shopId = AddShop(1, "s1");
             PostShopData();
             PostProduct("1004", "别家的", sellerId: "s2");
             int winter = NewShopSort(shopId, "冬装");
@@ -187,7 +176,7 @@ namespace NetShop.Tests
         [Fact]
         public void StoppedTask_BegunAgain_RunsToTheEnd_AndARestartListsTheShopAnew()
         {
-            int shopId = NewSellerShop("s1");
+            int shopId = AddShop(1, "s1");
             PostShopData();
             int taskId = SaveTasks(new DownloadTaskDTO { ShopId = shopId, ContentType = (int)ContentTypeEnum.Product })[0].Id;
             DownloadTaskListController controller = new DownloadTaskListController();
@@ -216,7 +205,7 @@ namespace NetShop.Tests
         [Fact]
         public void DeletedTask_IsPausedInTheBin_Restored_ThenDeletedForever()
         {
-            int shopId = NewSellerShop("s1");
+            int shopId = AddShop(1, "s1");
             int taskId = SaveTasks(new DownloadTaskDTO { ShopId = shopId, ContentType = (int)ContentTypeEnum.OrderInfo, OrderState = "TRADE_FINISHED" })[0].Id;
             DownloadTaskListController controller = new DownloadTaskListController();
             DownloadTaskListDTO list = new DownloadTaskListDTO { LastRefreshTime = System.DateTime.Now.AddSeconds(-1) };
@@ -244,7 +233,7 @@ namespace NetShop.Tests
         [Fact]
         public void PlatformThatCantBeRead_PausesTheTaskWithTheReason_ABeginTakesItUpAgain()
         {
-            int shopId = NewSellerShop("");
+            int shopId = AddShop(1, "");
             PostShopData();
             int taskId = SaveTasks(new DownloadTaskDTO { ShopId = shopId, ContentType = (int)ContentTypeEnum.Product })[0].Id;
 
@@ -268,7 +257,7 @@ namespace NetShop.Tests
         [Fact]
         public void ChosenProducts_AnUnpaidUserGetsTheDaysCount_ThenIsRefused_APaidUserIsNot()
         {
-            int shopId = NewSellerShop("s1");
+            int shopId = AddShop(1, "s1");
             PostShopData();
             PostProduct("2001", "别家的", sellerId: "s2");
             SpecificProductDownloadController controller = new SpecificProductDownloadController();
@@ -305,17 +294,10 @@ namespace NetShop.Tests
             Assert.Equal(11, used);
         }
 
-        private static NetShop.Common.ExcResult RunDetails(string code, DownloadDetailDTO dto)
-        {
-            DownloadDetailController controller = new DownloadDetailController { ExcCode = code };
-            controller.BeginExc(new object[] { dto });
-            return controller.ExcResult;
-        }
-
         [Fact]
         public void TaskRecords_PagedByState_StoppedBegunRestartedAndDeleted()
         {
-            int shopId = NewSellerShop("s1");
+            int shopId = AddShop(1, "s1");
             PostShopData();
             int taskId = SaveTasks(new DownloadTaskDTO { ShopId = shopId, ContentType = (int)ContentTypeEnum.Product })[0].Id;
             DownloadTaskRunner.RunWaitingTasks();
@@ -325,29 +307,29 @@ namespace NetShop.Tests
             Assert.Equal(3, controller.OnChangePageCount(dto)[0]);
             int last = DataConvert.ToInt(controller.OnBindingGrid(dto).Rows.Cast<DataRow>().Single()["id"]);
             dto.LstDownloadDetailIds.Add(last);
-            Assert.True(RunDetails("restart", dto).ExcSuc);
+            Assert.True(Run(new DownloadDetailController(), "restart", dto).ExcSuc);
             Assert.Equal(DownloadStateEnum.WAIT, State(taskId));
 
             dto.DicDownloadDetailIdAndDownloadState[last] = DownloadStateEnum.Wait;
-            Assert.True(RunDetails("stop", dto).ExcSuc);
+            Assert.True(Run(new DownloadDetailController(), "stop", dto).ExcSuc);
             dto.State = (int)DownloadStateEnum.AlreadyStop;
             dto.PageIndex = 1;
             Assert.Equal(last, DataConvert.ToInt(controller.OnBindingGrid(dto).Rows.Cast<DataRow>().Single()["id"]));
 
             dto.DicDownloadDetailIdAndDownloadState[last] = DownloadStateEnum.AlreadyStop;
-            Assert.True(RunDetails("begin", dto).ExcSuc);
+            Assert.True(Run(new DownloadDetailController(), "begin", dto).ExcSuc);
             DownloadTaskRunner.RunWaitingTasks();
             Assert.Equal(DownloadStateEnum.FINISH, State(taskId));
             Assert.Equal(3, controller.OnChangePageCount(dto)[(int)DownloadStateEnum.AlreadyDownload]);
 
-            Assert.True(RunDetails("delete", dto).ExcSuc);
+            Assert.True(Run(new DownloadDetailController(), "delete", dto).ExcSuc);
             Assert.Equal(2, controller.OnChangePageCount(dto)[0]);
         }
 
         [Fact]
         public void TaskRecords_StopTakesOnlyWaitingOrRunningOnes_BeginOnlyStoppedOrFailedOnes()
         {
-            int shopId = NewSellerShop("s1");
+            int shopId = AddShop(1, "s1");
             PostShopData();
             int taskId = SaveTasks(new DownloadTaskDTO { ShopId = shopId, ContentType = (int)ContentTypeEnum.Product })[0].Id;
             DownloadTaskRunner.RunWaitingTasks();
@@ -357,8 +339,8 @@ namespace NetShop.Tests
                 dto.DicDownloadDetailIdAndDownloadState[DataConvert.ToInt(row["id"])] = DownloadStateEnum.AlreadyDownload;
             }
 
-            Assert.True(RunDetails("stop", dto).ExcSuc);
-            Assert.True(RunDetails("begin", dto).ExcSuc);
+            Assert.True(Run(new DownloadDetailController(), "stop", dto).ExcSuc);
+            Assert.True(Run(new DownloadDetailController(), "begin", dto).ExcSuc);
 
             Assert.Equal(3, new DownloadDetailController().OnChangePageCount(dto)[(int)DownloadStateEnum.AlreadyDownload]);
             Assert.Equal(DownloadStateEnum.FINISH, State(taskId));

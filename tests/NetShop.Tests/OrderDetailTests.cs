@@ -63,16 +63,15 @@ namespace NetShop.Tests
         public void ItemShortNames_SaveFindChangeDelete()
         {
             int shopId = AddShop(1);
-            OrderItemShortNameController controller = new OrderItemShortNameController { ExcCode = "GetBindingGrid" };
+            OrderItemShortNameController controller = new OrderItemShortNameController();
             OrderItemShortNameDTO dto = new OrderItemShortNameDTO { ShopId = shopId, ItemName = "纯棉连衣裙", ShortName = "裙" };
             controller.SaveOrUpdateItemShortName(dto);
             controller.SaveOrUpdateItemShortName(new OrderItemShortNameDTO { ShopId = shopId, ItemName = "真皮腰带", ShortName = "带" });
 
             dto.ShortName = "棉裙";
             controller.SaveOrUpdateItemShortName(dto);
-            controller.BeginExc(new object[] { "", "连衣", shopId });
 
-            DataTable found = (DataTable)controller.ExcResult.ResultList[0];
+            DataTable found = (DataTable)Run(controller, "GetBindingGrid", "", "连衣", shopId).ResultList[0];
             Assert.Equal("棉裙", found.Rows.Cast<DataRow>().Single()["shortName"]);
             Assert.True(controller.DelItemShortName(dto.Id));
             Assert.Equal("带", controller.GetItemShortNameList("", "", 0).Rows.Cast<DataRow>().Single()["shortName"]);
@@ -83,15 +82,15 @@ namespace NetShop.Tests
         {
             int shopId = AddShop(1);
             int a = AddOrder(shopId, "T1", 1), b = AddOrder(shopId, "T2", 1);
-            BatchBillEditController controller = new BatchBillEditController { ExcCode = "Remark" };
+            BatchBillEditController controller = new BatchBillEditController();
             IList<EntityCustom> info = controller.GetBatchEditInfo(new List<int> { a, b }, BatchBillEditTypeEnum.Remark);
             foreach (EntityCustom e in info) e["orderRemark"] = "改:" + e.GetString("orderCode");
 
-            controller.BeginExc(new object[] { info });
+            NetShop.Common.ExcResult r = Run(controller, "Remark", info);
 
-            Assert.True(controller.ExcResult.ExcSuc);
-            Assert.Equal(2, ((IList<EntityCustom>)controller.ExcResult.ResultList[0]).Count);
-            Assert.Empty((List<int>)controller.ExcResult.ResultList[1]);
+            Assert.True(r.ExcSuc);
+            Assert.Equal(2, ((IList<EntityCustom>)r.ResultList[0]).Count);
+            Assert.Empty((List<int>)r.ResultList[1]);
             Assert.Equal("改:T2", Order(b).GetString("orderRemark"));
             Assert.Equal(2, controller.CurProgress);
         }

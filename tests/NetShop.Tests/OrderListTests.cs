@@ -16,10 +16,9 @@ namespace NetShop.Tests
     {
         private static DataTable Bind(OrderListController controller, OrderListDTO dto)
         {
-            controller.ExcCode = "GetBindingGrid";
-            controller.BeginExc(new object[] { dto });
-            Assert.True(controller.ExcResult.ExcSuc);
-            return (DataTable)controller.ExcResult.ResultList[0];
+            NetShop.Common.ExcResult r = Run(controller, "GetBindingGrid", dto);
+            Assert.True(r.ExcSuc);
+            return (DataTable)r.ResultList[0];
         }
 
         [Fact]
@@ -48,11 +47,9 @@ namespace NetShop.Tests
             int refunded = AddOrder(shopId, "T1", 2);
             int closedRefund = AddOrder(shopId, "T2", 2);
             AddOrder(shopId, "T3", 2);
-            Entity other = new Entity("sys_shop");
-            other["sysId"] = 1;
-            other["sszgUserName"] = "someone";
-            other["isDelete"] = 0;
-            AddOrder(other.Insert(), "X1", 2);
+            int other = AddShop(1, "other");
+            DbUtil.ExecuteSql("update sys_shop set sszgUserName='someone' where id={0}", other);
+            AddOrder(other, "X1", 2);
             foreach (var r in new[] { Tuple.Create(refunded, "T1", 0), Tuple.Create(closedRefund, "T2", 4) })
             {
                 Entity refund = new Entity("bill_refundment");

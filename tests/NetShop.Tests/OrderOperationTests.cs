@@ -44,10 +44,9 @@ namespace NetShop.Tests
             Assert.Equal("发顺丰", Order(a).GetString("orderRemark"));
             Assert.Equal(1, UploadTasks("order_remark"));
 
-            OrderBatchRemarkController batchController = new OrderBatchRemarkController { ExcCode = "OnCommit" };
-            batchController.BeginExc(new object[] { new OrderBatchRemarkDTO { Orders = Rows(a, b), Remark = "加急" }, true });
-            Assert.True(batchController.ExcResult.ExcSuc);
-            Assert.Equal(2, ((List<int>)batchController.ExcResult.ResultList.Last()).Count);
+            NetShop.Common.ExcResult batch = Run(new OrderBatchRemarkController(), "OnCommit", new OrderBatchRemarkDTO { Orders = Rows(a, b), Remark = "加急" }, true);
+            Assert.True(batch.ExcSuc);
+            Assert.Equal(2, ((List<int>)batch.ResultList.Last()).Count);
             Assert.Equal("加急", Order(a).GetString("orderRemark"));
             Assert.Equal("加急", Order(b).GetString("orderRemark"));
             Assert.Equal(3, UploadTasks("order_remark"));
@@ -66,10 +65,9 @@ namespace NetShop.Tests
             Assert.False(enableSave);
             Assert.Null(Order(a).GetString("orderRemark"));
             Assert.Equal(0, UploadTasks("order_remark"));
-            OrderBatchRemarkController batchController = new OrderBatchRemarkController { ExcCode = "OnCommit" };
-            batchController.BeginExc(new object[] { new OrderBatchRemarkDTO { Orders = Rows(a), Remark = "" }, false });
-            Assert.Equal("共有1个订单没有保存成功", batchController.ExcResult.Ex.Message);
-            Assert.Equal(a, ((DataRow)batchController.ExcResult.ResultList[0])["id"]);
+            NetShop.Common.ExcResult batch = Run(new OrderBatchRemarkController(), "OnCommit", new OrderBatchRemarkDTO { Orders = Rows(a), Remark = "" }, false);
+            Assert.Equal("共有1个订单没有保存成功", batch.Ex.Message);
+            Assert.Equal(a, ((DataRow)batch.ResultList[0])["id"]);
         }
 
         private class AppraiseView : IAppraiseView
@@ -104,16 +102,16 @@ namespace NetShop.Tests
         {
             int shopId = AddShop(1);
             int a = AddOrder(shopId, "T1", 3), b = AddOrder(shopId, "T2", 3);
-            OrderBatchAppraiseController controller = new OrderBatchAppraiseController { ExcCode = "OnCommit" };
+            OrderBatchAppraiseController controller = new OrderBatchAppraiseController();
             DataTable levels, reasons;
             controller.OnLoad(1, out levels, out reasons);
             Assert.Equal(new[] { "好评", "中评", "差评" }, levels.Rows.Cast<DataRow>().Select(r => (string)r["name"]));
             OrderBatchAppraiseDTO dto = new OrderBatchAppraiseDTO { Orders = Rows(a, b), AppraiseLevel = "bad", BadReason = "2", Content = "拍下不付款" };
 
-            controller.BeginExc(new object[] { dto, true });
+            NetShop.Common.ExcResult result = Run(controller, "OnCommit", dto, true);
 
-            Assert.True(controller.ExcResult.ExcSuc);
-            Assert.Equal(2, ((List<int>)controller.ExcResult.ResultList.Last()).Count);
+            Assert.True(result.ExcSuc);
+            Assert.Equal(2, ((List<int>)result.ResultList.Last()).Count);
             Assert.Equal(4, DbUtil.GetIntBySql("select count(*) from bill_appraise where appraiseLevel='bad'"));
             int productId = DbUtil.GetIntBySql("select id from bill_orderProduct where bill_order_id={0} order by id", b);
             AppraiseDetailDTO detail = null;

@@ -8,17 +8,6 @@ namespace NetShop.Tests
     /// </summary>
     public abstract class OrderTestBase : TestBase
     {
-        protected static int AddShop(int sysId, string sellerId = "seller1")
-        {
-            Entity shop = new Entity("sys_shop");
-            shop["sysId"] = sysId;
-            shop["name"] = "店" + sellerId;
-            shop["sellerId"] = sellerId;
-            shop["sszgUserName"] = "tester";
-            shop["isDelete"] = 0;
-            return shop.Insert();
-        }
-
         /// <summary>
         /// An order with two products, 30.00 × 2 and 20.00 × 1, postage 10.00.
         /// </summary>

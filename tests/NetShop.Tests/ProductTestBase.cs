@@ -10,16 +10,6 @@ namespace NetShop.Tests
     /// </summary>
     public abstract class ProductTestBase : TestBase
     {
-        protected static int NewShop(int sysId, string name)
-        {
-            Entity shop = new Entity("sys_shop");
-            shop["sysId"] = sysId;
-            shop["name"] = name;
-            shop["sszgUserName"] = "tester";
-            shop["isDelete"] = 0;
-            return shop.Insert();
-        }
-
         protected static int NewShopSort(int shopId, string sortName)
         {
             Entity sort = new Entity("sys_shopSort");
@@ -46,13 +36,6 @@ namespace NetShop.Tests
             controller.UpdateContent(helper, false, item, content);
             helper.Commit();
             return id;
-        }
-
-        protected static NetShop.Common.ExcResult Run(BaseController controller, string code, params object[] args)
-        {
-            controller.ExcCode = code;
-            controller.BeginExc(args);
-            return controller.ExcResult;
         }
     }
 }

@@ -326,11 +326,9 @@ namespace NetShop.Tests
         {
             int shopId = NewShop(1, "淘宝店");
             NewShopSort(shopId, "上衣");
-            Entity stranger = new Entity("sys_shop");
-            stranger["sysId"] = 1;
-            stranger["sszgUserName"] = "other";
-            stranger["isDelete"] = 0;
-            NewShopSort(stranger.Insert(), "别人的");
+            int stranger = NewShop(1, "别人的店");
+            DbUtil.ExecuteSql("update sys_shop set sszgUserName='other' where id={0}", stranger);
+            NewShopSort(stranger, "别人的");
             DataTable sorts = null, shops = null;
 
             new ProductFiterController().getShopSort(ref sorts, ref shops);

@@ -27,13 +27,6 @@ namespace NetShop.Tests
             public void DisplayProductTreeView(string message) { Message = message; }
         }
 
-        private static ExcResult Run(BasePresenter presenter, string code, params object[] args)
-        {
-            presenter.ExcCode = code;
-            presenter.BeginExc(args);
-            return presenter.ExcResult;
-        }
-
         /// <summary>
         /// The search tree the way the tree form builds it from the presenter's node tables.
         /// </summary>

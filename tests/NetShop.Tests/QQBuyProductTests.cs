@@ -17,8 +17,7 @@ namespace NetShop.Tests
     {
         private static int NewQQShop()
         {
-            int shopId = NewShop(8, "QQ网购店");
-            DbUtil.ExecuteSql("update sys_shop set sellerId='qq1' where id={0}", shopId);
+            int shopId = NewShop(8, "QQ网购店", "qq1");
             PlatformApi.Post("QQBuy", "stockInfos", new { sellerId = "qq1", storeHouseId = 11, storeHouseName = "北京仓" });
             PlatformApi.Post("QQBuy", "stockInfos", new { sellerId = "qq1", storeHouseId = 12, storeHouseName = "上海仓" });
             return shopId;

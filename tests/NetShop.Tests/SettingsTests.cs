@@ -70,11 +70,8 @@ namespace NetShop.Tests
         [Fact]
         public void DataInfo_CountsTheTasksOfTheUsersShops()
         {
-            string error;
-            int shopId;
-            ShopController shops = new ShopController();
-            shops.SaveShop(new ShopDTO { Name = "小店", SysId = 1 }, out error, out shopId);
-            shops.CreateDownloadTaskAfterNewShop(shopId, 1, true, true, false);
+            int shopId = SaveShop(new ShopDTO { Name = "小店", SysId = 1 });
+            new ShopController().CreateDownloadTaskAfterNewShop(shopId, 1, true, true, false);
             Entity upload = new Entity("sys_uploadTaskDetail");
             upload["shopId"] = shopId;
             upload.Insert();
@@ -143,9 +140,7 @@ namespace NetShop.Tests
         [Fact]
         public void BrowserClosing_QueuesTheChosenDownloads()
         {
-            string error;
-            int shopId;
-            new ShopController().SaveShop(new ShopDTO { Name = "小店", SysId = 1 }, out error, out shopId);
+            int shopId = SaveShop(new ShopDTO { Name = "小店", SysId = 1 });
             WebBrowserNavigatorPresenter presenter = new WebBrowserNavigatorPresenter(new BrowserView());
             presenter.OnFormClosing(new WebBrowserNavigatorDTO { DownloadOrder = true });
             presenter.OnFormClosing(new WebBrowserNavigatorDTO { ShopId = shopId, DownloadOrder = true });

@@ -15,11 +15,7 @@ namespace NetShop.Tests
     {
         private static int NewShop(string name, int sysId = 1, string account = null)
         {
-            string error;
-            int shopId;
-            new ShopController().SaveShop(new ShopDTO { Name = name, SysId = sysId, UserName = account }, out error, out shopId);
-            Assert.Null(error);
-            return shopId;
+            return SaveShop(new ShopDTO { Name = name, SysId = sysId, UserName = account });
         }
 
         [Fact]
@@ -213,10 +209,9 @@ namespace NetShop.Tests
 
             foreach (string code in new[] { "DoanloadBrand", "DoanloadProduct", "DoanloadBrand" })
             {
-                ShopController controller = new ShopController { ExcCode = code };
-                controller.BeginExc(new object[] { shopId });
-                Assert.True(controller.ExcResult.ExcSuc);
-                Assert.Equal(true, controller.ExcResult.ResultList.Single());
+                NetShop.Common.ExcResult r = Run(new ShopController(), code, shopId);
+                Assert.True(r.ExcSuc);
+                Assert.Equal(true, r.ResultList.Single());
             }
 
             Assert.Equal("品牌一", DbUtil.GetStringBySql("select group_concat(name) from sys_tmallBrand where shopId={0}", shopId));

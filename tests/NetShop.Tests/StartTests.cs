@@ -71,11 +71,11 @@ namespace NetShop.Tests
             info.Insert();
             PlatformApi.Post("Taobao", "properties", new { sortId = sortId, name = "颜色", keys = "1627207" });
 
-            BaseController controller = new BaseController { ExcCode = "UpdateProperty" };
-            controller.BeginExc(new object[0]);
+            BaseController controller = new BaseController();
+            NetShop.Common.ExcResult r = Run(controller, "UpdateProperty");
 
             Assert.False(controller.InExc);
-            Assert.True(controller.ExcResult.ExcSuc);
+            Assert.True(r.ExcSuc);
             Assert.Equal("颜色", DbUtil.GetStringBySql("select name from sys_sysProperty where sortId={0}", sortId));
         }
 
@@ -91,12 +91,12 @@ namespace NetShop.Tests
             info.Insert();
             Server.Dispose();
 
-            BaseController controller = new BaseController { ExcCode = "UpdateProperty" };
-            controller.BeginExc(null);
+            BaseController controller = new BaseController();
+            NetShop.Common.ExcResult r = Run(controller, "UpdateProperty");
 
             Assert.False(controller.InExc);
-            Assert.False(controller.ExcResult.ExcSuc);
-            Assert.NotNull(controller.ExcResult.Ex);
+            Assert.False(r.ExcSuc);
+            Assert.NotNull(r.Ex);
         }
 
         private class FailingController : BaseController
@@ -111,12 +111,11 @@ namespace NetShop.Tests
         [Fact]
         public void BeginExc_FailureThroughEx_EndsInFailureWithTheResults()
         {
-            FailingController controller = new FailingController { ExcCode = "Job" };
-            controller.BeginExc(new object[0]);
+            NetShop.Common.ExcResult r = Run(new FailingController(), "Job");
 
-            Assert.False(controller.ExcResult.ExcSuc);
-            Assert.Equal("failed", controller.ExcResult.Ex.Message);
-            Assert.Equal("Job", controller.ExcResult.ResultList[0]);
+            Assert.False(r.ExcSuc);
+            Assert.Equal("failed", r.Ex.Message);
+            Assert.Equal("Job", r.ResultList[0]);
         }
     }
 }

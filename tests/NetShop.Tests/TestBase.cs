@@ -39,6 +39,64 @@ namespace NetShop.Tests
             Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Internet Settings").Close();
         }
 
+        /// <summary>
+        /// A shop of the signed-in user, as a plain row.
+        /// </summary>
+        protected static int NewShop(int sysId, string name, string sellerId = null)
+        {
+            return Insert("sys_shop", "sysId", sysId, "name", name, "sellerId", sellerId, "sszgUserName", "tester", "isDelete", 0);
+        }
+
+        /// <summary>
+        /// A shop of the seller, named after it.
+        /// </summary>
+        protected static int AddShop(int sysId, string sellerId = "seller1")
+        {
+            return NewShop(sysId, "店" + sellerId, sellerId);
+        }
+
+        /// <summary>
+        /// A shop saved the way the shop screen saves it.
+        /// </summary>
+        protected static int SaveShop(NetShop.Client.DTO.ShopDTO dto)
+        {
+            string error;
+            int shopId;
+            new NetShop.Client.Controller.ShopController().SaveShop(dto, out error, out shopId);
+            Assert.Null(error);
+            return shopId;
+        }
+
+        protected static int Insert(string table, params object[] namesAndValues)
+        {
+            Entity e = new Entity(table);
+            for (int i = 0; i < namesAndValues.Length; i += 2)
+            {
+                e[(string)namesAndValues[i]] = namesAndValues[i + 1];
+            }
+            return e.Insert();
+        }
+
+        /// <summary>
+        /// Runs the controller's job as the progress form runs it.
+        /// </summary>
+        protected static NetShop.Common.ExcResult Run(NetShop.Client.Controller.BaseController controller, string code, params object[] args)
+        {
+            controller.ExcCode = code;
+            controller.BeginExc(args);
+            return controller.ExcResult;
+        }
+
+        /// <summary>
+        /// Runs the presenter's job as the progress form runs it.
+        /// </summary>
+        protected static NetShopClientPresenter.ExcResult Run(NetShopClientPresenter.BasePresenter presenter, string code, params object[] args)
+        {
+            presenter.ExcCode = code;
+            presenter.BeginExc(args);
+            return presenter.ExcResult;
+        }
+
         private static int FreePort()
         {
             TcpListener l = new TcpListener(IPAddress.Loopback, 0);

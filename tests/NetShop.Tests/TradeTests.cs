@@ -20,11 +20,10 @@ namespace NetShop.Tests
             int a = AddOrder(shopId, "T1", 2), b = AddOrder(shopId, "T2", 2);
             PlatformApi.Post("Taobao", "orders", new { id = "T1", sellerId = "seller1", status = "TRADE_FINISHED", modified = "2024-05-10 08:00:00" });
             PlatformApi.Post("Taobao", "orders", new { id = "T2", sellerId = "seller1", status = "TRADE_CLOSED", modified = "2024-06-10 08:00:00" });
-            UpdateTradeController controller = new UpdateTradeController { ExcCode = "UpdateTrade" };
 
-            controller.BeginExc(new object[] { shopId, new DateTime(2024, 5, 1), new DateTime(2024, 5, 31) });
+            NetShop.Common.ExcResult result = Run(new UpdateTradeController(), "UpdateTrade", shopId, new DateTime(2024, 5, 1), new DateTime(2024, 5, 31));
 
-            Assert.True(controller.ExcResult.ExcSuc);
+            Assert.True(result.ExcSuc);
             Assert.Equal(3, Order(a).GetInt("state"));
             Assert.Equal(2, Order(b).GetInt("state"));
             Assert.Equal(2, new OrderBatchPostPrdController().GetOrderProduct("T1").Rows.Cast<DataRow>().Count(r => (int)r["productState"] == 3));

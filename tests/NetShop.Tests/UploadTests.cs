@@ -45,13 +45,6 @@ namespace NetShop.Tests
             new UplaodTypeDTO { ContentType = ContentTypeEnum.Product, ListDataOpeType = DataOpeTypeGetter.GetList(ContentTypeEnum.Product, OpeTypeEnum.Upload) }
         };
 
-        private static int NewShop(int sysId, string name, string sellerId)
-        {
-            int id = NewShop(sysId, name);
-            DbUtil.ExecuteSql("update sys_shop set sellerId={0} where id={1}", sellerId, id);
-            return id;
-        }
-
         private static IList<Entity> Shops(params int[] ids)
         {
             return ids.Select(id => new Entity("sys_shop").FindByKey(id)).ToList();
@@ -101,9 +94,7 @@ namespace NetShop.Tests
             int b = NewProduct(shopId, "裤子", "B1");
             List<int> tasks = MakeTasks(Waiting(shopId));
             Assert.Equal(2, tasks.Count);
-            UploadTaskListController list = new UploadTaskListController();
-            list.ExcCode = "begin";
-            list.BeginExc(new object[] { tasks.ToDictionary(t => t, t => UploadStateEnum.RUNNING_WAIT) });
+            Run(new UploadTaskListController(), "begin", tasks.ToDictionary(t => t, t => UploadStateEnum.RUNNING_WAIT));
 
             foreach (int t in tasks) Assert.True(RunTask(t).IsSuc);
 
