@@ -76,10 +76,7 @@ namespace NetShop.Tests
             int b = NewProduct(shopId, "B");
             int shared = NewProduct(shopId, "共享库存");
             DbUtil.ExecuteSql("update sp_item set kcItemId={0} where id in ({0},{1})", a, shared);
-            Entity sku = new Entity("sp_sellProperty");
-            sku["itemId"] = a;
-            sku["price"] = 12.5m;
-            int skuId = sku.Insert();
+            int skuId = Insert("sp_sellProperty", "itemId", a, "price", 12.5m);
             BatchEditController controller = new BatchEditController();
             BatchEditPresenter presenter = new BatchEditPresenter();
 
@@ -136,10 +133,7 @@ namespace NetShop.Tests
             int shopId = NewShop(1, "淘宝店");
             int sortId = NewShopSort(shopId, "上衣");
             List<int> ids = new List<int> { NewProduct(shopId, "A"), NewProduct(shopId, "B") };
-            Entity tpl = new Entity("sys_shipTpl");
-            tpl["shopId"] = shopId;
-            tpl["name"] = "包邮";
-            int tplId = tpl.Insert();
+            int tplId = Insert("sys_shipTpl", "shopId", shopId, "name", "包邮");
             BatchEditPresenter presenter = new BatchEditPresenter();
             Dictionary<int, string> values = ids.ToDictionary(id => id, id => "");
 

@@ -55,15 +55,7 @@ namespace NetShop.Tests
 
         private static int AddComplain(int shopId, int orderId, string orderCode, string code, string state)
         {
-            Entity c = new Entity("bill_complain");
-            c["shopId"] = shopId;
-            c["bill_order_id"] = orderId;
-            c["orderCode"] = orderCode;
-            c["complainCode"] = code;
-            c["complainType"] = "违背承诺";
-            c["complainState"] = state;
-            c["content"] = "没有按时发货";
-            return c.Insert();
+            return Insert("bill_complain", "shopId", shopId, "bill_order_id", orderId, "orderCode", orderCode, "complainCode", code, "complainType", "违背承诺", "complainState", state, "content", "没有按时发货");
         }
 
         [Fact]

@@ -92,16 +92,10 @@ namespace NetShop.Tests
         /// </summary>
         private static int NewGroup(int shopId, string name, params int[] productIds)
         {
-            Entity group = new Entity("chk_sameName");
-            group["shopId"] = shopId;
-            group["name"] = name;
-            int id = group.Insert();
+            int id = Insert("chk_sameName", "shopId", shopId, "name", name);
             foreach (int productId in productIds)
             {
-                Entity detail = new Entity("chk_sameNameDetail");
-                detail["sameNameId"] = id;
-                detail["productId"] = productId;
-                detail.Insert();
+                Insert("chk_sameNameDetail", "sameNameId", id, "productId", productId);
             }
             return id;
         }
@@ -161,10 +155,7 @@ namespace NetShop.Tests
             int shopId = NewShop(1, "淘宝店");
             int kept = NewProduct(shopId, "T恤", content: "");
             int dup = NewProduct(shopId, "T恤", code: "A1", content: "<p>纯棉</p>");
-            Entity pic = new Entity("sp_pictures");
-            pic["itemId"] = dup;
-            pic["localPath"] = "Pic\\1.jpg";
-            pic.Insert();
+            Insert("sp_pictures", "itemId", dup, "localPath", "Pic\\1.jpg");
             NewGroup(shopId, "T恤", kept, dup);
             SameNameView view = new SameNameView();
             CheckSameNameRsltPresenter presenter = new CheckSameNameRsltPresenter(view);

@@ -33,12 +33,7 @@ namespace NetShop.Tests
 
         private static int District(int parentId, string parent, string name)
         {
-            Entity e = new Entity("sys_sysDistrict");
-            e["sysId"] = 1;
-            e["parentId"] = parentId;
-            e["parent"] = parent;
-            e["district"] = name;
-            return e.Insert();
+            return Insert("sys_sysDistrict", "sysId", 1, "parentId", parentId, "parent", parent, "district", name);
         }
 
         private int AddAddress()
@@ -153,14 +148,7 @@ namespace NetShop.Tests
         public void DeliveryNoteOfAPellevoUser_TakesWarehouseStockAndWaitingQuantity_BySellerCode()
         {
             DbUtil.ExecuteSql("update bill_orderProduct set skuOuterCode='SKU1' where productName='连衣裙'");
-            Entity bk = new Entity("pellevo_bkInfo");
-            bk["sszgUserName"] = "tester";
-            bk["skuCode"] = "SKU1";
-            bk["bmCode"] = "BM9";
-            bk["warehouseName"] = "一号仓";
-            bk["warehouseNums"] = 12;
-            bk["waitSendNums"] = 3;
-            bk.Insert();
+            Insert("pellevo_bkInfo", "sszgUserName", "tester", "skuCode", "SKU1", "bmCode", "BM9", "warehouseName", "一号仓", "warehouseNums", 12, "waitSendNums", 3);
 
             DataTable dt = controller.GetSplitDeliveryPrintDatatable(orders.Take(1).ToList(), controller.GetShopEntityByShopId(shopId), null);
 

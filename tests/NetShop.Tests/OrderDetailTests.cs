@@ -20,11 +20,7 @@ namespace NetShop.Tests
             string photo = "detail-test-" + Guid.NewGuid().ToString("N") + ".jpg";
             File.WriteAllBytes(AppDomain.CurrentDomain.BaseDirectory + photo, new byte[] { 1, 2, 3 });
             DbUtil.ExecuteSql("update bill_orderProduct set photo={0} where bill_order_id={1} and productName='腰带'", photo + "|other.jpg", a);
-            Entity refund = new Entity("bill_refundment");
-            refund["bill_order_id"] = a;
-            refund["orderCode"] = "T1";
-            refund["refundState"] = 1;
-            refund.Insert();
+            Insert("bill_refundment", "bill_order_id", a, "orderCode", "T1", "refundState", 1);
             DataSet ds;
 
             try { new OrderDetailController().BindDetail(a.ToString(), out ds); }

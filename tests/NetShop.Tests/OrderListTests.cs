@@ -52,11 +52,7 @@ namespace NetShop.Tests
             AddOrder(other, "X1", 2);
             foreach (var r in new[] { Tuple.Create(refunded, "T1", 0), Tuple.Create(closedRefund, "T2", 4) })
             {
-                Entity refund = new Entity("bill_refundment");
-                refund["bill_order_id"] = r.Item1;
-                refund["orderCode"] = r.Item2;
-                refund["refundState"] = r.Item3;
-                refund.Insert();
+                Insert("bill_refundment", "bill_order_id", r.Item1, "orderCode", r.Item2, "refundState", r.Item3);
             }
             OrderListController controller = new OrderListController();
 
@@ -199,10 +195,7 @@ namespace NetShop.Tests
         [Fact]
         public void OnClickAleadyComplaint_GivesTheComplaintOfTheOrder()
         {
-            Entity complain = new Entity("bill_complain");
-            complain["orderCode"] = "T1";
-            complain["complainCode"] = "C100";
-            complain.Insert();
+            Insert("bill_complain", "orderCode", "T1", "complainCode", "C100");
             ListView view = new ListView();
             OrderListPresenter presenter = new OrderListPresenter(view);
 

@@ -164,12 +164,7 @@ namespace NetShop.Tests
         {
             int shopId = AddShop(1);
             int a = AddOrder(shopId, "T1", 1);
-            Entity address = new Entity("sys_deliveryAddress");
-            address["shopId"] = shopId;
-            address["contact"] = "李四";
-            address["city"] = "杭州市";
-            address["isDefault"] = 1;
-            int addressId = address.Insert();
+            int addressId = Insert("sys_deliveryAddress", "shopId", shopId, "contact", "李四", "city", "杭州市", "isDefault", 1);
             DeliveryView view = new DeliveryView();
             DeliveryProductPresenter presenter = new DeliveryProductPresenter(view);
 

@@ -198,10 +198,7 @@ namespace NetShop.Tests
         [Fact]
         public void UpdateProperty_DownloadsTheCategorysPropertiesAgain()
         {
-            Entity sort = new Entity("sys_sysSort");
-            sort["sysId"] = 1;
-            sort["name"] = "女装";
-            int sortId = sort.Insert();
+            int sortId = Insert("sys_sysSort", "sysId", 1, "name", "女装");
             PlatformApi.Post("Taobao", "properties", new { sortId = sortId, name = "尺码", keys = "20509" });
 
             Run(new ProductListController(), "UpdateProperty", sortId);
@@ -254,12 +251,7 @@ namespace NetShop.Tests
         {
             int shopId = NewShop(1, "淘宝店");
             int id = NewProduct(shopId, "T恤", "A1", "<p>棉</p>");
-            Entity prop = new Entity("sp_property");
-            prop["itemId"] = id;
-            prop["sysId"] = 1;
-            prop["name"] = "材质";
-            prop["value"] = "棉";
-            prop.Insert();
+            Insert("sp_property", "itemId", id, "sysId", 1, "name", "材质", "value", "棉");
             ProductTplController controller = new ProductTplController();
 
             Assert.Null(controller.CopyProToTmp(new List<int> { id }, 1));
@@ -291,10 +283,7 @@ namespace NetShop.Tests
         [Fact]
         public void GetSortUrl_DownloadsTheCategoryPageOnceADayAndHandsOutACopy()
         {
-            Entity sort = new Entity("sys_sysSort");
-            sort["sysId"] = 1;
-            sort["name"] = "女装";
-            int sortId = sort.Insert();
+            int sortId = Insert("sys_sysSort", "sysId", 1, "name", "女装");
             PlatformApi.Post("Taobao", "properties", new { sortId = sortId, name = "颜色", value = "红色" });
             string cached = CommonUtil.AppConfig.CurrentDomainDirectory + @"Html\Sort\" + sortId + ".html";
             File.Delete(cached);
@@ -311,9 +300,7 @@ namespace NetShop.Tests
         [Fact]
         public void GetSortUrl_UnknownOrPagelessCategory_GivesTheBlankPage()
         {
-            Entity sort = new Entity("sys_sysSort");
-            sort["sysId"] = 1;
-            int pageless = sort.Insert();
+            int pageless = Insert("sys_sysSort", "sysId", 1);
             File.Delete(CommonUtil.AppConfig.CurrentDomainDirectory + @"Html\Sort\" + pageless + ".html");
 
             Assert.Equal("about:blank", (string)Run(new ProductBaseController(), "GetSortUrl", 0).ResultList[0]);

@@ -131,15 +131,8 @@ namespace NetShop.Tests
         public void UpdatePropertyInfo_RefreshesOnlyTheStaleCategoriesOfTheProduct()
         {
             int shopId = NewShop(1, "淘宝店");
-            Entity sort = new Entity("sys_sysSort");
-            sort["sysId"] = 1;
-            int sortId = sort.Insert();
-            Entity info = new Entity("sys_downloadPropertyInfo");
-            info["sortId"] = sortId;
-            info["downloadState"] = 1;
-            info["updateState"] = 0;
-            info["latestUpdateTime"] = DateTime.Now.AddDays(-3);
-            info.Insert();
+            int sortId = Insert("sys_sysSort", "sysId", 1);
+            Insert("sys_downloadPropertyInfo", "sortId", sortId, "downloadState", 1, "updateState", 0, "latestUpdateTime", DateTime.Now.AddDays(-3));
             int id = NewProduct(shopId, "T恤");
             DbUtil.ExecuteSql("update sp_item set spSortId={0} where id={1}", sortId, id);
             PlatformApi.Post("Taobao", "properties", new { sortId = sortId, name = "颜色" });

@@ -44,15 +44,7 @@ namespace NetShop.Tests
         /// </summary>
         private static int AddRefund(int orderId, string orderCode, string refundCode, int goodsStatus)
         {
-            Entity r = new Entity("bill_refundment");
-            r["bill_order_id"] = orderId;
-            r["orderCode"] = orderCode;
-            r["refundCode"] = refundCode;
-            r["refundState"] = 0;
-            r["refundFee"] = 60m;
-            r["reason"] = "尺码不合适";
-            r["goodsStatus"] = goodsStatus;
-            int id = r.Insert();
+            int id = Insert("bill_refundment", "bill_order_id", orderId, "orderCode", orderCode, "refundCode", refundCode, "refundState", 0, "refundFee", 60m, "reason", "尺码不合适", "goodsStatus", goodsStatus);
             DbUtil.ExecuteSql("update bill_orderProduct set refundCode={0} where bill_order_id={1} and productName='连衣裙'", refundCode, orderId);
             return id;
         }
@@ -102,10 +94,7 @@ namespace NetShop.Tests
 
             Entity op = new Entity("bill_refundOperation").GetAll().Single();
             Assert.Equal(new object[] { "买家同意换货", "R1", 0 }, new object[] { op.GetString("remark"), op.GetString("refundCode"), op.GetInt("isUpload") });
-            Entity extra = new Entity("bill_refundOperation");
-            extra["refundmentId"] = r;
-            extra["isUpload"] = 0;
-            extra.Insert();
+            Insert("bill_refundOperation", "refundmentId", r, "isUpload", 0);
             presenter.BindNotUploadRefundRemark(r);
             Exception ex = Assert.Throws<Exception>(() => presenter.EditOrSendRemark(view.Remark, "再改"));
             Assert.Equal("数据异常,请检查对应的退款操作数据完整性", ex.Message);
@@ -151,12 +140,7 @@ namespace NetShop.Tests
         {
             int shopId = AddShop(1);
             int r = AddRefund(AddOrder(shopId, "T1", 2), "T1", "R1", 1);
-            Entity address = new Entity("sys_deliveryAddress");
-            address["shopId"] = shopId;
-            address["contact"] = "李四";
-            address["province"] = "浙江省";
-            address["city"] = "杭州市";
-            int addressId = address.Insert();
+            int addressId = Insert("sys_deliveryAddress", "shopId", shopId, "contact", "李四", "province", "浙江省", "city", "杭州市");
             OperationView view = new OperationView();
             RefundOperationPresenter presenter = new RefundOperationPresenter(view);
             presenter.OnLoad(new RefundOperationDTO { RefundmentId = r });

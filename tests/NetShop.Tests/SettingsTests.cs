@@ -72,12 +72,8 @@ namespace NetShop.Tests
         {
             int shopId = SaveShop(new ShopDTO { Name = "小店", SysId = 1 });
             new ShopController().CreateDownloadTaskAfterNewShop(shopId, 1, true, true, false);
-            Entity upload = new Entity("sys_uploadTaskDetail");
-            upload["shopId"] = shopId;
-            upload.Insert();
-            upload = new Entity("sys_uploadTaskDetail");
-            upload["shopId"] = shopId + 1;
-            upload.Insert();
+            Insert("sys_uploadTaskDetail", "shopId", shopId);
+            Insert("sys_uploadTaskDetail", "shopId", shopId + 1);
 
             DataInfoController controller = new DataInfoController();
             DataInfoDTO info = controller.GetDownAndUploadInfo();
@@ -91,10 +87,7 @@ namespace NetShop.Tests
         {
             foreach (string name in new[] { "女装", "男装", "女鞋" })
             {
-                Entity sort = new Entity("sys_sysSort");
-                sort["sysId"] = 1;
-                sort["name"] = name;
-                sort.Insert();
+                Insert("sys_sysSort", "sysId", 1, "name", name);
             }
             Assert.Equal(new[] { "女装", "女鞋" }, new ClearHistoryCategorysController().GetSysSortInfo(1, "女").Rows.Cast<DataRow>().Select(r => (string)r["name"]));
             Assert.Empty(new ClearHistoryCategorysController().GetSysSortInfo(2, "").Rows);

@@ -19,10 +19,7 @@ namespace NetShop.Tests
         /// </summary>
         private static int Sort(int sysId, string name, int group = 0)
         {
-            Entity sort = new Entity("sys_sysSort");
-            sort["sysId"] = sysId;
-            sort["name"] = name;
-            int id = sort.Insert();
+            int id = Insert("sys_sysSort", "sysId", sysId, "name", name);
             if (group > 0)
             {
                 DbUtil.ExecuteSql("insert into sys_prdSortRel (prdSortId, prdSysSortId) values ({0},{1})", group, id);

@@ -127,10 +127,7 @@ namespace NetShop.Tests
             {
                 foreach (int id in new[] { shopId, shopId + 1 })
                 {
-                    Entity e = new Entity(table);
-                    e["shopId"] = id;
-                    e["name"] = table + id;
-                    e.Insert();
+                    Insert(table, "shopId", id, "name", table + id);
                 }
             }
             ShopController controller = new ShopController();

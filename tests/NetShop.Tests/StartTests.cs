@@ -61,14 +61,8 @@ namespace NetShop.Tests
         [Fact]
         public void BeginExc_UpdateProperty_EndsInSuccessWithThePlatformsProperties()
         {
-            Entity sort = new Entity("sys_sysSort");
-            sort["sysId"] = 1;
-            sort["name"] = "女装";
-            int sortId = sort.Insert();
-            Entity info = new Entity("sys_downloadPropertyInfo");
-            info["sortId"] = sortId;
-            info["downloadState"] = 1;
-            info.Insert();
+            int sortId = Insert("sys_sysSort", "sysId", 1, "name", "女装");
+            Insert("sys_downloadPropertyInfo", "sortId", sortId, "downloadState", 1);
             PlatformApi.Post("Taobao", "properties", new { sortId = sortId, name = "颜色", keys = "1627207" });
 
             BaseController controller = new BaseController();
@@ -82,13 +76,8 @@ namespace NetShop.Tests
         [Fact]
         public void BeginExc_ThrownException_EndsInFailure()
         {
-            Entity sort = new Entity("sys_sysSort");
-            sort["sysId"] = 1;
-            int sortId = sort.Insert();
-            Entity info = new Entity("sys_downloadPropertyInfo");
-            info["sortId"] = sortId;
-            info["downloadState"] = 1;
-            info.Insert();
+            int sortId = Insert("sys_sysSort", "sysId", 1);
+            Insert("sys_downloadPropertyInfo", "sortId", sortId, "downloadState", 1);
             Server.Dispose();
 
             BaseController controller = new BaseController();

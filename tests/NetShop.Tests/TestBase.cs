@@ -1,12 +1,17 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
+using System.Threading;
 using CommonUtil;
 using NetShop.OperateUtil;
 using NetShopEngine;
 using DataUtil;
+using NetShopClientDTO;
+using NetShopClientIView;
+using NetShopClientPresenter;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -90,11 +95,49 @@ namespace NetShop.Tests
         /// <summary>
         /// Runs the presenter's job as the progress form runs it.
         /// </summary>
-        protected static NetShopClientPresenter.ExcResult Run(NetShopClientPresenter.BasePresenter presenter, string code, params object[] args)
+        protected static NetShopClientPresenter.ExcResult Run(BasePresenter presenter, string code, params object[] args)
         {
             presenter.ExcCode = code;
             presenter.BeginExc(args);
             return presenter.ExcResult;
+        }
+
+        /// <summary>
+        /// The browser form of an upload task, as the online presenter sees it.
+        /// </summary>
+        protected class UploadView : IUploadOnlineView
+        {
+            public readonly ManualResetEvent Done = new ManualResetEvent(false);
+            public readonly List<bool> AutoStates = new List<bool>();
+            public Action<bool> OnAuto;
+            public bool IsSuc;
+            public string ErrMsg;
+
+            public void AfterUpload(bool isSuc, string errMsg)
+            {
+                IsSuc = isSuc;
+                ErrMsg = errMsg;
+                Done.Set();
+            }
+
+            public void AutoExcSateChange(bool autoExcState)
+            {
+                AutoStates.Add(autoExcState);
+                if (OnAuto != null) OnAuto(autoExcState);
+            }
+        }
+
+        /// <summary>
+        /// Runs a task through the online presenter, as the browser form does.
+        /// </summary>
+        protected static UploadView RunUpload(int taskId, Action<UploadOnlinePresenter, bool> onAuto = null)
+        {
+            UploadView view = new UploadView();
+            UploadOnlinePresenter presenter = new UploadOnlinePresenter(view);
+            if (onAuto != null) view.OnAuto = auto => onAuto(presenter, auto);
+            presenter.OnUploadOnline(new UploadOnlineDTO { TaskId = taskId });
+            Assert.True(view.Done.WaitOne(10000));
+            return view;
         }
 
         private static int FreePort()

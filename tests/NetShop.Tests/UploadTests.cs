@@ -2,14 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using System.Threading;
 using DataUtil;
 using NetShop.Client.Controller;
 using NetShop.Client.DTO;
 using NetShop.OperateUtil;
-using NetShopClientDTO;
-using NetShopClientIView;
-using NetShopClientPresenter;
 using NetShopEngine;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -18,28 +14,6 @@ namespace NetShop.Tests
 {
     public class UploadTests : ProductTestBase
     {
-        private class View : IUploadOnlineView
-        {
-            public readonly ManualResetEvent Done = new ManualResetEvent(false);
-            public readonly List<bool> AutoStates = new List<bool>();
-            public Action<bool> OnAuto;
-            public bool IsSuc;
-            public string ErrMsg;
-
-            public void AfterUpload(bool isSuc, string errMsg)
-            {
-                IsSuc = isSuc;
-                ErrMsg = errMsg;
-                Done.Set();
-            }
-
-            public void AutoExcSateChange(bool autoExcState)
-            {
-                AutoStates.Add(autoExcState);
-                if (OnAuto != null) OnAuto(autoExcState);
-            }
-        }
-
         private static readonly IList<UplaodTypeDTO> ProductTypes = new List<UplaodTypeDTO>
         {
             new UplaodTypeDTO { ContentType = ContentTypeEnum.Product, ListDataOpeType = DataOpeTypeGetter.GetList(ContentTypeEnum.Product, OpeTypeEnum.Upload) }
@@ -68,19 +42,6 @@ namespace NetShop.Tests
             return DbUtil.FindDtBySql("select id from sys_uploadTaskDetail where id>{0} order by id", last).Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["id"])).ToList();
         }
 
-        /// <summary>
-        /// Runs a task through the online presenter, as the browser form does.
-        /// </summary>
-        private static View RunTask(int taskId, Action<UploadOnlinePresenter, bool> onAuto = null)
-        {
-            View view = new View();
-            UploadOnlinePresenter presenter = new UploadOnlinePresenter(view);
-            if (onAuto != null) view.OnAuto = auto => onAuto(presenter, auto);
-            presenter.OnUploadOnline(new UploadOnlineDTO { TaskId = taskId });
-            Assert.True(view.Done.WaitOne(10000));
-            return view;
-        }
-
         private static Entity Task(int taskId)
         {
             return new Entity("sys_uploadTaskDetail").FindByKey(taskId);
@@ -96,7 +57,7 @@ namespace NetShop.Tests
             Assert.Equal(2, tasks.Count);
             Run(new UploadTaskListController(), "begin", tasks.ToDictionary(t => t, t => UploadStateEnum.RUNNING_WAIT));
 
-            foreach (int t in tasks) Assert.True(RunTask(t).IsSuc);
+            foreach (int t in tasks) Assert.True(RunUpload(t).IsSuc);
 
             List<JObject> items = Server.Load("taobao", "items");
             Assert.Equal(new[] { "衬衫", "裤子" }, items.Select(i => (string)i["title"]).OrderBy(n => n, StringComparer.Ordinal).ToArray());
@@ -112,14 +73,14 @@ namespace NetShop.Tests
         {
             int shopId = NewShop(1, "淘宝店", "seller1");
             int id = NewProduct(shopId, "旧名");
-            RunTask(MakeTasks(Waiting(shopId)).Single());
+            RunUpload(MakeTasks(Waiting(shopId)).Single());
             Entity item = null;
             Assert.True(new ChangeNameController().SaveProductName(id.ToString(), "", "新名", ref item));
             Run(new ProductListController(), "EnlistItem", new List<int> { id }, ListOperationEnum.InStock);
 
             List<int> tasks = MakeTasks(Waiting(shopId));
             Assert.Equal(new[] { "product_instock", "product_update" }, tasks.Select(t => Task(t).GetString("dataOperateCode")).OrderBy(c => c).ToArray());
-            foreach (int t in tasks) Assert.True(RunTask(t).IsSuc);
+            foreach (int t in tasks) Assert.True(RunUpload(t).IsSuc);
 
             JObject online = Server.Load("taobao", "items").Single();
             Assert.Equal("新名", (string)online["title"]);
@@ -130,18 +91,14 @@ namespace NetShop.Tests
         public void AnOrderShippedByTheOrderScreens_IsStartedAndUploaded_TheServerHoldsTheShipment()
         {
             int shopId = NewShop(1, "淘宝店", "seller1");
-            Entity order = new Entity("bill_order");
-            order["shopId"] = shopId;
-            order["orderCode"] = "T100";
-            order["state"] = 1;
-            int orderId = order.Insert();
+            int orderId = Insert("bill_order", "shopId", shopId, "orderCode", "T100", "state", 1);
             Dictionary<int, UploadStateEnum> begin;
             new OrderBatchPostPrdController().SaveDelivery(new List<OrderSaveMessageDTO>
                 { new OrderSaveMessageDTO { OrderId = orderId, ShipCompanyId = 1, LogisticsCompany = "顺丰速运", LogisticsNo = "123456789012" } }, "淘宝店", 1, out begin);
 
             Assert.True(Run(new UploadTaskListController(), "begin", begin).ExcSuc);
             int task = begin.Keys.Single();
-            Assert.True(RunTask(task).IsSuc);
+            Assert.True(RunUpload(task).IsSuc);
 
             JObject shipment = Server.Load("taobao", "shipments").Single();
             Assert.Equal("T100", (string)shipment["tid"]);
@@ -159,7 +116,7 @@ namespace NetShop.Tests
             int id = NewProduct(shopId, "假货手表");
             int task = MakeTasks(Waiting(shopId)).Single();
 
-            View view = RunTask(task);
+            UploadView view = RunUpload(task);
 
             Assert.False(view.IsSuc);
             Assert.Equal("商品标题含有违禁词: 假货", view.ErrMsg);
@@ -176,7 +133,7 @@ namespace NetShop.Tests
             NewProduct(shopId, "衬衫");
             int task = MakeTasks(Waiting(shopId)).Single();
 
-            View view = RunTask(task, (presenter, auto) =>
+            UploadView view = RunUpload(task, (presenter, auto) =>
             {
                 if (auto) presenter.OnManualOpe();
                 else presenter.OnStopUpload();
@@ -197,7 +154,7 @@ namespace NetShop.Tests
             int task = MakeTasks(Waiting(shopId)).Single();
             DbUtil.ExecuteSql("delete from sp_item where id={0}", id);
 
-            View view = RunTask(task);
+            UploadView view = RunUpload(task);
 
             Assert.Equal("该商品已在本地删除", view.ErrMsg);
             Assert.Equal("该商品已在本地删除", Task(task).GetString("uploadFailMsg"));
@@ -227,7 +184,7 @@ namespace NetShop.Tests
             int fresh = NewProduct(shopId, "衬衫");
             PlatformApi.Post("Taobao", "forbiddenWords", new { word = "假货" });
             int task = MakeTasks(Waiting(shopId).Where(r => r.UploadEntityId == failed).ToList()).Single();
-            RunTask(task);
+            RunUpload(task);
             UploadTaskController controller = new UploadTaskController();
 
             IList<WaitUploadDataDTO> toMake = controller.SelectUploadData(ProductTypes, Shops(shopId), new List<int> { failed, fresh });
