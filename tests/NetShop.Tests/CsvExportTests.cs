@@ -1,3 +1,4 @@
+using System;
 using System.Data;
 using System.IO;
 using System.Linq;
@@ -10,27 +11,23 @@ namespace NetShop.Tests
 {
     public class CsvExportTests : CsvTestBase
     {
-        private int shopId;
-        private string[] ids;
-
         /// <summary>
-        /// Two products of a Taobao shop, the first with a picture.
+        /// Exports two products of a shop of the platform, the first with a picture, and reads the
+        /// file back into a new shop: names, prices, codes, descriptions, and the first one's picture.
         /// </summary>
-        private void TwoProducts(int sysId)
+        private void AssertReadBack(int sysId, Func<string, string[], string[], CsvWriteController> writer, Func<int, string, string, CsvParseController> reader)
         {
-            shopId = NewShop(sysId, "源店");
+            int shopId = NewShop(sysId, "源店");
             int first = NewProduct(shopId, "T恤", "A1", "<p>纯棉\r\n短袖</p>");
             int second = NewProduct(shopId, "衬衫, 长袖", "B1");
             AddPicture(first, "f1.jpg", "jpeg bytes");
-            ids = new[] { first.ToString(), second.ToString() };
-        }
+            string file = Path.Combine(Dir, "out", "items.csv");
 
-        /// <summary>
-        /// The products read back into a new shop: names, prices, codes, descriptions, and the
-        /// first one's picture.
-        /// </summary>
-        private void AssertReadBack(int toShop)
-        {
+            Export(writer(file, new[] { shopId.ToString() }, new[] { first.ToString(), second.ToString() }));
+
+            Assert.Equal("导出成功", LastMessage);
+            int toShop = NewShop(sysId, "新店");
+            Import(reader(toShop, file, Path.Combine(Dir, "out", "items")));
             DataTable items = DbUtil.FindDtBySql("select i.*, c.content from sp_item i left join sp_itemContent c on c.itemId=i.id where i.shopId={0} order by i.id", toShop);
             Assert.Equal(new[] { "T恤", "衬衫, 长袖" }, items.Rows.Cast<DataRow>().Select(r => (string)r["name"]));
             Assert.Equal(new[] { "A1", "B1" }, items.Rows.Cast<DataRow>().Select(r => (string)r["code"]));
@@ -43,43 +40,22 @@ namespace NetShop.Tests
         [Fact]
         public void TaobaoExport_IsReadBackByTheTaobaoImporter()
         {
-            TwoProducts(1);
-            string file = Path.Combine(Dir, "out", "items.csv");
-
-            Export(new TaobaoCsvWriteController(file, new[] { shopId.ToString() }, ids));
-
-            Assert.Equal("导出成功", LastMessage);
-            int toShop = NewShop(1, "新店");
-            Import(new TaobaoCsvParseController(toShop, toShop, file, '\t', Path.Combine(Dir, "out", "items"), false, true));
-            AssertReadBack(toShop);
+            AssertReadBack(1, (file, shops, ids) => new TaobaoCsvWriteController(file, shops, ids),
+                (shop, file, pics) => new TaobaoCsvParseController(shop, shop, file, '\t', pics, false, true));
         }
 
         [Fact]
         public void Taobao5Export_IsReadBackByTheTaobao5Importer()
         {
-            TwoProducts(1);
-            string file = Path.Combine(Dir, "out", "items.csv");
-
-            Export(new Taobao5CsvWriteController(file, new[] { shopId.ToString() }, ids));
-
-            Assert.Equal("导出成功", LastMessage);
-            int toShop = NewShop(1, "新店");
-            Import(new Taobao5CsvParseController(toShop, toShop, file, '\t', Path.Combine(Dir, "out", "items"), false, true));
-            AssertReadBack(toShop);
+            AssertReadBack(1, (file, shops, ids) => new Taobao5CsvWriteController(file, shops, ids),
+                (shop, file, pics) => new Taobao5CsvParseController(shop, shop, file, '\t', pics, false, true));
         }
 
         [Fact]
         public void PaipaiExport_IsReadBackByThePaipaiImporter()
         {
-            TwoProducts(2);
-            string file = Path.Combine(Dir, "out", "items.csv");
-
-            Export(new PaipaiCsvWriteController(file, new[] { shopId.ToString() }, ids));
-
-            Assert.Equal("导出成功", LastMessage);
-            int toShop = NewShop(2, "新店");
-            Import(new PaipaiCsvParseController(toShop, toShop, file, ',', Path.Combine(Dir, "out", "items") + Path.DirectorySeparatorChar, false, true));
-            AssertReadBack(toShop);
+            AssertReadBack(2, (file, shops, ids) => new PaipaiCsvWriteController(file, shops, ids),
+                (shop, file, pics) => new PaipaiCsvParseController(shop, shop, file, ',', pics + Path.DirectorySeparatorChar, false, true));
         }
     }
 }

@@ -9,7 +9,7 @@ namespace NetShop.Tests
     public class PackageTests : CsvTestBase
     {
         [Fact]
-        public void PackageExport_ZipsTheProductsDatabaseAndPictures_AndItsShopsAreListed()
+        public void PackageExport_ZipsTheProductsDatabaseAndPictures_AndItsShopsAreListed_AFileThatIsNoDatabaseHasNone()
         {
             int shopA = NewShop(1, "甲店"), shopB = NewShop(2, "乙店");
             int first = NewProduct(shopA, "T恤", "A1"), second = NewProduct(shopB, "衬衫", "B1");
@@ -26,14 +26,7 @@ namespace NetShop.Tests
             Assert.Equal("jpeg bytes", File.ReadAllText(Path.Combine(unpacked, "货", "f1.jpg")));
             Assert.Equal(new[] { shopA, shopB }, new ImportExportController().OnFindShopsInSDFFile(Path.Combine(unpacked, "货.sdf")).ToArray());
             Assert.False(Directory.Exists(Path.Combine(Dir, "out", "tmp")));
-        }
-
-        [Fact]
-        public void PackageShops_OfAFileThatIsNoDatabase_AreNull()
-        {
-            string file = WriteFile("x.sdf", "not a database");
-
-            Assert.Null(new ImportExportController().OnFindShopsInSDFFile(file));
+            Assert.Null(new ImportExportController().OnFindShopsInSDFFile(WriteFile("x.sdf", "not a database")));
         }
     }
 }

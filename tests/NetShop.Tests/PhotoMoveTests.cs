@@ -79,6 +79,7 @@ namespace NetShop.Tests
             int one = NewProduct(shopId, "一", content: "<img src=\"" + a + "\"><img src=\"" + b + "\">");
             int two = NewProduct(shopId, "二", content: "<p><img src='" + a + "'></p>");
             PlatformApi.Send("POST", WebServiceFactory.PhotoSpaceUrl + "store/directories", new { id = 7, name = "宝贝图片" });
+            DbUtil.ExecuteSql("update sp_listOperation set isUpload=1 where itemId in ({0},{1})", one, two);
             View view = new View { DirectoryId = 7 };
             PhotoMovePresenter presenter = new PhotoMovePresenter(view, "seq", Products(one, two));
 

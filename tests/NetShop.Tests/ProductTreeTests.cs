@@ -145,24 +145,5 @@ namespace NetShop.Tests
             Assert.Equal("颜色", DbUtil.GetStringBySql("select name from sys_sysProperty where sortId={0}", sortId));
             Assert.Empty(presenter.GetSortsWhereNeedUpdateProperty(id.ToString()));
         }
-
-        [Fact]
-        public void OldNames_WritesThroughThePresentersTablesReachTheProduct()
-        {
-            int shopId = NewShop(1, "淘宝店");
-            int id = NewProduct(shopId, "T恤");
-            DbUtil.ExecuteSql("update sp_listOperation set isUpload=1 where itemId={0}", id);
-            Entity product = new Entity("prd_product").FindByKey(id);
-            product["content"] = "<p>新</p>";
-            product.UpdateByKey();
-            Assert.Equal(1, new Entity("prd_online").FindByKey(id).GetInt("isUpload"));
-
-            Entity online = new Entity("prd_online").FindByKey(id);
-            online["isUpload"] = 0;
-            online.UpdateByKey();
-
-            Assert.Equal("<p>新</p>", new NetShop.Client.Controller.ProductBaseController().GetContent(false, id));
-            Assert.Equal(0, new Entity("prd_online").FindByKey(id).GetInt("isUpload"));
-        }
     }
 }

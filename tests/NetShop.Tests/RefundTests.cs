@@ -220,7 +220,7 @@ namespace NetShop.Tests
                 items = new[] { new { productName = "连衣裙", price = 30m, nums = 1 }, new { productName = "腰带", price = 20m, nums = 1 } } });
             PlatformApi.Post("Taobao", "refunds", new { id = "R7", sellerId = "seller1", tid = "T7", status = "WAIT_SELLER_AGREE", goodsStatus = "BUYER_RECEIVED",
                 refundFee = 30m, reason = "颜色不对", items = new[] { "连衣裙" } });
-            new NetShop.Client.Service.DownloadTaskService().SaveDownLoadTask(new[] { new NetShop.Client.DTO.DownloadTaskDTO { ShopId = shopId, ContentType = 2 } });
+            Assert.Null(new NetShop.Client.Controller.DownloadTaskController().SaveDownLoadTask(new[] { new NetShop.Client.DTO.DownloadTaskDTO { ShopId = shopId, ContentType = 2 } }));
 
             DownloadTaskRunner.RunWaitingTasks();
 
