@@ -16,10 +16,9 @@ namespace NetShop.Tests
     {
         private static DataTable Bind(OrderListController controller, OrderListDTO dto)
         {
-            controller.ExcCode = "GetBindingGrid";
-            controller.BeginExc(new object[] { dto });
-            Assert.True(controller.ExcResult.ExcSuc);
-            return (DataTable)controller.ExcResult.ResultList[0];
+            NetShop.Common.ExcResult r = Run(controller, "GetBindingGrid", dto);
+            Assert.True(r.ExcSuc);
+            return (DataTable)r.ResultList[0];
         }
 
         [Fact]
@@ -48,18 +47,12 @@ namespace NetShop.Tests
             int refunded = AddOrder(shopId, "T1", 2);
             int closedRefund = AddOrder(shopId, "T2", 2);
             AddOrder(shopId, "T3", 2);
-            Entity other = new Entity("sys_shop");
-            other["sysId"] = 1;
-            other["sszgUserName"] = "someone";
-            other["isDelete"] = 0;
-            AddOrder(other.Insert(), "X1", 2);
+            int other = AddShop(1, "other");
+            DbUtil.ExecuteSql("update sys_shop set sszgUserName='someone' where id={0}", other);
+            AddOrder(other, "X1", 2);
             foreach (var r in new[] { Tuple.Create(refunded, "T1", 0), Tuple.Create(closedRefund, "T2", 4) })
             {
-                Entity refund = new Entity("bill_refundment");
-                refund["bill_order_id"] = r.Item1;
-                refund["orderCode"] = r.Item2;
-                refund["refundState"] = r.Item3;
-                refund.Insert();
+                Insert("bill_refundment", "bill_order_id", r.Item1, "orderCode", r.Item2, "refundState", r.Item3);
             }
             OrderListController controller = new OrderListController();
 
@@ -202,10 +195,7 @@ namespace NetShop.Tests
         [Fact]
         public void OnClickAleadyComplaint_GivesTheComplaintOfTheOrder()
         {
-            Entity complain = new Entity("bill_complain");
-            complain["orderCode"] = "T1";
-            complain["complainCode"] = "C100";
-            complain.Insert();
+            Insert("bill_complain", "orderCode", "T1", "complainCode", "C100");
             ListView view = new ListView();
             OrderListPresenter presenter = new OrderListPresenter(view);
 

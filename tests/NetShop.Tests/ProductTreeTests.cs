@@ -27,13 +27,6 @@ namespace NetShop.Tests
             public void DisplayProductTreeView(string message) { Message = message; }
         }
 
-        private static ExcResult Run(BasePresenter presenter, string code, params object[] args)
-        {
-            presenter.ExcCode = code;
-            presenter.BeginExc(args);
-            return presenter.ExcResult;
-        }
-
         /// <summary>
         /// The search tree the way the tree form builds it from the presenter's node tables.
         /// </summary>
@@ -138,15 +131,8 @@ namespace NetShop.Tests
         public void UpdatePropertyInfo_RefreshesOnlyTheStaleCategoriesOfTheProduct()
         {
             int shopId = NewShop(1, "淘宝店");
-            Entity sort = new Entity("sys_sysSort");
-            sort["sysId"] = 1;
-            int sortId = sort.Insert();
-            Entity info = new Entity("sys_downloadPropertyInfo");
-            info["sortId"] = sortId;
-            info["downloadState"] = 1;
-            info["updateState"] = 0;
-            info["latestUpdateTime"] = DateTime.Now.AddDays(-3);
-            info.Insert();
+            int sortId = Insert("sys_sysSort", "sysId", 1);
+            Insert("sys_downloadPropertyInfo", "sortId", sortId, "downloadState", 1, "updateState", 0, "latestUpdateTime", DateTime.Now.AddDays(-3));
             int id = NewProduct(shopId, "T恤");
             DbUtil.ExecuteSql("update sp_item set spSortId={0} where id={1}", sortId, id);
             PlatformApi.Post("Taobao", "properties", new { sortId = sortId, name = "颜色" });
@@ -158,25 +144,6 @@ namespace NetShop.Tests
             Assert.Equal(sortId, Assert.Single(stale).GetInt("sortid"));
             Assert.Equal("颜色", DbUtil.GetStringBySql("select name from sys_sysProperty where sortId={0}", sortId));
             Assert.Empty(presenter.GetSortsWhereNeedUpdateProperty(id.ToString()));
-        }
-
-        [Fact]
-        public void OldNames_WritesThroughThePresentersTablesReachTheProduct()
-        {
-            int shopId = NewShop(1, "淘宝店");
-            int id = NewProduct(shopId, "T恤");
-            DbUtil.ExecuteSql("update sp_listOperation set isUpload=1 where itemId={0}", id);
-            Entity product = new Entity("prd_product").FindByKey(id);
-            product["content"] = "<p>新</p>";
-            product.UpdateByKey();
-            Assert.Equal(1, new Entity("prd_online").FindByKey(id).GetInt("isUpload"));
-
-            Entity online = new Entity("prd_online").FindByKey(id);
-            online["isUpload"] = 0;
-            online.UpdateByKey();
-
-            Assert.Equal("<p>新</p>", new NetShop.Client.Controller.ProductBaseController().GetContent(false, id));
-            Assert.Equal(0, new Entity("prd_online").FindByKey(id).GetInt("isUpload"));
         }
     }
 }

@@ -70,17 +70,10 @@ namespace NetShop.Tests
         [Fact]
         public void DataInfo_CountsTheTasksOfTheUsersShops()
         {
-            string error;
-            int shopId;
-            ShopController shops = new ShopController();
-            shops.SaveShop(new ShopDTO { Name = "小店", SysId = 1 }, out error, out shopId);
-            shops.CreateDownloadTaskAfterNewShop(shopId, 1, true, true, false);
-            Entity upload = new Entity("sys_uploadTaskDetail");
-            upload["shopId"] = shopId;
-            upload.Insert();
-            upload = new Entity("sys_uploadTaskDetail");
-            upload["shopId"] = shopId + 1;
-            upload.Insert();
+            int shopId = SaveShop(new ShopDTO { Name = "小店", SysId = 1 });
+            new ShopController().CreateDownloadTaskAfterNewShop(shopId, 1, true, true, false);
+            Insert("sys_uploadTaskDetail", "shopId", shopId);
+            Insert("sys_uploadTaskDetail", "shopId", shopId + 1);
 
             DataInfoController controller = new DataInfoController();
             DataInfoDTO info = controller.GetDownAndUploadInfo();
@@ -94,10 +87,7 @@ namespace NetShop.Tests
         {
             foreach (string name in new[] { "女装", "男装", "女鞋" })
             {
-                Entity sort = new Entity("sys_sysSort");
-                sort["sysId"] = 1;
-                sort["name"] = name;
-                sort.Insert();
+                Insert("sys_sysSort", "sysId", 1, "name", name);
             }
             Assert.Equal(new[] { "女装", "女鞋" }, new ClearHistoryCategorysController().GetSysSortInfo(1, "女").Rows.Cast<DataRow>().Select(r => (string)r["name"]));
             Assert.Empty(new ClearHistoryCategorysController().GetSysSortInfo(2, "").Rows);
@@ -143,9 +133,7 @@ namespace NetShop.Tests
         [Fact]
         public void BrowserClosing_QueuesTheChosenDownloads()
         {
-            string error;
-            int shopId;
-            new ShopController().SaveShop(new ShopDTO { Name = "小店", SysId = 1 }, out error, out shopId);
+            int shopId = SaveShop(new ShopDTO { Name = "小店", SysId = 1 });
             WebBrowserNavigatorPresenter presenter = new WebBrowserNavigatorPresenter(new BrowserView());
             presenter.OnFormClosing(new WebBrowserNavigatorDTO { DownloadOrder = true });
             presenter.OnFormClosing(new WebBrowserNavigatorDTO { ShopId = shopId, DownloadOrder = true });

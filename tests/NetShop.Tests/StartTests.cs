@@ -61,42 +61,31 @@ namespace NetShop.Tests
         [Fact]
         public void BeginExc_UpdateProperty_EndsInSuccessWithThePlatformsProperties()
         {
-            Entity sort = new Entity("sys_sysSort");
-            sort["sysId"] = 1;
-            sort["name"] = "女装";
-            int sortId = sort.Insert();
-            Entity info = new Entity("sys_downloadPropertyInfo");
-            info["sortId"] = sortId;
-            info["downloadState"] = 1;
-            info.Insert();
+            int sortId = Insert("sys_sysSort", "sysId", 1, "name", "女装");
+            Insert("sys_downloadPropertyInfo", "sortId", sortId, "downloadState", 1);
             PlatformApi.Post("Taobao", "properties", new { sortId = sortId, name = "颜色", keys = "1627207" });
 
-            BaseController controller = new BaseController { ExcCode = "UpdateProperty" };
-            controller.BeginExc(new object[0]);
+            BaseController controller = new BaseController();
+            NetShop.Common.ExcResult r = Run(controller, "UpdateProperty");
 
             Assert.False(controller.InExc);
-            Assert.True(controller.ExcResult.ExcSuc);
+            Assert.True(r.ExcSuc);
             Assert.Equal("颜色", DbUtil.GetStringBySql("select name from sys_sysProperty where sortId={0}", sortId));
         }
 
         [Fact]
         public void BeginExc_ThrownException_EndsInFailure()
         {
-            Entity sort = new Entity("sys_sysSort");
-            sort["sysId"] = 1;
-            int sortId = sort.Insert();
-            Entity info = new Entity("sys_downloadPropertyInfo");
-            info["sortId"] = sortId;
-            info["downloadState"] = 1;
-            info.Insert();
+            int sortId = Insert("sys_sysSort", "sysId", 1);
+            Insert("sys_downloadPropertyInfo", "sortId", sortId, "downloadState", 1);
             Server.Dispose();
 
-            BaseController controller = new BaseController { ExcCode = "UpdateProperty" };
-            controller.BeginExc(null);
+            BaseController controller = new BaseController();
+            NetShop.Common.ExcResult r = Run(controller, "UpdateProperty");
 
             Assert.False(controller.InExc);
-            Assert.False(controller.ExcResult.ExcSuc);
-            Assert.NotNull(controller.ExcResult.Ex);
+            Assert.False(r.ExcSuc);
+            Assert.NotNull(r.Ex);
         }
 
         private class FailingController : BaseController
@@ -111,12 +100,11 @@ namespace NetShop.Tests
         [Fact]
         public void BeginExc_FailureThroughEx_EndsInFailureWithTheResults()
         {
-            FailingController controller = new FailingController { ExcCode = "Job" };
-            controller.BeginExc(new object[0]);
+            NetShop.Common.ExcResult r = Run(new FailingController(), "Job");
 
-            Assert.False(controller.ExcResult.ExcSuc);
-            Assert.Equal("failed", controller.ExcResult.Ex.Message);
-            Assert.Equal("Job", controller.ExcResult.ResultList[0]);
+            Assert.False(r.ExcSuc);
+            Assert.Equal("failed", r.Ex.Message);
+            Assert.Equal("Job", r.ResultList[0]);
         }
     }
 }
