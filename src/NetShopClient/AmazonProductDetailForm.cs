@@ -21,10 +21,7 @@ namespace NetShop.Client.View
         private readonly int shopId;
         private readonly int itemId;
         private readonly bool isTmp;
-        private readonly TextBox txtName = new TextBox { Dock = DockStyle.Fill };
-        private readonly TextBox txtCode = new TextBox { Dock = DockStyle.Fill };
-        private readonly TextBox txtPrice = new TextBox { Dock = DockStyle.Fill };
-        private readonly TextBox txtNums = new TextBox { Dock = DockStyle.Fill };
+        private readonly ProductFields fields = new ProductFields();
         private readonly TextBox txtParent = new TextBox { Dock = DockStyle.Fill };
         private readonly ListBox lstSort = new ListBox { Dock = DockStyle.Fill, Height = 40 };
         private readonly TextBox txtBrand = new TextBox { Dock = DockStyle.Fill };
@@ -50,10 +47,7 @@ namespace NetShop.Client.View
             Height = 680;
             StartPosition = FormStartPosition.CenterParent;
             TableLayoutPanel panel = U.NewPanel();
-            U.AddRow(panel, "商品名称", txtName);
-            U.AddRow(panel, "SKU", txtCode);
-            U.AddRow(panel, "价格", txtPrice);
-            U.AddRow(panel, "数量", txtNums);
+            fields.AddRows(panel, "SKU");
             U.AddRow(panel, "父商品编号", txtParent);
             U.AddRow(panel, "类目", lstSort);
             U.AddRow(panel, "品牌", txtBrand);
@@ -67,8 +61,7 @@ namespace NetShop.Client.View
             FlowLayoutPanel buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true };
             buttons.Controls.Add(U.NewButton("添加类目", AddSort));
             buttons.Controls.Add(U.NewButton("移除类目", () => { if (lstSort.SelectedItem != null) { lstSort.Items.Remove(lstSort.SelectedItem); sortsChanged = true; } }));
-            buttons.Controls.Add(U.NewButton("添加图片", AddPicture));
-            buttons.Controls.Add(U.NewButton("移除图片", () => { if (lstPictures.SelectedItem != null) lstPictures.Items.Remove(lstPictures.SelectedItem); }));
+            U.AddPictureButtons(buttons, lstPictures);
             buttons.Controls.Add(U.NewButton("保存", Save));
             Controls.Add(panel);
             Controls.Add(buttons);
@@ -81,10 +74,7 @@ namespace NetShop.Client.View
             Entity item = null, content = null, amazon = null, warranty = null, warnings = null, keyWords = null;
             List<PictureInfo> pictures = null;
             controller.GetPrdOrTmpInfo(isTmp, itemId, ref item, ref content, ref amazon, ref warranty, ref warnings, ref keyWords, ref pictures);
-            txtName.Text = item.GetString("name");
-            txtCode.Text = item.GetString("code");
-            txtPrice.Text = item.GetDecimal("price").ToString();
-            txtNums.Text = item.GetInt("nums").ToString();
+            fields.Show(item);
             txtParent.Text = item.GetInt("parentId") > 0 ? item.GetString("parentId") : "";
             Entity catalog = new AmazonProductCatalogController().GetAmazonCatalogBySortId(item.GetInt("spSortId"));
             if (catalog != null) lstSort.Items.Add(new ProductListForm.Item(catalog.GetInt("id"), catalog.GetString("name")));
@@ -113,14 +103,6 @@ namespace NetShop.Client.View
             }
         }
 
-        private void AddPicture()
-        {
-            using (OpenFileDialog dialog = new OpenFileDialog { Filter = "图片|*.jpg;*.jpeg;*.png;*.gif;*.bmp" })
-            {
-                if (dialog.ShowDialog(this) == DialogResult.OK) lstPictures.Items.Add(dialog.FileName);
-            }
-        }
-
         private static Entity Part(string table, string column, string value)
         {
             Entity e = new Entity(table);
@@ -130,16 +112,9 @@ namespace NetShop.Client.View
 
         private void Save()
         {
-            if (txtName.Text.Trim().Length == 0)
-            {
-                MessageBox.Show(this, "请输入商品名称", Text);
-                return;
-            }
+            if (!fields.Check(this)) return;
             Entity item = new Entity("sp_item");
-            item["name"] = txtName.Text.Trim();
-            item["code"] = txtCode.Text.Trim();
-            item["price"] = DataConvert.ToDecimal(txtPrice.Text);
-            item["nums"] = DataConvert.ToInt(txtNums.Text);
+            fields.Fill(item);
             item["parentId"] = DataConvert.ToInt(txtParent.Text);
             Entity content = Part("sp_itemContent", "content", txtContent.Text);
             Entity amazon = Part("amazon_sp_item", "brand", txtBrand.Text.Trim());
@@ -154,10 +129,7 @@ namespace NetShop.Client.View
                 return sort;
             }).ToList();
             List<PictureInfo> pictures = lstPictures.Items.Cast<string>().Select((p, i) => new PictureInfo { FullPath = p, PicIndex = i }).ToList();
-
-            IDbHelper helper = DbHelperFactory.GetDbHelper();
-            helper.BeginTransaction();
-            try
+            U.SaveInTransactionAndClose(this, controller, helper =>
             {
                 if (itemId > 0)
                 {
@@ -167,17 +139,7 @@ namespace NetShop.Client.View
                 {
                     controller.Insert(helper, isTmp, null, shopId, item, content, amazon, warranty, warnings, keyWords, sorts, pictures);
                 }
-                helper.Commit();
-            }
-            catch (Exception ex)
-            {
-                helper.Rollback();
-                controller.WriteLog(ex);
-                MessageBox.Show(this, "保存失败：" + ex.Message, Text);
-                return;
-            }
-            DialogResult = DialogResult.OK;
-            Close();
+            });
         }
     }
 }

@@ -16,77 +16,30 @@ namespace NetShop.Client.View
     /// restore, paste into another shop, save as templates, check their pictures on Amazon and take
     /// their ASINs from Amazon.
     /// </summary>
-    public class AmazonProductListForm : Form
+    public class AmazonProductListForm : ProductListBaseForm
     {
         private readonly AmazonProductListController controller = new AmazonProductListController();
-        private readonly ComboBox cboShop = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 140 };
-        private readonly ComboBox cboNode = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 80 };
-        private readonly TextBox txtName = new TextBox { Width = 120 };
-        private readonly ComboBox cboTargetShop = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 140 };
-        private readonly DataGridView grid = U.NewGrid();
-        private readonly Label lblPage = new Label { AutoSize = true };
-        private readonly ProductListQuery query = new ProductListQuery();
 
-        public AmazonProductListForm()
+        public AmazonProductListForm() : base("亚马逊商品", 1100, 620, "全部", "出售中", "仓库中", "回收站", "已发布")
         {
-            Text = "亚马逊商品";
-            Width = 1100;
-            Height = 620;
-            StartPosition = FormStartPosition.CenterParent;
-            cboNode.Items.AddRange(new object[] { "全部", "出售中", "仓库中", "回收站", "已发布" });
-            cboNode.SelectedIndex = 0;
-            FlowLayoutPanel top = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
-            top.Controls.Add(new Label { Text = "店铺", AutoSize = true });
-            top.Controls.Add(cboShop);
-            top.Controls.Add(cboNode);
-            top.Controls.Add(new Label { Text = "名称", AutoSize = true });
-            top.Controls.Add(txtName);
-            top.Controls.Add(U.NewButton("查询", () => ShowPage(1)));
-            top.Controls.Add(U.NewButton("上一页", () => ShowPage(query.PageIndex - 1)));
-            top.Controls.Add(lblPage);
-            top.Controls.Add(U.NewButton("下一页", () => ShowPage(query.PageIndex + 1)));
-            FlowLayoutPanel bottom = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true };
-            bottom.Controls.Add(U.NewButton("新建", () => OpenDetail(0)));
-            bottom.Controls.Add(U.NewButton("编辑", () => { if (U.SelectedIds(grid).Count > 0) OpenDetail(U.SelectedIds(grid)[0]); }));
+            AddSearchRow(true, 0, null);
             bottom.Controls.Add(U.NewButton("删除", Delete));
             bottom.Controls.Add(U.NewButton("还原", () => RunOnSelected("RecItemList", "还原")));
             bottom.Controls.Add(U.NewButton("存为模板", SaveAsTemplate));
-            bottom.Controls.Add(new Label { Text = "粘贴到", AutoSize = true });
-            bottom.Controls.Add(cboTargetShop);
-            bottom.Controls.Add(U.NewButton("粘贴", Paste));
+            AddPasteButtons(null);
             bottom.Controls.Add(U.NewButton("检查图片", CheckPictures));
             bottom.Controls.Add(U.NewButton("更新ASIN", UpdateAsin));
-            Controls.Add(grid);
-            Controls.Add(bottom);
-            Controls.Add(top);
-            cboShop.SelectedIndexChanged += (s, e) => ShowPage(1);
             Load += (s, e) => U.LoadShops(controller, 5, cboShop, cboTargetShop);
         }
 
-        private int ShopId
+        protected override BaseController Controller
         {
-            get { return U.SelectedId(cboShop); }
+            get { return controller; }
         }
 
-        private void ShowPage(int pageIndex)
+        protected override Form NewDetailForm(int shopId, int itemId)
         {
-            if (ShopId == 0) return;
-            query.ShopId = ShopId;
-            query.NodeState = (NodeProductStateEnum)cboNode.SelectedIndex;
-            query.Name = txtName.Text.Trim();
-            query.PageIndex = Math.Max(1, query.PageCount > 0 ? Math.Min(pageIndex, query.PageCount) : pageIndex);
-            NetShop.Common.ExcResult r = U.Run(this, controller, "GetPrdInfo", "查询商品", query);
-            if (r == null) return;
-            grid.DataSource = r.ResultList[0];
-            lblPage.Text = "第" + query.PageIndex + "/" + query.PageCount + "页 共" + query.TotalCount + "个";
-        }
-
-        private void RunOnSelected(string code, string name, params object[] more)
-        {
-            List<int> ids = U.SelectedIds(grid);
-            if (ids.Count == 0) return;
-            U.RunCounted(this, controller, code, name, new object[] { ids }.Concat(more).ToArray());
-            ShowPage(query.PageIndex);
+            return new AmazonProductDetailForm(shopId, itemId, false);
         }
 
         private void Delete()
@@ -103,14 +56,6 @@ namespace NetShop.Client.View
             if (r == null) return;
             Exception ex = r.ResultList.Count > 0 ? r.ResultList[0] as Exception : null;
             MessageBox.Show(this, ex == null ? "已存为模板" : "存为模板失败：" + ex.Message, Text);
-        }
-
-        private void Paste()
-        {
-            List<ProductCopyInfoDTO> list = U.SelectedIds(grid).Select(id => new ProductCopyInfoDTO { SpItemId = id }).ToList();
-            if (list.Count == 0 || cboTargetShop.SelectedItem == null) return;
-            U.RunCounted(this, controller, "PastProduct", "粘贴商品", list, U.SelectedId(cboTargetShop), false, false);
-            ShowPage(query.PageIndex);
         }
 
         /// <summary>
@@ -150,15 +95,6 @@ namespace NetShop.Client.View
             controller.UpdataASIN(asins, ShopId);
             MessageBox.Show(this, "已更新" + asins.Count + "个商品的ASIN", Text);
             ShowPage(query.PageIndex);
-        }
-
-        private void OpenDetail(int itemId)
-        {
-            if (ShopId == 0) return;
-            using (AmazonProductDetailForm f = new AmazonProductDetailForm(ShopId, itemId, false))
-            {
-                if (f.ShowDialog(this) == DialogResult.OK) ShowPage(query.PageIndex);
-            }
         }
     }
 }

@@ -21,10 +21,7 @@ namespace NetShop.Client.View
         private readonly int shopId;
         private readonly int itemId;
         private readonly bool isTmp;
-        private readonly TextBox txtName = new TextBox { Dock = DockStyle.Fill };
-        private readonly TextBox txtCode = new TextBox { Dock = DockStyle.Fill };
-        private readonly TextBox txtPrice = new TextBox { Dock = DockStyle.Fill };
-        private readonly TextBox txtNums = new TextBox { Dock = DockStyle.Fill };
+        private readonly ProductFields fields = new ProductFields();
         private readonly TextBox txtKcItem = new TextBox { Dock = DockStyle.Fill };
         private readonly CheckedListBox lstShopSort = new CheckedListBox { Dock = DockStyle.Fill, Height = 80 };
         private readonly TextBox txtContent = new TextBox { Dock = DockStyle.Fill, Multiline = true, Height = 120, ScrollBars = ScrollBars.Vertical };
@@ -39,10 +36,7 @@ namespace NetShop.Client.View
             Height = 520;
             StartPosition = FormStartPosition.CenterParent;
             TableLayoutPanel panel = U.NewPanel();
-            U.AddRow(panel, "商品名称", txtName);
-            U.AddRow(panel, "商家编码", txtCode);
-            U.AddRow(panel, "价格", txtPrice);
-            U.AddRow(panel, "数量", txtNums);
+            fields.AddRows(panel, "商家编码");
             if (itemId <= 0) U.AddRow(panel, "共享库存的商品编号", txtKcItem);
             U.AddRow(panel, "店铺分类", lstShopSort);
             U.AddRow(panel, "描述", txtContent);
@@ -55,42 +49,22 @@ namespace NetShop.Client.View
 
         private void LoadProduct()
         {
-            foreach (DataRow row in controller.GetShopSortDt(shopId).Rows)
-            {
-                lstShopSort.Items.Add(new ProductListForm.Item(DataConvert.ToInt(row["id"]), DataConvert.ToString(row["sortName"])));
-            }
-            if (itemId <= 0) return;
-            Entity item = controller.GetPrdOrTmpInfo(isTmp, itemId);
-            txtName.Text = item.GetString("name");
-            txtCode.Text = item.GetString("code");
-            txtPrice.Text = item.GetDecimal("price").ToString();
-            txtNums.Text = item.GetInt("nums").ToString();
-            string[] sortIds = (item.GetString("shopSortIds") ?? "").Split(',');
-            for (int i = 0; i < lstShopSort.Items.Count; i++)
-            {
-                lstShopSort.SetItemChecked(i, sortIds.Contains(((ProductListForm.Item)lstShopSort.Items[i]).Id.ToString()));
-            }
+            Entity item = itemId <= 0 ? null : controller.GetPrdOrTmpInfo(isTmp, itemId);
+            U.ShowShopSorts(lstShopSort, controller.GetShopSortDt(shopId), item == null ? null : item.GetString("shopSortIds"));
+            if (item == null) return;
+            fields.Show(item);
             txtContent.Text = controller.GetContent(isTmp, itemId);
         }
 
         private void Save()
         {
-            if (txtName.Text.Trim().Length == 0)
-            {
-                MessageBox.Show(this, "请输入商品名称", Text);
-                return;
-            }
+            if (!fields.Check(this)) return;
             Entity item = new Entity("sp_item");
             if (itemId > 0) item["id"] = itemId;
             item["shopId"] = shopId;
-            item["name"] = txtName.Text.Trim();
-            item["code"] = txtCode.Text.Trim();
-            item["price"] = DataConvert.ToDecimal(txtPrice.Text);
-            item["nums"] = DataConvert.ToInt(txtNums.Text);
-            Dictionary<int, string> sorts = lstShopSort.CheckedItems.Cast<ProductListForm.Item>().ToDictionary(i => i.Id, i => i.Name);
-            IDbHelper helper = DbHelperFactory.GetDbHelper();
-            helper.BeginTransaction();
-            try
+            fields.Fill(item);
+            Dictionary<int, string> sorts = U.CheckedSorts(lstShopSort);
+            U.SaveInTransactionAndClose(this, controller, helper =>
             {
                 if (itemId > 0)
                 {
@@ -105,17 +79,7 @@ namespace NetShop.Client.View
                     controller.Insert(helper, isTmp, item, sorts, new List<PictureInfo>());
                 }
                 controller.UpdateContent(helper, isTmp, item, txtContent.Text);
-                helper.Commit();
-            }
-            catch (Exception ex)
-            {
-                helper.Rollback();
-                controller.WriteLog(ex);
-                MessageBox.Show(this, "保存失败：" + ex.Message, Text);
-                return;
-            }
-            DialogResult = DialogResult.OK;
-            Close();
+            });
         }
     }
 }

@@ -1,9 +1,6 @@
 using System.Collections.Generic;
-using System.Data;
 using System.Windows.Forms;
-using CommonUtil;
 using NetShop.Client.Controller;
-using NetShop.Client.DTO;
 using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
@@ -11,56 +8,29 @@ namespace NetShop.Client.View
     /// <summary>
     /// The product templates of the user's Pinju shops: search, change and delete.
     /// </summary>
-    public class PinjuProductTplForm : Form
+    public class PinjuProductTplForm : ProductTplBaseForm
     {
         private readonly PinjuProductTplController controller = new PinjuProductTplController();
-        private readonly ComboBox cboShop = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 160 };
-        private readonly TextBox txtName = new TextBox { Width = 160 };
-        private readonly DataGridView grid = U.NewGrid();
 
-        public PinjuProductTplForm()
+        public PinjuProductTplForm() : base("品聚商品模板")
         {
-            Text = "品聚商品模板";
-            Width = 800;
-            Height = 500;
-            StartPosition = FormStartPosition.CenterParent;
-            FlowLayoutPanel top = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
-            top.Controls.Add(new Label { Text = "店铺", AutoSize = true });
-            top.Controls.Add(cboShop);
-            top.Controls.Add(new Label { Text = "模板名称", AutoSize = true });
-            top.Controls.Add(txtName);
-            top.Controls.Add(U.NewButton("查询", Search));
-            top.Controls.Add(U.NewButton("编辑", Edit));
-            top.Controls.Add(U.NewButton("删除", Delete));
-            Controls.Add(grid);
-            Controls.Add(top);
             cboShop.SelectedIndexChanged += (s, e) => Search();
             Load += (s, e) => U.LoadShops(controller, 6, cboShop);
         }
 
-        private void Search()
+        protected override BaseController Controller
         {
-            if (U.SelectedId(cboShop) == 0) return;
-            ProductTplListDTO dto = new ProductTplListDTO { ShopId = U.SelectedId(cboShop), TplName = txtName.Text.Trim() };
-            NetShop.Common.ExcResult r = U.Run(this, controller, "GetBindingGrid", "查询模板", dto);
-            if (r != null) grid.DataSource = (DataTable)r.ResultList[0];
+            get { return controller; }
         }
 
-        private void Edit()
+        protected override Form NewDetailForm(int shopId, int itemId)
         {
-            if (grid.CurrentRow == null) return;
-            using (PinjuProductDetailForm f = new PinjuProductDetailForm(U.SelectedId(cboShop), DataConvert.ToInt(grid.CurrentRow.Cells["id"].Value), true))
-            {
-                if (f.ShowDialog(this) == DialogResult.OK) Search();
-            }
+            return new PinjuProductDetailForm(shopId, itemId, true);
         }
 
-        private void Delete()
+        protected override void DeleteTemplates(List<int> ids)
         {
-            List<int> ids = U.SelectedIds(grid);
-            if (ids.Count == 0) return;
             U.RunCounted(this, controller, "DelTmp", "删除模板", ids);
-            Search();
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Linq;
 using System.Windows.Forms;
 using CommonUtil;
@@ -9,8 +10,8 @@ using NetShop.Client.Controller;
 namespace NetShop.Client.View
 {
     /// <summary>
-    /// What the platform product screens (Amazon, Pinju, QQ buy, Tmall) share: buttons, the shops of
-    /// a platform, the chosen rows, and running a controller's job with the progress form.
+    /// What the forms share: buttons, grids, the shops (of a platform) and shop categories in lists,
+    /// the chosen rows, running a controller's job with the progress form, and labelled rows.
     /// </summary>
     internal static class PlatformFormUtil
     {
@@ -31,17 +32,33 @@ namespace NetShop.Client.View
         /// </summary>
         public static void LoadShops(BaseController controller, int sysId, params ComboBox[] boxes)
         {
-            foreach (Entity shop in controller.GetShopList().Where(s => s.GetInt("sysId") == sysId))
+            AddShops(controller.GetShopList().Where(s => s.GetInt("sysId") == sysId), boxes);
+            foreach (ComboBox box in boxes)
+            {
+                if (box.Items.Count > 0) box.SelectedIndex = 0;
+            }
+        }
+
+        /// <summary>
+        /// Adds the shops to each of the combo boxes (none chosen).
+        /// </summary>
+        public static void AddShops(IEnumerable<Entity> shops, params ComboBox[] boxes)
+        {
+            foreach (Entity shop in shops)
             {
                 foreach (ComboBox box in boxes)
                 {
                     box.Items.Add(new ProductListForm.Item(shop.GetInt("id"), shop.GetString("name")));
                 }
             }
-            foreach (ComboBox box in boxes)
-            {
-                if (box.Items.Count > 0) box.SelectedIndex = 0;
-            }
+        }
+
+        /// <summary>
+        /// The rows (categories, shop categories) as list entries: their id and the text of nameColumn.
+        /// </summary>
+        public static object[] Items(DataTable rows, string nameColumn)
+        {
+            return rows.Rows.Cast<DataRow>().Select(row => (object)new ProductListForm.Item(DataConvert.ToInt(row["id"]), DataConvert.ToString(row[nameColumn]))).ToArray();
         }
 
         public static int SelectedId(ComboBox box)
@@ -81,6 +98,83 @@ namespace NetShop.Client.View
             {
                 MessageBox.Show(owner, "有" + r.ResultList[0] + "个商品" + name + "失败", owner.Text);
             }
+        }
+
+        /// <summary>
+        /// Runs the save; when it throws, logs and tells it, else closes the form with OK.
+        /// </summary>
+        public static void SaveAndClose(Form form, BaseController controller, Action save)
+        {
+            try
+            {
+                save();
+            }
+            catch (Exception ex)
+            {
+                controller.WriteLog(ex);
+                MessageBox.Show(form, "保存失败：" + ex.Message, form.Text);
+                return;
+            }
+            form.DialogResult = DialogResult.OK;
+            form.Close();
+        }
+
+        /// <summary>
+        /// SaveAndClose in one transaction, rolled back when the save throws.
+        /// </summary>
+        public static void SaveInTransactionAndClose(Form form, BaseController controller, Action<IDbHelper> save)
+        {
+            IDbHelper helper = DbHelperFactory.GetDbHelper();
+            helper.BeginTransaction();
+            SaveAndClose(form, controller, () =>
+            {
+                try
+                {
+                    save(helper);
+                    helper.Commit();
+                }
+                catch
+                {
+                    helper.Rollback();
+                    throw;
+                }
+            });
+        }
+
+        /// <summary>
+        /// The shop categories in the list, those of the product's shopSortIds (comma separated) checked.
+        /// </summary>
+        public static void ShowShopSorts(CheckedListBox box, DataTable sorts, string shopSortIds)
+        {
+            box.Items.AddRange(Items(sorts, "sortName"));
+            string[] ids = (shopSortIds ?? "").Split(',');
+            for (int i = 0; i < box.Items.Count; i++)
+            {
+                box.SetItemChecked(i, ids.Contains(((ProductListForm.Item)box.Items[i]).Id.ToString()));
+            }
+        }
+
+        /// <summary>
+        /// The checked shop categories, by id.
+        /// </summary>
+        public static Dictionary<int, string> CheckedSorts(CheckedListBox box)
+        {
+            return box.CheckedItems.Cast<ProductListForm.Item>().ToDictionary(i => i.Id, i => i.Name);
+        }
+
+        /// <summary>
+        /// 添加图片 (a file chosen) and 移除图片 (the chosen one) for the list of pictures.
+        /// </summary>
+        public static void AddPictureButtons(FlowLayoutPanel buttons, ListBox pictures)
+        {
+            buttons.Controls.Add(NewButton("添加图片", () =>
+            {
+                using (OpenFileDialog dialog = new OpenFileDialog { Filter = "图片|*.jpg;*.jpeg;*.png;*.gif;*.bmp" })
+                {
+                    if (dialog.ShowDialog(buttons.FindForm()) == DialogResult.OK) pictures.Items.Add(dialog.FileName);
+                }
+            }));
+            buttons.Controls.Add(NewButton("移除图片", () => { if (pictures.SelectedItem != null) pictures.Items.Remove(pictures.SelectedItem); }));
         }
 
         /// <summary>

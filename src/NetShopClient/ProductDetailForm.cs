@@ -1,12 +1,10 @@
-using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Linq;
 using System.Windows.Forms;
-using CommonUtil;
 using DataUtil;
 using NetShop.Client.Controller;
 using NetShop.Client.DTO;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -20,10 +18,7 @@ namespace NetShop.Client.View
         private readonly int shopId;
         private readonly int itemId;
         private readonly bool isTmp;
-        private readonly TextBox txtName = new TextBox { Dock = DockStyle.Fill };
-        private readonly TextBox txtCode = new TextBox { Dock = DockStyle.Fill };
-        private readonly TextBox txtPrice = new TextBox { Dock = DockStyle.Fill };
-        private readonly TextBox txtNums = new TextBox { Dock = DockStyle.Fill };
+        private readonly ProductFields fields = new ProductFields();
         private readonly ComboBox cboSysSort = new ComboBox { Dock = DockStyle.Fill, DropDownStyle = ComboBoxStyle.DropDownList };
         private readonly CheckedListBox lstShopSort = new CheckedListBox { Dock = DockStyle.Fill, Height = 80 };
         private readonly TextBox txtContent = new TextBox { Dock = DockStyle.Fill, Multiline = true, Height = 120, ScrollBars = ScrollBars.Vertical };
@@ -38,61 +33,31 @@ namespace NetShop.Client.View
             Width = 560;
             Height = 560;
             StartPosition = FormStartPosition.CenterParent;
-            TableLayoutPanel panel = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2, Padding = new Padding(8), AutoScroll = true };
-            panel.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
-            panel.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100));
-            AddRow(panel, "商品名称", txtName);
-            AddRow(panel, "商家编码", txtCode);
-            AddRow(panel, "价格", txtPrice);
-            AddRow(panel, "数量", txtNums);
-            AddRow(panel, "类目", cboSysSort);
-            AddRow(panel, "店铺分类", lstShopSort);
-            AddRow(panel, "描述", txtContent);
-            Button btnPage = new Button { Text = "类目属性页", AutoSize = true };
-            btnPage.Click += (s, e) => ShowSortPage();
-            panel.Controls.Add(btnPage);
+            TableLayoutPanel panel = U.NewPanel();
+            fields.AddRows(panel, "商家编码");
+            U.AddRow(panel, "类目", cboSysSort);
+            U.AddRow(panel, "店铺分类", lstShopSort);
+            U.AddRow(panel, "描述", txtContent);
+            panel.Controls.Add(U.NewButton("类目属性页", ShowSortPage));
             panel.Controls.Add(txtPage);
-            Button btnSave = new Button { Text = "保存", AutoSize = true };
-            btnSave.Click += (s, e) => Save();
             FlowLayoutPanel buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true };
-            buttons.Controls.Add(btnSave);
+            buttons.Controls.Add(U.NewButton("保存", Save));
             Controls.Add(panel);
             Controls.Add(buttons);
             Load += (s, e) => LoadProduct();
-        }
-
-        private static void AddRow(TableLayoutPanel panel, string label, Control control)
-        {
-            panel.Controls.Add(new Label { Text = label, AutoSize = true });
-            panel.Controls.Add(control);
         }
 
         private void LoadProduct()
         {
             Entity shop = controller.GetShopEntityByShopId(shopId);
             cboSysSort.Items.Add(new ProductListForm.Item(0, "(无)"));
-            foreach (DataRow row in controller.GetSysSortBySysId(shop.GetInt("sysId")).Rows)
-            {
-                cboSysSort.Items.Add(new ProductListForm.Item(DataConvert.ToInt(row["id"]), DataConvert.ToString(row["name"])));
-            }
-            foreach (DataRow row in controller.GetShopSortDt(shopId).Rows)
-            {
-                lstShopSort.Items.Add(new ProductListForm.Item(DataConvert.ToInt(row["id"]), DataConvert.ToString(row["sortName"])));
-            }
+            cboSysSort.Items.AddRange(U.Items(controller.GetSysSortBySysId(shop.GetInt("sysId")), "name"));
             cboSysSort.SelectedIndex = 0;
-            if (itemId <= 0) return;
-
-            Entity item = controller.GetPrdOrTmpInfo(isTmp, itemId);
-            txtName.Text = item.GetString("name");
-            txtCode.Text = item.GetString("code");
-            txtPrice.Text = item.GetDecimal("price").ToString();
-            txtNums.Text = item.GetInt("nums").ToString();
+            Entity item = itemId <= 0 ? null : controller.GetPrdOrTmpInfo(isTmp, itemId);
+            U.ShowShopSorts(lstShopSort, controller.GetShopSortDt(shopId), item == null ? null : item.GetString("shopSortIds"));
+            if (item == null) return;
+            fields.Show(item);
             cboSysSort.SelectedItem = cboSysSort.Items.Cast<ProductListForm.Item>().FirstOrDefault(i => i.Id == item.GetInt("spSortId")) ?? cboSysSort.Items[0];
-            string[] sortIds = (item.GetString("shopSortIds") ?? "").Split(',');
-            for (int i = 0; i < lstShopSort.Items.Count; i++)
-            {
-                lstShopSort.SetItemChecked(i, sortIds.Contains(((ProductListForm.Item)lstShopSort.Items[i]).Id.ToString()));
-            }
             txtContent.Text = controller.GetContent(isTmp, itemId);
         }
 
@@ -107,24 +72,14 @@ namespace NetShop.Client.View
 
         private void Save()
         {
-            if (txtName.Text.Trim().Length == 0)
-            {
-                MessageBox.Show(this, "请输入商品名称", Text);
-                return;
-            }
+            if (!fields.Check(this)) return;
             Entity item = new Entity("sp_item");
             if (itemId > 0) item["id"] = itemId;
             item["shopId"] = shopId;
-            item["name"] = txtName.Text.Trim();
-            item["code"] = txtCode.Text.Trim();
-            item["price"] = DataConvert.ToDecimal(txtPrice.Text);
-            item["nums"] = DataConvert.ToInt(txtNums.Text);
+            fields.Fill(item);
             item["spSortId"] = ((ProductListForm.Item)cboSysSort.SelectedItem).Id;
-            Dictionary<int, string> sorts = lstShopSort.CheckedItems.Cast<ProductListForm.Item>().ToDictionary(i => i.Id, i => i.Name);
-
-            IDbHelper helper = DbHelperFactory.GetDbHelper();
-            helper.BeginTransaction();
-            try
+            Dictionary<int, string> sorts = U.CheckedSorts(lstShopSort);
+            U.SaveInTransactionAndClose(this, controller, helper =>
             {
                 if (itemId > 0)
                 {
@@ -135,17 +90,7 @@ namespace NetShop.Client.View
                     controller.Insert(helper, isTmp, item, sorts, new List<PictureInfo>());
                 }
                 controller.UpdateContent(helper, isTmp, item, txtContent.Text);
-                helper.Commit();
-            }
-            catch (Exception ex)
-            {
-                helper.Rollback();
-                controller.WriteLog(ex);
-                MessageBox.Show(this, "保存失败：" + ex.Message, Text);
-                return;
-            }
-            DialogResult = DialogResult.OK;
-            Close();
+            });
         }
     }
 }

@@ -62,8 +62,7 @@ namespace NetShop.Client.View
             buttons.Controls.Add(U.NewButton("载入类目属性", LoadSortProperties));
             buttons.Controls.Add(U.NewButton("子属性", ShowChildProperty));
             buttons.Controls.Add(U.NewButton("选择店铺分类", ChooseShopSort));
-            buttons.Controls.Add(U.NewButton("添加图片", AddPicture));
-            buttons.Controls.Add(U.NewButton("移除图片", () => { if (lstPictures.SelectedItem != null) lstPictures.Items.Remove(lstPictures.SelectedItem); }));
+            U.AddPictureButtons(buttons, lstPictures);
             buttons.Controls.Add(U.NewButton("保存", Save));
             Controls.Add(panel);
             Controls.Add(buttons);
@@ -77,10 +76,7 @@ namespace NetShop.Client.View
 
         private void LoadProduct()
         {
-            foreach (DataRow row in controller.GetSysSortBySysId(8).Rows)
-            {
-                cboSort.Items.Add(new ProductListForm.Item(DataConvert.ToInt(row["id"]), DataConvert.ToString(row["name"])));
-            }
+            cboSort.Items.AddRange(U.Items(controller.GetSysSortBySysId(8), "name"));
             if (cboSort.Items.Count > 0) cboSort.SelectedIndex = 0;
             DataTable houses;
             try
@@ -164,14 +160,6 @@ namespace NetShop.Client.View
             }
         }
 
-        private void AddPicture()
-        {
-            using (OpenFileDialog dialog = new OpenFileDialog { Filter = "图片|*.jpg;*.jpeg;*.png;*.gif;*.bmp" })
-            {
-                if (dialog.ShowDialog(this) == DialogResult.OK) lstPictures.Items.Add(dialog.FileName);
-            }
-        }
-
         private void ShowStocks()
         {
             DataTable dt = new DataTable();
@@ -218,19 +206,11 @@ namespace NetShop.Client.View
                 MessageBox.Show(this, "请输入商品名称并选择类目", Text);
                 return;
             }
-            try
+            U.SaveAndClose(this, controller, () =>
             {
                 if (itemId > 0) SaveChanged();
                 else SaveNew();
-            }
-            catch (Exception ex)
-            {
-                controller.WriteLog(ex);
-                MessageBox.Show(this, "保存失败：" + ex.Message, Text);
-                return;
-            }
-            DialogResult = DialogResult.OK;
-            Close();
+            });
         }
 
         private void Fill(QQBuyItemEntityDTO dto)
