@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Windows.Forms;
-using CommonUtil;
 using NetShopClientDTO;
 using NetShopClientIView;
 using NetShopClientPresenter;
@@ -15,16 +14,7 @@ namespace NetShop.Client.View
     public class LogisiticsBillAddForm : Form, ILogisiticsBillAddView
     {
         private readonly LogisiticsBillAddPresenter presenter;
-        private readonly ComboBox cboShop = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 160 };
-        private readonly ComboBox cboCompany = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 120 };
-        private readonly TextBox txtReceiver = new TextBox { Width = 100 };
-        private readonly TextBox txtDistrict = new TextBox { Width = 160 };
-        private readonly TextBox txtStreet = new TextBox { Width = 220 };
-        private readonly TextBox txtMobile = new TextBox { Width = 110 };
-        private readonly TextBox txtPhone = new TextBox { Width = 110 };
-        private readonly TextBox txtZip = new TextBox { Width = 70 };
-        private readonly TextBox txtNo = new TextBox { Width = 140 };
-        private readonly TextBox txtRemark = new TextBox { Width = 220 };
+        private readonly LogisticsBillFields fields = new LogisticsBillFields();
         private readonly TextBox txtResult = new TextBox { Dock = DockStyle.Fill, Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical };
 
         public LogisiticsBillAddForm()
@@ -37,40 +27,15 @@ namespace NetShop.Client.View
             Button btnOrders = new Button { Text = "为订单添加…", AutoSize = true };
             Button btnAdd = new Button { Text = "添加", AutoSize = true };
             btnOrders.Click += (s, e) => AddForOrders();
-            btnAdd.Click += (s, e) => presenter.AddNewLogisticsBill(new LogisiticsBillDetailDTO
-            {
-                ShopId = DataConvert.ToInt(cboShop.SelectedValue),
-                ShipCompanyId = DataConvert.ToInt(cboCompany.SelectedValue),
-                LogisticsCompany = cboCompany.Text,
-                ReceiverName = txtReceiver.Text,
-                ReceiverDistrict = txtDistrict.Text,
-                ReceiverStreetAddress = txtStreet.Text,
-                ReceiverMobile = txtMobile.Text,
-                ReceiverPhone = txtPhone.Text,
-                ReceiverZip = txtZip.Text,
-                LogisticsNo = txtNo.Text,
-                Remark = txtRemark.Text
-            });
-            FlowLayoutPanel panel = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 150 };
-            panel.Controls.AddRange(new Control[] { new Label { Text = "店铺", AutoSize = true }, cboShop, new Label { Text = "快递公司", AutoSize = true }, cboCompany,
-                new Label { Text = "运单号", AutoSize = true }, txtNo, btnOrders,
-                new Label { Text = "收货人", AutoSize = true }, txtReceiver, new Label { Text = "地区", AutoSize = true }, txtDistrict,
-                new Label { Text = "地址", AutoSize = true }, txtStreet, new Label { Text = "手机", AutoSize = true }, txtMobile,
-                new Label { Text = "电话", AutoSize = true }, txtPhone, new Label { Text = "邮编", AutoSize = true }, txtZip,
-                new Label { Text = "备注", AutoSize = true }, txtRemark, btnAdd });
+            btnAdd.Click += (s, e) => presenter.AddNewLogisticsBill(fields.Fill(new LogisiticsBillDetailDTO { LogisticsCompany = fields.CompanyName }));
             Controls.Add(txtResult);
-            Controls.Add(panel);
+            Controls.Add(fields.NewPanel(150, btnOrders, btnAdd));
             Load += (s, e) => presenter.OnLoad();
         }
 
         public void AfterOnLoad(DataSet ds, Exception ex)
         {
-            if (ex != null) MessageBox.Show(this, "获取网店列表时出错：" + ex.Message);
-            if (ds.Tables.Count < 2) return;
-            cboShop.DisplayMember = "name";
-            cboShop.ValueMember = "id";
-            cboShop.DataSource = ds.Tables[0];
-            LogisiticsBillQueryForm.Bind(cboCompany, ds.Tables[1], "（订单的快递公司）");
+            fields.ShowLists(this, ds, ex, "（订单的快递公司）");
         }
 
         /// <summary>
@@ -81,14 +46,14 @@ namespace NetShop.Client.View
             using (ChooseOrderBillForm f = new ChooseOrderBillForm())
             {
                 if (f.ShowDialog(this) != DialogResult.OK) return;
-                int companyId = DataConvert.ToInt(cboCompany.SelectedValue);
+                int companyId = fields.CompanyId;
                 foreach (int orderId in f.SelectedOrderIds)
                 {
                     presenter.AddNewLogisticsBill(new LogisiticsBillDetailDTO
                     {
                         OrderId = orderId,
                         ShipCompanyId = companyId,
-                        LogisticsCompany = companyId > 0 ? cboCompany.Text : null
+                        LogisticsCompany = companyId > 0 ? fields.CompanyName : null
                     });
                 }
             }
