@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Data;
 using System.Linq;
 using System.Windows.Forms;
@@ -27,11 +26,7 @@ namespace NetShop.Client.View
         };
         private readonly CheckBox chkAll = new CheckBox { Text = "导出店铺的全部商品（否则导出选中的商品）", AutoSize = true, Checked = true };
         private readonly TextBox txtFile = new TextBox { Dock = DockStyle.Fill };
-        private readonly ProgressBar bar = new ProgressBar { Dock = DockStyle.Fill };
-        private readonly Label lblInfo = new Label { Dock = DockStyle.Fill, AutoSize = true };
-        private readonly Button btnExport = new Button { Text = "导出", AutoSize = true };
-        private readonly Button btnCancel = new Button { Text = "取消", AutoSize = true, Enabled = false };
-        private BackgroundWorker worker;
+        private readonly CsvJob job;
 
         public CsvExportForm()
         {
@@ -39,12 +34,11 @@ namespace NetShop.Client.View
             Width = 640;
             Height = 520;
             StartPosition = FormStartPosition.CenterParent;
+            job = new CsvJob(this, "导出", StartExport);
             cboLayout.Items.AddRange(new object[] { "淘宝", "淘宝助理5", "拍拍", "数据包" });
             cboLayout.SelectedIndex = 0;
             Button btnFile = new Button { Text = "浏览...", AutoSize = true };
             btnFile.Click += (s, e) => ChooseFile();
-            btnExport.Click += (s, e) => StartExport();
-            btnCancel.Click += (s, e) => worker.CancelAsync();
             cboShop.SelectedIndexChanged += (s, e) => LoadProducts();
 
             TableLayoutPanel panel = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 3, Padding = new Padding(8) };
@@ -64,17 +58,7 @@ namespace NetShop.Client.View
             panel.Controls.Add(new Label { Text = "CSV文件", AutoSize = true }, 0, 4);
             panel.Controls.Add(txtFile, 1, 4);
             panel.Controls.Add(btnFile, 2, 4);
-            panel.Controls.Add(new Label { Text = "进度", AutoSize = true }, 0, 5);
-            panel.Controls.Add(bar, 1, 5);
-            panel.Controls.Add(lblInfo, 1, 6);
-            FlowLayoutPanel buttons = new FlowLayoutPanel { AutoSize = true };
-            buttons.Controls.Add(btnExport);
-            buttons.Controls.Add(btnCancel);
-            Button btnClose = new Button { Text = "关闭", AutoSize = true, DialogResult = DialogResult.Cancel };
-            buttons.Controls.Add(btnClose);
-            CancelButton = btnClose;
-            FormClosing += (s, e) => e.Cancel = worker != null && worker.IsBusy;
-            panel.Controls.Add(buttons, 1, 7);
+            job.AddTo(panel, 5);
             Controls.Add(panel);
             Load += (s, e) =>
             {
@@ -133,30 +117,8 @@ namespace NetShop.Client.View
                     controller = new TaobaoCsvWriteController(txtFile.Text, shopIds, productIds);
                     break;
             }
-            controller.MessageSend += (s, e) => BeginInvoke(new Action(() => ShowMessage(e)));
-            worker = new BackgroundWorker { WorkerReportsProgress = true, WorkerSupportsCancellation = true };
-            worker.DoWork += controller.ExportData;
-            worker.ProgressChanged += (s, e) => bar.Value = Math.Min(bar.Maximum, e.ProgressPercentage);
-            worker.RunWorkerCompleted += (s, e) =>
-            {
-                btnExport.Enabled = true;
-                btnCancel.Enabled = false;
-                if (e.Cancelled) lblInfo.Text = "导出已取消";
-            };
-            bar.Value = 0;
-            btnExport.Enabled = false;
-            btnCancel.Enabled = true;
-            worker.RunWorkerAsync();
-        }
-
-        private void ShowMessage(MessageEventArgs e)
-        {
-            if (e.maxProgress >= 0)
-            {
-                bar.Maximum = Math.Max(1, e.maxProgress);
-                return;
-            }
-            lblInfo.Text = e.message + (e.successCount == null ? "" : "（" + e.successCount + "个商品）");
+            controller.MessageSend += (s, e) => job.Show(e, true);
+            job.Run(controller.ExportData, false);
         }
     }
 }

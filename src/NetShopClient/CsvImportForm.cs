@@ -1,5 +1,3 @@
-using System;
-using System.ComponentModel;
 using System.IO;
 using System.Windows.Forms;
 using CommonUtil;
@@ -23,11 +21,7 @@ namespace NetShop.Client.View
         private readonly ComboBox cboDelimiter = List();
         private readonly CheckBox chkDefault = new CheckBox { Text = "空白项使用店铺默认值", AutoSize = true };
         private readonly CheckBox chkAllNew = new CheckBox { Text = "全部作为新商品导入", AutoSize = true, Checked = true };
-        private readonly ProgressBar bar = new ProgressBar { Dock = DockStyle.Fill };
-        private readonly Label lblInfo = new Label { Dock = DockStyle.Fill, AutoSize = true };
-        private readonly Button btnImport = new Button { Text = "导入", AutoSize = true };
-        private readonly Button btnCancel = new Button { Text = "取消", AutoSize = true, Enabled = false };
-        private BackgroundWorker worker;
+        private readonly CsvJob job;
 
         public CsvImportForm()
         {
@@ -35,6 +29,7 @@ namespace NetShop.Client.View
             Width = 560;
             Height = 380;
             StartPosition = FormStartPosition.CenterParent;
+            job = new CsvJob(this, "导入", StartImport);
             cboLayout.Items.AddRange(Layouts);
             cboLayout.SelectedIndex = 0;
             cboDelimiter.Items.AddRange(new object[] { "逗号", "制表符" });
@@ -43,8 +38,6 @@ namespace NetShop.Client.View
             Button btnPic = new Button { Text = "浏览...", AutoSize = true };
             btnFile.Click += (s, e) => ChooseFile();
             btnPic.Click += (s, e) => ChoosePicPath();
-            btnImport.Click += (s, e) => StartImport();
-            btnCancel.Click += (s, e) => worker.CancelAsync();
             cboShop.SelectedIndexChanged += (s, e) => cboRealShop.SelectedIndex = cboShop.SelectedIndex;
 
             TableLayoutPanel panel = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 3, Padding = new Padding(8) };
@@ -59,16 +52,7 @@ namespace NetShop.Client.View
             AddRow(panel, 5, "分隔符", cboDelimiter, null);
             panel.Controls.Add(chkDefault, 1, 6);
             panel.Controls.Add(chkAllNew, 1, 7);
-            AddRow(panel, 8, "进度", bar, null);
-            panel.Controls.Add(lblInfo, 1, 9);
-            FlowLayoutPanel buttons = new FlowLayoutPanel { AutoSize = true };
-            buttons.Controls.Add(btnImport);
-            buttons.Controls.Add(btnCancel);
-            Button btnClose = new Button { Text = "关闭", AutoSize = true, DialogResult = DialogResult.Cancel };
-            buttons.Controls.Add(btnClose);
-            CancelButton = btnClose;
-            FormClosing += (s, e) => e.Cancel = worker != null && worker.IsBusy;
-            panel.Controls.Add(buttons, 1, 10);
+            job.AddTo(panel, 8);
             Controls.Add(panel);
             Load += (s, e) =>
             {
@@ -151,34 +135,8 @@ namespace NetShop.Client.View
                 return;
             }
             CsvParseController controller = NewController();
-            controller.MessageSend += (s, e) => BeginInvoke(new Action(() => ShowMessage(e)));
-            worker = new BackgroundWorker { WorkerReportsProgress = true, WorkerSupportsCancellation = true };
-            worker.DoWork += controller.ImportCsvData;
-            worker.ProgressChanged += (s, e) =>
-            {
-                bar.Value = Math.Min(bar.Maximum, e.ProgressPercentage);
-                lblInfo.Text = Convert.ToString(e.UserState);
-            };
-            worker.RunWorkerCompleted += (s, e) =>
-            {
-                btnImport.Enabled = true;
-                btnCancel.Enabled = false;
-                if (e.Cancelled) lblInfo.Text = "导入已取消";
-            };
-            bar.Value = 0;
-            btnImport.Enabled = false;
-            btnCancel.Enabled = true;
-            worker.RunWorkerAsync();
-        }
-
-        private void ShowMessage(MessageEventArgs e)
-        {
-            if (e.maxProgress >= 0)
-            {
-                bar.Maximum = Math.Max(1, e.maxProgress);
-                return;
-            }
-            lblInfo.Text = e.message;
+            controller.MessageSend += (s, e) => job.Show(e, false);
+            job.Run(controller.ImportCsvData, true);
         }
     }
 }
