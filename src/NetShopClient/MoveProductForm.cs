@@ -7,6 +7,7 @@ using CommonUtil;
 using DataUtil;
 using NetShop.Client.Controller;
 using NetShop.Client.DTO;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -43,54 +44,42 @@ namespace NetShop.Client.View
             top.Controls.Add(new Label { Text = "店铺分类", AutoSize = true });
             top.Controls.Add(cboShopSort);
             top.Controls.Add(chkCopy);
-            top.Controls.Add(NewButton("读取商品", LoadProducts));
+            top.Controls.Add(U.NewButton("读取商品", LoadProducts));
             FlowLayoutPanel bottom = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true };
-            bottom.Controls.Add(NewButton("转换类目", MapSorts));
-            bottom.Controls.Add(NewButton("销售属性", SellProperties));
-            bottom.Controls.Add(NewButton("亚马逊主题", ShowThemes));
-            bottom.Controls.Add(NewButton("开始", Move));
-            bottom.Controls.Add(NewButton("停止", () => { if (mover != null) mover.StopMoveProduct(); }));
+            bottom.Controls.Add(U.NewButton("转换类目", MapSorts));
+            bottom.Controls.Add(U.NewButton("销售属性", SellProperties));
+            bottom.Controls.Add(U.NewButton("亚马逊主题", ShowThemes));
+            bottom.Controls.Add(U.NewButton("开始", Move));
+            bottom.Controls.Add(U.NewButton("停止", () => { if (mover != null) mover.StopMoveProduct(); }));
             Controls.Add(grid);
             Controls.Add(lblState);
             Controls.Add(bottom);
             Controls.Add(top);
             timer.Tick += (s, e) => WatchMove();
             cboTarget.SelectedIndexChanged += (s, e) => LoadShopSorts();
-            Load += (s, e) =>
-            {
-                foreach (Entity shop in lookups.GetShopList())
-                {
-                    cboSource.Items.Add(new ProductListForm.Item(shop.GetInt("id"), shop.GetString("name")));
-                    cboTarget.Items.Add(new ProductListForm.Item(shop.GetInt("id"), shop.GetString("name")));
-                }
-            };
+            Load += (s, e) => U.AddShops(lookups.GetShopList(), cboSource, cboTarget);
         }
 
-        private static Button NewButton(string text, Action click)
+        private int SourceId
         {
-            Button b = new Button { Text = text, AutoSize = true };
-            b.Click += (s, e) => click();
-            return b;
+            get { return U.SelectedId(cboSource); }
         }
 
-        private static int Id(ComboBox cbo)
+        private int TargetId
         {
-            return cbo.SelectedItem == null ? 0 : ((ProductListForm.Item)cbo.SelectedItem).Id;
+            get { return U.SelectedId(cboTarget); }
         }
 
         private int SysId(ComboBox cbo)
         {
-            return lookups.GetShopEntityByShopId(Id(cbo)).GetInt("sysId");
+            return lookups.GetShopEntityByShopId(U.SelectedId(cbo)).GetInt("sysId");
         }
 
         private void LoadShopSorts()
         {
             cboShopSort.Items.Clear();
             cboShopSort.Items.Add(new ProductListForm.Item(0, "不分类"));
-            foreach (DataRow row in lookups.GetShopCatagoryByShop(lookups.GetShopEntityByShopId(Id(cboTarget))).Rows)
-            {
-                cboShopSort.Items.Add(new ProductListForm.Item(DataConvert.ToInt(row["id"]), DataConvert.ToString(row["sortName"])));
-            }
+            cboShopSort.Items.AddRange(U.Items(lookups.GetShopCatagoryByShop(lookups.GetShopEntityByShopId(TargetId)), "sortName"));
             cboShopSort.SelectedIndex = 0;
         }
 
@@ -99,14 +88,14 @@ namespace NetShop.Client.View
         /// </summary>
         private void LoadProducts()
         {
-            if (Id(cboSource) == 0 || Id(cboTarget) == 0 || Id(cboSource) == Id(cboTarget)) return;
-            products = lookups.GetSourceProduct(lookups.GetShopEntityByShopId(Id(cboSource)));
+            if (SourceId == 0 || TargetId == 0 || SourceId == TargetId) return;
+            products = lookups.GetSourceProduct(lookups.GetShopEntityByShopId(SourceId));
             products.Columns.Add("选择", typeof(bool)).SetOrdinal(0);
             products.Columns.Add("目标类目");
             products.Columns.Add("销售属性");
             products.Columns.Add("主题数");
             products.Columns.Add("目标店铺已有");
-            HashSet<int> has = new HashSet<int>(lookups.FindItemIdIfTargetShopHave(Id(cboSource), Id(cboTarget)).Rows.Cast<DataRow>().Select(r => DataConvert.ToInt(r["id"])));
+            HashSet<int> has = new HashSet<int>(lookups.FindItemIdIfTargetShopHave(SourceId, TargetId).Rows.Cast<DataRow>().Select(r => DataConvert.ToInt(r["id"])));
             foreach (DataRow row in products.Rows)
             {
                 row["选择"] = false;
@@ -123,25 +112,11 @@ namespace NetShop.Client.View
             return products.Rows.Cast<DataRow>().Where(r => r.Table.Columns.Contains("选择") && DataConvert.ToBoolean(r["选择"])).ToList();
         }
 
-        private NetShop.Common.ExcResult Run(string code, string name, params object[] args)
-        {
-            lookups.ExcCode = code;
-            lookups.ExcName = name;
-            lookups.ExcText = "正在" + name + "...";
-            NetShop.Common.ExcResult r = ProgressForm.Run(this, lookups, args);
-            if (!r.ExcSuc)
-            {
-                MessageBox.Show(this, name + "失败：" + (r.Ex == null ? "" : r.Ex.Message), Text);
-                return null;
-            }
-            return r;
-        }
-
         private void MapSorts()
         {
             List<DataRow> rows = Chosen();
             if (rows.Count == 0) return;
-            NetShop.Common.ExcResult r = Run("TranseferSort", "转换类目", Id(cboSource), Id(cboTarget), rows.Select(row => DataConvert.ToInt(row["id"])).ToList());
+            NetShop.Common.ExcResult r = U.Run(this, lookups, "TranseferSort", "转换类目", SourceId, TargetId, rows.Select(row => DataConvert.ToInt(row["id"])).ToList());
             if (r == null) return;
             toSysSortIds = (Dictionary<int, int>)r.ResultList[0];
             Dictionary<int, string> names = (Dictionary<int, string>)r.ResultList[1];
@@ -162,7 +137,7 @@ namespace NetShop.Client.View
                 SourcePrdSortId = DataConvert.ToInt(row["spSortId"]),
                 TargetPrdSortId = toSysSortIds.ContainsKey(DataConvert.ToInt(row["id"])) ? toSysSortIds[DataConvert.ToInt(row["id"])] : 0
             });
-            NetShop.Common.ExcResult r = Run("GetSellPro", "获取销售属性", dtos, SysId(cboSource), SysId(cboTarget));
+            NetShop.Common.ExcResult r = U.Run(this, lookups, "GetSellPro", "获取销售属性", dtos, SysId(cboSource), SysId(cboTarget));
             if (r == null) return;
             Dictionary<int, int> themes = (Dictionary<int, int>)r.ResultList[1];
             foreach (DataRow row in rows)
@@ -195,9 +170,9 @@ namespace NetShop.Client.View
         {
             List<DataRow> rows = Chosen();
             if (rows.Count == 0) return;
-            string sortIds = Id(cboShopSort).ToString();
+            string sortIds = U.SelectedId(cboShopSort).ToString();
             mover = new MoveProductController();
-            mover.BeginMoveProduct(rows.ToDictionary(row => DataConvert.ToInt(row["id"]), row => sortIds), toSysSortIds, null, Id(cboTarget), SysId(cboSource), SysId(cboTarget), chkCopy.Checked);
+            mover.BeginMoveProduct(rows.ToDictionary(row => DataConvert.ToInt(row["id"]), row => sortIds), toSysSortIds, null, TargetId, SysId(cboSource), SysId(cboTarget), chkCopy.Checked);
             timer.Start();
         }
 

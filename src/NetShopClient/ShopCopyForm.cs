@@ -8,6 +8,7 @@ using DataUtil;
 using NetShop.Client.Controller;
 using NetShop.Client.DTO;
 using NetShopEngine;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -41,46 +42,32 @@ namespace NetShop.Client.View
             top.Controls.Add(new Label { Text = "复制到", AutoSize = true });
             top.Controls.Add(cboTarget);
             top.Controls.Add(chkAutoSort);
-            top.Controls.Add(NewButton("读取商品", LoadProducts));
-            top.Controls.Add(NewButton("转换类目", MapSorts));
-            top.Controls.Add(NewButton("统计图片", () => { if (Run("GetPhotoNums", "统计图片", dtos) != null) ShowRows(); }));
+            top.Controls.Add(U.NewButton("读取商品", LoadProducts));
+            top.Controls.Add(U.NewButton("转换类目", MapSorts));
+            top.Controls.Add(U.NewButton("统计图片", () => { if (U.Run(this, controller, "GetPhotoNums", "统计图片", dtos) != null) ShowRows(); }));
             FlowLayoutPanel bottom = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true };
-            bottom.Controls.Add(NewButton("开始复制", Copy));
-            bottom.Controls.Add(NewButton("停止", controller.StopMoveProduct));
-            bottom.Controls.Add(NewButton("检查", Check));
-            bottom.Controls.Add(NewButton("创建上传任务", MakeTasks));
-            bottom.Controls.Add(NewButton("开始上传", () => Run("reUpload", "开始上传", Copies())));
-            bottom.Controls.Add(NewButton("刷新状态", RefreshStates));
+            bottom.Controls.Add(U.NewButton("开始复制", Copy));
+            bottom.Controls.Add(U.NewButton("停止", controller.StopMoveProduct));
+            bottom.Controls.Add(U.NewButton("检查", Check));
+            bottom.Controls.Add(U.NewButton("创建上传任务", MakeTasks));
+            bottom.Controls.Add(U.NewButton("开始上传", () => U.Run(this, controller, "reUpload", "开始上传", Copies())));
+            bottom.Controls.Add(U.NewButton("刷新状态", RefreshStates));
             Controls.Add(grid);
             Controls.Add(lblState);
             Controls.Add(bottom);
             Controls.Add(top);
             timer.Tick += (s, e) => WatchCopy();
-            Load += (s, e) =>
-            {
-                foreach (Entity shop in controller.GetShopList())
-                {
-                    cboSource.Items.Add(new ProductListForm.Item(shop.GetInt("id"), shop.GetString("name")));
-                    cboTarget.Items.Add(new ProductListForm.Item(shop.GetInt("id"), shop.GetString("name")));
-                }
-            };
-        }
-
-        private static Button NewButton(string text, Action click)
-        {
-            Button b = new Button { Text = text, AutoSize = true };
-            b.Click += (s, e) => click();
-            return b;
+            Load += (s, e) => U.AddShops(controller.GetShopList(), cboSource, cboTarget);
         }
 
         private int SourceId
         {
-            get { return cboSource.SelectedItem == null ? 0 : ((ProductListForm.Item)cboSource.SelectedItem).Id; }
+            get { return U.SelectedId(cboSource); }
         }
 
         private int TargetId
         {
-            get { return cboTarget.SelectedItem == null ? 0 : ((ProductListForm.Item)cboTarget.SelectedItem).Id; }
+            get { return U.SelectedId(cboTarget); }
         }
 
         /// <summary>
@@ -89,20 +76,6 @@ namespace NetShop.Client.View
         private Dictionary<int, ShopCopyDTO> Copies()
         {
             return controller.DicTargetPrdIdAndShopCopyDTO ?? new Dictionary<int, ShopCopyDTO>();
-        }
-
-        private NetShop.Common.ExcResult Run(string code, string name, params object[] args)
-        {
-            controller.ExcCode = code;
-            controller.ExcName = name;
-            controller.ExcText = "正在" + name + "...";
-            NetShop.Common.ExcResult r = ProgressForm.Run(this, controller, args);
-            if (!r.ExcSuc)
-            {
-                MessageBox.Show(this, name + "失败：" + (r.Ex == null ? "" : r.Ex.Message), Text);
-                return null;
-            }
-            return r;
         }
 
         private void LoadProducts()
@@ -117,7 +90,7 @@ namespace NetShop.Client.View
                 DownloadSource();
                 return;
             }
-            NetShop.Common.ExcResult r = Run("GetPrdInfoForCopy", "读取商品", SourceId, TargetId);
+            NetShop.Common.ExcResult r = U.Run(this, controller, "GetPrdInfoForCopy", "读取商品", SourceId, TargetId);
             if (r == null) return;
             dtos = (Dictionary<int, ShopCopyDTO>)r.ResultList[0];
             ShowRows();
@@ -144,7 +117,7 @@ namespace NetShop.Client.View
 
         private void MapSorts()
         {
-            if (Run("TranseferPrdSort", "转换类目", SourceId, TargetId, dtos) == null) return;
+            if (U.Run(this, controller, "TranseferPrdSort", "转换类目", SourceId, TargetId, dtos) == null) return;
             foreach (ShopCopyDTO dto in dtos.Values)
             {
                 dto.TargetPrdSortId = dto.SourcePrdSortId;
@@ -173,14 +146,14 @@ namespace NetShop.Client.View
         /// </summary>
         private void Check()
         {
-            NetShop.Common.ExcResult r = Run("CheckPrdExist", "检查商品", controller.LstGetProductIds ?? new List<int>());
+            NetShop.Common.ExcResult r = U.Run(this, controller, "CheckPrdExist", "检查商品", controller.LstGetProductIds ?? new List<int>());
             if (r == null) return;
             List<int> arrived = ((IList<int>)r.ResultList[0] ?? new List<int>()).ToList();
             foreach (KeyValuePair<int, ShopCopyDTO> copy in Copies())
             {
                 copy.Value.Result = arrived.Contains(copy.Key) ? "已复制" : "未找到";
             }
-            NetShop.Common.ExcResult complete = arrived.Count == 0 ? null : Run("CheckSelectedProducts", "检测商品", arrived);
+            NetShop.Common.ExcResult complete = arrived.Count == 0 ? null : U.Run(this, controller, "CheckSelectedProducts", "检测商品", arrived);
             if (complete != null)
             {
                 foreach (KeyValuePair<int, string> msg in (Dictionary<int, string>)complete.ResultList[1])
@@ -202,7 +175,7 @@ namespace NetShop.Client.View
                 .Where(w => copies.ContainsKey(w.UploadEntityId)).ToList();
             if (waiting.Count > 0)
             {
-                NetShop.Common.ExcResult r = Run("save", "创建上传任务", TargetId, waiting);
+                NetShop.Common.ExcResult r = U.Run(this, controller, "save", "创建上传任务", TargetId, waiting);
                 if (r == null) return;
                 Dictionary<int, int> tasks = (Dictionary<int, int>)r.ResultList[0];
                 foreach (KeyValuePair<int, ShopCopyDTO> copy in copies)
