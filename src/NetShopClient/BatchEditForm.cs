@@ -9,6 +9,7 @@ using NetShop.Client.Controller;
 using NetShop.Client.DTO;
 using NetShop.OperateUtil;
 using NetShopClientPresenter;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -58,21 +59,14 @@ namespace NetShop.Client.View
             top.Controls.Add(txtB);
             top.Controls.Add(txtC);
             top.Controls.Add(chkOption);
-            top.Controls.Add(NewButton("计算", () => Current.Calc()));
-            top.Controls.Add(NewButton("保存", () => { Current.Save(); LoadType(); }));
+            top.Controls.Add(U.NewButton("计算", () => Current.Calc()));
+            top.Controls.Add(U.NewButton("保存", () => { Current.Save(); LoadType(); }));
             FlowLayoutPanel hint = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
             hint.Controls.Add(lblHint);
             Controls.Add(grid);
             Controls.Add(hint);
             Controls.Add(top);
             Load += (s, e) => cboType.SelectedIndex = 0;
-        }
-
-        private static Button NewButton(string text, Action click)
-        {
-            Button b = new Button { Text = text, AutoSize = true };
-            b.Click += (s, e) => click();
-            return b;
         }
 
         private EditType Current

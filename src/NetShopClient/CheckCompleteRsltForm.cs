@@ -7,6 +7,7 @@ using DataUtil;
 using NetShop.Client.Controller;
 using NetShopClientIView;
 using NetShopClientPresenter;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -43,13 +44,13 @@ namespace NetShop.Client.View
             top.Controls.Add(new Label { Text = "分类", AutoSize = true });
             top.Controls.Add(cboSort);
             top.Controls.Add(cboCheckType);
-            top.Controls.Add(NewButton("查询", Query));
-            top.Controls.Add(NewButton("全部结果", () => LoadPage(1)));
+            top.Controls.Add(U.NewButton("查询", Query));
+            top.Controls.Add(U.NewButton("全部结果", () => LoadPage(1)));
             FlowLayoutPanel bottom = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true };
-            bottom.Controls.Add(NewButton("上一页", () => ShowPage(pageIndex - 1)));
+            bottom.Controls.Add(U.NewButton("上一页", () => ShowPage(pageIndex - 1)));
             bottom.Controls.Add(lblPage);
-            bottom.Controls.Add(NewButton("下一页", () => ShowPage(pageIndex + 1)));
-            bottom.Controls.Add(NewButton("删除结果", Delete));
+            bottom.Controls.Add(U.NewButton("下一页", () => ShowPage(pageIndex + 1)));
+            bottom.Controls.Add(U.NewButton("删除结果", Delete));
             bottom.Controls.Add(lblProduct);
             Controls.Add(grid);
             Controls.Add(bottom);
@@ -68,13 +69,6 @@ namespace NetShop.Client.View
                 cboShop.DataSource = shops;
                 LoadPage(1);
             };
-        }
-
-        private static Button NewButton(string text, Action click)
-        {
-            Button b = new Button { Text = text, AutoSize = true };
-            b.Click += (s, e) => click();
-            return b;
         }
 
         private void ShowSorts()

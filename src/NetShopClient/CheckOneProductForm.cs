@@ -9,6 +9,7 @@ using CommonUtil;
 using DataUtil;
 using NetShop.Client.Controller;
 using NetShop.Client.DTO;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -36,25 +37,18 @@ namespace NetShop.Client.View
             FlowLayoutPanel top = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
             top.Controls.Add(new Label { Text = "商品编号", AutoSize = true });
             top.Controls.Add(txtId);
-            top.Controls.Add(NewButton("检测图片", CheckPictures));
-            top.Controls.Add(NewButton("删除失效图片", RemovePictures));
-            top.Controls.Add(NewButton("检测必填项", CheckComplete));
+            top.Controls.Add(U.NewButton("检测图片", CheckPictures));
+            top.Controls.Add(U.NewButton("删除失效图片", RemovePictures));
+            top.Controls.Add(U.NewButton("检测必填项", CheckComplete));
             FlowLayoutPanel bottom = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true };
             bottom.Controls.Add(new Label { Text = "文件夹", AutoSize = true });
             bottom.Controls.Add(txtFolder);
-            bottom.Controls.Add(NewButton("下载图片", DownloadPictures));
+            bottom.Controls.Add(U.NewButton("下载图片", DownloadPictures));
             Controls.Add(lstResult);
             Controls.Add(lblProduct);
             Controls.Add(bottom);
             Controls.Add(top);
             controller.MessageSend += (s, e) => BeginInvoke((Action)(() => ShowMessage(e.productCheckDTO)));
-        }
-
-        private static Button NewButton(string text, Action click)
-        {
-            Button b = new Button { Text = text, AutoSize = true };
-            b.Click += (s, e) => click();
-            return b;
         }
 
         private int ProductId

@@ -7,6 +7,7 @@ using DataUtil;
 using NetShop.Client.Controller;
 using NetShopClientIView;
 using NetShopClientPresenter;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -46,13 +47,13 @@ namespace NetShop.Client.View
             top.Controls.Add(cboShop);
             top.Controls.Add(new Label { Text = "商品名称", AutoSize = true });
             top.Controls.Add(txtName);
-            top.Controls.Add(NewButton("查询", () => { byShopAndName = true; ShowPage(1); }));
-            top.Controls.Add(NewButton("全部", () => { byShopAndName = false; ShowPage(1); }));
-            top.Controls.Add(NewButton("上一页", () => ShowPage(pageIndex - 1)));
+            top.Controls.Add(U.NewButton("查询", () => { byShopAndName = true; ShowPage(1); }));
+            top.Controls.Add(U.NewButton("全部", () => { byShopAndName = false; ShowPage(1); }));
+            top.Controls.Add(U.NewButton("上一页", () => ShowPage(pageIndex - 1)));
             top.Controls.Add(lblPage);
-            top.Controls.Add(NewButton("下一页", () => ShowPage(pageIndex + 1)));
+            top.Controls.Add(U.NewButton("下一页", () => ShowPage(pageIndex + 1)));
             FlowLayoutPanel bottom = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true };
-            bottom.Controls.Add(NewButton("删除检测结果", Delete));
+            bottom.Controls.Add(U.NewButton("删除检测结果", Delete));
             bottom.Controls.Add(lblProduct);
             Controls.Add(gridProducts);
             Controls.Add(gridPictures);
@@ -70,13 +71,6 @@ namespace NetShop.Client.View
                 rsltPresenter.GetPicOfShop();
                 ShowPage(1);
             };
-        }
-
-        private static Button NewButton(string text, Action click)
-        {
-            Button b = new Button { Text = text, AutoSize = true };
-            b.Click += (s, e) => click();
-            return b;
         }
 
         private void ShowPage(int page)

@@ -7,6 +7,7 @@ using CommonUtil;
 using NetShop.Client.Controller;
 using NetShop.Client.DTO;
 using NetShopEngine;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -33,14 +34,14 @@ namespace NetShop.Client.View
             cboState.ValueMember = "value";
             FlowLayoutPanel top = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
             top.Controls.AddRange(new Control[] { new Label { Text = "状态", AutoSize = true }, cboState });
-            AddButton(top, "上一页", () => Page(-1));
-            AddButton(top, "下一页", () => Page(1));
+            U.AddButton(top, "上一页", () => Page(-1));
+            U.AddButton(top, "下一页", () => Page(1));
             top.Controls.Add(lblPage);
             FlowLayoutPanel bottom = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true };
-            AddButton(bottom, "开始", () => Run("begin", "开始下载"));
-            AddButton(bottom, "停止", () => Run("stop", "停止下载"));
-            AddButton(bottom, "重新下载", () => Run("restart", "重新下载"));
-            AddButton(bottom, "删除", () => Run("delete", "删除明细"));
+            U.AddButton(bottom, "开始", () => Run("begin", "开始下载"));
+            U.AddButton(bottom, "停止", () => Run("stop", "停止下载"));
+            U.AddButton(bottom, "重新下载", () => Run("restart", "重新下载"));
+            U.AddButton(bottom, "删除", () => Run("delete", "删除明细"));
             Controls.Add(grid);
             Controls.Add(bottom);
             Controls.Add(top);
@@ -59,13 +60,6 @@ namespace NetShop.Client.View
                 };
                 BindGrid();
             };
-        }
-
-        private static void AddButton(FlowLayoutPanel panel, string text, Action click)
-        {
-            Button b = new Button { Text = text, AutoSize = true };
-            b.Click += (s, e) => click();
-            panel.Controls.Add(b);
         }
 
         private int PageCount

@@ -7,6 +7,7 @@ using CommonUtil;
 using NetShop.Client.Controller;
 using NetShop.Client.DTO;
 using NetShopEngine;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -40,17 +41,17 @@ namespace NetShop.Client.View
             cboBin.SelectedIndex = 0;
             FlowLayoutPanel top = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
             top.Controls.AddRange(new Control[] { new Label { Text = "店铺", AutoSize = true }, cboShop, new Label { Text = "内容", AutoSize = true }, cboContent, cboBin });
-            AddButton(top, "刷新", BindGrid);
+            U.AddButton(top, "刷新", BindGrid);
             FlowLayoutPanel bottom = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true };
-            AddButton(bottom, "开始", () => Run("begin", "开始任务", StateOfSelected()));
-            AddButton(bottom, "停止", () => Run("stop", "停止任务", StateOfSelected()));
-            AddButton(bottom, "重新开始", () => Run("restart", "重新开始任务", SelectedRows().ToDictionary(r => Id(r), r => (ContentTypeEnum)DataConvert.ToInt(r["contentType"]))));
-            AddButton(bottom, "删除", () => Run("delete", "删除任务", StateOfSelected()));
-            AddButton(bottom, "还原", () => Run("revert", "还原任务", SelectedRows().Select(Id).ToList()));
-            AddButton(bottom, "彻底删除", () => Run("deleteForever", "彻底删除任务", SelectedRows().Select(Id).ToList()));
-            AddButton(bottom, "清空所有任务", ClearAll);
-            AddButton(bottom, "查看条件", LookTask);
-            AddButton(bottom, "明细", () =>
+            U.AddButton(bottom, "开始", () => Run("begin", "开始任务", StateOfSelected()));
+            U.AddButton(bottom, "停止", () => Run("stop", "停止任务", StateOfSelected()));
+            U.AddButton(bottom, "重新开始", () => Run("restart", "重新开始任务", SelectedRows().ToDictionary(r => Id(r), r => (ContentTypeEnum)DataConvert.ToInt(r["contentType"]))));
+            U.AddButton(bottom, "删除", () => Run("delete", "删除任务", StateOfSelected()));
+            U.AddButton(bottom, "还原", () => Run("revert", "还原任务", SelectedRows().Select(Id).ToList()));
+            U.AddButton(bottom, "彻底删除", () => Run("deleteForever", "彻底删除任务", SelectedRows().Select(Id).ToList()));
+            U.AddButton(bottom, "清空所有任务", ClearAll);
+            U.AddButton(bottom, "查看条件", LookTask);
+            U.AddButton(bottom, "明细", () =>
             {
                 DataRow row = SelectedRows().FirstOrDefault();
                 if (row == null) return;
@@ -79,13 +80,6 @@ namespace NetShop.Client.View
                 timer.Start();
             };
             FormClosed += (s, e) => timer.Stop();
-        }
-
-        private static void AddButton(FlowLayoutPanel panel, string text, Action click)
-        {
-            Button b = new Button { Text = text, AutoSize = true };
-            b.Click += (s, e) => click();
-            panel.Controls.Add(b);
         }
 
         private static int Id(DataRow row)

@@ -10,6 +10,7 @@ using NetShopClientDTO;
 using NetShopClientIView;
 using NetShopClientPresenter;
 using NetShopEngine;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -55,19 +56,19 @@ namespace NetShop.Client.View
             find.Controls.Add(new Label { Text = "替换为", AutoSize = true });
             find.Controls.Add(txtReplace);
             find.Controls.AddRange(new Control[] { chkCase, chkBSD, chkBlank, chkBreakLine, chkHtml });
-            find.Controls.Add(NewButton("查找", Find));
-            find.Controls.Add(NewButton("替换", Replace));
-            find.Controls.Add(NewButton("删除此前内容", () => Cut(true)));
-            find.Controls.Add(NewButton("删除此后内容", () => Cut(false)));
+            find.Controls.Add(U.NewButton("查找", Find));
+            find.Controls.Add(U.NewButton("替换", Replace));
+            find.Controls.Add(U.NewButton("删除此前内容", () => Cut(true)));
+            find.Controls.Add(U.NewButton("删除此后内容", () => Cut(false)));
             FlowLayoutPanel more = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
             more.Controls.Add(new Label { Text = "加在开头", AutoSize = true });
             more.Controls.Add(txtHead);
             more.Controls.Add(new Label { Text = "加在结尾", AutoSize = true });
             more.Controls.Add(txtFoot);
-            more.Controls.Add(NewButton("加头尾", () => { controller.ExeAddHeadFood(txtHead.Text, txtFoot.Text); FromController("TmpDescription"); }));
-            more.Controls.Add(NewButton("替换为整个描述", () => { controller.ExeNewDescription(txtReplace.Text); FromController("TmpDescription"); }));
-            more.Controls.Add(NewButton("重置", Reset));
-            more.Controls.Add(NewButton("保存", Save));
+            more.Controls.Add(U.NewButton("加头尾", () => { controller.ExeAddHeadFood(txtHead.Text, txtFoot.Text); FromController("TmpDescription"); }));
+            more.Controls.Add(U.NewButton("替换为整个描述", () => { controller.ExeNewDescription(txtReplace.Text); FromController("TmpDescription"); }));
+            more.Controls.Add(U.NewButton("重置", Reset));
+            more.Controls.Add(U.NewButton("保存", Save));
 
             grid.SelectionChanged += (s, e) => ShowPreview();
             Controls.Add(grid);
@@ -77,13 +78,6 @@ namespace NetShop.Client.View
             Controls.Add(find);
             browser.DocumentCompleted += (s, e) => FormatDescriptions();
             Load += (s, e) => browser.Navigate("about:blank");
-        }
-
-        private static Button NewButton(string text, Action click)
-        {
-            Button b = new Button { Text = text, AutoSize = true };
-            b.Click += (s, e) => click();
-            return b;
         }
 
         public void SetProductList(List<EditDescriptionDTO> list)

@@ -22,6 +22,11 @@ namespace NetShop.Client.View
             return b;
         }
 
+        public static void AddButton(FlowLayoutPanel panel, string text, Action click)
+        {
+            panel.Controls.Add(NewButton(text, click));
+        }
+
         public static DataGridView NewGrid()
         {
             return new DataGridView { Dock = DockStyle.Fill, ReadOnly = true, AllowUserToAddRows = false, SelectionMode = DataGridViewSelectionMode.FullRowSelect };

@@ -9,6 +9,7 @@ using DataUtil;
 using NetShop.Client.Controller;
 using NetShop.Client.DTO;
 using NetShopClientPresenter;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -50,8 +51,8 @@ namespace NetShop.Client.View
             top.Controls.Add(new Label { Text = "店铺", AutoSize = true });
             top.Controls.Add(cboShop);
             top.Controls.Add(chkShopOnly);
-            top.Controls.Add(NewButton("检测全部商品", () => Start(0)));
-            top.Controls.Add(NewButton("检测所选商品", () => Start(1)));
+            top.Controls.Add(U.NewButton("检测全部商品", () => Start(0)));
+            top.Controls.Add(U.NewButton("检测所选商品", () => Start(1)));
             top.Controls.Add(btnStop);
             btnStop.Click += (s, e) => controller.Stop(true);
             TabPage check = new TabPage("检测");
@@ -60,10 +61,10 @@ namespace NetShop.Client.View
             check.Controls.Add(lstFound);
 
             FlowLayoutPanel pager = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
-            pager.Controls.Add(NewButton("上一页", () => ShowResults(pageIndex - 1)));
+            pager.Controls.Add(U.NewButton("上一页", () => ShowResults(pageIndex - 1)));
             pager.Controls.Add(lblPage);
-            pager.Controls.Add(NewButton("下一页", () => ShowResults(pageIndex + 1)));
-            pager.Controls.Add(NewButton("标记为已修正", MarkCorrected));
+            pager.Controls.Add(U.NewButton("下一页", () => ShowResults(pageIndex + 1)));
+            pager.Controls.Add(U.NewButton("标记为已修正", MarkCorrected));
             TabPage results = new TabPage("不完整商品");
             results.Controls.Add(gridResults);
             results.Controls.Add(gridParts);
@@ -83,13 +84,6 @@ namespace NetShop.Client.View
                 presenter.GetSysProperty(ref sysProperty, ref dtShip);
                 ShowResults(1);
             };
-        }
-
-        private static Button NewButton(string text, Action click)
-        {
-            Button b = new Button { Text = text, AutoSize = true };
-            b.Click += (s, e) => click();
-            return b;
         }
 
         private static void Bind(ComboBox cbo, DataTable dt, string display, string value)

@@ -8,6 +8,7 @@ using NetShop.Client.Controller;
 using NetShopClientIView;
 using NetShopClientPresenter;
 using NetShopEngine.Model;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -42,15 +43,15 @@ namespace NetShop.Client.View
             FlowLayoutPanel top = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
             top.Controls.Add(chkWaitUpload);
             top.Controls.Add(chkUploadFail);
-            top.Controls.Add(NewButton("查询", Search));
-            top.Controls.Add(NewButton("帮助", presenter.OnDisplayProductHelper));
+            top.Controls.Add(U.NewButton("查询", Search));
+            top.Controls.Add(U.NewButton("帮助", presenter.OnDisplayProductHelper));
             top.Controls.Add(lblMessage);
             FlowLayoutPanel bottom = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true };
             bottom.Controls.Add(new Label { Text = "本地分类", AutoSize = true });
             bottom.Controls.Add(cboDesSort);
             bottom.Controls.Add(chkAsTpl);
-            bottom.Controls.Add(NewButton("移动到分类", () => MoveOrCopy("product_move", "移动商品")));
-            bottom.Controls.Add(NewButton("复制到分类", () => MoveOrCopy("product_copy", "复制商品")));
+            bottom.Controls.Add(U.NewButton("移动到分类", () => MoveOrCopy("product_move", "移动商品")));
+            bottom.Controls.Add(U.NewButton("复制到分类", () => MoveOrCopy("product_copy", "复制商品")));
             Controls.Add(grid);
             Controls.Add(tree);
             Controls.Add(bottom);
@@ -62,13 +63,6 @@ namespace NetShop.Client.View
                 presenter.OnDisplayProductTreeView();
                 Search();
             };
-        }
-
-        private static Button NewButton(string text, System.Action click)
-        {
-            Button b = new Button { Text = text, AutoSize = true };
-            b.Click += (s, e) => click();
-            return b;
         }
 
         #region IProductFormView

@@ -3,6 +3,7 @@ using System.Data;
 using System.Linq;
 using System.Windows.Forms;
 using NetShop.Client.Controller;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -36,9 +37,9 @@ namespace NetShop.Client.View
             panel.Controls.Add(new Label { Text = "功能", AutoSize = true }, 0, 2);
             panel.Controls.Add(lstFunctions, 1, 2);
             FlowLayoutPanel buttons = new FlowLayoutPanel { AutoSize = true };
-            AddButton(buttons, "保存", (s, e) => Save());
-            AddButton(buttons, "删除", (s, e) => Delete());
-            AddButton(buttons, "验证密码", (s, e) => MessageBox.Show(this, controller.isSucPwd(txtName.Text, txtPwd.Text) ? "密码正确" : "用户名或密码错误"));
+            U.AddButton(buttons, "保存", () => Save());
+            U.AddButton(buttons, "删除", () => Delete());
+            U.AddButton(buttons, "验证密码", () => MessageBox.Show(this, controller.isSucPwd(txtName.Text, txtPwd.Text) ? "密码正确" : "用户名或密码错误"));
             panel.Controls.Add(buttons, 1, 3);
             Controls.Add(gridRoles);
             Controls.Add(panel);
@@ -50,13 +51,6 @@ namespace NetShop.Client.View
                 lstFunctions.DataSource = controller.GetFunctions();
                 LoadRoles();
             };
-        }
-
-        private static void AddButton(FlowLayoutPanel panel, string text, EventHandler click)
-        {
-            Button b = new Button { Text = text, AutoSize = true };
-            b.Click += click;
-            panel.Controls.Add(b);
         }
 
         private void LoadRoles()

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using CommonUtil;
 using NetShop.Client.Controller;
 using NetShop.Client.DTO;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -15,7 +16,7 @@ namespace NetShop.Client.View
     public class ShopForm : Form
     {
         private readonly ShopController controller = new ShopController();
-        private readonly DataGridView gridShops = Grid();
+        private readonly DataGridView gridShops = U.NewGrid();
         private readonly ComboBox cboSys = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Dock = DockStyle.Fill };
         private readonly TextBox txtName = new TextBox { Dock = DockStyle.Fill };
         private readonly TextBox txtAccount = new TextBox { Dock = DockStyle.Fill };
@@ -26,11 +27,11 @@ namespace NetShop.Client.View
         private readonly CheckBox chkDlProduct = new CheckBox { Text = "下载商品", AutoSize = true, Checked = true };
         private readonly CheckBox chkDlOrder = new CheckBox { Text = "下载订单", AutoSize = true, Checked = true };
         private readonly CheckBox chkAutoOrder = new CheckBox { Text = "自动下载订单", AutoSize = true };
-        private readonly DataGridView gridAddress = Grid();
-        private readonly DataGridView gridShipTpl = Grid();
-        private readonly DataGridView gridAfterSale = Grid();
-        private readonly DataGridView gridPrecedence = Grid();
-        private readonly DataGridView gridWareHouse = Grid();
+        private readonly DataGridView gridAddress = U.NewGrid();
+        private readonly DataGridView gridShipTpl = U.NewGrid();
+        private readonly DataGridView gridAfterSale = U.NewGrid();
+        private readonly DataGridView gridPrecedence = U.NewGrid();
+        private readonly DataGridView gridWareHouse = U.NewGrid();
         private int shopId;
 
         public ShopForm()
@@ -54,23 +55,23 @@ namespace NetShop.Client.View
             checks.Controls.AddRange(new Control[] { chkDlProduct, chkDlOrder, chkAutoOrder });
             AddRow(fields, "新店铺", checks);
             FlowLayoutPanel buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true };
-            AddButton(buttons, "新建", (s, e) => ShowShop(new ShopDTO { SysId = 1 }));
-            AddButton(buttons, "保存", (s, e) => SaveShop());
-            AddButton(buttons, "删除", (s, e) => DeleteShop());
-            AddButton(buttons, "检查名称", (s, e) => MessageBox.Show(this, controller.CheckShopNameIsExists(txtName.Text) ? "店铺名称已存在" : "店铺名称可以使用"));
-            AddButton(buttons, "自动获取接口", (s, e) => AutoGetApi());
-            AddButton(buttons, "创建本地图片库", (s, e) => CreateLocalShop());
-            AddButton(buttons, "默认值", (s, e) => EditDefaultValue());
-            AddButton(buttons, "下载天猫品牌", (s, e) => DownloadTmall("DoanloadBrand", "下载天猫品牌"));
-            AddButton(buttons, "下载天猫产品", (s, e) => DownloadTmall("DoanloadProduct", "下载天猫产品"));
+            U.AddButton(buttons, "新建", () => ShowShop(new ShopDTO { SysId = 1 }));
+            U.AddButton(buttons, "保存", () => SaveShop());
+            U.AddButton(buttons, "删除", () => DeleteShop());
+            U.AddButton(buttons, "检查名称", () => MessageBox.Show(this, controller.CheckShopNameIsExists(txtName.Text) ? "店铺名称已存在" : "店铺名称可以使用"));
+            U.AddButton(buttons, "自动获取接口", () => AutoGetApi());
+            U.AddButton(buttons, "创建本地图片库", () => CreateLocalShop());
+            U.AddButton(buttons, "默认值", () => EditDefaultValue());
+            U.AddButton(buttons, "下载天猫品牌", () => DownloadTmall("DoanloadBrand", "下载天猫品牌"));
+            U.AddButton(buttons, "下载天猫产品", () => DownloadTmall("DoanloadProduct", "下载天猫产品"));
             Panel right = new Panel { Dock = DockStyle.Fill };
             right.Controls.Add(fields);
             right.Controls.Add(buttons);
 
             FlowLayoutPanel addressButtons = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true };
-            AddButton(addressButtons, "设为默认", (s, e) => MarkAddresses(true));
-            AddButton(addressButtons, "取消默认", (s, e) => MarkAddresses(false));
-            AddButton(addressButtons, "删除地址", (s, e) => DeleteAddresses());
+            U.AddButton(addressButtons, "设为默认", () => MarkAddresses(true));
+            U.AddButton(addressButtons, "取消默认", () => MarkAddresses(false));
+            U.AddButton(addressButtons, "删除地址", () => DeleteAddresses());
             TabControl tabs = new TabControl { Dock = DockStyle.Bottom, Height = 240 };
             TabPage addressPage = new TabPage("地址库");
             addressPage.Controls.Add(gridAddress);
@@ -100,22 +101,10 @@ namespace NetShop.Client.View
             };
         }
 
-        private static DataGridView Grid()
-        {
-            return new DataGridView { Dock = DockStyle.Fill, ReadOnly = true, AllowUserToAddRows = false, SelectionMode = DataGridViewSelectionMode.FullRowSelect };
-        }
-
         private static void AddRow(TableLayoutPanel panel, string label, Control control)
         {
             panel.Controls.Add(new Label { Text = label, AutoSize = true, Anchor = AnchorStyles.Left });
             panel.Controls.Add(control);
-        }
-
-        private static void AddButton(FlowLayoutPanel panel, string text, EventHandler click)
-        {
-            Button b = new Button { Text = text, AutoSize = true };
-            b.Click += click;
-            panel.Controls.Add(b);
         }
 
         private static void AddPage(TabControl tabs, string text, Control grid)

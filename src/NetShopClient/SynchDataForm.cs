@@ -7,6 +7,7 @@ using CommonUtil;
 using DataUtil;
 using NetShop.Client.Controller;
 using NetShopEngine;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -20,8 +21,8 @@ namespace NetShop.Client.View
         private readonly ComboBox cboShop = List();
         private readonly ComboBox cboContent = List();
         private readonly ComboBox cboState = List();
-        private readonly DataGridView gridData = Grid();
-        private readonly DataGridView gridDelete = Grid();
+        private readonly DataGridView gridData = U.NewGrid();
+        private readonly DataGridView gridDelete = U.NewGrid();
 
         public SynchDataForm()
         {
@@ -36,12 +37,12 @@ namespace NetShop.Client.View
             FlowLayoutPanel top = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
             top.Controls.AddRange(new Control[] { new Label { Text = "店铺", AutoSize = true }, cboShop, new Label { Text = "内容", AutoSize = true }, cboContent, new Label { Text = "状态", AutoSize = true }, cboState });
             FlowLayoutPanel buttons = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
-            AddButton(buttons, "开启同步", (s, e) => Open());
-            AddButton(buttons, "关闭同步", (s, e) => CloseSynch(SelectedIds()));
-            AddButton(buttons, "刷新状态", (s, e) => Run(() => controller.UpdateSynchState()));
-            AddButton(buttons, "删除过期记录", (s, e) => Run(() => controller.DeleteExpiredData(SelectedIds(), ShopId, ContentType)));
-            AddButton(buttons, "查看平台删除", (s, e) => Run(() => gridDelete.DataSource = controller.GetSynchDeleteData(ShopId, ContentType)));
-            AddButton(buttons, "确认平台删除", (s, e) => Run(() => MessageBox.Show(this, "已确认 " + controller.SetSynchDeleteOK(ShopId, ContentType) + " 条")));
+            U.AddButton(buttons, "开启同步", () => Open());
+            U.AddButton(buttons, "关闭同步", () => CloseSynch(SelectedIds()));
+            U.AddButton(buttons, "刷新状态", () => Run(() => controller.UpdateSynchState()));
+            U.AddButton(buttons, "删除过期记录", () => Run(() => controller.DeleteExpiredData(SelectedIds(), ShopId, ContentType)));
+            U.AddButton(buttons, "查看平台删除", () => Run(() => gridDelete.DataSource = controller.GetSynchDeleteData(ShopId, ContentType)));
+            U.AddButton(buttons, "确认平台删除", () => Run(() => MessageBox.Show(this, "已确认 " + controller.SetSynchDeleteOK(ShopId, ContentType) + " 条")));
             gridDelete.Dock = DockStyle.Bottom;
             gridDelete.Height = 160;
             Controls.Add(gridData);
@@ -61,18 +62,6 @@ namespace NetShop.Client.View
         private static ComboBox List()
         {
             return new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 130 };
-        }
-
-        private static DataGridView Grid()
-        {
-            return new DataGridView { Dock = DockStyle.Fill, ReadOnly = true, AllowUserToAddRows = false, SelectionMode = DataGridViewSelectionMode.FullRowSelect };
-        }
-
-        private static void AddButton(FlowLayoutPanel panel, string text, EventHandler click)
-        {
-            Button b = new Button { Text = text, AutoSize = true };
-            b.Click += click;
-            panel.Controls.Add(b);
         }
 
         private int ShopId

@@ -7,6 +7,7 @@ using CommonUtil;
 using NetShop.Client.Controller;
 using NetShop.Client.DTO;
 using NetShop.OperateUtil;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -29,22 +30,15 @@ namespace NetShop.Client.View
             StartPosition = FormStartPosition.CenterParent;
             dto.CurrentUploadTaskId = uploadTaskId.ToString();
             FlowLayoutPanel bottom = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true };
-            bottom.Controls.Add(NewButton("开始", () => Run("begin", "开始")));
-            bottom.Controls.Add(NewButton("停止", () => Run("stop", "停止")));
-            bottom.Controls.Add(NewButton("重新上传", () => Run("restart", "重新上传")));
-            bottom.Controls.Add(NewButton("删除", () => Run("delete", "删除")));
-            bottom.Controls.Add(NewButton("刷新", RefreshGrid));
+            bottom.Controls.Add(U.NewButton("开始", () => Run("begin", "开始")));
+            bottom.Controls.Add(U.NewButton("停止", () => Run("stop", "停止")));
+            bottom.Controls.Add(U.NewButton("重新上传", () => Run("restart", "重新上传")));
+            bottom.Controls.Add(U.NewButton("删除", () => Run("delete", "删除")));
+            bottom.Controls.Add(U.NewButton("刷新", RefreshGrid));
             Controls.Add(grid);
             Controls.Add(bottom);
             Controls.Add(lblCount);
             Load += (s, e) => Bind();
-        }
-
-        private static Button NewButton(string text, Action click)
-        {
-            Button b = new Button { Text = text, AutoSize = true };
-            b.Click += (s, e) => click();
-            return b;
         }
 
         private void Bind()

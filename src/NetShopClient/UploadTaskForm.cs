@@ -6,6 +6,7 @@ using DataUtil;
 using NetShop.Client.Controller;
 using NetShop.Client.DTO;
 using NetShopEngine;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -41,20 +42,13 @@ namespace NetShop.Client.View
             left.Controls.Add(new Label { Text = "商品操作", AutoSize = true });
             left.Controls.Add(lstOperations);
             FlowLayoutPanel bottom = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true };
-            bottom.Controls.Add(NewButton("查询", Search));
-            bottom.Controls.Add(NewButton("创建上传任务", MakeTasks));
-            bottom.Controls.Add(NewButton("取消上传", Cancel));
+            bottom.Controls.Add(U.NewButton("查询", Search));
+            bottom.Controls.Add(U.NewButton("创建上传任务", MakeTasks));
+            bottom.Controls.Add(U.NewButton("取消上传", Cancel));
             Controls.Add(grid);
             Controls.Add(left);
             Controls.Add(bottom);
             Load += (s, e) => LoadChoices();
-        }
-
-        private static Button NewButton(string text, Action click)
-        {
-            Button b = new Button { Text = text, AutoSize = true };
-            b.Click += (s, e) => click();
-            return b;
         }
 
         private void LoadChoices()

@@ -8,6 +8,7 @@ using DataUtil;
 using NetShop.Client.Controller;
 using NetShop.Client.DTO;
 using NetShop.OperateUtil;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -45,28 +46,21 @@ namespace NetShop.Client.View
             top.Controls.Add(cboShop);
             top.Controls.Add(cboContent);
             top.Controls.Add(cboNode);
-            top.Controls.Add(NewButton("查询", () => ShowPage(1)));
-            top.Controls.Add(NewButton("上一页", () => ShowPage(query.PageIndex - 1)));
+            top.Controls.Add(U.NewButton("查询", () => ShowPage(1)));
+            top.Controls.Add(U.NewButton("上一页", () => ShowPage(query.PageIndex - 1)));
             top.Controls.Add(lblPage);
-            top.Controls.Add(NewButton("下一页", () => ShowPage(query.PageIndex + 1)));
+            top.Controls.Add(U.NewButton("下一页", () => ShowPage(query.PageIndex + 1)));
             FlowLayoutPanel bottom = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true };
-            bottom.Controls.Add(NewButton("开始", Begin));
-            bottom.Controls.Add(NewButton("停止", () => RunOnSelected("stop", "停止", SelectedStates())));
-            bottom.Controls.Add(NewButton("删除", Delete));
-            bottom.Controls.Add(NewButton("明细", OpenDetail));
-            bottom.Controls.Add(NewButton("刷新", RefreshGrid));
+            bottom.Controls.Add(U.NewButton("开始", Begin));
+            bottom.Controls.Add(U.NewButton("停止", () => RunOnSelected("stop", "停止", SelectedStates())));
+            bottom.Controls.Add(U.NewButton("删除", Delete));
+            bottom.Controls.Add(U.NewButton("明细", OpenDetail));
+            bottom.Controls.Add(U.NewButton("刷新", RefreshGrid));
             Controls.Add(grid);
             Controls.Add(bottom);
             Controls.Add(lblMsg);
             Controls.Add(top);
             Load += (s, e) => { LoadShops(); ShowPage(1); };
-        }
-
-        private static Button NewButton(string text, Action click)
-        {
-            Button b = new Button { Text = text, AutoSize = true };
-            b.Click += (s, e) => click();
-            return b;
         }
 
         private void LoadShops()

@@ -6,6 +6,7 @@ using NetShop.Client.Controller;
 using NetShopClientDTO;
 using NetShopClientIView;
 using NetShopClientPresenter;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -46,9 +47,9 @@ namespace NetShop.Client.View
             FlowLayoutPanel favButtons = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true };
             favButtons.Controls.Add(new Label { Text = "标题", AutoSize = true });
             favButtons.Controls.Add(txtTitle);
-            AddButton(favButtons, "收藏", (s, e) => AddFavorite());
-            AddButton(favButtons, "修改", (s, e) => UpdateFavorite());
-            AddButton(favButtons, "删除", (s, e) => DeleteFavorite());
+            U.AddButton(favButtons, "收藏", () => AddFavorite());
+            U.AddButton(favButtons, "修改", () => UpdateFavorite());
+            U.AddButton(favButtons, "删除", () => DeleteFavorite());
             Panel side = new Panel { Dock = DockStyle.Right, Width = 320 };
             side.Controls.Add(lstFavorites);
             side.Controls.Add(favButtons);
@@ -79,13 +80,6 @@ namespace NetShop.Client.View
                 DownloadProduct = chkProduct.Checked,
                 DownloadOrder = chkOrder.Checked
             });
-        }
-
-        private static void AddButton(FlowLayoutPanel panel, string text, EventHandler click)
-        {
-            Button b = new Button { Text = text, AutoSize = true };
-            b.Click += click;
-            panel.Controls.Add(b);
         }
 
         private void Navigate(string url)
