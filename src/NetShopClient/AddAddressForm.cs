@@ -3,6 +3,7 @@ using System.Windows.Forms;
 using CommonUtil;
 using NetShop.Client.Controller;
 using NetShop.Client.DTO;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -12,10 +13,10 @@ namespace NetShop.Client.View
     public class AddAddressForm : Form
     {
         private readonly AddAddressController controller = new AddAddressController();
-        private readonly ComboBox cboShop = List();
-        private readonly ComboBox cboType = List();
-        private readonly ComboBox cboProvince = List();
-        private readonly ComboBox cboCity = List();
+        private readonly ComboBox cboShop = U.NewList();
+        private readonly ComboBox cboType = U.NewList();
+        private readonly ComboBox cboProvince = U.NewList();
+        private readonly ComboBox cboCity = U.NewList();
         private readonly TextBox txtContact = Box();
         private readonly TextBox txtStreet = Box();
         private readonly TextBox txtZip = Box();
@@ -33,16 +34,16 @@ namespace NetShop.Client.View
             TableLayoutPanel panel = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2 };
             panel.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
             panel.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100));
-            AddRow(panel, "店铺", cboShop);
-            AddRow(panel, "地址类型", cboType);
-            AddRow(panel, "联系人", txtContact);
-            AddRow(panel, "省份", cboProvince);
-            AddRow(panel, "城市", cboCity);
-            AddRow(panel, "街道地址", txtStreet);
-            AddRow(panel, "邮编", txtZip);
-            AddRow(panel, "电话", txtTelephone);
-            AddRow(panel, "手机", txtMobile);
-            AddRow(panel, "公司名称", txtCompany);
+            U.AddRow(panel, "店铺", cboShop, AnchorStyles.Left);
+            U.AddRow(panel, "地址类型", cboType, AnchorStyles.Left);
+            U.AddRow(panel, "联系人", txtContact, AnchorStyles.Left);
+            U.AddRow(panel, "省份", cboProvince, AnchorStyles.Left);
+            U.AddRow(panel, "城市", cboCity, AnchorStyles.Left);
+            U.AddRow(panel, "街道地址", txtStreet, AnchorStyles.Left);
+            U.AddRow(panel, "邮编", txtZip, AnchorStyles.Left);
+            U.AddRow(panel, "电话", txtTelephone, AnchorStyles.Left);
+            U.AddRow(panel, "手机", txtMobile, AnchorStyles.Left);
+            U.AddRow(panel, "公司名称", txtCompany, AnchorStyles.Left);
             Button btnSave = new Button { Text = "保存" };
             btnSave.Click += (s, e) => Save();
             panel.Controls.Add(btnSave, 1, 10);
@@ -50,18 +51,11 @@ namespace NetShop.Client.View
             cboType.Items.AddRange(new object[] { "发货地址", "退货地址" });
             cboType.SelectedIndex = 0;
             cboShop.SelectedIndexChanged += (s, e) => ShopChanged();
-            cboProvince.SelectedIndexChanged += (s, e) => Bind(cboCity, controller.GetAddrDt(cboProvince.Text, sysId));
+            cboProvince.SelectedIndexChanged += (s, e) => U.Bind(cboCity, controller.GetAddrDt(cboProvince.Text, sysId), "district", "district");
             Load += (s, e) =>
             {
-                cboShop.DisplayMember = "name";
-                cboShop.ValueMember = "id";
-                cboShop.DataSource = controller.GetShopDt();
+                U.Bind(cboShop, controller.GetShopDt(), "name", "id");
             };
-        }
-
-        private static ComboBox List()
-        {
-            return new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Dock = DockStyle.Fill };
         }
 
         private static TextBox Box()
@@ -69,24 +63,11 @@ namespace NetShop.Client.View
             return new TextBox { Dock = DockStyle.Fill };
         }
 
-        private static void AddRow(TableLayoutPanel panel, string label, Control control)
-        {
-            panel.Controls.Add(new Label { Text = label, AutoSize = true, Anchor = AnchorStyles.Left });
-            panel.Controls.Add(control);
-        }
-
-        private static void Bind(ComboBox box, DataTable districts)
-        {
-            box.DisplayMember = "district";
-            box.ValueMember = "district";
-            box.DataSource = districts;
-        }
-
         private void ShopChanged()
         {
             if (cboShop.SelectedValue == null) return;
             sysId = controller.GetSysId(DataConvert.ToString(cboShop.SelectedValue));
-            Bind(cboProvince, controller.GetAddrDt("", sysId));
+            U.Bind(cboProvince, controller.GetAddrDt("", sysId), "district", "district");
         }
 
         private void Save()

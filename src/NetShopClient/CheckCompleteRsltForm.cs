@@ -59,28 +59,14 @@ namespace NetShop.Client.View
             grid.SelectionChanged += (s, e) => ShowProduct();
             Load += (s, e) =>
             {
-                DataTable shops = controller.GetAllShopInfoContainsLocalShop();
-                DataRow all = shops.NewRow();
-                all["id"] = 0;
-                all["name"] = "全部店铺";
-                shops.Rows.InsertAt(all, 0);
-                cboShop.DisplayMember = "name";
-                cboShop.ValueMember = "id";
-                cboShop.DataSource = shops;
+                U.BindAll(cboShop, controller.GetAllShopInfoContainsLocalShop(), "name", "全部店铺");
                 LoadPage(1);
             };
         }
 
         private void ShowSorts()
         {
-            DataTable sorts = controller.GetShopSort(Convert.ToString(cboShop.SelectedValue));
-            DataRow all = sorts.NewRow();
-            all["id"] = 0;
-            all["sortName"] = "全部分类";
-            sorts.Rows.InsertAt(all, 0);
-            cboSort.DisplayMember = "sortName";
-            cboSort.ValueMember = "id";
-            cboSort.DataSource = sorts;
+            U.BindAll(cboSort, controller.GetShopSort(Convert.ToString(cboShop.SelectedValue)), "sortName", "全部分类");
         }
 
         private void Query()

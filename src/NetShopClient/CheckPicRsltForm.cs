@@ -149,13 +149,7 @@ namespace NetShop.Client.View
 
         public void BindShop(DataTable dt)
         {
-            DataRow all = dt.NewRow();
-            all["id"] = 0;
-            all["name"] = "全部店铺";
-            dt.Rows.InsertAt(all, 0);
-            cboShop.DisplayMember = "name";
-            cboShop.ValueMember = "id";
-            cboShop.DataSource = dt;
+            U.BindAll(cboShop, dt, "name", "全部店铺");
         }
 
         public void GridViewBind(int count, DataTable dt)

@@ -7,6 +7,7 @@ using CommonUtil;
 using NetShopClientDTO;
 using NetShopClientIView;
 using NetShopClientPresenter;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -135,13 +136,7 @@ namespace NetShop.Client.View
 
         public void AfterBindShop(DataTable dt)
         {
-            DataTable shops = dt.DefaultView.ToTable(false, "id", "name");
-            shops.Rows.InsertAt(shops.NewRow(), 0);
-            shops.Rows[0]["id"] = 0;
-            shops.Rows[0]["name"] = "全部店铺";
-            cboShop.DisplayMember = "name";
-            cboShop.ValueMember = "id";
-            cboShop.DataSource = shops;
+            U.BindAll(cboShop, dt.DefaultView.ToTable(false, "id", "name"), "name", "全部店铺");
         }
 
         public void AfterBindGridView(DataTable dt, int count)

@@ -2,6 +2,7 @@ using System.IO;
 using System.Windows.Forms;
 using CommonUtil;
 using NetShop.Client.Controller;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -13,12 +14,12 @@ namespace NetShop.Client.View
     public class CsvImportForm : Form
     {
         private static readonly string[] Layouts = { "淘宝商品", "淘宝助理5商品", "拍拍商品", "淘宝订单" };
-        private readonly ComboBox cboLayout = List();
+        private readonly ComboBox cboLayout = U.NewList();
         private readonly TextBox txtFile = new TextBox { Dock = DockStyle.Fill };
         private readonly TextBox txtPicPath = new TextBox { Dock = DockStyle.Fill };
-        private readonly ComboBox cboShop = List();
-        private readonly ComboBox cboRealShop = List();
-        private readonly ComboBox cboDelimiter = List();
+        private readonly ComboBox cboShop = U.NewList();
+        private readonly ComboBox cboRealShop = U.NewList();
+        private readonly ComboBox cboDelimiter = U.NewList();
         private readonly CheckBox chkDefault = new CheckBox { Text = "空白项使用店铺默认值", AutoSize = true };
         private readonly CheckBox chkAllNew = new CheckBox { Text = "全部作为新商品导入", AutoSize = true, Checked = true };
         private readonly CsvJob job;
@@ -59,11 +60,6 @@ namespace NetShop.Client.View
                 Bind(cboRealShop);
                 Bind(cboShop);
             };
-        }
-
-        private static ComboBox List()
-        {
-            return new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Dock = DockStyle.Fill };
         }
 
         private static void AddRow(TableLayoutPanel panel, int row, string label, Control control, Control button)

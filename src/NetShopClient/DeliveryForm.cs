@@ -11,6 +11,7 @@ using NetShop.OperateUtil;
 using NetShopClientDTO;
 using NetShopClientIView;
 using NetShopClientPresenter;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -61,21 +62,14 @@ namespace NetShop.Client.View
             else LoadBatch();
         }
 
-        private static void Bind(ComboBox combo, DataTable dt, string valueMember)
-        {
-            combo.DisplayMember = "name";
-            combo.ValueMember = valueMember;
-            combo.DataSource = dt;
-        }
-
         private void LoadBatch()
         {
-            Bind(cboCompany, controller.GetSelfCreateLogistics(), "id");
+            U.Bind(cboCompany, controller.GetSelfCreateLogistics(), "name", "id");
             DataTable types = new DataTable();
             types.Columns.Add("value", typeof(int));
             types.Columns.Add("name", typeof(string));
             foreach (KeyValuePair<LogisticsTypeEnum, string> t in LogisticsTypeDictionary.Instance) types.Rows.Add((int)t.Key, t.Value);
-            Bind(cboType, types, "value");
+            U.Bind(cboType, types, "name", "value");
             cboType.SelectedValue = (int)LogisticsTypeEnum.Express;
             Entity address = controller.GetBillDeliveryAddress(DataConvert.ToInt(orders[0]["shopId"]));
             deliveryAddressId = address == null ? 0 : address.GetInt("id");
@@ -132,9 +126,9 @@ namespace NetShop.Client.View
             lblInfo.Text = "收货人：" + dto.ReceiverInfo + Environment.NewLine + "发货地址：" + dto.DeliveryAddress;
             grid.DataSource = dtProduct;
             grid.ReadOnly = true;
-            Bind(cboArrive, dtArriveTime, "value");
-            Bind(cboCompany, dtCompany, "id");
-            Bind(cboType, dtLogisticsType, "value");
+            U.Bind(cboArrive, dtArriveTime, "name", "value");
+            U.Bind(cboCompany, dtCompany, "name", "id");
+            U.Bind(cboType, dtLogisticsType, "name", "value");
             if (dto.ShipCompanyId > 0) cboCompany.SelectedValue = dto.ShipCompanyId;
             cboType.SelectedValue = dto.LogisticsType;
             txtNo.Text = dto.LogisticsNo;

@@ -7,6 +7,7 @@ using DataUtil;
 using NetShop.Client.Controller;
 using NetShop.Client.DTO;
 using NetShopEngine;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -36,15 +37,15 @@ namespace NetShop.Client.View
             Height = 380;
             StartPosition = FormStartPosition.CenterParent;
             TableLayoutPanel fields = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2, AutoScroll = true };
-            AddRow(fields, "店铺", cboShop);
-            AddRow(fields, "", chkProduct);
-            AddRow(fields, "店铺分类", cboShopSort);
-            AddRow(fields, "宝贝状态", cboProductState);
-            AddRow(fields, "橱窗推荐", cboRecommend);
-            AddRow(fields, "", chkOrder);
-            AddRow(fields, "订单状态", cboOrderState);
-            AddRow(fields, "投诉状态", cboComplainState);
-            AddRow(fields, "售后状态", cboSalesServiceState);
+            U.AddRow(fields, "店铺", cboShop);
+            U.AddRow(fields, "", chkProduct);
+            U.AddRow(fields, "店铺分类", cboShopSort);
+            U.AddRow(fields, "宝贝状态", cboProductState);
+            U.AddRow(fields, "橱窗推荐", cboRecommend);
+            U.AddRow(fields, "", chkOrder);
+            U.AddRow(fields, "订单状态", cboOrderState);
+            U.AddRow(fields, "投诉状态", cboComplainState);
+            U.AddRow(fields, "售后状态", cboSalesServiceState);
             Button save = new Button { Text = "保存", Dock = DockStyle.Bottom };
             save.Click += (s, e) => Save();
             Controls.Add(fields);
@@ -67,12 +68,6 @@ namespace NetShop.Client.View
         private static ComboBox List()
         {
             return new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 260 };
-        }
-
-        private static void AddRow(TableLayoutPanel panel, string label, Control control)
-        {
-            panel.Controls.Add(new Label { Text = label, AutoSize = true, Anchor = AnchorStyles.Left | AnchorStyles.Top });
-            panel.Controls.Add(control);
         }
 
         /// <summary>

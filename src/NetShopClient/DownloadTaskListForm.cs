@@ -69,13 +69,7 @@ namespace NetShop.Client.View
             timer.Tick += (s, e) => RefreshGrid();
             Load += (s, e) =>
             {
-                DataTable shops = controller.GetAllShopInfo();
-                DataRow all = shops.NewRow();
-                all["name"] = "全部";
-                shops.Rows.InsertAt(all, 0);
-                cboShop.DisplayMember = "name";
-                cboShop.ValueMember = "id";
-                cboShop.DataSource = shops;
+                U.BindAll(cboShop, controller.GetAllShopInfo(), "name", "全部");
                 BindGrid();
                 timer.Start();
             };

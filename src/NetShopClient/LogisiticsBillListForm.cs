@@ -8,6 +8,7 @@ using DataUtil;
 using NetShopClientDTO;
 using NetShopClientIView;
 using NetShopClientPresenter;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -64,14 +65,7 @@ namespace NetShop.Client.View
         public void AfterOnLoad(DataTable shopListDt, DataTable sortDt, DataTable gridViewColumnDt, Exception ex)
         {
             if (ex != null) MessageBox.Show(this, "获取网店列表时出错：" + ex.Message);
-            DataTable shops = shopListDt.Copy();
-            DataRow all = shops.NewRow();
-            all["id"] = 0;
-            all["name"] = "全部店铺";
-            shops.Rows.InsertAt(all, 0);
-            cboShop.DisplayMember = "name";
-            cboShop.ValueMember = "id";
-            cboShop.DataSource = shops;
+            U.BindAll(cboShop, shopListDt, "name", "全部店铺");
             shownColumns = sortDt;
             columns = gridViewColumnDt;
             foreach (DataRow c in (columns ?? new DataTable()).Rows)

@@ -5,6 +5,7 @@ using CommonUtil;
 using NetShopClientDTO;
 using NetShopClientIView;
 using NetShopClientPresenter;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -64,23 +65,9 @@ namespace NetShop.Client.View
         {
             if (ex != null) MessageBox.Show(this, "获取网店列表时出错：" + ex.Message);
             if (ds.Tables.Count < 2) return;
-            Bind(cboShop, ds.Tables[0], "全部店铺");
-            Bind(cboCompany, ds.Tables[1], "全部快递公司");
+            U.BindAll(cboShop, ds.Tables[0], "name", "全部店铺");
+            U.BindAll(cboCompany, ds.Tables[1], "name", "全部快递公司");
         }
 
-        /// <summary>
-        /// The choices (id, name), the first standing for all.
-        /// </summary>
-        internal static void Bind(ComboBox combo, DataTable dt, string all)
-        {
-            DataTable choices = dt.Copy();
-            DataRow first = choices.NewRow();
-            first["id"] = 0;
-            first["name"] = all;
-            choices.Rows.InsertAt(first, 0);
-            combo.DisplayMember = "name";
-            combo.ValueMember = "id";
-            combo.DataSource = choices;
-        }
     }
 }

@@ -3,6 +3,7 @@ using System.Data;
 using System.Windows.Forms;
 using CommonUtil;
 using NetShopClientDTO;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -55,10 +56,8 @@ namespace NetShop.Client.View
         {
             if (ex != null) MessageBox.Show(form, "获取网店列表时出错：" + ex.Message);
             if (ds.Tables.Count < 2) return;
-            cboShop.DisplayMember = "name";
-            cboShop.ValueMember = "id";
-            cboShop.DataSource = ds.Tables[0];
-            LogisiticsBillQueryForm.Bind(cboCompany, ds.Tables[1], noCompany);
+            U.Bind(cboShop, ds.Tables[0], "name", "id");
+            U.BindAll(cboCompany, ds.Tables[1], "name", noCompany);
         }
 
         public void Show(DataRow bill)

@@ -10,6 +10,7 @@ using NetShop.Client.DTO;
 using NetShopClientDTO;
 using NetShopClientIView;
 using NetShopClientPresenter;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -46,12 +47,12 @@ namespace NetShop.Client.View
             Controls.Add(top);
             DataTable levels, reasons;
             controller.OnLoad(sysId, out levels, out reasons);
-            Bind(cboLevel, levels);
+            U.Bind(cboLevel, levels, "name", "value");
             DataRow none = reasons.NewRow();
             none["value"] = "";
             none["name"] = "";
             reasons.Rows.InsertAt(none, 0);
-            Bind(cboReason, reasons);
+            U.Bind(cboReason, reasons, "name", "value");
             if (orders.Count == 1)
             {
                 grid.CellDoubleClick += (s, e) => ShowDetail(e.RowIndex);
@@ -61,13 +62,6 @@ namespace NetShop.Client.View
             {
                 grid.DataSource = new DataView(orders[0].Table) { RowFilter = "id in (" + string.Join(",", orders.Select(r => DataConvert.ToInt(r["id"]))) + ")" }.ToTable(false, "orderCode", "buyerNick", "stateName");
             }
-        }
-
-        private static void Bind(ComboBox combo, DataTable dt)
-        {
-            combo.DisplayMember = "name";
-            combo.ValueMember = "value";
-            combo.DataSource = dt;
         }
 
         private AppraiseDTO Dto()

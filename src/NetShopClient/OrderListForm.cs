@@ -11,6 +11,7 @@ using NetShop.Client.DTO;
 using NetShop.OperateUtil;
 using NetShopClientIView;
 using NetShopClientPresenter;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -88,14 +89,7 @@ namespace NetShop.Client.View
 
         private void OnFormLoad()
         {
-            DataTable shops = controller.GetAllShopInfo().Copy();
-            DataRow all = shops.NewRow();
-            all["id"] = 0;
-            all["name"] = "全部店铺";
-            shops.Rows.InsertAt(all, 0);
-            cboShop.DisplayMember = "name";
-            cboShop.ValueMember = "id";
-            cboShop.DataSource = shops;
+            U.BindAll(cboShop, controller.GetAllShopInfo(), "name", "全部店铺");
             DataTable states = new DataTable();
             states.Columns.Add("value", typeof(int));
             states.Columns.Add("name", typeof(string));

@@ -27,6 +27,14 @@ namespace NetShop.Client.View
             panel.Controls.Add(NewButton(text, click));
         }
 
+        /// <summary>
+        /// A drop-down list filling its cell.
+        /// </summary>
+        public static ComboBox NewList()
+        {
+            return new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Dock = DockStyle.Fill };
+        }
+
         public static DataGridView NewGrid()
         {
             return new DataGridView { Dock = DockStyle.Fill, ReadOnly = true, AllowUserToAddRows = false, SelectionMode = DataGridViewSelectionMode.FullRowSelect };
@@ -64,6 +72,30 @@ namespace NetShop.Client.View
         public static object[] Items(DataTable rows, string nameColumn)
         {
             return rows.Rows.Cast<DataRow>().Select(row => (object)new ProductListForm.Item(DataConvert.ToInt(row["id"]), DataConvert.ToString(row[nameColumn]))).ToArray();
+        }
+
+        /// <summary>
+        /// The rows in the combo box, showing the display column, valued by the value column.
+        /// </summary>
+        public static void Bind(ComboBox box, DataTable rows, string display, string value)
+        {
+            box.DisplayMember = display;
+            box.ValueMember = value;
+            box.DataSource = rows;
+        }
+
+        /// <summary>
+        /// A copy of the rows (id and the display column) in the combo box, headed by the choice
+        /// standing for all: id 0, shown as all.
+        /// </summary>
+        public static void BindAll(ComboBox box, DataTable rows, string display, string all)
+        {
+            DataTable choices = rows.Copy();
+            DataRow first = choices.NewRow();
+            first["id"] = 0;
+            first[display] = all;
+            choices.Rows.InsertAt(first, 0);
+            Bind(box, choices, display, "id");
         }
 
         public static int SelectedId(ComboBox box)
@@ -183,11 +215,11 @@ namespace NetShop.Client.View
         }
 
         /// <summary>
-        /// A label and a control as one row of a two-column panel.
+        /// A label (anchored as given, else at the top left) and a control as one row of a two-column panel.
         /// </summary>
-        public static void AddRow(TableLayoutPanel panel, string label, Control control)
+        public static void AddRow(TableLayoutPanel panel, string label, Control control, AnchorStyles labelAnchor = AnchorStyles.Top | AnchorStyles.Left)
         {
-            panel.Controls.Add(new Label { Text = label, AutoSize = true });
+            panel.Controls.Add(new Label { Text = label, AutoSize = true, Anchor = labelAnchor });
             panel.Controls.Add(control);
         }
 

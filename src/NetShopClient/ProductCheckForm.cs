@@ -79,18 +79,11 @@ namespace NetShop.Client.View
             FormClosing += (s, e) => { if (controller != null) controller.Stop(); };
             Load += (s, e) =>
             {
-                Bind(cboType, presenter.GetInitData("ProductCheckType"), "name", "value");
-                Bind(cboShop, presenter.GetShopData(), "name", "id");
+                U.Bind(cboType, presenter.GetInitData("ProductCheckType"), "name", "value");
+                U.Bind(cboShop, presenter.GetShopData(), "name", "id");
                 presenter.GetSysProperty(ref sysProperty, ref dtShip);
                 ShowResults(1);
             };
-        }
-
-        private static void Bind(ComboBox cbo, DataTable dt, string display, string value)
-        {
-            cbo.DisplayMember = display;
-            cbo.ValueMember = value;
-            cbo.DataSource = dt;
         }
 
         private int ShopId

@@ -3,6 +3,7 @@ using System.Windows.Forms;
 using CommonUtil;
 using NetShop.Client.Controller;
 using NetShop.Client.DTO;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -14,11 +15,11 @@ namespace NetShop.Client.View
         private readonly ShopController controller;
         private readonly int shopId;
         private readonly int sysId;
-        private readonly ComboBox cboProvince = List();
-        private readonly ComboBox cboCity = List();
-        private readonly ComboBox cboShipWay = List();
+        private readonly ComboBox cboProvince = U.NewList();
+        private readonly ComboBox cboCity = U.NewList();
+        private readonly ComboBox cboShipWay = U.NewList();
         private readonly CheckBox chkUseTpl = new CheckBox { Text = "使用运费模板", AutoSize = true };
-        private readonly ComboBox cboShipTpl = List();
+        private readonly ComboBox cboShipTpl = U.NewList();
         private readonly TextBox txtSlow = new TextBox { Dock = DockStyle.Fill };
         private readonly TextBox txtFast = new TextBox { Dock = DockStyle.Fill };
         private readonly TextBox txtEms = new TextBox { Dock = DockStyle.Fill };
@@ -35,45 +36,27 @@ namespace NetShop.Client.View
             TableLayoutPanel panel = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2 };
             panel.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
             panel.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100));
-            AddRow(panel, "所在省份", cboProvince);
-            AddRow(panel, "所在城市", cboCity);
-            AddRow(panel, "运费方式", cboShipWay);
-            AddRow(panel, "", chkUseTpl);
-            AddRow(panel, "运费模板", cboShipTpl);
-            AddRow(panel, "平邮", txtSlow);
-            AddRow(panel, "快递", txtFast);
-            AddRow(panel, "EMS", txtEms);
+            U.AddRow(panel, "所在省份", cboProvince, AnchorStyles.Left);
+            U.AddRow(panel, "所在城市", cboCity, AnchorStyles.Left);
+            U.AddRow(panel, "运费方式", cboShipWay, AnchorStyles.Left);
+            U.AddRow(panel, "", chkUseTpl, AnchorStyles.Left);
+            U.AddRow(panel, "运费模板", cboShipTpl, AnchorStyles.Left);
+            U.AddRow(panel, "平邮", txtSlow, AnchorStyles.Left);
+            U.AddRow(panel, "快递", txtFast, AnchorStyles.Left);
+            U.AddRow(panel, "EMS", txtEms, AnchorStyles.Left);
             Button btnSave = new Button { Text = "保存" };
             btnSave.Click += (s, e) => Save();
             panel.Controls.Add(btnSave, 1, 8);
             Controls.Add(panel);
-            cboProvince.SelectedIndexChanged += (s, e) => Bind(cboCity, controller.GetAddrDt(cboProvince.Text, sysId), "district", "district");
+            cboProvince.SelectedIndexChanged += (s, e) => U.Bind(cboCity, controller.GetAddrDt(cboProvince.Text, sysId), "district", "district");
             Load += (s, e) => LoadValues();
-        }
-
-        private static ComboBox List()
-        {
-            return new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Dock = DockStyle.Fill };
-        }
-
-        private static void AddRow(TableLayoutPanel panel, string label, Control control)
-        {
-            panel.Controls.Add(new Label { Text = label, AutoSize = true, Anchor = AnchorStyles.Left });
-            panel.Controls.Add(control);
-        }
-
-        private static void Bind(ComboBox box, DataTable dt, string display, string value)
-        {
-            box.DisplayMember = display;
-            box.ValueMember = value;
-            box.DataSource = dt;
         }
 
         private void LoadValues()
         {
-            Bind(cboProvince, controller.GetAddrDt("", sysId), "district", "district");
-            Bind(cboShipWay, controller.GetDtValueAndNameOfSysEnum(sysId, "yflx"), "name", "value");
-            Bind(cboShipTpl, controller.OnGetShipTpl(shopId), "name", "id");
+            U.Bind(cboProvince, controller.GetAddrDt("", sysId), "district", "district");
+            U.Bind(cboShipWay, controller.GetDtValueAndNameOfSysEnum(sysId, "yflx"), "name", "value");
+            U.Bind(cboShipTpl, controller.OnGetShipTpl(shopId), "name", "id");
             ShopDefaultValueDTO dto = controller.OnLoadShopDefaultValue(shopId);
             if (dto == null) return;
             cboProvince.SelectedValue = dto.province ?? "";

@@ -44,16 +44,16 @@ namespace NetShop.Client.View
             TableLayoutPanel fields = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2, AutoScroll = true };
             fields.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
             fields.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100));
-            AddRow(fields, "平台", cboSys);
-            AddRow(fields, "店铺名称", txtName);
-            AddRow(fields, "网店账号", txtAccount);
-            AddRow(fields, "店铺编号", txtSellerId);
-            AddRow(fields, "AppKey", txtAppKey);
-            AddRow(fields, "AppSecret", txtAppSecret);
-            AddRow(fields, "AwsSecret", txtAwsSecret);
+            U.AddRow(fields, "平台", cboSys, AnchorStyles.Left);
+            U.AddRow(fields, "店铺名称", txtName, AnchorStyles.Left);
+            U.AddRow(fields, "网店账号", txtAccount, AnchorStyles.Left);
+            U.AddRow(fields, "店铺编号", txtSellerId, AnchorStyles.Left);
+            U.AddRow(fields, "AppKey", txtAppKey, AnchorStyles.Left);
+            U.AddRow(fields, "AppSecret", txtAppSecret, AnchorStyles.Left);
+            U.AddRow(fields, "AwsSecret", txtAwsSecret, AnchorStyles.Left);
             FlowLayoutPanel checks = new FlowLayoutPanel { AutoSize = true };
             checks.Controls.AddRange(new Control[] { chkDlProduct, chkDlOrder, chkAutoOrder });
-            AddRow(fields, "新店铺", checks);
+            U.AddRow(fields, "新店铺", checks, AnchorStyles.Left);
             FlowLayoutPanel buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true };
             U.AddButton(buttons, "新建", () => ShowShop(new ShopDTO { SysId = 1 }));
             U.AddButton(buttons, "保存", () => SaveShop());
@@ -99,12 +99,6 @@ namespace NetShop.Client.View
                 split.SplitterDistance = split.Width - 420;
                 LoadShops();
             };
-        }
-
-        private static void AddRow(TableLayoutPanel panel, string label, Control control)
-        {
-            panel.Controls.Add(new Label { Text = label, AutoSize = true, Anchor = AnchorStyles.Left });
-            panel.Controls.Add(control);
         }
 
         private static void AddPage(TabControl tabs, string text, Control grid)
