@@ -4,31 +4,24 @@ using CommonUtil;
 using NetShopClientDTO;
 using NetShopClientIView;
 using NetShopClientPresenter;
-using NetShopEngine;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
     /// <summary>
     /// Agrees to a refund; when the buyer has the goods, the address they go back to is chosen.
     /// </summary>
-    public class RefundOperationForm : Form, IRefundOperationView
+    public class RefundOperationForm : RefundBaseForm, IRefundOperationView
     {
         private readonly RefundOperationPresenter presenter;
-        private readonly TextBox txtInfo = new TextBox { Dock = DockStyle.Top, Multiline = true, ReadOnly = true, Height = 70 };
         private readonly ComboBox cboAddress = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 200 };
         private readonly Label lblAddress = new Label { AutoSize = true };
-        private readonly Label lblSys = new Label { AutoSize = true };
         private readonly TextBox txtMessage = new TextBox { Width = 300 };
-        private readonly CheckBox chkUpload = new CheckBox { Text = "保存后上传到网店", AutoSize = true, Checked = true };
         private RefundOperationDTO dto;
 
-        public RefundOperationForm(int refundmentId)
+        public RefundOperationForm(int refundmentId) : base("同意退款", 560, 280, 70, "保存后上传到网店")
         {
             presenter = new RefundOperationPresenter(this);
-            Text = "同意退款";
-            Width = 560;
-            Height = 280;
-            StartPosition = FormStartPosition.CenterParent;
             Button btnSave = new Button { Text = "同意退款", AutoSize = true };
             btnSave.Click += (s, e) => Save();
             cboAddress.SelectedIndexChanged += (s, e) => lblAddress.Text = cboAddress.SelectedValue is int ? presenter.getAllAddress((int)cboAddress.SelectedValue) : "";
@@ -43,25 +36,12 @@ namespace NetShop.Client.View
         public void AfterLoad(RefundOperationDTO dto, Exception ex)
         {
             this.dto = dto;
-            if (ex != null)
-            {
-                MessageBox.Show(this, "获取退款信息出现异常：" + ex.Message);
-                return;
-            }
-            txtInfo.Text = "退款编号：" + dto.RefundCode + "  订单：" + dto.OrderCode + "  买家：" + dto.BuyerNick + Environment.NewLine
-                + "退款金额：" + dto.RefundFee + "  退款原因：" + dto.Reason + Environment.NewLine
-                + (dto.GoodsStatus == 1 ? "买家已收到货，同意后等待买家按退货地址退货" : "同意后退款成功");
-            cboAddress.DisplayMember = "contact";
-            cboAddress.ValueMember = "id";
-            cboAddress.DataSource = dto.Addresses;
+            if (!ShowRefund(ex, "退款", dto.RefundCode, dto.OrderCode, dto.BuyerNick, dto.RefundFee, dto.Reason,
+                dto.GoodsStatus == 1 ? "买家已收到货，同意后等待买家按退货地址退货" : "同意后退款成功")) return;
+            U.Bind(cboAddress, dto.Addresses, "contact", "id");
             if (dto.DeliveryAddressId > 0) cboAddress.SelectedValue = dto.DeliveryAddressId;
             txtMessage.Text = dto.Message;
             presenter.getSystemId(dto.ShopId);
-        }
-
-        public void AfterGetSystemId(int sysId)
-        {
-            lblSys.Text = "平台：" + SysInfoGetter.GetSysNameByEnum(SysInfoGetter.GetSysInfo(sysId));
         }
 
         private void Save()
@@ -73,13 +53,7 @@ namespace NetShop.Client.View
 
         public void AfterCommit(Exception ex, bool suc)
         {
-            if (ex != null) MessageBox.Show(this, "同意退款失败：" + ex.Message);
-            else if (!suc) MessageBox.Show(this, "这个退款现在不能同意，或者买家需要退货但没有选择退货地址");
-            else
-            {
-                MessageBox.Show(this, chkUpload.Checked ? "已同意退款，并加入上传任务" : "已同意退款");
-                Close();
-            }
+            if (ShowCommit(ex, suc, "同意退款", "这个退款现在不能同意，或者买家需要退货但没有选择退货地址", "已同意退款")) Close();
         }
     }
 }
