@@ -327,24 +327,18 @@ namespace NetShop.Client.View
         #region running
         private NetShop.Common.ExcResult RunController(string code, string name, int count, params object[] args)
         {
-            controller.ExcCode = code;
-            controller.ExcName = name;
-            controller.ExcText = "正在" + name + "...";
             controller.CurProgress = 0;
             controller.MaxProgress = count;
-            NetShop.Common.ExcResult r = ProgressForm.Run(this, controller, args);
+            NetShop.Common.ExcResult r = U.Start(this, controller, code, name, args);
             Report(name, count, r.ExcSuc, r.Ex);
             return r;
         }
 
         private ExcResult RunPresenter(string code, string name, int count, params object[] args)
         {
-            presenter.ExcCode = code;
-            presenter.ExcName = name;
-            presenter.ExcText = "正在" + name + "...";
             presenter.CurProgress = 0;
             presenter.MaxProgress = count;
-            ExcResult r = ProgressForm.Run(this, presenter, args);
+            ExcResult r = U.Start(this, presenter, code, name, args);
             Report(name, count, r.ExcSuc, r.Ex);
             return r;
         }

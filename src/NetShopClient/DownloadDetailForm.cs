@@ -96,11 +96,7 @@ namespace NetShop.Client.View
                 .ToDictionary(r => DataConvert.ToInt(r["id"]), r => (DownloadStateEnum)DataConvert.ToInt(r["state"]));
             dto.LstDownloadDetailIds = dto.DicDownloadDetailIdAndDownloadState.Keys.ToList();
             if (dto.LstDownloadDetailIds.Count == 0) return;
-            controller.ExcCode = code;
-            controller.ExcName = name;
-            controller.ExcText = "正在" + name + "...";
-            NetShop.Common.ExcResult result = ProgressForm.Run(this, controller, new object[] { dto });
-            if (!result.ExcSuc) MessageBox.Show(this, name + "失败：" + (result.Ex == null ? "" : result.Ex.Message), Text);
+            U.Run(this, controller, code, name, dto);
             BindGrid();
         }
     }

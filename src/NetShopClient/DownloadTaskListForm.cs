@@ -159,11 +159,7 @@ namespace NetShop.Client.View
         private void Run(string code, string name, object arg)
         {
             if (grid.SelectedRows.Count == 0) return;
-            controller.ExcCode = code;
-            controller.ExcName = name;
-            controller.ExcText = "正在" + name + "...";
-            NetShop.Common.ExcResult r = ProgressForm.Run(this, controller, new object[] { arg });
-            if (!r.ExcSuc) MessageBox.Show(this, name + "失败：" + (r.Ex == null ? "" : r.Ex.Message), Text);
+            U.Run(this, controller, code, name, arg);
             BindGrid();
         }
 

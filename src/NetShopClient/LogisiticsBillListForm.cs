@@ -68,18 +68,7 @@ namespace NetShop.Client.View
             U.BindAll(cboShop, shopListDt, "name", "全部店铺");
             shownColumns = sortDt;
             columns = gridViewColumnDt;
-            foreach (DataRow c in (columns ?? new DataTable()).Rows)
-            {
-                string name = DataConvert.ToString(c["columnName"]);
-                ToolStripMenuItem item = new ToolStripMenuItem(DataConvert.ToString(c["headerText"])) { Checked = DataConvert.ToInt(c["isSelect"]) == 1, CheckOnClick = true };
-                item.CheckedChanged += (s, e) =>
-                {
-                    c["isSelect"] = item.Checked ? 1 : 0;
-                    presenter.OnSaveGridColumns(name, item.Checked);
-                    ApplyColumns();
-                };
-                columnMenu.Items.Add(item);
-            }
+            U.AddColumnChoices(columnMenu, columns ?? new DataTable(), presenter.OnSaveGridColumns, ApplyColumns);
             presenter.OnBindingGrid(query);
         }
 
@@ -93,8 +82,7 @@ namespace NetShop.Client.View
             foreach (DataGridViewColumn col in grid.Columns)
             {
                 DataRow c = columns.Rows.Cast<DataRow>().FirstOrDefault(r => DataConvert.ToString(r["columnName"]) == col.Name);
-                col.Visible = c != null && DataConvert.ToInt(c["isSelect"]) == 1;
-                if (c != null) col.HeaderText = DataConvert.ToString(c["headerText"]);
+                U.ShowColumn(col, c);
                 int index = order.IndexOf(col.Name);
                 if (index >= 0) col.DisplayIndex = Math.Min(index, grid.Columns.Count - 1);
             }

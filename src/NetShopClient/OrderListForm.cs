@@ -102,18 +102,7 @@ namespace NetShop.Client.View
             cboType.SelectedIndex = 0;
             int gridViewId = 0;
             columns = controller.GetGridViewColumns(GridName, "OrderListForm", ref gridViewId);
-            foreach (DataRow c in columns.Rows)
-            {
-                string name = DataConvert.ToString(c["columnName"]);
-                ToolStripMenuItem item = new ToolStripMenuItem(DataConvert.ToString(c["headerText"])) { Checked = DataConvert.ToInt(c["isSelect"]) == 1, CheckOnClick = true };
-                item.CheckedChanged += (s, e) =>
-                {
-                    c["isSelect"] = item.Checked ? 1 : 0;
-                    controller.OnSaveGridColumns(name, item.Checked);
-                    ApplyColumns();
-                };
-                columnMenu.Items.Add(item);
-            }
+            U.AddColumnChoices(columnMenu, columns, controller.OnSaveGridColumns, ApplyColumns);
             BindGrid();
         }
 
@@ -154,8 +143,7 @@ namespace NetShop.Client.View
             foreach (DataGridViewColumn col in grid.Columns)
             {
                 DataRow c = columns.Rows.Cast<DataRow>().FirstOrDefault(r => string.Equals(DataConvert.ToString(r["columnName"]), col.DataPropertyName, StringComparison.OrdinalIgnoreCase));
-                col.Visible = c != null && DataConvert.ToInt(c["isSelect"]) == 1;
-                if (c != null) col.HeaderText = DataConvert.ToString(c["headerText"]);
+                U.ShowColumn(col, c);
             }
         }
 

@@ -28,6 +28,35 @@ namespace NetShop.Client.View
         }
 
         /// <summary>
+        /// The grid's columns (rows of columnName, headerText, isSelect) as check entries of the
+        /// menu: a change is kept in the row, saved through save and shown through apply.
+        /// </summary>
+        public static void AddColumnChoices(ContextMenuStrip menu, DataTable columns, Action<string, bool> save, Action apply)
+        {
+            foreach (DataRow c in columns.Rows)
+            {
+                string name = DataConvert.ToString(c["columnName"]);
+                ToolStripMenuItem item = new ToolStripMenuItem(DataConvert.ToString(c["headerText"])) { Checked = DataConvert.ToInt(c["isSelect"]) == 1, CheckOnClick = true };
+                item.CheckedChanged += (s, e) =>
+                {
+                    c["isSelect"] = item.Checked ? 1 : 0;
+                    save(name, item.Checked);
+                    apply();
+                };
+                menu.Items.Add(item);
+            }
+        }
+
+        /// <summary>
+        /// Shows the grid column when its row of the columns (null: none) is chosen, under the row's header.
+        /// </summary>
+        public static void ShowColumn(DataGridViewColumn col, DataRow c)
+        {
+            col.Visible = c != null && DataConvert.ToInt(c["isSelect"]) == 1;
+            if (c != null) col.HeaderText = DataConvert.ToString(c["headerText"]);
+        }
+
+        /// <summary>
         /// A drop-down list filling its cell.
         /// </summary>
         public static ComboBox NewList()
@@ -109,14 +138,33 @@ namespace NetShop.Client.View
         }
 
         /// <summary>
-        /// Runs a job of the controller with the progress form; null (after a message) when it failed.
+        /// Runs a job of the controller with the progress form, which tells "正在(name)...".
         /// </summary>
-        public static NetShop.Common.ExcResult Run(Form owner, BaseController controller, string code, string name, params object[] args)
+        public static NetShop.Common.ExcResult Start(Form owner, NetShop.Common.IWaitExcFinish controller, string code, string name, params object[] args)
         {
             controller.ExcCode = code;
             controller.ExcName = name;
             controller.ExcText = "正在" + name + "...";
-            NetShop.Common.ExcResult r = ProgressForm.Run(owner, controller, args);
+            return ProgressForm.Run(owner, controller, args);
+        }
+
+        /// <summary>
+        /// Start for a presenter.
+        /// </summary>
+        public static NetShopClientPresenter.ExcResult Start(Form owner, NetShopClientPresenter.IWaitExcFinish presenter, string code, string name, params object[] args)
+        {
+            presenter.ExcCode = code;
+            presenter.ExcName = name;
+            presenter.ExcText = "正在" + name + "...";
+            return ProgressForm.Run(owner, presenter, args);
+        }
+
+        /// <summary>
+        /// Runs a job of the controller with the progress form; null (after a message) when it failed.
+        /// </summary>
+        public static NetShop.Common.ExcResult Run(Form owner, BaseController controller, string code, string name, params object[] args)
+        {
+            NetShop.Common.ExcResult r = Start(owner, controller, code, name, args);
             if (!r.ExcSuc)
             {
                 MessageBox.Show(owner, name + "失败：" + (r.Ex == null ? "" : r.Ex.Message), owner.Text);

@@ -121,10 +121,7 @@ namespace NetShop.Client.View
                 MessageBox.Show(this, "类目属性已是最新", Text);
                 return;
             }
-            presenter.ExcCode = "update_propertyinfo";
-            presenter.ExcName = "更新类目属性";
-            presenter.ExcText = "正在更新类目属性...";
-            ExcResult r = ProgressForm.Run(this, presenter, new object[] { stale });
+            ExcResult r = U.Start(this, presenter, "update_propertyinfo", "更新类目属性", stale);
             MessageBox.Show(this, r.ExcSuc ? "已更新" + stale.Count + "个类目的属性" : "更新失败：" + r.Ex.Message, Text);
         }
 

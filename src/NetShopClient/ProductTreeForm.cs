@@ -136,10 +136,7 @@ namespace NetShop.Client.View
                 byKey[key] = node;
             }
             string shopIds = string.Join(",", new BaseController().GetShopListContainsLocalShop().Select(s => s.GetInt("id")).DefaultIfEmpty(0));
-            searchPresenter.ExcCode = "getdata_search";
-            searchPresenter.ExcName = "查询商品";
-            searchPresenter.ExcText = "正在查询商品...";
-            ExcResult r = ProgressForm.Run(this, searchPresenter, new object[] { root, chkWaitUpload.Checked, chkUploadFail.Checked, 0, " and shopId in (" + shopIds + ")" });
+            ExcResult r = U.Start(this, searchPresenter, "getdata_search", "查询商品", root, chkWaitUpload.Checked, chkUploadFail.Checked, 0, " and shopId in (" + shopIds + ")");
             results.Clear();
             if (!r.ExcSuc)
             {
@@ -203,10 +200,7 @@ namespace NetShop.Client.View
             {
                 args = new object[] { products, sort.Id, isTpl };
             }
-            opePresenter.ExcCode = code;
-            opePresenter.ExcName = name;
-            opePresenter.ExcText = "正在" + name + "...";
-            ExcResult r = ProgressForm.Run(this, opePresenter, args);
+            ExcResult r = U.Start(this, opePresenter, code, name, args);
             lblMessage.Text = r.ExcSuc ? name + "完成" : r.Ex.Message;
             Search();
         }

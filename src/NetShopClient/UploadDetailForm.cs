@@ -85,10 +85,7 @@ namespace NetShop.Client.View
             if (rows.Count == 0) return;
             dto.DicUploadDetailIdAndUploadState = rows.ToDictionary(r => DataConvert.ToInt(r["id"]), r => (UploadStateEnum)DataConvert.ToInt(r["uploadState"]));
             dto.LstUploadDetailIds = rows.Select(r => DataConvert.ToInt(r["id"])).ToList();
-            controller.ExcCode = code;
-            controller.ExcName = name;
-            controller.ExcText = "正在" + name + "...";
-            NetShop.Common.ExcResult r2 = ProgressForm.Run(this, controller, new object[] { dto });
+            NetShop.Common.ExcResult r2 = U.Start(this, controller, code, name, dto);
             if (!r2.ExcSuc)
             {
                 MessageBox.Show(this, r2.Ex.Message, Text);

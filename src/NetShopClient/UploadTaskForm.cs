@@ -86,10 +86,7 @@ namespace NetShop.Client.View
 
         private NetShop.Common.ExcResult Run(string code, string name, params object[] args)
         {
-            controller.ExcCode = code;
-            controller.ExcName = name;
-            controller.ExcText = "正在" + name + "...";
-            return ProgressForm.Run(this, controller, args);
+            return U.Start(this, controller, code, name, args);
         }
 
         private void Search()

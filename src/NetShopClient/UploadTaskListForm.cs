@@ -144,10 +144,7 @@ namespace NetShop.Client.View
 
         private bool RunOnSelected(string code, string name, object arg)
         {
-            controller.ExcCode = code;
-            controller.ExcName = name;
-            controller.ExcText = "正在" + name + "...";
-            NetShop.Common.ExcResult r = ProgressForm.Run(this, controller, new object[] { arg });
+            NetShop.Common.ExcResult r = U.Start(this, controller, code, name, arg);
             if (!r.ExcSuc)
             {
                 MessageBox.Show(this, r.Ex.Message, Text);
