@@ -7,6 +7,7 @@ using CommonUtil;
 using DataUtil;
 using NetShop.Client.Controller;
 using NetShop.Client.DTO;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -54,9 +55,7 @@ namespace NetShop.Client.View
             DataTable companies;
             Exception ex = controller.OnLoad(new AddLgstTmpDTO(), out companies);
             if (ex != null) MessageBox.Show(this, "加载快递公司出错：" + ex.Message);
-            cboCompany.DisplayMember = "name";
-            cboCompany.ValueMember = "id";
-            cboCompany.DataSource = companies;
+            U.Bind(cboCompany, companies, "name", "id");
             List<LogisticsTemplateDTO> list = controller.GetTmpName(out ex);
             if (list != null) lstTemplates.Items.AddRange(list.Select(t => (object)t.Name).ToArray());
         }

@@ -2,6 +2,7 @@ using System.Windows.Forms;
 using CommonUtil;
 using NetShop.Client;
 using NetShop.Client.Controller;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -24,9 +25,7 @@ namespace NetShop.Client.View
             cboSys.SelectedIndexChanged += (s, e) => grid.DataSource = controller.GetShipWayValue(DataConvert.ToInt(cboSys.SelectedValue), "yflx");
             Load += (s, e) =>
             {
-                cboSys.DisplayMember = "name";
-                cboSys.ValueMember = "id";
-                cboSys.DataSource = new BaseController().GetAllSysInfo();
+                U.Bind(cboSys, new BaseController().GetAllSysInfo(), "name", "id");
             };
         }
     }

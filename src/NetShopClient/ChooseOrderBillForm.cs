@@ -7,6 +7,7 @@ using CommonUtil;
 using NetShopClientDTO;
 using NetShopClientIView;
 using NetShopClientPresenter;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -49,9 +50,7 @@ namespace NetShop.Client.View
         public void AfterOnLoad(DataTable listShop, Exception ex)
         {
             if (ex != null) MessageBox.Show(this, "获取网店列表时出错：" + ex.Message);
-            cboShop.DisplayMember = "name";
-            cboShop.ValueMember = "id";
-            cboShop.DataSource = listShop;
+            U.Bind(cboShop, listShop, "name", "id");
         }
 
         public void AfterBindingGrid(DataTable dt, Exception ex)

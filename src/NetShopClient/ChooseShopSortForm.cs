@@ -1,6 +1,7 @@
 using System.Windows.Forms;
 using CommonUtil;
 using NetShop.Client.Controller;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -23,9 +24,7 @@ namespace NetShop.Client.View
             cboShop.SelectedIndexChanged += (s, e) => grid.DataSource = controller.GetShopSortDt(DataConvert.ToInt(cboShop.SelectedValue));
             Load += (s, e) =>
             {
-                cboShop.DisplayMember = "name";
-                cboShop.ValueMember = "id";
-                cboShop.DataSource = controller.GetAllShopInfoContainsLocalShop();
+                U.Bind(cboShop, controller.GetAllShopInfoContainsLocalShop(), "name", "id");
             };
         }
     }

@@ -1,6 +1,7 @@
 using System.Windows.Forms;
 using CommonUtil;
 using NetShop.Client.Controller;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -27,9 +28,7 @@ namespace NetShop.Client.View
             btnQuery.Click += (s, e) => grid.DataSource = controller.GetSysSortInfo(DataConvert.ToInt(cboSys.SelectedValue), txtKeyword.Text);
             Load += (s, e) =>
             {
-                cboSys.DisplayMember = "name";
-                cboSys.ValueMember = "id";
-                cboSys.DataSource = controller.GetAllSysInfo();
+                U.Bind(cboSys, controller.GetAllSysInfo(), "name", "id");
             };
         }
     }

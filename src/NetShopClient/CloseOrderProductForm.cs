@@ -7,6 +7,7 @@ using CommonUtil;
 using NetShopClientDTO;
 using NetShopClientIView;
 using NetShopClientPresenter;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -50,9 +51,7 @@ namespace NetShop.Client.View
             Text = "关闭交易 - " + dto.OrderCode + " " + dto.BuyerNick + " 实收款 " + dto.Payment;
             grid.DataSource = orderTraderProduct;
             if (ex != null) MessageBox.Show(this, ex.Message);
-            cboReason.DisplayMember = "name";
-            cboReason.ValueMember = "value";
-            cboReason.DataSource = dtReason;
+            U.Bind(cboReason, dtReason, "name", "value");
         }
 
         public void AfterCommit(Exception ex, bool suc)

@@ -8,6 +8,7 @@ using DataUtil;
 using NetShopClientDTO;
 using NetShopClientIView;
 using NetShopClientPresenter;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -57,9 +58,7 @@ namespace NetShop.Client.View
             this.dto = dto;
             if (ex != null) MessageBox.Show(this, "获取投诉原因出现异常：" + ex.Message);
             if (dtComplainType == null) return;
-            cboType.DisplayMember = "name";
-            cboType.ValueMember = "value";
-            cboType.DataSource = dtComplainType;
+            U.Bind(cboType, dtComplainType, "name", "value");
         }
 
         public void AfterLoad(ComplainDTO dto, Exception ex)

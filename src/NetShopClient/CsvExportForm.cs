@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using CommonUtil;
 using NetShop.Client.Controller;
 using NetShop.Client.DTO;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -62,9 +63,7 @@ namespace NetShop.Client.View
             Controls.Add(panel);
             Load += (s, e) =>
             {
-                cboShop.DisplayMember = "name";
-                cboShop.ValueMember = "id";
-                cboShop.DataSource = listController.GetAllShopInfoContainsLocalShop();
+                U.Bind(cboShop, listController.GetAllShopInfoContainsLocalShop(), "name", "id");
             };
         }
 

@@ -74,9 +74,7 @@ namespace NetShop.Client.View
 
         private static void Bind(ComboBox box)
         {
-            box.DisplayMember = "name";
-            box.ValueMember = "id";
-            box.DataSource = new BaseController().GetAllShopInfoContainsLocalShop();
+            U.Bind(box, new BaseController().GetAllShopInfoContainsLocalShop(), "name", "id");
         }
 
         private void ChooseFile()

@@ -5,6 +5,7 @@ using CommonUtil;
 using NetShopClientDTO;
 using NetShopClientIView;
 using NetShopClientPresenter;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -45,9 +46,7 @@ namespace NetShop.Client.View
         public void Initial(DataTable dtDays, DealyTimeDTO dto, Exception ex)
         {
             if (dtDays == null) return;
-            cboDays.DisplayMember = "name";
-            cboDays.ValueMember = "value";
-            cboDays.DataSource = dtDays;
+            U.Bind(cboDays, dtDays, "name", "value");
         }
 
         public void AfterCommit(Exception ex, bool suc)

@@ -2,6 +2,7 @@ using System;
 using System.Windows.Forms;
 using CommonUtil;
 using NetShop.Client.Controller;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -27,9 +28,7 @@ namespace NetShop.Client.View
             GridHeaders.Apply(grid, "code", "编号", "name", "售后模板");
             Controls.Add(grid);
             Controls.Add(top);
-            cboShop.DisplayMember = "name";
-            cboShop.ValueMember = "id";
-            cboShop.DataSource = controller.GetAllShopInfo();
+            U.Bind(cboShop, controller.GetAllShopInfo(), "name", "id");
             cboShop.SelectedIndexChanged += (s, e) => ShowTemplates();
             ShowTemplates();
         }

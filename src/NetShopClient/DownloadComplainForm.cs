@@ -5,6 +5,7 @@ using CommonUtil;
 using NetShopClientDTO;
 using NetShopClientIView;
 using NetShopClientPresenter;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -34,9 +35,7 @@ namespace NetShop.Client.View
             panel.Controls.AddRange(new Control[] { new Label { Text = "店铺", AutoSize = true }, cboShop, new Label { Text = "投诉类型", AutoSize = true }, cboType,
                 new Label { Text = "投诉状态", AutoSize = true }, cboState, btnOk });
             Controls.Add(panel);
-            cboShop.DisplayMember = "name";
-            cboShop.ValueMember = "id";
-            cboShop.DataSource = shops.Copy();
+            U.Bind(cboShop, shops.Copy(), "name", "id");
             new DownloadComplainPresenter(this).getComplainInit();
         }
 
@@ -82,9 +81,7 @@ namespace NetShop.Client.View
             all["name"] = "全部";
             all["value"] = "";
             dt.Rows.InsertAt(all, 0);
-            cbo.DisplayMember = "name";
-            cbo.ValueMember = "value";
-            cbo.DataSource = dt;
+            U.Bind(cbo, dt, "name", "value");
         }
     }
 }

@@ -7,6 +7,7 @@ using NetShop.Client.Service;
 using NetShopClientIView;
 using NetShopClientPresenter;
 using NetShopClientService;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -44,9 +45,7 @@ namespace NetShop.Client.View
             Controls.Add(top);
             Load += (s, e) =>
             {
-                cboShop.DisplayMember = "name";
-                cboShop.ValueMember = "id";
-                cboShop.DataSource = shopController.GetAllShopInfo();
+                U.Bind(cboShop, shopController.GetAllShopInfo(), "name", "id");
             };
         }
 

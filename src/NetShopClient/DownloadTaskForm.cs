@@ -82,9 +82,7 @@ namespace NetShop.Client.View
                 dt.Rows.InsertAt(all, 0);
             }
             combo.DataSource = null;
-            combo.DisplayMember = display;
-            combo.ValueMember = value;
-            combo.DataSource = dt;
+            U.Bind(combo, dt, display, value);
         }
 
         private int ShopId

@@ -7,6 +7,7 @@ using CommonUtil;
 using DataUtil;
 using NetShop.Client.Controller;
 using NetShop.Client.DTO;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -41,9 +42,7 @@ namespace NetShop.Client.View
             table.Columns[0].ReadOnly = table.Columns[1].ReadOnly = true;
             grid.DataSource = table;
             cboCompany.SelectedIndexChanged += (s, e) => ShowCompany();
-            cboCompany.DisplayMember = "name";
-            cboCompany.ValueMember = "id";
-            cboCompany.DataSource = new OrderBatchPostPrdController().GetSelfCreateLogistics();
+            U.Bind(cboCompany, new OrderBatchPostPrdController().GetSelfCreateLogistics(), "name", "id");
         }
 
         private int CompanyId

@@ -3,6 +3,7 @@ using System.Windows.Forms;
 using CommonUtil;
 using NetShop.Client.Controller;
 using NetShop.Client.DTO;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -46,9 +47,7 @@ namespace NetShop.Client.View
             };
             Controls.Add(grid);
             Controls.Add(top);
-            cboShop.DisplayMember = "name";
-            cboShop.ValueMember = "id";
-            cboShop.DataSource = controller.GetAllShopInfo();
+            U.Bind(cboShop, controller.GetAllShopInfo(), "name", "id");
             Load += (s, e) => Bind();
         }
 

@@ -95,9 +95,7 @@ namespace NetShop.Client.View
             states.Columns.Add("name", typeof(string));
             states.Rows.Add(-1, "全部状态");
             foreach (KeyValuePair<OrderStatusEnum, string> s in OrderStateDictionary.Instance) states.Rows.Add((int)s.Key, s.Value);
-            cboState.DisplayMember = "name";
-            cboState.ValueMember = "value";
-            cboState.DataSource = states;
+            U.Bind(cboState, states, "name", "value");
             cboType.Items.AddRange(new object[] { "普通订单", "退款订单" });
             cboType.SelectedIndex = 0;
             int gridViewId = 0;

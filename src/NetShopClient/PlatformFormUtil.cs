@@ -104,9 +104,9 @@ namespace NetShop.Client.View
         }
 
         /// <summary>
-        /// The rows in the combo box, showing the display column, valued by the value column.
+        /// The rows (a table or list) in the list box, showing the display member, valued by the value member.
         /// </summary>
-        public static void Bind(ComboBox box, DataTable rows, string display, string value)
+        public static void Bind(ListControl box, object rows, string display, string value)
         {
             box.DisplayMember = display;
             box.ValueMember = value;

@@ -46,9 +46,7 @@ namespace NetShop.Client.View
             gridRoles.SelectionChanged += (s, e) => ShowRole();
             Load += (s, e) =>
             {
-                lstFunctions.DisplayMember = "name";
-                lstFunctions.ValueMember = "id";
-                lstFunctions.DataSource = controller.GetFunctions();
+                U.Bind(lstFunctions, controller.GetFunctions(), "name", "id");
                 LoadRoles();
             };
         }

@@ -112,9 +112,7 @@ namespace NetShop.Client.View
         {
             DataTable sysInfo, shops;
             controller.LoadAllShopContainsLocalShop(out sysInfo, out shops);
-            cboSys.DisplayMember = "name";
-            cboSys.ValueMember = "id";
-            cboSys.DataSource = sysInfo;
+            U.Bind(cboSys, sysInfo, "name", "id");
             gridShops.DataSource = shops.DefaultView.ToTable(false, "id", "name", "sysId", "userName", "sellerId");
             if (shops.Rows.Count == 0) ShowShop(new ShopDTO { SysId = 1 });
         }

@@ -7,6 +7,7 @@ using CommonUtil;
 using DataUtil;
 using NetShop.Client.Controller;
 using NetShop.Client.DTO;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -50,9 +51,7 @@ namespace NetShop.Client.View
                 {
                     shops.Rows.Add(shop.GetInt("id"), shop.GetString("name"), shop.GetInt("sysId"));
                 }
-                cboShop.DisplayMember = "name";
-                cboShop.ValueMember = "id";
-                cboShop.DataSource = shops;
+                U.Bind(cboShop, shops, "name", "id");
                 ShowPayMessage();
             };
         }

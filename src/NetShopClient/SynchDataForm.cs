@@ -53,9 +53,7 @@ namespace NetShop.Client.View
             cboState.SelectedIndexChanged += (s, e) => Reload();
             Load += (s, e) =>
             {
-                cboShop.DisplayMember = "name";
-                cboShop.ValueMember = "id";
-                cboShop.DataSource = controller.GetAllShopInfo();
+                U.Bind(cboShop, controller.GetAllShopInfo(), "name", "id");
             };
         }
 

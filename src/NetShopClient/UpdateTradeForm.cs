@@ -2,6 +2,7 @@ using System;
 using System.Windows.Forms;
 using CommonUtil;
 using NetShop.Client.Controller;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -27,9 +28,7 @@ namespace NetShop.Client.View
             FlowLayoutPanel panel = new FlowLayoutPanel { Dock = DockStyle.Fill };
             panel.Controls.AddRange(new Control[] { cboShop, new Label { Text = "从", AutoSize = true }, dtpStart, new Label { Text = "到", AutoSize = true }, dtpEnd, btnUpdate });
             Controls.Add(panel);
-            cboShop.DisplayMember = "name";
-            cboShop.ValueMember = "id";
-            cboShop.DataSource = controller.GetAllShopInfo();
+            U.Bind(cboShop, controller.GetAllShopInfo(), "name", "id");
             if (shopId > 0) cboShop.SelectedValue = shopId;
         }
 

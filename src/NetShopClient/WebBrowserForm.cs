@@ -69,9 +69,7 @@ namespace NetShop.Client.View
             lstFavorites.DoubleClick += (s, e) => Navigate(txtUrl.Text);
             Load += (s, e) =>
             {
-                cboShop.DisplayMember = "name";
-                cboShop.ValueMember = "id";
-                cboShop.DataSource = new BaseController().GetAllShopInfo();
+                U.Bind(cboShop, new BaseController().GetAllShopInfo(), "name", "id");
                 LoadFavorites();
             };
             FormClosing += (s, e) => presenter.OnFormClosing(new WebBrowserNavigatorDTO
