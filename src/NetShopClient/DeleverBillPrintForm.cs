@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using CommonUtil;
 using NetShop.Client.Controller;
 using NetShop.Client.DTO;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -40,11 +41,7 @@ namespace NetShop.Client.View
             btnPreview.Click += (s, e) => Preview();
             FlowLayoutPanel top = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
             top.Controls.AddRange(new Control[] { new Label { Text = "联数", AutoSize = true }, numCopies, new Label { Text = "备注", AutoSize = true }, txtMemo, btnSettings, btnPreview });
-            SplitContainer split = new SplitContainer { Dock = DockStyle.Fill, Orientation = Orientation.Horizontal };
-            Load += (s, e) => split.SplitterDistance = 150;
-            split.Panel1.Controls.Add(grid);
-            split.Panel2.Controls.Add(preview);
-            Controls.Add(split);
+            Controls.Add(U.NewSplit(this, Orientation.Horizontal, 150, grid, preview));
             Controls.Add(lblSender);
             Controls.Add(top);
             Load += (s, e) => OnFormLoad();

@@ -8,6 +8,7 @@ using CommonUtil;
 using DataUtil;
 using NetShop.Client.Controller;
 using NetShop.Client.DTO;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -45,11 +46,7 @@ namespace NetShop.Client.View
             FlowLayoutPanel top = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
             top.Controls.AddRange(new Control[] { new Label { Text = "快递单模板", AutoSize = true }, cboTemplate, rbCombine, rbSplit, btnLabels,
                 new Label { Text = "发货单模板", AutoSize = true }, cboDeliveryTmp, new Label { Text = "联数", AutoSize = true }, numCopies, btnNotes });
-            SplitContainer split = new SplitContainer { Dock = DockStyle.Fill, Orientation = Orientation.Horizontal };
-            Load += (s, e) => split.SplitterDistance = 200;
-            split.Panel1.Controls.Add(grid);
-            split.Panel2.Controls.Add(preview);
-            Controls.Add(split);
+            Controls.Add(U.NewSplit(this, Orientation.Horizontal, 200, grid, preview));
             Controls.Add(lblSender);
             Controls.Add(top);
             Load += (s, e) => OnFormLoad();

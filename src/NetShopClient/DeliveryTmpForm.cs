@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows.Forms;
 using NetShop.Client.Controller;
 using NetShop.Client.DTO;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -41,12 +42,9 @@ namespace NetShop.Client.View
             };
             FlowLayoutPanel editor = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
             editor.Controls.AddRange(new Control[] { new Label { Text = "名称", AutoSize = true }, txtName, chkShow, new Label { Text = "打印的列：", AutoSize = true } });
-            SplitContainer split = new SplitContainer { Dock = DockStyle.Fill };
-            Load += (s, e) => split.SplitterDistance = 420;
-            split.Panel1.Controls.Add(grid);
+            SplitContainer split = U.NewSplit(this, Orientation.Vertical, 420, grid, lstColumns);
             split.Panel1.Controls.Add(chkShownOnly);
             chkShownOnly.Dock = DockStyle.Top;
-            split.Panel2.Controls.Add(lstColumns);
             split.Panel2.Controls.Add(editor);
             Controls.Add(split);
             Controls.Add(tools);

@@ -37,11 +37,7 @@ namespace NetShop.Client.View
             cboShop.SelectedIndexChanged += (s, e) => ShowShop();
             FlowLayoutPanel top = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
             top.Controls.AddRange(new Control[] { new Label { Text = "店铺", AutoSize = true }, cboShop, btnAddress, btnTemplate });
-            SplitContainer split = new SplitContainer { Dock = DockStyle.Fill, Orientation = Orientation.Horizontal };
-            Load += (s, e) => split.SplitterDistance = 220;
-            split.Panel1.Controls.Add(gridAddresses);
-            split.Panel2.Controls.Add(gridTemplates);
-            Controls.Add(split);
+            Controls.Add(U.NewSplit(this, Orientation.Horizontal, 220, gridAddresses, gridTemplates));
             Controls.Add(top);
             Load += (s, e) =>
             {

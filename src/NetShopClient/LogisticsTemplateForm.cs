@@ -7,6 +7,7 @@ using NetShop.Client.Controller;
 using NetShopClientDTO;
 using NetShopClientIView;
 using NetShopClientPresenter;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -59,12 +60,9 @@ namespace NetShop.Client.View
             Panel right = new Panel { Dock = DockStyle.Fill };
             right.Controls.Add(gridItems);
             right.Controls.Add(editor);
-            SplitContainer split = new SplitContainer { Dock = DockStyle.Fill };
-            Load += (s, e) => split.SplitterDistance = 380;
-            split.Panel1.Controls.Add(gridTemplates);
+            SplitContainer split = U.NewSplit(this, Orientation.Vertical, 380, gridTemplates, right);
             split.Panel1.Controls.Add(chkShownOnly);
             chkShownOnly.Dock = DockStyle.Top;
-            split.Panel2.Controls.Add(right);
             Controls.Add(split);
             Controls.Add(tools);
             Load += (s, e) => presenter.OnLoadTmp();

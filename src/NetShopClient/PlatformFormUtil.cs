@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using CommonUtil;
 using DataUtil;
 using NetShop.Client.Controller;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -54,6 +55,19 @@ namespace NetShop.Client.View
         {
             col.Visible = c != null && DataConvert.ToInt(c["isSelect"]) == 1;
             if (c != null) col.HeaderText = DataConvert.ToString(c["headerText"]);
+        }
+
+        /// <summary>
+        /// Two panes filling the form, first and second in them; the splitter goes to distance
+        /// once the form is shown (the form's size is known only then).
+        /// </summary>
+        public static SplitContainer NewSplit(Form form, Orientation orientation, int distance, Control first, Control second)
+        {
+            SplitContainer split = new SplitContainer { Dock = DockStyle.Fill, Orientation = orientation };
+            form.Load += (s, e) => split.SplitterDistance = distance;
+            split.Panel1.Controls.Add(first);
+            split.Panel2.Controls.Add(second);
+            return split;
         }
 
         /// <summary>
