@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Linq;
 using System.Windows.Forms;
 using CommonUtil;
 using NetShop.Client.Controller;
-using NetShop.Client.DTO;
 using NetShop.OperateUtil;
 using U = NetShop.Client.View.PlatformFormUtil;
 

@@ -1,6 +1,5 @@
 using System.Windows.Forms;
 using CommonUtil;
-using NetShop.Client;
 using NetShop.Client.Controller;
 using U = NetShop.Client.View.PlatformFormUtil;
 

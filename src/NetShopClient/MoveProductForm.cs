@@ -4,7 +4,6 @@ using System.Data;
 using System.Linq;
 using System.Windows.Forms;
 using CommonUtil;
-using DataUtil;
 using NetShop.Client.Controller;
 using NetShop.Client.DTO;
 using U = NetShop.Client.View.PlatformFormUtil;

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using CommonUtil;
 using DataUtil;
 using NetShop.Client.Controller;
-using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Windows.Forms;
-using CommonUtil;
 using DataUtil;
 using NetShop.Client.Controller;
 using NetShop.Client.DTO;

@@ -1,4 +1,3 @@
-using System.Data;
 using System.Windows.Forms;
 using CommonUtil;
 using NetShop.Client.Controller;
