@@ -9,6 +9,7 @@ using NetShop.Client.Controller;
 using NetShop.Client.DTO;
 using NetShop.OperateUtil;
 using NetShopClientPresenter;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -58,21 +59,14 @@ namespace NetShop.Client.View
             top.Controls.Add(txtB);
             top.Controls.Add(txtC);
             top.Controls.Add(chkOption);
-            top.Controls.Add(NewButton("计算", () => Current.Calc()));
-            top.Controls.Add(NewButton("保存", () => { Current.Save(); LoadType(); }));
+            top.Controls.Add(U.NewButton("计算", () => Current.Calc()));
+            top.Controls.Add(U.NewButton("保存", () => { Current.Save(); LoadType(); }));
             FlowLayoutPanel hint = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
             hint.Controls.Add(lblHint);
             Controls.Add(grid);
             Controls.Add(hint);
             Controls.Add(top);
             Load += (s, e) => cboType.SelectedIndex = 0;
-        }
-
-        private static Button NewButton(string text, Action click)
-        {
-            Button b = new Button { Text = text, AutoSize = true };
-            b.Click += (s, e) => click();
-            return b;
         }
 
         private EditType Current
@@ -333,24 +327,18 @@ namespace NetShop.Client.View
         #region running
         private NetShop.Common.ExcResult RunController(string code, string name, int count, params object[] args)
         {
-            controller.ExcCode = code;
-            controller.ExcName = name;
-            controller.ExcText = "正在" + name + "...";
             controller.CurProgress = 0;
             controller.MaxProgress = count;
-            NetShop.Common.ExcResult r = ProgressForm.Run(this, controller, args);
+            NetShop.Common.ExcResult r = U.Start(this, controller, code, name, args);
             Report(name, count, r.ExcSuc, r.Ex);
             return r;
         }
 
         private ExcResult RunPresenter(string code, string name, int count, params object[] args)
         {
-            presenter.ExcCode = code;
-            presenter.ExcName = name;
-            presenter.ExcText = "正在" + name + "...";
             presenter.CurProgress = 0;
             presenter.MaxProgress = count;
-            ExcResult r = ProgressForm.Run(this, presenter, args);
+            ExcResult r = U.Start(this, presenter, code, name, args);
             Report(name, count, r.ExcSuc, r.Ex);
             return r;
         }

@@ -7,6 +7,7 @@ using DataUtil;
 using NetShop.Client.Controller;
 using NetShopClientIView;
 using NetShopClientPresenter;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -43,13 +44,13 @@ namespace NetShop.Client.View
             top.Controls.Add(new Label { Text = "分类", AutoSize = true });
             top.Controls.Add(cboSort);
             top.Controls.Add(cboCheckType);
-            top.Controls.Add(NewButton("查询", Query));
-            top.Controls.Add(NewButton("全部结果", () => LoadPage(1)));
+            top.Controls.Add(U.NewButton("查询", Query));
+            top.Controls.Add(U.NewButton("全部结果", () => LoadPage(1)));
             FlowLayoutPanel bottom = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true };
-            bottom.Controls.Add(NewButton("上一页", () => ShowPage(pageIndex - 1)));
+            bottom.Controls.Add(U.NewButton("上一页", () => ShowPage(pageIndex - 1)));
             bottom.Controls.Add(lblPage);
-            bottom.Controls.Add(NewButton("下一页", () => ShowPage(pageIndex + 1)));
-            bottom.Controls.Add(NewButton("删除结果", Delete));
+            bottom.Controls.Add(U.NewButton("下一页", () => ShowPage(pageIndex + 1)));
+            bottom.Controls.Add(U.NewButton("删除结果", Delete));
             bottom.Controls.Add(lblProduct);
             Controls.Add(grid);
             Controls.Add(bottom);
@@ -58,35 +59,14 @@ namespace NetShop.Client.View
             grid.SelectionChanged += (s, e) => ShowProduct();
             Load += (s, e) =>
             {
-                DataTable shops = controller.GetAllShopInfoContainsLocalShop();
-                DataRow all = shops.NewRow();
-                all["id"] = 0;
-                all["name"] = "全部店铺";
-                shops.Rows.InsertAt(all, 0);
-                cboShop.DisplayMember = "name";
-                cboShop.ValueMember = "id";
-                cboShop.DataSource = shops;
+                U.BindAll(cboShop, controller.GetAllShopInfoContainsLocalShop(), "name", "全部店铺");
                 LoadPage(1);
             };
         }
 
-        private static Button NewButton(string text, Action click)
-        {
-            Button b = new Button { Text = text, AutoSize = true };
-            b.Click += (s, e) => click();
-            return b;
-        }
-
         private void ShowSorts()
         {
-            DataTable sorts = controller.GetShopSort(Convert.ToString(cboShop.SelectedValue));
-            DataRow all = sorts.NewRow();
-            all["id"] = 0;
-            all["sortName"] = "全部分类";
-            sorts.Rows.InsertAt(all, 0);
-            cboSort.DisplayMember = "sortName";
-            cboSort.ValueMember = "id";
-            cboSort.DataSource = sorts;
+            U.BindAll(cboSort, controller.GetShopSort(Convert.ToString(cboShop.SelectedValue)), "sortName", "全部分类");
         }
 
         private void Query()

@@ -11,6 +11,7 @@ using NetShop.Client.DTO;
 using NetShop.OperateUtil;
 using NetShopClientIView;
 using NetShopClientPresenter;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -88,38 +89,18 @@ namespace NetShop.Client.View
 
         private void OnFormLoad()
         {
-            DataTable shops = controller.GetAllShopInfo().Copy();
-            DataRow all = shops.NewRow();
-            all["id"] = 0;
-            all["name"] = "全部店铺";
-            shops.Rows.InsertAt(all, 0);
-            cboShop.DisplayMember = "name";
-            cboShop.ValueMember = "id";
-            cboShop.DataSource = shops;
+            U.BindAll(cboShop, controller.GetAllShopInfo(), "name", "全部店铺");
             DataTable states = new DataTable();
             states.Columns.Add("value", typeof(int));
             states.Columns.Add("name", typeof(string));
             states.Rows.Add(-1, "全部状态");
             foreach (KeyValuePair<OrderStatusEnum, string> s in OrderStateDictionary.Instance) states.Rows.Add((int)s.Key, s.Value);
-            cboState.DisplayMember = "name";
-            cboState.ValueMember = "value";
-            cboState.DataSource = states;
+            U.Bind(cboState, states, "name", "value");
             cboType.Items.AddRange(new object[] { "普通订单", "退款订单" });
             cboType.SelectedIndex = 0;
             int gridViewId = 0;
             columns = controller.GetGridViewColumns(GridName, "OrderListForm", ref gridViewId);
-            foreach (DataRow c in columns.Rows)
-            {
-                string name = DataConvert.ToString(c["columnName"]);
-                ToolStripMenuItem item = new ToolStripMenuItem(DataConvert.ToString(c["headerText"])) { Checked = DataConvert.ToInt(c["isSelect"]) == 1, CheckOnClick = true };
-                item.CheckedChanged += (s, e) =>
-                {
-                    c["isSelect"] = item.Checked ? 1 : 0;
-                    controller.OnSaveGridColumns(name, item.Checked);
-                    ApplyColumns();
-                };
-                columnMenu.Items.Add(item);
-            }
+            U.AddColumnChoices(columnMenu, columns, controller.OnSaveGridColumns, ApplyColumns);
             BindGrid();
         }
 
@@ -160,8 +141,7 @@ namespace NetShop.Client.View
             foreach (DataGridViewColumn col in grid.Columns)
             {
                 DataRow c = columns.Rows.Cast<DataRow>().FirstOrDefault(r => string.Equals(DataConvert.ToString(r["columnName"]), col.DataPropertyName, StringComparison.OrdinalIgnoreCase));
-                col.Visible = c != null && DataConvert.ToInt(c["isSelect"]) == 1;
-                if (c != null) col.HeaderText = DataConvert.ToString(c["headerText"]);
+                U.ShowColumn(col, c);
             }
         }
 

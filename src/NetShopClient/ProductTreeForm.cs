@@ -8,6 +8,7 @@ using NetShop.Client.Controller;
 using NetShopClientIView;
 using NetShopClientPresenter;
 using NetShopEngine.Model;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -42,15 +43,15 @@ namespace NetShop.Client.View
             FlowLayoutPanel top = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
             top.Controls.Add(chkWaitUpload);
             top.Controls.Add(chkUploadFail);
-            top.Controls.Add(NewButton("查询", Search));
-            top.Controls.Add(NewButton("帮助", presenter.OnDisplayProductHelper));
+            top.Controls.Add(U.NewButton("查询", Search));
+            top.Controls.Add(U.NewButton("帮助", presenter.OnDisplayProductHelper));
             top.Controls.Add(lblMessage);
             FlowLayoutPanel bottom = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true };
             bottom.Controls.Add(new Label { Text = "本地分类", AutoSize = true });
             bottom.Controls.Add(cboDesSort);
             bottom.Controls.Add(chkAsTpl);
-            bottom.Controls.Add(NewButton("移动到分类", () => MoveOrCopy("product_move", "移动商品")));
-            bottom.Controls.Add(NewButton("复制到分类", () => MoveOrCopy("product_copy", "复制商品")));
+            bottom.Controls.Add(U.NewButton("移动到分类", () => MoveOrCopy("product_move", "移动商品")));
+            bottom.Controls.Add(U.NewButton("复制到分类", () => MoveOrCopy("product_copy", "复制商品")));
             Controls.Add(grid);
             Controls.Add(tree);
             Controls.Add(bottom);
@@ -62,13 +63,6 @@ namespace NetShop.Client.View
                 presenter.OnDisplayProductTreeView();
                 Search();
             };
-        }
-
-        private static Button NewButton(string text, System.Action click)
-        {
-            Button b = new Button { Text = text, AutoSize = true };
-            b.Click += (s, e) => click();
-            return b;
         }
 
         #region IProductFormView
@@ -142,10 +136,7 @@ namespace NetShop.Client.View
                 byKey[key] = node;
             }
             string shopIds = string.Join(",", new BaseController().GetShopListContainsLocalShop().Select(s => s.GetInt("id")).DefaultIfEmpty(0));
-            searchPresenter.ExcCode = "getdata_search";
-            searchPresenter.ExcName = "查询商品";
-            searchPresenter.ExcText = "正在查询商品...";
-            ExcResult r = ProgressForm.Run(this, searchPresenter, new object[] { root, chkWaitUpload.Checked, chkUploadFail.Checked, 0, " and shopId in (" + shopIds + ")" });
+            ExcResult r = U.Start(this, searchPresenter, "getdata_search", "查询商品", root, chkWaitUpload.Checked, chkUploadFail.Checked, 0, " and shopId in (" + shopIds + ")");
             results.Clear();
             if (!r.ExcSuc)
             {
@@ -209,10 +200,7 @@ namespace NetShop.Client.View
             {
                 args = new object[] { products, sort.Id, isTpl };
             }
-            opePresenter.ExcCode = code;
-            opePresenter.ExcName = name;
-            opePresenter.ExcText = "正在" + name + "...";
-            ExcResult r = ProgressForm.Run(this, opePresenter, args);
+            ExcResult r = U.Start(this, opePresenter, code, name, args);
             lblMessage.Text = r.ExcSuc ? name + "完成" : r.Ex.Message;
             Search();
         }

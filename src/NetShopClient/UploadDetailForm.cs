@@ -7,6 +7,7 @@ using CommonUtil;
 using NetShop.Client.Controller;
 using NetShop.Client.DTO;
 using NetShop.OperateUtil;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -29,22 +30,15 @@ namespace NetShop.Client.View
             StartPosition = FormStartPosition.CenterParent;
             dto.CurrentUploadTaskId = uploadTaskId.ToString();
             FlowLayoutPanel bottom = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true };
-            bottom.Controls.Add(NewButton("开始", () => Run("begin", "开始")));
-            bottom.Controls.Add(NewButton("停止", () => Run("stop", "停止")));
-            bottom.Controls.Add(NewButton("重新上传", () => Run("restart", "重新上传")));
-            bottom.Controls.Add(NewButton("删除", () => Run("delete", "删除")));
-            bottom.Controls.Add(NewButton("刷新", RefreshGrid));
+            bottom.Controls.Add(U.NewButton("开始", () => Run("begin", "开始")));
+            bottom.Controls.Add(U.NewButton("停止", () => Run("stop", "停止")));
+            bottom.Controls.Add(U.NewButton("重新上传", () => Run("restart", "重新上传")));
+            bottom.Controls.Add(U.NewButton("删除", () => Run("delete", "删除")));
+            bottom.Controls.Add(U.NewButton("刷新", RefreshGrid));
             Controls.Add(grid);
             Controls.Add(bottom);
             Controls.Add(lblCount);
             Load += (s, e) => Bind();
-        }
-
-        private static Button NewButton(string text, Action click)
-        {
-            Button b = new Button { Text = text, AutoSize = true };
-            b.Click += (s, e) => click();
-            return b;
         }
 
         private void Bind()
@@ -91,10 +85,7 @@ namespace NetShop.Client.View
             if (rows.Count == 0) return;
             dto.DicUploadDetailIdAndUploadState = rows.ToDictionary(r => DataConvert.ToInt(r["id"]), r => (UploadStateEnum)DataConvert.ToInt(r["uploadState"]));
             dto.LstUploadDetailIds = rows.Select(r => DataConvert.ToInt(r["id"])).ToList();
-            controller.ExcCode = code;
-            controller.ExcName = name;
-            controller.ExcText = "正在" + name + "...";
-            NetShop.Common.ExcResult r2 = ProgressForm.Run(this, controller, new object[] { dto });
+            NetShop.Common.ExcResult r2 = U.Start(this, controller, code, name, dto);
             if (!r2.ExcSuc)
             {
                 MessageBox.Show(this, r2.Ex.Message, Text);
