@@ -94,9 +94,11 @@ namespace NetShop.Client.View
 
         private void SaveSort(string type)
         {
+            List<int> ids = U.SelectedIds(grid);
+            if (ids.Count == 0) return;
             Item sort = (Item)cboSort.SelectedItem;
             Dictionary<int, string> dic = sort.Id > 0 ? new Dictionary<int, string> { { sort.Id, sort.Name } } : new Dictionary<int, string> { { -1, "" } };
-            RunOnSelected("SaveItemSort", "保存分类", type, U.SelectedIds(grid), ShopId, dic);
+            RunJob("SaveItemSort", "保存分类", type, ids, ShopId, dic);
         }
 
         private void SaveAsTemplate()
