@@ -45,8 +45,21 @@ namespace NetShopClientPresenter
 
         }
 
+        /// <summary>
+        /// Static, so the reset of every sys_downloadPropertyInfo row to updateState 0 happens once
+        /// per process: each downloaded category is offered for update once per run.
+        /// </summary>
+        private static bool hasInitialUpdateState = false;
+
         public IList<EntityCustom> GetSortsWhereNeedUpdateProperty(string productId)
         {
+            if (!hasInitialUpdateState)
+            {
+                hasInitialUpdateState = true;
+                Entity info = new Entity("sys_downloadPropertyInfo");
+                info["updateState"] = 0;
+                info.UpdateByWhere("1=1");
+            }
             string sql = @"select p.sortid,p.latestUpdateTime from sys_downloadPropertyInfo p,prd_syssort s
                         where p.sortid=s.sysSortId and s.productid=" + DataConvert.ToInt(productId) + @" and p.downloadState=1 and p.updateState=0 and p.sorttype=0";
             return DbUtil.FindBySql(sql);

@@ -128,11 +128,11 @@ namespace NetShop.Tests
         }
 
         [Fact]
-        public void UpdatePropertyInfo_RefreshesOnlyTheStaleCategoriesOfTheProduct()
+        public void UpdatePropertyInfo_ADownloadedCategoryOfTheProductIsOfferedOncePerRun()
         {
             int shopId = NewShop(1, "淘宝店");
             int sortId = Insert("sys_sysSort", "sysId", 1);
-            Insert("sys_downloadPropertyInfo", "sortId", sortId, "downloadState", 1, "updateState", 0, "latestUpdateTime", DateTime.Now.AddDays(-3));
+            Insert("sys_downloadPropertyInfo", "sortId", sortId, "downloadState", 1, "updateState", 1, "latestUpdateTime", DateTime.Now.AddDays(-3));
             int id = NewProduct(shopId, "T恤");
             DbUtil.ExecuteSql("update sp_item set spSortId={0} where id={1}", sortId, id);
             PlatformApi.Post("Taobao", "properties", new { sortId = sortId, name = "颜色" });
