@@ -85,6 +85,24 @@ namespace NetShop.Tests
         }
 
         [Fact]
+        public void Update_APictureFromOutsideTheProgramFolder_IsCopiedUnderItAndReadBack()
+        {
+            int id = NewAmazonProduct(NewAmazonShop(), "小说", "SKU1");
+            string outside = System.IO.Path.Combine(Dir, "a1.jpg");
+            System.IO.File.WriteAllBytes(outside, new byte[] { 1, 2, 3 });
+
+            IDbHelper helper = DbHelperFactory.GetDbHelper();
+            helper.BeginTransaction();
+            new AmazonProductDetailController().Update(helper, false, id, Part("sp_item", "name", "小说"), null, null, null, null, null, null, new List<PictureInfo> { new PictureInfo { FullPath = outside } });
+            helper.Commit();
+
+            Entity i = null, content = null, amazon = null, warranty = null, warnings = null, keyWords = null;
+            List<PictureInfo> pictures = null;
+            new AmazonProductDetailController().GetPrdOrTmpInfo(false, id, ref i, ref content, ref amazon, ref warranty, ref warnings, ref keyWords, ref pictures);
+            Assert.Equal(new byte[] { 1, 2, 3 }, System.IO.File.ReadAllBytes(Assert.Single(pictures).FullPath));
+        }
+
+        [Fact]
         public void GetPrdInfo_ListsAChildWithItsParentOnce()
         {
             int shopId = NewAmazonShop();

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Text;
-using System.Windows.Forms;
 using CommonUtil;
 using NetShop.Client.Controller;
 
@@ -15,20 +14,6 @@ namespace NetShop.Tests
     public abstract class CsvTestBase : ProductTestBase
     {
         protected readonly List<MessageEventArgs> Messages = new List<MessageEventArgs>();
-
-        /// <summary>
-        /// The importers copy pictures under the program's folder, the exporters read them from
-        /// there: both folders of the test user go when the test ends.
-        /// </summary>
-        public override void Dispose()
-        {
-            foreach (string folder in new[] { Application.StartupPath, AppConfig.CurrentDomainDirectory })
-            {
-                string pics = Path.Combine(folder, "pic", "tester");
-                if (Directory.Exists(pics)) Directory.Delete(pics, true);
-            }
-            base.Dispose();
-        }
 
         /// <summary>
         /// A picture of the product, its file under the program's folder as the program keeps it.

@@ -1,4 +1,7 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Windows.Forms;
+using CommonUtil;
 using DataUtil;
 using NetShop.Client.Controller;
 using NetShop.Client.DTO;
@@ -10,6 +13,20 @@ namespace NetShop.Tests
     /// </summary>
     public abstract class ProductTestBase : TestBase
     {
+        /// <summary>
+        /// The importers and the product saves copy pictures under the program's folder, the
+        /// exporters read them from there: both folders of the test user go when the test ends.
+        /// </summary>
+        public override void Dispose()
+        {
+            foreach (string folder in new[] { Application.StartupPath, AppConfig.CurrentDomainDirectory })
+            {
+                string pics = Path.Combine(folder, "pic", "tester");
+                if (Directory.Exists(pics)) Directory.Delete(pics, true);
+            }
+            base.Dispose();
+        }
+
         protected static int NewShopSort(int shopId, string sortName)
         {
             Entity sort = new Entity("sys_shopSort");

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
@@ -150,17 +151,27 @@ namespace NetShop.Client.Service
         }
 
         /// <summary>
-        /// Replaces the product's pictures; paths under the program's folder are kept relative to it.
+        /// Replaces the product's pictures, stored relative to the program's folder: a picture
+        /// from elsewhere is copied under the program's picture folder, where the download puts its own.
         /// </summary>
         internal static void SavePictures(IDbHelper dbHelper, int itemId, List<PictureInfo> lstPictureInfo)
         {
             new Entity("sp_pictures", dbHelper).DeleteByWhere("itemId={0}", itemId);
             string startup = System.Windows.Forms.Application.StartupPath + "\\";
+            Entity item = new Entity("sp_item", dbHelper).FindByKey(itemId);
+            string folder = "pic\\" + item.GetString("sszgUserName") + "\\" + item.GetInt("shopId") + "\\productMainPic\\" + itemId + "\\";
             foreach (PictureInfo pic in lstPictureInfo)
             {
+                string path = pic.FullPath;
+                if (!path.StartsWith(startup))
+                {
+                    Directory.CreateDirectory(startup + folder);
+                    path = startup + folder + Guid.NewGuid() + Path.GetExtension(path);
+                    File.Copy(pic.FullPath, path);
+                }
                 Entity e = new Entity("sp_pictures", dbHelper);
                 e["itemId"] = itemId;
-                e["localPath"] = (pic.FullPath ?? "").Replace(startup, string.Empty);
+                e["localPath"] = path.Replace(startup, string.Empty);
                 e["keys"] = pic.PicKey;
                 e["picIndex"] = pic.PicIndex;
                 e.Insert();
