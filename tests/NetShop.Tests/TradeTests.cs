@@ -30,6 +30,20 @@ namespace NetShop.Tests
         }
 
         [Fact]
+        public void UpdateTrade_TakesTheStatusChangedOnThePlatform_OfADownloadedOrder()
+        {
+            int shopId = AddShop(1);
+            PlatformApi.Post("Taobao", "orders", new { id = "T1", sellerId = "seller1", status = "WAIT_SELLER_SEND_GOODS", modified = "2024-05-09 08:00:00" });
+            int orderId = new NetShop.OperateUtil.OrderDownload().Download(new DataUtil.Entity("sys_shop").FindByKey(shopId), "T1");
+            PlatformApi.Put("Taobao", "orders", "T1", new { status = "WAIT_BUYER_CONFIRM_GOODS", modified = "2024-05-10 08:00:00" });
+
+            NetShop.Common.ExcResult result = Run(new UpdateTradeController(), "UpdateTrade", shopId, new DateTime(2024, 5, 10), new DateTime(2024, 5, 11));
+
+            Assert.True(result.ExcSuc);
+            Assert.Equal(2, Order(orderId).GetInt("state"));
+        }
+
+        [Fact]
         public void UpdateTrade_AmazonAndPaipai_ReadTheirOwnStatusNames()
         {
             int amazon = AddShop(5, "A1"), paipai = AddShop(2, "P1");

@@ -12,10 +12,11 @@ namespace NetShop.OperateUtil
     /// downloaded before keeps what was done to it here; its state and the platform's figures
     /// are set again, and its products that are not closed take the order's state.
     /// The platform's order ("orders"): id (the order code), sellerId, status (the platform's
-    /// code), complainState, refundState, buyerNick, buyerMessage, tradeTime, payTime, payment,
-    /// postFee, receiverName, receiverDistrict, receiverStreetAddress, receiverZip, receiverPhone,
-    /// receiverMobile, items [{productName, productSellProperty, skuOuterCode, photo, price, nums,
-    /// totalPrice}]. Its refunds come with it (RefundDownload).
+    /// code), modified (when it last changed, read by OrderStateDownload), complainState,
+    /// refundState, buyerNick, buyerMessage, tradeTime, payTime, payment, postFee, receiverName,
+    /// receiverDistrict, receiverStreetAddress, receiverZip, receiverPhone, receiverMobile, items
+    /// [{productName, productSellProperty, skuOuterCode, photo, price, nums, totalPrice}]. Its
+    /// refunds come with it (RefundDownload).
     /// </summary>
     public class OrderDownload
     {
