@@ -54,7 +54,7 @@ namespace NetShop.Tests
             PlatformApi.Post("Taobao", "orders", new
             {
                 id, sellerId, status, buyerNick = "买家" + id, tradeTime = "2024-05-10 08:00:00", payment = 20m, postFee = 5m, receiverName = "张三",
-                items = new[] { new { productName = "T恤", productSellProperty = "颜色:红", price = 7.5m, nums = 2, totalPrice = 15m } }
+                items = new[] { new { productGUID = "1001", productName = "T恤", productSellProperty = "颜色:红", price = 7.5m, nums = 2, totalPrice = 15m } }
             });
         }
 
@@ -119,6 +119,7 @@ namespace NetShop.Tests
 
             Assert.Equal(new[] { 1, 3 }, DbUtil.FindDtBySql("select state from bill_order where shopId={0} order by orderCode", shopId).Rows.Cast<DataRow>().Select(r => System.Convert.ToInt32(r[0])));
             Assert.Equal("T恤", DbUtil.GetStringBySql("select p.productName from bill_orderProduct p inner join bill_order o on o.id=p.bill_order_id where o.orderCode={0}", "T1"));
+            Assert.Equal("1001", DbUtil.GetStringBySql("select p.productGUID from bill_orderProduct p inner join bill_order o on o.id=p.bill_order_id where o.orderCode={0}", "T1"));
         }
     
         [Fact]

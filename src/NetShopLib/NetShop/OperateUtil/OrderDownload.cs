@@ -15,8 +15,8 @@ namespace NetShop.OperateUtil
     /// code), modified (when it last changed, read by OrderStateDownload), complainState,
     /// refundState, buyerNick, buyerMessage, tradeTime, payTime, payment, postFee, receiverName,
     /// receiverDistrict, receiverStreetAddress, receiverZip, receiverPhone, receiverMobile, items
-    /// [{productName, productSellProperty, skuOuterCode, photo, price, nums, totalPrice}]. Its
-    /// refunds come with it (RefundDownload).
+    /// [{productGUID (the id of the platform's product), productName, productSellProperty,
+    /// skuOuterCode, photo, price, nums, totalPrice}]. Its refunds come with it (RefundDownload).
     /// </summary>
     public class OrderDownload
     {
@@ -73,6 +73,7 @@ namespace NetShop.OperateUtil
                         Entity e = new Entity("bill_orderProduct", helper);
                         e["bill_order_id"] = orderId;
                         e["orderCode"] = key;
+                        e["productGUID"] = (string)p["productGUID"];
                         e["productName"] = (string)p["productName"];
                         e["productSellProperty"] = (string)p["productSellProperty"];
                         e["skuOuterCode"] = (string)p["skuOuterCode"];
