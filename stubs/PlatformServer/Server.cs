@@ -8,6 +8,8 @@
 //   POST /account/pay                {userName, paid}: for tests only
 //   GET|POST /{site}/store/{collection}        list (fields as query filters) | add a record
 //   GET|PUT|DELETE /{site}/store/{collection}/{id}
+//                                    an order (store "orders") added or changed without modified
+//                                    takes the time of that change as modified
 //   GET|POST|DELETE /{site}/files/{path}       a file's bytes; GET /{site}/files/?prefix= lists
 //   GET  /{site}/sortpage?sortId=&pageType=    a category's property page, from the properties held
 //   POST /{site}/deletepic                      deletes the files named in picRealName (a|b), XML answer
@@ -258,6 +260,7 @@ namespace PlatformServer
             {
                 JObject o = Json(body);
                 if (Refused(ctx, site, collection, o)) return;
+                Stamp(collection, o);
                 if (o["id"] == null || o["id"].Type == JTokenType.Null)
                 {
                     long next = records.Select(r => { long n; return long.TryParse((string)r["id"], out n) ? n : 0; }).DefaultIfEmpty(0).Max() + 1;
@@ -281,10 +284,11 @@ namespace PlatformServer
             }
             else if (method == "PUT")
             {
-                JObject merged = (JObject)rec.DeepClone();
-                foreach (JProperty p in Json(body).Properties()) merged[p.Name] = p.Value;
+                JObject changes = Json(body), merged = (JObject)rec.DeepClone();
+                foreach (JProperty p in changes.Properties()) merged[p.Name] = p.Value;
                 if (Refused(ctx, site, collection, merged)) return;
-                foreach (JProperty p in Json(body).Properties()) rec[p.Name] = p.Value;
+                Stamp(collection, changes);
+                foreach (JProperty p in changes.Properties()) rec[p.Name] = p.Value;
                 Save(site, collection, records);
                 Reply(ctx, 200, rec);
             }
@@ -298,6 +302,15 @@ namespace PlatformServer
             {
                 Reply(ctx, 405, new JObject { { "message", "method not allowed" } });
             }
+        }
+
+        /// <summary>
+        /// A platform stamps an order it is sent or changes with the time (modified), unless the
+        /// record gives one.
+        /// </summary>
+        private static void Stamp(string collection, JObject record)
+        {
+            if (collection == "orders" && record["modified"] == null) record["modified"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
         }
 
         /// <summary>

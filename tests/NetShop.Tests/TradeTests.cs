@@ -33,11 +33,11 @@ namespace NetShop.Tests
         public void UpdateTrade_TakesTheStatusChangedOnThePlatform_OfADownloadedOrder()
         {
             int shopId = AddShop(1);
-            PlatformApi.Post("Taobao", "orders", new { id = "T1", sellerId = "seller1", status = "WAIT_SELLER_SEND_GOODS", modified = "2024-05-09 08:00:00" });
+            PlatformApi.Post("Taobao", "orders", new { id = "T1", sellerId = "seller1", status = "WAIT_SELLER_SEND_GOODS" });
             int orderId = new NetShop.OperateUtil.OrderDownload().Download(new DataUtil.Entity("sys_shop").FindByKey(shopId), "T1");
-            PlatformApi.Put("Taobao", "orders", "T1", new { status = "WAIT_BUYER_CONFIRM_GOODS", modified = "2024-05-10 08:00:00" });
+            PlatformApi.Put("Taobao", "orders", "T1", new { status = "WAIT_BUYER_CONFIRM_GOODS" });
 
-            NetShop.Common.ExcResult result = Run(new UpdateTradeController(), "UpdateTrade", shopId, new DateTime(2024, 5, 10), new DateTime(2024, 5, 11));
+            NetShop.Common.ExcResult result = Run(new UpdateTradeController(), "UpdateTrade", shopId, DateTime.Today, DateTime.Today.AddDays(1));
 
             Assert.True(result.ExcSuc);
             Assert.Equal(2, Order(orderId).GetInt("state"));
