@@ -12,10 +12,11 @@ namespace NetShop.OperateUtil
     /// downloaded before keeps what was done to it here; its state and the platform's figures
     /// are set again, and its products that are not closed take the order's state.
     /// The platform's order ("orders"): id (the order code), sellerId, status (the platform's
-    /// code), complainState, refundState, buyerNick, buyerMessage, tradeTime, payTime, payment,
-    /// postFee, receiverName, receiverDistrict, receiverStreetAddress, receiverZip, receiverPhone,
-    /// receiverMobile, items [{productName, productSellProperty, skuOuterCode, photo, price, nums,
-    /// totalPrice}]. Its refunds come with it (RefundDownload).
+    /// code), modified (when it last changed, read by OrderStateDownload), complainState,
+    /// refundState, buyerNick, buyerMessage, tradeTime, payTime, payment, postFee, receiverName,
+    /// receiverDistrict, receiverStreetAddress, receiverZip, receiverPhone, receiverMobile, items
+    /// [{productGUID (the id of the platform's product), productName, productSellProperty,
+    /// skuOuterCode, photo, price, nums, totalPrice}]. Its refunds come with it (RefundDownload).
     /// </summary>
     public class OrderDownload
     {
@@ -72,6 +73,7 @@ namespace NetShop.OperateUtil
                         Entity e = new Entity("bill_orderProduct", helper);
                         e["bill_order_id"] = orderId;
                         e["orderCode"] = key;
+                        e["productGUID"] = (string)p["productGUID"];
                         e["productName"] = (string)p["productName"];
                         e["productSellProperty"] = (string)p["productSellProperty"];
                         e["skuOuterCode"] = (string)p["skuOuterCode"];
