@@ -40,7 +40,7 @@ namespace NetShop.Client.View
             btnSettings.Click += (s, e) => SaveSettings();
             btnPreview.Click += (s, e) => Preview();
             FlowLayoutPanel top = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
-            top.Controls.AddRange(new Control[] { new Label { Text = "联数", AutoSize = true }, numCopies, new Label { Text = "备注", AutoSize = true }, txtMemo, btnSettings, btnPreview });
+            top.Controls.AddRange(new Control[] { new Label { Text = "联数", AutoSize = true }, numCopies, new Label { Text = "备注", AutoSize = true }, txtMemo, btnSettings, btnPreview, U.NewButton("打印", () => U.Print(this, preview.Document)) });
             Controls.Add(U.NewSplit(this, Orientation.Horizontal, 150, grid, preview));
             Controls.Add(lblSender);
             Controls.Add(top);

@@ -9,6 +9,7 @@ using NetShop.Client.Controller;
 using NetShop.Client.DTO;
 using NetShopClientIView;
 using NetShopClientPresenter;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -42,7 +43,7 @@ namespace NetShop.Client.View
             btnSave.Click += (s, e) => Save();
             cboTemplate.SelectedIndexChanged += (s, e) => ShowTemplateInfo();
             FlowLayoutPanel top = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
-            top.Controls.AddRange(new Control[] { new Label { Text = "模板", AutoSize = true }, cboTemplate, btnPreview, new Label { Text = "运单号", AutoSize = true }, txtNo, btnSave });
+            top.Controls.AddRange(new Control[] { new Label { Text = "模板", AutoSize = true }, cboTemplate, btnPreview, U.NewButton("打印", () => U.Print(this, preview.Document)), new Label { Text = "运单号", AutoSize = true }, txtNo, btnSave });
             Controls.Add(preview);
             Controls.Add(lblInfo);
             Controls.Add(top);

@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using DataUtil;
 using NetShop.Client.Controller;
 using NetShop.Client.DTO;
+using U = NetShop.Client.View.PlatformFormUtil;
 
 namespace NetShop.Client.View
 {
@@ -34,7 +35,7 @@ namespace NetShop.Client.View
             btnPreview.Click += (s, e) => Preview();
             btnSave.Click += (s, e) => Save();
             FlowLayoutPanel top = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
-            top.Controls.AddRange(new Control[] { new Label { Text = "模板", AutoSize = true }, cboTemplate, btnPreview, new Label { Text = "运单号", AutoSize = true }, txtNo, btnSave });
+            top.Controls.AddRange(new Control[] { new Label { Text = "模板", AutoSize = true }, cboTemplate, btnPreview, U.NewButton("打印", () => U.Print(this, preview.Document)), new Label { Text = "运单号", AutoSize = true }, txtNo, btnSave });
             Controls.Add(preview);
             Controls.Add(top);
             Load += (s, e) => OnFormLoad();

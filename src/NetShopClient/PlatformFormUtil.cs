@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Drawing.Printing;
 using System.Linq;
 using System.Windows.Forms;
 using CommonUtil;
@@ -11,7 +12,7 @@ namespace NetShop.Client.View
 {
     /// <summary>
     /// What the forms share: buttons, grids, the shops (of a platform) and shop categories in lists,
-    /// the chosen rows, running a controller's job with the progress form, and labelled rows.
+    /// the chosen rows, running a controller's job with the progress form, printing, and labelled rows.
     /// </summary>
     internal static class PlatformFormUtil
     {
@@ -282,6 +283,23 @@ namespace NetShop.Client.View
         {
             panel.Controls.Add(new Label { Text = label, AutoSize = true, Anchor = labelAnchor });
             panel.Controls.Add(control);
+        }
+
+        /// <summary>
+        /// Prints the document (none: nothing) on the printer the user picks in the print dialog;
+        /// false when nothing was printed.
+        /// </summary>
+        public static bool Print(Form owner, PrintDocument document)
+        {
+            if (document == null) return false;
+            using (PrintDialog dialog = new PrintDialog { Document = document, UseEXDialog = true })
+            {
+                if (dialog.ShowDialog(owner) != DialogResult.OK) return false;
+            }
+            // Mono's preview leaves its own controller on the document, which would print to the preview again.
+            document.PrintController = new StandardPrintController();
+            document.Print();
+            return true;
         }
 
         public static TableLayoutPanel NewPanel()
