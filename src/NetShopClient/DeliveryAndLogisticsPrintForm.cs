@@ -21,6 +21,7 @@ namespace NetShop.Client.View
     {
         private readonly DeliveryAndLogisticsPrintController controller = new DeliveryAndLogisticsPrintController();
         private readonly DeliveryTmpController deliveryTmpController = new DeliveryTmpController();
+        private readonly OrderListController orderListController = new OrderListController();
         private readonly ComboBox cboTemplate = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 140 };
         private readonly ComboBox cboDeliveryTmp = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 120 };
         private readonly RadioButton rbCombine = new RadioButton { Text = "合并打印", AutoSize = true, Checked = true };
@@ -45,7 +46,7 @@ namespace NetShop.Client.View
             numCopies.ValueChanged += (s, e) => controller.SetUserConfig("AppConfig", "Logistics", "PrintCopies", numCopies.Value.ToString());
             FlowLayoutPanel top = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
             top.Controls.AddRange(new Control[] { new Label { Text = "快递单模板", AutoSize = true }, cboTemplate, rbCombine, rbSplit, btnLabels,
-                new Label { Text = "发货单模板", AutoSize = true }, cboDeliveryTmp, new Label { Text = "联数", AutoSize = true }, numCopies, btnNotes });
+                new Label { Text = "发货单模板", AutoSize = true }, cboDeliveryTmp, new Label { Text = "联数", AutoSize = true }, numCopies, btnNotes, U.NewButton("打印", Print) });
             Controls.Add(U.NewSplit(this, Orientation.Horizontal, 200, grid, preview));
             Controls.Add(lblSender);
             Controls.Add(top);
@@ -124,6 +125,17 @@ namespace NetShop.Client.View
             grid.DataSource = dt;
             string[] columns = (template.ColumnNames ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             return DeliveryNoteColumns.Document(dt, columns);
+        }
+
+        /// <summary>
+        /// Prints what the preview shows; printed courier labels mark their orders courier-bill printed.
+        /// </summary>
+        private void Print()
+        {
+            if (U.Print(this, preview.Document) && preview.Document is LabelPrintDocument)
+            {
+                orderListController.ModifyIsDeliveryPrint(string.Join(",", orders.Select(o => o.GetInt("id"))));
+            }
         }
 
         private void ShowPreview(PrintDocument document)

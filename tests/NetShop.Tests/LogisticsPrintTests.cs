@@ -94,6 +94,16 @@ namespace NetShop.Tests
         }
 
         [Fact]
+        public void PrintedLabels_MarkTheirOrdersCourierBillPrinted_AsTheOrderPrintScreenDoes()
+        {
+            int other = AddOrder(shopId, "T3", 1);
+
+            new OrderListController().ModifyIsDeliveryPrint(string.Join(",", orders.Select(o => o.GetInt("id"))));
+
+            Assert.Equal(new[] { 1, 1, 0 }, orders.Select(o => o.GetInt("id")).Concat(new[] { other }).Select(id => Order(id).GetInt("isDeliveryPrint")));
+        }
+
+        [Fact]
         public void DeliveryNoteTable_HasARowPerProduct_AndTheGroupsTotals_CombinedUnderOneNumber()
         {
             DeliveryAddressDTO sender = controller.GetDeliveryAddressDto(AddAddress());
