@@ -55,7 +55,6 @@ namespace NetShop.Client.View
             AddEntry("商品", "同名商品", () => new SameNameForm());
             AddEntry("订单", "订单列表", () => new OrderListForm());
             AddEntry("订单", "商品简称", () => new OrderItemShortNameForm());
-            AddEntry("订单", "选择订单添加物流单", () => new ChooseOrderBillForm());
             AddEntry("订单", "交易统计", () => new TradeForm());
             AddEntry("订单", "投诉管理", () => new ComplainViewForm());
             AddEntry("店铺", "下载售后模板", () => new DownLoadAfterSaleTemplateForm());
