@@ -181,8 +181,8 @@ insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, so
 insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, sortIndex) select id, 'orderRemark', '备注', 1, 10 from sys_gridView where controlName='gridOrders';
 insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, sortIndex) select id, 'sellerMessage', '卖家留言', 0, 11 from sys_gridView where controlName='gridOrders';
 insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, sortIndex) select id, 'receiveEndTime', '确认收货截止', 1, 12 from sys_gridView where controlName='gridOrders';
-insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, sortIndex) select id, 'isPrint', '已打快递单', 1, 13 from sys_gridView where controlName='gridOrders';
-insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, sortIndex) select id, 'isDeliveryPrint', '已打发货单', 0, 14 from sys_gridView where controlName='gridOrders';
+insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, sortIndex) select id, 'isDeliveryPrint', '已打快递单', 1, 13 from sys_gridView where controlName='gridOrders';
+insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, sortIndex) select id, 'isPrint', '已打印', 0, 14 from sys_gridView where controlName='gridOrders';
 insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, sortIndex) select id, 'isInvoice', '已开发票', 0, 15 from sys_gridView where controlName='gridOrders';
 insert into sys_gridViewColumn (gridViewId, columnName, headerText, isSelect, sortIndex) select id, 'isAppraise', '已评价', 1, 16 from sys_gridView where controlName='gridOrders';
 -- CSV and file import and export of products and orders
