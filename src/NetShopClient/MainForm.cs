@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Windows.Forms;
 
-using DataUtil;
 using NetShopClientIView;
 using NetShopClientPresenter;
 using OperateUtil;
@@ -112,14 +111,7 @@ namespace NetShop.Client.View
 
         public void RefreshShops()
         {
-            DataTable dt = new DataTable();
-            dt.Columns.Add("编号", typeof(int));
-            dt.Columns.Add("店铺", typeof(string));
-            dt.Columns.Add("平台", typeof(string));
-            foreach (Entity shop in presenter.GetUserShops())
-            {
-                dt.Rows.Add(shop.GetInt("id"), shop.GetString("name"), shop.GetString("sysId"));
-            }
+            DataTable dt = presenter.GetShopTable();
             gridShops.DataSource = dt;
             status.Text = "店铺: " + dt.Rows.Count;
         }

@@ -68,6 +68,20 @@ namespace NetShop.Tests
         }
 
         [Fact]
+        public void MainWindowShops_TakeTheSavedColumns_AndThePlatformsName()
+        {
+            NewShop(5, "亚马逊店");
+            SetColunmSortController controller = new SetColunmSortController();
+            DataTable all, selected;
+            controller.OnLoad("gridShops", "MainForm", out all, out selected);
+            controller.OnSave(new[] { "平台", "店铺" }, (int)all.Rows[0]["gridViewId"]);
+
+            DataTable shops = new MainPresenter(null).GetShopTable();
+            Assert.Equal(new[] { "平台", "店铺" }, shops.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+            Assert.Equal(new object[] { "亚马逊", "亚马逊店" }, shops.Rows[0].ItemArray);
+        }
+
+        [Fact]
         public void DataInfo_CountsTheTasksOfTheUsersShops()
         {
             int shopId = SaveShop(new ShopDTO { Name = "小店", SysId = 1 });
