@@ -84,6 +84,8 @@ namespace NetShop.Client.View
             dt.Columns.Add("stateName");
             foreach (DataRow row in dt.Rows) row["stateName"] = controller.GetSynchStateName(DataConvert.ToInt(row["state"]));
             gridData.DataSource = dt;
+            // Only a row the user chose is reused by 开启同步: the grid keeps none chosen on its own.
+            gridData.ClearSelection();
         }
 
         private void Run(Action action)

@@ -44,6 +44,19 @@ namespace NetShop.Tests
         }
 
         [Fact]
+        public void SynchDownload_OfOrdersOpenedWithNoRowChosen_LeavesTheProductSynchAsItIs()
+        {
+            Entity shop = NewShop("小店", 1, "seller1");
+            SynchDataController controller = new SynchDataController();
+            controller.OpenSynchDownload(shop, (int)ContentTypeEnum.Product, 0);
+
+            Assert.Null(controller.OpenSynchDownload(shop, (int)ContentTypeEnum.OrderInfo, 0));
+
+            Assert.Equal(new[] { 1, 2 }, controller.GetShopSynchDataByShopId(shop.GetInt("id"), 1).Rows.Cast<DataRow>().Select(r => (int)r["contentType"]));
+            Assert.Equal(new[] { 1, 2 }, Server.Load("taobao", "synch").Select(o => (int)o["contentType"]).OrderBy(t => t));
+        }
+
+        [Fact]
         public void SynchDownload_AmazonSendsTheKeys_AndFailuresComeBackAsText()
         {
             Entity shop = NewShop("亚马逊店", 5, "seller5");
