@@ -122,6 +122,24 @@ namespace NetShop.Tests
         }
     
         [Fact]
+        public void AutoDownloadOrder_OfANewShop_QueuesOneOrderTaskAtATime_WhichTakesTheNewOrders()
+        {
+            int shopId = AddShop(1, "s1");
+            new ShopController().CreateDownloadTaskAfterNewShop(shopId, 1, false, false, true);
+            PostOrder("T1", "WAIT_SELLER_SEND_GOODS");
+
+            DownloadTaskRunner.QueueAutoOrderDownloads();
+            DownloadTaskRunner.QueueAutoOrderDownloads();
+            Assert.Equal(1, DbUtil.GetIntBySql("select count(*) from sys_downloadTask where shopId={0} and contentType=2", shopId));
+            DownloadTaskRunner.RunWaitingTasks();
+            PostOrder("T2", "WAIT_SELLER_SEND_GOODS");
+            DownloadTaskRunner.QueueAutoOrderDownloads();
+            DownloadTaskRunner.RunWaitingTasks();
+
+            Assert.Equal(2, DbUtil.GetIntBySql("select count(*) from bill_order where shopId={0}", shopId));
+        }
+
+        [Fact]
         public void TaskConditions_ReadBack_WithTheFormsLists()
         {
             int shopId = AddShop(2, "s1");

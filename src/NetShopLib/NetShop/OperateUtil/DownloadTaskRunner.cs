@@ -3,6 +3,8 @@ using System.Data;
 using System.Threading;
 using CommonUtil;
 using DataUtil;
+using NetShop.Client.DTO;
+using NetShop.Client.Service;
 using NetShopEngine;
 
 namespace NetShop.OperateUtil
@@ -14,7 +16,8 @@ namespace NetShop.OperateUtil
     /// is downloaded into the database (ProductDownload, OrderDownload) and marked done, or failed
     /// with the reason while the rest go on. Before each record the task is read again: a stop, a
     /// delete or a pause from the task list ends the run there. A platform that can't be read
-    /// pauses the task (SERVER_PAUSE) with the reason.
+    /// pauses the task (SERVER_PAUSE) with the reason. At a fixed interval it queues the automatic
+    /// order downloads that the shop screen sets (自动下载订单).
     /// </summary>
     public static class DownloadTaskRunner
     {
@@ -22,6 +25,17 @@ namespace NetShop.OperateUtil
         /// How often the background engine looks for waiting tasks.
         /// </summary>
         private const int PollMilliseconds = 2000;
+
+        /// <summary>
+        /// How often the background engine queues the automatic order downloads.
+        /// </summary>
+        private const int AutoDownloadMilliseconds = 5 * 60 * 1000;
+
+        /// <summary>
+        /// The platforms' sections of the automatic order download settings, as the shop screen
+        /// names them (ShopController.CreateDownloadTaskAfterNewShop).
+        /// </summary>
+        private static readonly string[] AutoDownloadSections = { "taobao", "paipai", "amazon", "pinju", "qqbuy" };
 
         private static readonly object startLock = new object();
         private static readonly object runLock = new object();
@@ -49,10 +63,16 @@ namespace NetShop.OperateUtil
                 }
                 thread = new Thread(() =>
                 {
+                    DateTime lastAutoDownload = DateTime.MinValue;
                     while (true)
                     {
                         try
                         {
+                            if ((DateTime.Now - lastAutoDownload).TotalMilliseconds >= AutoDownloadMilliseconds)
+                            {
+                                lastAutoDownload = DateTime.Now;
+                                QueueAutoOrderDownloads();
+                            }
                             RunWaitingTasks();
                         }
                         catch (Exception ex)
@@ -84,6 +104,31 @@ namespace NetShop.OperateUtil
                 finally
                 {
                     curMsg = null;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Queues an order download task for each shop of the automatic order download settings
+        /// (Shops) of a platform whose AutoDownload is on (unset counts as on, as the shop screen
+        /// reads it), unless one is waiting or running.
+        /// </summary>
+        public static void QueueAutoOrderDownloads()
+        {
+            foreach (string section in AutoDownloadSections)
+            {
+                if (!DataConvert.ToBoolean(UserConfig.GetUserConfig(section, "AutoDownloadOrder", "AutoDownload", "true")))
+                {
+                    continue;
+                }
+                foreach (string shop in UserConfig.GetUserConfig(section, "AutoDownloadOrder", "Shops", "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    int shopId = DataConvert.ToInt(shop);
+                    if (new Entity("sys_downloadTask").CountByWhere("isDelete=0 and shopId={0} and contentType={1} and state in ({2},{3},{4})",
+                        shopId, (int)ContentTypeEnum.OrderInfo, (int)DownloadStateEnum.INIT, (int)DownloadStateEnum.WAIT, (int)DownloadStateEnum.RUNING) == 0)
+                    {
+                        new OrderListService().newDownload(new[] { new DownloadTaskDTO { ShopId = shopId, ContentType = (int)ContentTypeEnum.OrderInfo } });
+                    }
                 }
             }
         }
