@@ -49,7 +49,7 @@ namespace NetShop.Client.View
             bottom.Controls.Add(U.NewButton("停止", controller.StopMoveProduct));
             bottom.Controls.Add(U.NewButton("检查", Check));
             bottom.Controls.Add(U.NewButton("创建上传任务", MakeTasks));
-            bottom.Controls.Add(U.NewButton("开始上传", () => U.Run(this, controller, "reUpload", "开始上传", Copies())));
+            bottom.Controls.Add(U.NewButton("开始上传", Upload));
             bottom.Controls.Add(U.NewButton("刷新状态", RefreshStates));
             Controls.Add(grid);
             Controls.Add(lblState);
@@ -184,6 +184,22 @@ namespace NetShop.Client.View
             }
             controller.SetUploadTask(copies, TargetId);
             ShowRows();
+        }
+
+        /// <summary>
+        /// Starts the copies' upload tasks, then sends them, the oldest first, as the upload task
+        /// list does; an Amazon shop's task, which gathers many records, is not sent from here.
+        /// </summary>
+        private void Upload()
+        {
+            if (U.Run(this, controller, "reUpload", "开始上传", Copies()) == null) return;
+            List<int> started = Copies().Values.Select(d => d.UploadTaskId).Where(id => id > 0).Distinct().OrderBy(id => id).ToList();
+            if (started.Count == 0 || controller.GetShopEntityByShopId(TargetId).GetInt("sysId") == (int)SysInfoEnum.Amazon) return;
+            using (UploadOnlineForm f = new UploadOnlineForm(started))
+            {
+                f.ShowDialog(this);
+            }
+            RefreshStates();
         }
 
         private void RefreshStates()

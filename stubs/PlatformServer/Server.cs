@@ -15,7 +15,7 @@
 //   POST /{site}/deletepic                      deletes the files named in picRealName (a|b), XML answer
 //   POST /{site}/app/register        {account, ...}: the account's application (store "apps"),
 //                                    given keys when it is new; an empty account is refused
-//   POST|PUT of an item (store "items") whose title holds a word of the site's store
+//   POST|PUT of an item (store "items") whose name (or title) holds a word of the site's store
 //                                    "forbiddenWords" ({word}) is refused: 400 naming the word
 //   GET  /{site}/space               {maxSize, usedSize, remainSize} of the site's files (bytes): the
 //                                    capacity is maxSize of the site's store "capacity", else 50 MB;
@@ -314,13 +314,13 @@ namespace PlatformServer
         }
 
         /// <summary>
-        /// A platform refuses an item whose title holds a word of its "forbiddenWords" (records
+        /// A platform refuses an item whose name (a Tmall item's: title) holds a word of its "forbiddenWords" (records
         /// {word}): 400 with a message naming the word.
         /// </summary>
         private bool Refused(HttpListenerContext ctx, string site, string collection, JObject record)
         {
             if (collection != "items") return false;
-            string title = (string)record["title"] ?? "";
+            string title = (string)record["name"] ?? (string)record["title"] ?? "";
             string word = Load(site, "forbiddenWords").Select(w => (string)w["word"]).FirstOrDefault(w => !string.IsNullOrEmpty(w) && title.Contains(w));
             if (word == null) return false;
             Reply(ctx, 400, new JObject { { "message", "商品标题含有违禁词: " + word } });

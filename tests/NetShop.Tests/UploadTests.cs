@@ -60,22 +60,22 @@ namespace NetShop.Tests
             foreach (int t in tasks) Assert.True(RunUpload(t).IsSuc);
 
             List<JObject> items = Server.Load("taobao", "items");
-            Assert.Equal(new[] { "衬衫", "裤子" }, items.Select(i => (string)i["title"]).OrderBy(n => n, StringComparer.Ordinal).ToArray());
+            Assert.Equal(new[] { "衬衫", "裤子" }, items.Select(i => (string)i["name"]).OrderBy(n => n, StringComparer.Ordinal).ToArray());
             Assert.All(items, i => Assert.Equal(12.5m, (decimal)i["price"]));
             Assert.All(items, i => Assert.Equal("seller1", (string)i["sellerId"]));
             Assert.All(tasks, t => Assert.Equal((int)UploadStateEnum.Success, Task(t).GetInt("uploadState")));
-            Assert.Equal((string)items.Single(i => (string)i["title"] == "裤子")["id"], new Entity("sp_item").FindByKey(b).GetString("onLineKey"));
+            Assert.Equal((string)items.Single(i => (string)i["name"] == "裤子")["id"], new Entity("sp_item").FindByKey(b).GetString("onLineKey"));
             Assert.Equal(0, DbUtil.GetIntBySql("select count(*) from sp_listOperation where itemId in ({0},{1}) and isUpload<>1", a, b));
         }
 
         [Fact]
-        public void AnEditedAndDelistedProduct_IsUploadedAgain_TheServersItemChanges()
+        public void AnEditedAndDelistedProduct_IsUploadedAgain_TheServersItemChanges_AndADownloadKeepsIt()
         {
             int shopId = NewShop(1, "淘宝店", "seller1");
             int id = NewProduct(shopId, "旧名");
             RunUpload(MakeTasks(Waiting(shopId)).Single());
             Entity item = null;
-            Assert.True(new ChangeNameController().SaveProductName(id.ToString(), "", "新名", ref item));
+            Assert.True(new ChangeNameController().SaveProductName(id.ToString(), "", "新名", ref item) && new ChangeNameController().SaveProductSellerCode(id.ToString(), "", "新码", ref item));
             Run(new ProductListController(), "EnlistItem", new List<int> { id }, ListOperationEnum.InStock);
 
             List<int> tasks = MakeTasks(Waiting(shopId));
@@ -83,8 +83,11 @@ namespace NetShop.Tests
             foreach (int t in tasks) Assert.True(RunUpload(t).IsSuc);
 
             JObject online = Server.Load("taobao", "items").Single();
-            Assert.Equal("新名", (string)online["title"]);
-            Assert.Equal("instock", (string)online["approveStatus"]);
+            Assert.Equal(new[] { "新名", "新码", "instock" }, new[] { (string)online["name"], (string)online["code"], (string)online["status"] });
+            Assert.Null(new DownloadTaskController().SaveDownLoadTask(new[] { new DownloadTaskDTO { ShopId = shopId, ContentType = (int)ContentTypeEnum.Product } }));
+            DownloadTaskRunner.RunWaitingTasks();
+            item = new Entity("sp_item").FindByKey(id);
+            Assert.Equal(new object[] { "新名", "新码", (int)ProductStateEnum.仓库中 }, new object[] { item.GetString("name"), item.GetString("code"), item.GetInt("state") });
         }
 
         [Fact]

@@ -89,7 +89,7 @@ namespace OperateUtil
             }
             else if (code == "product_onsale" || code == "product_instock")
             {
-                fields = new JObject { { "approveStatus", code == "product_onsale" ? "onsale" : "instock" } };
+                fields = new JObject { { "status", code == "product_onsale" ? "onsale" : "instock" } };
             }
             else
             {
@@ -103,12 +103,12 @@ namespace OperateUtil
             return new JObject
             {
                 { "sellerId", shop.GetString("sellerId") },
-                { "title", item.GetString("name") },
-                { "outerId", item.GetString("code") },
+                { "name", item.GetString("name") },
+                { "code", item.GetString("code") },
                 { "price", item.GetDecimal("price") },
-                { "num", item.GetInt("nums") },
-                { "approveStatus", item.GetInt("state") == (int)ProductStateEnum.出售中 ? "onsale" : "instock" },
-                { "desc", DbUtil.GetStringBySql("select content from sp_itemContent where itemId={0}", item.GetInt("id")) ?? "" }
+                { "nums", item.GetInt("nums") },
+                { "status", item.GetInt("state") == (int)ProductStateEnum.出售中 ? "onsale" : "instock" },
+                { "content", DbUtil.GetStringBySql("select content from sp_itemContent where itemId={0}", item.GetInt("id")) ?? "" }
             };
         }
 
