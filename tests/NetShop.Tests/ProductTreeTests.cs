@@ -111,6 +111,21 @@ namespace NetShop.Tests
         }
 
         [Fact]
+        public void ProductOpeDesChoose_AMoveFromAnotherShopLeavesThatShopsCategories()
+        {
+            int localShop = NewShop(0, "本地"), shopId = NewShop(1, "淘宝店");
+            int scarf = NewShopSort(localShop, "本地围巾"), women = NewShopSort(shopId, "女装");
+            int a = NewProduct(shopId, "T恤", shopSorts: new Dictionary<int, string> { { women, "女装" } });
+            int b = NewProduct(shopId, "围巾", shopSorts: new Dictionary<int, string> { { women, "女装" } });
+
+            Run(new ProductOpeDesChoosePresenter(), "product_move", new List<Entity> { new Entity("prd_product").FindByKey(a) }, 0, 1, localShop, 0, "未分类");
+            Run(new ProductOpeDesChoosePresenter(), "product_move", new List<Entity> { new Entity("prd_product").FindByKey(b) }, scarf, 0, localShop, 0, "本地围巾");
+
+            Assert.Null(new Entity("sp_item").FindByKey(a).GetString("shopSortIds"));
+            Assert.Equal(scarf.ToString(), new Entity("sp_item").FindByKey(b).GetString("shopSortIds"));
+        }
+
+        [Fact]
         public void ProductOpeDesChoose_AFailedProductIsRolledBackAlone()
         {
             int localShop = NewShop(0, "本地");

@@ -16,7 +16,8 @@ namespace NetShopClientService
     {
         /// <summary>
         /// Moves the product out of category oldShopSortId into desSortId (named shopSortPath) of
-        /// shop shopId; isProductTpl tells whether it is a template there.
+        /// shop shopId; isProductTpl tells whether it is a template there. A product of another shop
+        /// leaves that shop's categories behind.
         /// </summary>
         public void MoveProduct(IDbHelper db, Entity en, int desSortId, int isProductTpl, int shopId, int oldShopSortId, string shopSortPath)
         {
@@ -26,8 +27,9 @@ namespace NetShopClientService
             {
                 throw new ArgumentException("目标店铺不存在");
             }
-            List<string> ids = (item.GetString("shopSortIds") ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
-            List<string> names = (item.GetString("shopSortNames") ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            bool sameShop = item.GetInt("shopId") == shopId;
+            List<string> ids = ((sameShop ? item.GetString("shopSortIds") : null) ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            List<string> names = ((sameShop ? item.GetString("shopSortNames") : null) ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
             foreach (int sortId in new[] { oldShopSortId, desSortId })
             {
                 int i = ids.IndexOf(sortId.ToString());
