@@ -10,8 +10,9 @@ namespace NetShop.Client.View
 {
     /// <summary>
     /// The upload browser: sends the started tasks one after another through the upload engine,
-    /// each ending sent (3) or failed (4) with its message; the running one can be turned to
-    /// manual work or stopped, which ends the run. The browser shows no page here.
+    /// each ending sent (3) or failed (4) with its message; turned to manual work, the tasks not
+    /// sent yet wait for the user; stopped, none not sent yet is sent. The browser shows no page
+    /// here, so a waiting task can only be stopped.
     /// </summary>
     public class UploadOnlineForm : Form, IUploadOnlineView
     {
@@ -23,6 +24,7 @@ namespace NetShop.Client.View
         private readonly Queue<int> taskIds;
         private int current;
         private bool running;
+        private bool manual;
 
         public UploadOnlineForm(IEnumerable<int> taskIds)
         {
@@ -34,7 +36,11 @@ namespace NetShop.Client.View
             StartPosition = FormStartPosition.CenterParent;
             FlowLayoutPanel top = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
             Button btnStop = new Button { Text = "停止", AutoSize = true };
-            btnManual.Click += (s, e) => presenter.OnManualOpe();
+            btnManual.Click += (s, e) =>
+            {
+                manual = true;
+                presenter.OnManualOpe();
+            };
             btnStop.Click += (s, e) => presenter.OnStopUpload();
             top.Controls.Add(btnManual);
             top.Controls.Add(btnStop);
@@ -86,7 +92,11 @@ namespace NetShop.Client.View
             BeginInvoke((Action)(() =>
             {
                 btnManual.Enabled = autoExcState;
-                lblState.Text = autoExcState ? "正在自动上传任务" + current : "任务" + current + " 等待手动操作";
+                // false is told at the end of every task too: only manual work waits for the user
+                if (autoExcState || manual)
+                {
+                    lblState.Text = autoExcState ? "正在自动上传任务" + current : "任务" + current + " 等待手动操作";
+                }
             }));
         }
     }

@@ -81,7 +81,7 @@ namespace NetShopClientPresenter
         /// <returns></returns>
         private UploaderEngine GetUploaderEngine(int shopId)
         {
-            return new UploaderEngine(GetUploader(shopId));
+            return new UploaderEngine(GetUploader(shopId), engineCanUse);
         }
 
         /// <summary>
@@ -89,9 +89,9 @@ namespace NetShopClientPresenter
         /// </summary>
         public void OnManualOpe()
         {
-            // Switching to manual only applies while an engine exists and is executing; otherwise
-            // the call is a no-op.
-            if (engineCanUse != null && engineCanUse.InExc)
+            // Switching to manual reaches the latest engine, whose next task's engine takes it over;
+            // before any upload the call is a no-op.
+            if (engineCanUse != null)
             {
                 engineCanUse.TranToManualOperate();
             }
@@ -102,7 +102,7 @@ namespace NetShopClientPresenter
         /// </summary>
         public void OnStopUpload()
         {
-            if (engineCanUse != null && engineCanUse.InExc)
+            if (engineCanUse != null)
             {
                 engineCanUse.Stop();
             }
@@ -115,8 +115,8 @@ namespace NetShopClientPresenter
         public void OnUploadOnline(UploadOnlineDTO dto)
         {
             IUploadTask uploadTask = this.CreateUploadTaskByEntity(dto.TaskId, dto.WB);
-            // Each upload replaces the stored engine, so OnManualOpe and OnStopUpload only reach
-            // the most recent one.
+            // Each upload replaces the stored engine, which takes over the manual work and the stop
+            // of the one before, so OnManualOpe and OnStopUpload reach the tasks after them.
             this.engineCanUse = this.GetUploaderEngine(uploadTask.ShopId);
             uploadTask.EngineCanUse = engineCanUse;
             // Handlers are attached to fresh task and engine objects on every call, so repeated

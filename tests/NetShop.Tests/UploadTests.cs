@@ -2,10 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using System.Threading;
 using DataUtil;
 using NetShop.Client.Controller;
 using NetShop.Client.DTO;
 using NetShop.OperateUtil;
+using NetShopClientDTO;
+using NetShopClientPresenter;
 using NetShopEngine;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -126,24 +129,60 @@ namespace NetShop.Tests
             Assert.Empty(Server.Load("taobao", "items"));
         }
 
-        [Fact]
-        public void ARunningTask_TurnedManualThenStopped_EndsWithoutSendingOrFinishing()
+        /// <summary>
+        /// Two tasks in one upload window, as it runs them: the first is sent, the click comes after
+        /// that, and the window starts the second. Gives the second task.
+        /// </summary>
+        private int SendFirstClickStartSecond(UploadView view, UploadOnlinePresenter presenter, Action click)
         {
             int shopId = NewShop(1, "淘宝店", "seller1");
             NewProduct(shopId, "衬衫");
-            int task = MakeTasks(Waiting(shopId)).Single();
+            NewProduct(shopId, "裤子");
+            List<int> tasks = MakeTasks(Waiting(shopId));
+            presenter.OnUploadOnline(new UploadOnlineDTO { TaskId = tasks[0] });
+            Assert.True(view.Done.WaitOne(10000) && view.IsSuc);
+            click();
+            view.Done.Reset();
+            presenter.OnUploadOnline(new UploadOnlineDTO { TaskId = tasks[1] });
+            return tasks[1];
+        }
 
-            UploadView view = RunUpload(task, (presenter, auto) =>
-            {
-                if (auto) presenter.OnManualOpe();
-                else presenter.OnStopUpload();
-            });
+        [Fact]
+        public void AStopDuringARun_EndsTheNextTaskStoppedAndUnsent()
+        {
+            UploadView view = new UploadView();
+            UploadOnlinePresenter presenter = new UploadOnlinePresenter(view);
 
+            int second = SendFirstClickStartSecond(view, presenter, presenter.OnStopUpload);
+
+            Assert.True(view.Done.WaitOne(10000));
             Assert.False(view.IsSuc);
             Assert.Null(view.ErrMsg);
-            Assert.Equal(new[] { true, false, false }, view.AutoStates.Take(3).ToArray());
-            Assert.Empty(Server.Load("taobao", "items"));
-            Assert.Equal((int)UploadStateEnum.WaitUpload, Task(task).GetInt("uploadState"));
+            Assert.Single(Server.Load("taobao", "items"));
+            Assert.Equal((int)UploadStateEnum.WaitUpload, Task(second).GetInt("uploadState"));
+        }
+
+        [Fact]
+        public void ManualWorkDuringARun_TheNextTaskWaitsUnsent_UntilAStopEndsIt()
+        {
+            UploadView view = new UploadView();
+            UploadOnlinePresenter presenter = new UploadOnlinePresenter(view);
+            ManualResetEvent waiting = new ManualResetEvent(false);
+
+            int second = SendFirstClickStartSecond(view, presenter, () =>
+            {
+                presenter.OnManualOpe();
+                view.OnAuto = auto => { if (!auto) waiting.Set(); };
+            });
+
+            Assert.True(waiting.WaitOne(10000));
+            Assert.Single(Server.Load("taobao", "items"));
+            presenter.OnStopUpload();
+            Assert.True(view.Done.WaitOne(10000));
+            Assert.False(view.IsSuc);
+            Assert.Null(view.ErrMsg);
+            Assert.Single(Server.Load("taobao", "items"));
+            Assert.Equal((int)UploadStateEnum.WaitUpload, Task(second).GetInt("uploadState"));
         }
 
         [Fact]

@@ -7,9 +7,10 @@ namespace NetShopEngine
 {
     /// <summary>
     /// Sends a product or an order's operation to its shop's platform through an uploader, one
-    /// run at a time on a worker thread. A run starts in automatic work; turned to manual work
-    /// before it sends, it waits for the user, who ends it with Stop. A stopped run ends
-    /// successfully with the result "用户已取消操作"; every run ends through ExcFinish.
+    /// run at a time on a worker thread. An engine works automatically unless turned to manual
+    /// work; it takes over the manual work and the stop of the engine of the task before it. In
+    /// manual work a run waits for the user, who ends it with Stop; a run stopped before it sends
+    /// ends successfully with the result "用户已取消操作"; every run ends through ExcFinish.
     /// The browser of the online upload shows no page here: the uploader works over HTTP.
     /// </summary>
     public class UploaderEngine : BaseEngine
@@ -18,20 +19,26 @@ namespace NetShopEngine
 
         private readonly BaseUploader uploader;
         private readonly object sync = new object();
-        private bool autoExc;
+        private bool autoExc = true;
         private bool stopped;
 
-        public UploaderEngine(BaseUploader uploader)
+        /// <summary>
+        /// last: the engine of the task before, or null.
+        /// </summary>
+        public UploaderEngine(BaseUploader uploader, UploaderEngine last)
         {
             this.uploader = uploader;
+            if (last != null)
+            {
+                lock (last.sync)
+                {
+                    autoExc = last.autoExc;
+                    stopped = last.stopped;
+                }
+            }
         }
 
         public event AutoExcChangedEventHandler AutoExcChanged;
-
-        /// <summary>
-        /// True from the start of a run until its end is told.
-        /// </summary>
-        public bool InExc { get; private set; }
 
         public void UploadOnline(MyWebBrowser wb, Entity shop, ContentTypeEnum contentType, DataOpeType dataOpeType, Entity entity, int operateId)
         {
@@ -51,12 +58,6 @@ namespace NetShopEngine
         /// </summary>
         public void Upload(Entity shop, ContentTypeEnum contentType, DataOpeType dataOpeType, Entity entity, string detailUrl, int operateId)
         {
-            lock (sync)
-            {
-                InExc = true;
-                autoExc = false;
-                stopped = false;
-            }
             Thread worker = new Thread(() => Run(shop, contentType, dataOpeType, entity, detailUrl, operateId));
             worker.IsBackground = true;
             worker.Start();
@@ -67,7 +68,7 @@ namespace NetShopEngine
             ExcFinishEventArgs e;
             try
             {
-                SetAutoExc(true);
+                SetAutoExc(null);
                 if (WaitForAutoExc())
                 {
                     uploader.Upload(shop, contentType, dataOpeType, entity, detailUrl, operateId);
@@ -82,7 +83,6 @@ namespace NetShopEngine
             {
                 e = new ExcFinishEventArgs(false, ex, ex.Message);
             }
-            InExc = false;
             OnExcFinish(e);
         }
 
@@ -101,21 +101,25 @@ namespace NetShopEngine
             }
         }
 
-        private void SetAutoExc(bool value)
+        /// <summary>
+        /// Sets the work (null keeps it) and tells it.
+        /// </summary>
+        private void SetAutoExc(bool? value)
         {
-            bool last;
+            bool last, current;
             lock (sync)
             {
                 last = autoExc;
-                autoExc = value;
+                current = autoExc = value ?? autoExc;
                 Monitor.PulseAll(sync);
             }
             AutoExcChangedEventHandler handler = AutoExcChanged;
-            if (handler != null) handler(this, last, value);
+            if (handler != null) handler(this, last, current);
         }
 
         /// <summary>
-        /// Turns the run to manual work: what it has not sent yet waits for the user.
+        /// Turns to manual work: what it has not sent yet, and the runs of the engines that take over
+        /// from this one, wait for the user.
         /// </summary>
         public void TranToManualOperate()
         {
@@ -123,7 +127,7 @@ namespace NetShopEngine
         }
 
         /// <summary>
-        /// Ends the run before it sends.
+        /// Ends the run before it sends, and the runs of the engines that take over from this one.
         /// </summary>
         public void Stop()
         {
