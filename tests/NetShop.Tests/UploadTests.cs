@@ -87,7 +87,7 @@ namespace NetShop.Tests
 
             JObject online = Server.Load("taobao", "items").Single();
             Assert.Equal(new[] { "新名", "新码", "instock" }, new[] { (string)online["name"], (string)online["code"], (string)online["status"] });
-            Assert.Null(new DownloadTaskController().SaveDownLoadTask(new[] { new DownloadTaskDTO { ShopId = shopId, ContentType = (int)ContentTypeEnum.Product } }));
+            Assert.Null(new DownloadTaskController().SaveDownLoadTask(new[] { new NetShop.Client.DTO.DownloadTaskDTO { ShopId = shopId, ContentType = (int)ContentTypeEnum.Product } }));
             DownloadTaskRunner.RunWaitingTasks();
             item = new Entity("sp_item").FindByKey(id);
             Assert.Equal(new object[] { "新名", "新码", (int)ProductStateEnum.仓库中 }, new object[] { item.GetString("name"), item.GetString("code"), item.GetInt("state") });
