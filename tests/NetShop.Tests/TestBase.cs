@@ -108,7 +108,6 @@ namespace NetShop.Tests
         protected class UploadView : IUploadOnlineView
         {
             public readonly ManualResetEvent Done = new ManualResetEvent(false);
-            public readonly List<bool> AutoStates = new List<bool>();
             public Action<bool> OnAuto;
             public bool IsSuc;
             public string ErrMsg;
@@ -122,7 +121,6 @@ namespace NetShop.Tests
 
             public void AutoExcSateChange(bool autoExcState)
             {
-                AutoStates.Add(autoExcState);
                 if (OnAuto != null) OnAuto(autoExcState);
             }
         }
@@ -130,11 +128,10 @@ namespace NetShop.Tests
         /// <summary>
         /// Runs a task through the online presenter, as the browser form does.
         /// </summary>
-        protected static UploadView RunUpload(int taskId, Action<UploadOnlinePresenter, bool> onAuto = null)
+        protected static UploadView RunUpload(int taskId)
         {
             UploadView view = new UploadView();
             UploadOnlinePresenter presenter = new UploadOnlinePresenter(view);
-            if (onAuto != null) view.OnAuto = auto => onAuto(presenter, auto);
             presenter.OnUploadOnline(new UploadOnlineDTO { TaskId = taskId });
             Assert.True(view.Done.WaitOne(10000));
             return view;
