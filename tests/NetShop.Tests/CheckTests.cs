@@ -128,6 +128,20 @@ namespace NetShop.Tests
         }
 
         [Fact]
+        public void CheckPrdComplete_ProductWithoutDescriptionRow_IsFoundAndSaved()
+        {
+            int id = CompleteProduct(NewShop(1, "淘宝店"), "T恤", "A1");
+            DbUtil.ExecuteSql("delete from sp_itemContent where itemId={0}", id);
+            CheckOneCompleteWayController controller = new CheckOneCompleteWayController();
+            IList<Entity> products = null, contents = null, shops = null, amazon = null, warranty = null, warnings = null, keyWords = null;
+            Dictionary<int, Dictionary<int, string>> pictures = null;
+            controller.GetEntitysForPrd(new List<int> { id }, ref products, ref contents, ref pictures, ref shops, ref amazon, ref warranty, ref warnings, ref keyWords);
+
+            Assert.Equal("描述未填写", controller.CheckPrdComplete(products[0], contents, pictures[id], shops, null, null, null, null));
+            Assert.Equal("描述未填写", DbUtil.GetStringBySql("select invalidReason from chk_productComplete where id={0} and valid=0", id));
+        }
+
+        [Fact]
         public void CheckPrdComplete_ProductMissingFields_IsFoundAndSaved_AFixedOneIsSavedValid()
         {
             int shopId = NewShop(1, "淘宝店");

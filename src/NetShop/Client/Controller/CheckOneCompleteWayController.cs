@@ -74,8 +74,8 @@ namespace NetShop.Client.Controller
             int shopId = prdInfo.GetInt("shopId");
             // The indexer throws KeyNotFoundException when the product's shop is not in listShop.
             int sysId = shopDic[shopId];
-            // The indexer throws KeyNotFoundException when the product has no content entry.
-            string content = contentDic[prdInfo.GetInt("id")];
+            // A product with no content entry is checked with empty content.
+            string content = contentDic.ContainsKey(prdInfo.GetInt("id")) ? contentDic[prdInfo.GetInt("id")] : "";
 
 
             // sysId 1, 2 and 6 use the factory checker, and 5 uses the Amazon checker. Any other
