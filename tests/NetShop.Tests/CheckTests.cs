@@ -128,6 +128,21 @@ namespace NetShop.Tests
         }
 
         [Fact]
+        public void DownloadPicture_AFileOfThatNameThere_SavesUnderANewName()
+        {
+            string tag = "<img src=\"" + GoodPic("b.png") + "\">";
+            string content = tag;
+            string folder = Path.Combine(Dir, "pics");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "1.png"), "old");
+            int timeOut = 0;
+
+            Assert.True(new CheckOneProductWayController().DownloadPicture(ref content, tag, folder, "1", true, ref timeOut));
+
+            Assert.Equal("GIF89a", File.ReadAllText(Path.Combine(folder, "1(1).png")));
+        }
+
+        [Fact]
         public void CheckPrdComplete_ProductWithoutDescriptionRow_IsFoundAndSaved()
         {
             int id = CompleteProduct(NewShop(1, "淘宝店"), "T恤", "A1");

@@ -451,7 +451,7 @@ namespace NetShop.Client.Controller
                 re.ReadWriteTimeout = 30000;//写入超时
                 re.Headers.Set("Pragma", "no-cache");
                 request = re.GetResponse();
-                // A text/ response writes no file, yet the method still returns true with
+                // A text/ response writes no file, and the method returns false with
                 // fileFullName empty.
                 if (!request.ContentType.ToLower().StartsWith("text/")) //结果不是text图片
                 {
@@ -469,6 +469,10 @@ namespace NetShop.Client.Controller
                             wf.Write(bytes, 0, n);
                         }
                     } while (n > 0);
+                }
+                else
+                {
+                    isResult = false;
                 }
             }
             catch (Exception ex)
@@ -554,12 +558,12 @@ namespace NetShop.Client.Controller
             {
                 ext = ".jpg";
             }
-            fileName = filePath + fileName + ext;
-            if (File.Exists(fileName))
+            var newFileName = filePath + fileName + ext;
+            if (File.Exists(newFileName))
             {
-                fileName = GetNewFileName(src, filePath, fileName + "(1)");
+                newFileName = GetNewFileName(src, filePath, fileName + "(1)");
             }
-            return fileName;
+            return newFileName;
         }
 
         /// <summary>
