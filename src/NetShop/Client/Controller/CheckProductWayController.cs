@@ -474,6 +474,7 @@ public IList<DataTable> DoSameName(DataTable dt, int index)
             else  // 相同数据保存完毕
             {
                 DataTable dtss = dt_temp.Copy();   //保存dttemp
+                dtss.TableName = "SameCode" + index;
                 if (dtss.Rows.Count > 1)
                 {
                     same_name.Add(dtss);
@@ -1366,7 +1367,10 @@ public IList<DataTable> DoSameName(DataTable dt, int index)
 
                     if (regKey2 != null)
                     {
-                        value = DataConvert.ToInt(regKey2.GetValue("explorer.exe"));
+                        if (regKey2.GetValue("explorer.exe") != null)
+                        {
+                            value = DataConvert.ToInt(regKey2.GetValue("explorer.exe"));
+                        }
                     }
                 }
             }
