@@ -100,6 +100,19 @@ namespace NetShop.Tests
         }
 
         [Fact]
+        public void ReimportIntoAnotherShop_KeepsTheFieldsOfTheProductInTheRealShop()
+        {
+            int workShop = NewShop(1, "淘宝店");
+            int realShop = NewShop(2, "拍拍店");
+            Import(new TaobaoCsvParseController(realShop, workShop, WriteFile("first.csv", Header + "\r\nT恤,,19.9,5,A1,\r\n"), ',', null, false, true));
+            new BaseService().SetUserConfig("TaoBao", "ImportCover", "price", "false", "tester");
+
+            Import(new TaobaoCsvParseController(realShop, workShop, WriteFile("again.csv", Header + "\r\nT恤,,25,8,A1,\r\n"), ',', null, false, false));
+
+            Assert.Equal(19.9m, DbUtil.FindDtBySql("select price from sp_item where shopId={0}", realShop).Rows.Cast<DataRow>().Single()[0]);
+        }
+
+        [Fact]
         public void CancelledExport_LeavesNoFileBehind()
         {
             int shopId = NewShop(1, "淘宝店");

@@ -399,7 +399,7 @@ namespace NetShop.Client.Controller
                         // flags passed to the Handle methods further down.
                         if (!mCheckAllNew)
                         {
-                            DataUtil.Entity itemEnt = productDetailService.GetItemEnt(onlineKey,prodCode, prodName, shopId);
+                            DataUtil.Entity itemEnt = productDetailService.GetItemEnt(onlineKey,prodCode, prodName, realShopId);
                             if (itemEnt != null)
                             {
                                 productDTO.id = itemEnt.GetInt("id");
