@@ -1,5 +1,4 @@
 using System.Data;
-using System.Threading;
 using DataUtil;
 using NetShop.Client.Controller;
 using NetShop.Client.Service;
@@ -22,7 +21,6 @@ namespace NetShop.Tests
             NetShop.Common.ExcResult r = Run(new ImportPellevoBkInfoController(), "SaveBkInfo", withoutProduct, withProduct, imported);
 
             Assert.Equal(0, r.ResultList[0]);
-            for (int i = 0; i < 100 && new Entity("pellevo_bkInfo").CountByWhere("skuCode='A1'") == 0; i++) Thread.Sleep(50);
             Assert.Equal(product, DbUtil.GetIntBySql("select itemId from pellevo_bkInfo where skuCode='A1'"));
             Assert.Equal(30, DbUtil.GetIntBySql("select warehouseNums from pellevo_bkInfo where skuCode='A1'"));
             DataTable z9 = DbUtil.FindDtBySql("select * from pellevo_bkInfo where skuCode='Z9'");

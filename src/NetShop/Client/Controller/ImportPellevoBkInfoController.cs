@@ -49,12 +49,13 @@ namespace NetShop.Client.Controller
                     // imported again and not duplicated.
                     service.DelBkInfo(yipdt);
                 }
+                Thread a = null;
                 if (prdscdt.Rows.Count >0)
                 {
                     // Rows that have product data are saved on a background thread while this
-                    // thread saves the other rows. The method can therefore return before that
-                    // thread has finished.
-                    Thread a = new Thread(new ParameterizedThreadStart(ImportBkInfo));
+                    // thread saves the other rows. The method waits for that thread before it
+                    // returns.
+                    a = new Thread(new ParameterizedThreadStart(ImportBkInfo));
                     a.IsBackground = true;
                     a.Start(prdscdt);
                 }
@@ -73,8 +74,11 @@ namespace NetShop.Client.Controller
                         }
                     }
                 }
-               // The failure count is read when this loop ends, so it may not yet include failures
-               // from the background thread.
+               // The failure count is read after the background thread has finished.
+               if (a != null)
+               {
+                   a.Join();
+               }
                resultList.Add(inserFail);
             }
            
