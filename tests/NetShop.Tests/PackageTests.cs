@@ -28,5 +28,20 @@ namespace NetShop.Tests
             Assert.False(Directory.Exists(Path.Combine(Dir, "out", "tmp")));
             Assert.Null(new ImportExportController().OnFindShopsInSDFFile(WriteFile("x.sdf", "not a database")));
         }
+
+        [Fact]
+        public void PackageExport_LeavesAFolderNamedTmpBesideTheFileAlone()
+        {
+            int id = NewProduct(NewShop(1, "甲店"), "T恤", "A1");
+            string note = Path.Combine(Dir, "out", "tmp", "note.txt");
+            Directory.CreateDirectory(Path.GetDirectoryName(note));
+            File.WriteAllText(note, "mine");
+
+            Export(new SszgWriteController(new[] { id.ToString() }, Path.Combine(Dir, "out", "货.sszg")));
+
+            Assert.Equal("导出成功", LastMessage);
+            Assert.Equal("mine", File.ReadAllText(note));
+            Assert.Single(Directory.GetDirectories(Path.Combine(Dir, "out")));
+        }
     }
 }

@@ -238,8 +238,8 @@ namespace NetShop.Client.Controller
                 bgWorker = sender as BackgroundWorker;
 
                 // Strips the file name to leave the folder with its trailing separator. For
-                // example, "D:\out\a.sszg" gives "D:\out\", and the temporary folder becomes
-                // "D:\out\tmp\".
+                // example, "D:\out\a.sszg" gives "D:\out\", and the temporary folder becomes a
+                // new, uniquely named "tmp_..." folder under "D:\out\".
                 string fileFolder = filePath.Replace(Path.GetFileName(filePath), "");
 
                 //文件临时目录
@@ -249,14 +249,14 @@ namespace NetShop.Client.Controller
                     tmpFolder = tmpFolder + "\\";
                 }
 
-                tmpFolder = tmpFolder + "tmp\\";
+                tmpFolder = tmpFolder + "tmp_" + Guid.NewGuid().ToString("N") + "\\";
 
                 if (!Directory.Exists(tmpFolder))
                 {
                     Directory.CreateDirectory(tmpFolder);
                 }
 
-                // The database file is named after the chosen file. "a.sszg" gives "tmp\a.sdf".
+                // The database file is named after the chosen file. "a.sszg" gives "tmp_...\a.sdf".
                 string sdfFileNameNoExt = Path.GetFileNameWithoutExtension(filePath);
 
                 string sdfFileName = tmpFolder + sdfFileNameNoExt + ".sdf";
@@ -424,14 +424,20 @@ namespace NetShop.Client.Controller
                 string errorMsg = string.Empty;
                 
                 // Packs everything under tmp (the .sdf and the picture folder) into
-                // "<folder><name>.sszg". The error text is not checked, and the temporary folder
-                // is removed next either way.
+                // "<folder><name>.sszg". The temporary folder is removed next either way, and a
+                // non-empty error text is reported as a failure.
                 NetShop.Common.Zip.PackFiles(zipFileName, tmpFolder2,out errorMsg);
 
 
                 if (Directory.Exists(tmpFolder))
                 {
                     Directory.Delete(tmpFolder,true);
+                }
+
+                if (!string.IsNullOrEmpty(errorMsg))
+                {
+                    this.SendMessage(errorMsg, -1, "0");
+                    return;
                 }
 
                 // A cancel that arrives after packing also removes the finished .sszg file through
