@@ -18,6 +18,7 @@ namespace NetShop.Client.Controller
         MoveProductService service;
         private delegate void MoveProductDelegate(Dictionary<int, string> productIdAndCategoryIds, Dictionary<int, int> dicPrdIdAndToSysSortId, Dictionary<int, TransSellProToAmazonInfo> dicPrdIdAndTransSellProToAmazonInfo, int targetShopId, int fromSysId, int toSysId, bool isCopy);
         private delegate void DisposeWebBrowserDelegate();
+        private delegate string ConvertDescDelegate(string desc);
         WebBrowser wb;
         HtmlElement bodyHe;
         //是否终止搬家
@@ -87,6 +88,7 @@ namespace NetShop.Client.Controller
             this.MaxProgress = productIdAndCategoryIds.Keys.Count;
             this.CurProgress = 0;
             //异步开始方法
+            this.isStopMove = false;
             MoveProductDelegate dele = new MoveProductDelegate(this.MoveProduct);
             // MoveProduct runs on a thread-pool thread. The callback runs after it ends, whether
             // it finished, stopped or gave up on items, and its only job is to release the
@@ -268,10 +270,13 @@ namespace NetShop.Client.Controller
                 {
                     if (bodyHe != null)
                     {
-                        bodyHe.InnerHtml = desc;
-                        if (bodyHe.InnerHtml != null)
+                        if (wb.InvokeRequired)
                         {
-                            desc = bodyHe.InnerText;
+                            desc = (string)wb.Invoke(new ConvertDescDelegate(this.ConvertDesc), desc);
+                        }
+                        else
+                        {
+                            desc = this.ConvertDesc(desc);
                         }
                         return desc;
                     }
@@ -280,6 +285,17 @@ namespace NetShop.Client.Controller
                         System.Threading.Thread.Sleep(1000);
                     }
                 }
+            }
+            return desc;
+        }
+
+        //在UI线程上转换描述
+        private string ConvertDesc(string desc)
+        {
+            bodyHe.InnerHtml = desc;
+            if (bodyHe.InnerHtml != null)
+            {
+                desc = bodyHe.InnerText;
             }
             return desc;
         }
