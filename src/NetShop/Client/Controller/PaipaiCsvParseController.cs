@@ -392,7 +392,7 @@ namespace NetShop.Client.Controller
                     if (isCoverPhoto || checkAllNew)
                     {
                         string mainPic = this.picAddress + NetShopEngine.LoginUser.CurrentUser.UserName + "\\" + this.shopId + "\\productMainPic\\" + productId + "\\";
-                        if (Directory.Exists(mainPic))
+                        if (Directory.Exists(mainPic) && new[] { picFileName, picFileName2, picFileName3, picFileName4, picFileName5 }.Any(f => !string.IsNullOrEmpty(f) && (File.Exists(f) || File.Exists(picPath + Path.GetFileName(f)))))
                         {
                             Directory.Delete(mainPic, true);
                         }
@@ -452,7 +452,7 @@ namespace NetShop.Client.Controller
                     var itemRow = new Entity("sp_item", helper).FindByKey(productId);
                     if (itemRow != null)
                     {
-                        itemRow[" photoModified"] = 1;
+                        itemRow["photoModified"] = 1;
                         itemRow.UpdateByKey();
                     }
 
@@ -726,7 +726,7 @@ namespace NetShop.Client.Controller
                                         // again later in that text, so a repeated key is not
                                         // expanded twice.
                                         string tempText = paramValue.IndexOf("^") != -1 ? paramValue.Substring(0, paramValue.IndexOf("^")) : "";
-                                        if (tempText.IndexOf("|" + fieldValue.Split(new char[] { ':' })[0] + ":", tempText.IndexOf(fieldValue) + fieldValue.Split(new char[] { ':' })[0].Length) == -1)
+                                        if (tempText.IndexOf("|" + fieldValue.Split(new char[] { ':' })[0] + ":", Math.Min(tempText.IndexOf(fieldValue) + fieldValue.Split(new char[] { ':' })[0].Length, tempText.Length)) == -1)
                                         {
                                             string val = Convert.ToString(defValue, 2);
                                             char[] arrName = val.ToCharArray();
