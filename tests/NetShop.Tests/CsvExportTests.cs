@@ -57,5 +57,19 @@ namespace NetShop.Tests
             AssertReadBack(2, (file, shops, ids) => new PaipaiCsvWriteController(file, shops, ids),
                 (shop, file, pics) => new PaipaiCsvParseController(shop, shop, file, ',', pics + Path.DirectorySeparatorChar, false, true));
         }
+
+        [Fact]
+        public void PaipaiExport_AProductWithSixPictures_GetsItsDescriptionFile()
+        {
+            int shopId = NewShop(2, "源店");
+            int item = NewProduct(shopId, "T恤", "A1", "<p>纯棉</p>");
+            for (int i = 1; i <= 6; i++) AddPicture(item, "f" + i + ".jpg", "jpeg " + i);
+            string file = Path.Combine(Dir, "out", "items.csv");
+
+            Export(new PaipaiCsvWriteController(file, new[] { shopId.ToString() }, new[] { item.ToString() }));
+
+            string desc = Directory.GetFiles(Path.Combine(Dir, "out", "items"), "*.htm").Single();
+            Assert.Equal("<p>纯棉</p>", File.ReadAllText(desc, System.Text.Encoding.GetEncoding(936)));
+        }
     }
 }

@@ -193,8 +193,12 @@ namespace NetShop.Client.Controller
                                 // braces, e.g. "ab.jpg" becomes "{AB}.jpg". A name without a "."
                                 // throws here.
                                 fileName = "{" + fileName.Substring(0, fileName.LastIndexOf(".")).ToUpper() + "}";
-                                // Only five photo columns exist, so a sixth picture makes "photo6"
-                                // throw, and the remaining work for that row is skipped.
+                                // Only five photo columns exist, so pictures after the fifth are
+                                // not listed in the sheet or copied.
+                                if (j > 5)
+                                {
+                                    break;
+                                }
                                 dt.Rows[i]["photo" + j++] = fileName + extension;
                                 string curPath = AppConfig.CurrentDomainDirectory + path;
                                 string destPath = (folderName.EndsWith("\\") ? folderName : folderName + "\\") + fileName + extension;
@@ -415,7 +419,7 @@ namespace NetShop.Client.Controller
                 Directory.Delete(folderName, true);
             }
 
-            string folder = filePath.Substring(0, filePath.LastIndexOf("\\")) + "\\desc\\";
+            string folder = folderName;
 
             //删除描述文件夹
             if (Directory.Exists(folder))
