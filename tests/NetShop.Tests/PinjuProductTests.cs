@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using System.Threading;
 using CommonUtil;
 using DataUtil;
 using NetShop.Client.Controller;
@@ -47,6 +48,19 @@ namespace NetShop.Tests
             Assert.Equal(0, r.ResultList[0]);
             Assert.Null(new Entity("sp_item").FindByKey(id));
             Assert.Equal(new[] { "pj/keep.jpg" }, PhotoFiles());
+        }
+
+        [Fact]
+        public void Deleted_APictureWithAStyledTag_IsRemovedWithoutHanging()
+        {
+            PlatformApi.SendBytes("POST", PhotoSpace + "files/pj/a.jpg", new byte[] { 1 }, "image/jpeg");
+            string style = "margin: 0; padding: 0; border: 0; width: 750px; height: 500px; display: block; float: none; vertical-align: top; text-align: center; line-height: 0; font-size: 0; max-width: 100%;";
+            int id = NewProduct(NewShop(6, "品聚店"), "茶杯", content: "<img src=\"" + PhotoSpace + "files/pj/a.jpg\" style=\"" + style + "\">");
+            Thread delete = new Thread(() => Run(new PinjuProductListController(), "DelItemInfo", new List<int> { id }, "0", NodeProductStateEnum.已删除, true)) { IsBackground = true };
+            delete.Start();
+
+            Assert.True(delete.Join(20000));
+            Assert.Empty(PhotoFiles());
         }
 
         [Fact]

@@ -31,7 +31,7 @@ namespace NetShop.Client.Controller
         /// Captures the quoted src value as the "url" group, with either double or single quotes;
         /// an unquoted src is not captured here.
         /// </summary>
-        private string srcPatern = "<img(.|\\s)*src=\\s*((\"(?<url>[^\"]*)\")|('(?<url>[^']*)'))";
+        private string srcPatern = "<img[\\s\\S]*src=\\s*((\"(?<url>[^\"]*)\")|('(?<url>[^']*)'))";
         /// <summary>
         /// Used only as a gate: an img fragment must contain a src attribute in this looser form
         /// before the quoted url is extracted.
