@@ -71,8 +71,17 @@ namespace NetShop.Client.Controller.Product
             }
             else
             {
-                result.LoadXml(MyPhotoService.AddNetPicture(loginSequence, directoryId, sourceUrl
-                                                            , null));
+                try
+                {
+                    result.LoadXml(MyPhotoService.AddNetPicture(loginSequence, directoryId, sourceUrl
+                                                                , null));
+                }
+                catch (Exception exp)
+                {
+                    timeOut = timeOut + 1;
+                    Log.WriteLog(exp);
+                    return false;
+                }
             }
             // The reply XML must contain isSuccess and error nodes. If either is missing, this
             // throws instead of being counted.
@@ -132,7 +141,7 @@ namespace NetShop.Client.Controller.Product
             byte[] imgbytes = null;
             try
             {
-                fs = new System.IO.FileStream(fileName, System.IO.FileMode.Open);
+                fs = new System.IO.FileStream(fileName, System.IO.FileMode.Open, System.IO.FileAccess.Read);
                 int size = (int)fs.Length;
                 imgbytes = new byte[size];
                 // The file is read with a single Read call of its full length, so the whole file
