@@ -196,6 +196,22 @@ namespace NetShop.Tests
         }
 
         [Fact]
+        public void ProductPhotoMoveController_AFullYupooSpaceEndsTheMoveOfProductsSharingAPicture()
+        {
+            int shopId = Shop(1, "淘宝店");
+            string content = "<img src=\"" + Picture("taobao", "a.jpg") + "\">";
+            int[] ids = { NewProduct(shopId, "一", content: content), NewProduct(shopId, "二", content: content) };
+            PlatformApi.Post("Yupoo", "capacity", new { maxSize = 0 });
+            MessageEventArgs end = null;
+            Thread move = new Thread(() => end = new Controller(shopId, PhotoSpaceTypeEnum.Yupoo, ids).Move()) { IsBackground = true };
+            move.Start();
+
+            Assert.True(move.Join(30000));
+            Assert.True(end.UrgentErrOccor);
+            Assert.StartsWith("当前又拍图片空间已满", end.UrgentErrInfo);
+        }
+
+        [Fact]
         public void ProductPhotoMoveController_MovesThreeProductsAtATimeAndStopsWhenAsked()
         {
             int shopId = Shop(1, "淘宝店");

@@ -205,6 +205,14 @@ namespace NetShop.Client.Controller
             }
         }
 
+        private bool TryGetSouceUrl(string souceUrl, out string url)
+        {
+            lock (_lockObj2)
+            {
+                return dicSourceUrl.TryGetValue(souceUrl, out url);
+            }
+        }
+
 
         /// <summary>
         /// 搬家图片
@@ -333,9 +341,16 @@ namespace NetShop.Client.Controller
                 totalPhotoNums = CheckItemContentPic.GetPhotoNumWhichCanMove(HttpUtility.HtmlDecode(oldContent), spaceType, _shop, false);
 
                 //只要oldDesc包括file://图片，直接跳过淘宝上传图片，直接搬家
-                string newContent = GetMovedNewUrl(itemId, HttpUtility.HtmlDecode(oldContent), totalPhotoNums, out timeOut,out notFind,out _urgentErrOccor,out _urgentErrInfo);
+                bool urgentErrOccor;
+                string urgentErrInfo;
+                string newContent = GetMovedNewUrl(itemId, HttpUtility.HtmlDecode(oldContent), totalPhotoNums, out timeOut,out notFind,out urgentErrOccor,out urgentErrInfo);
+                if (urgentErrOccor)
+                {
+                    _urgentErrInfo = urgentErrInfo;
+                    _urgentErrOccor = true;
+                }
 
-                if (!_urgentErrOccor)
+                if (!urgentErrOccor)
                 {
                     bool removePic = false;
 
@@ -791,17 +806,17 @@ namespace NetShop.Client.Controller
                                     i++;
 
                                     //判断是否出现搬家重复
-                                    if (dicSourceUrl.ContainsKey(sourceUrl) && dicSourceUrl[sourceUrl] != sourceUrl/*非空*/)
+                                    string movingUrl;
+                                    if (TryGetSouceUrl(sourceUrl, out movingUrl) && movingUrl != sourceUrl/*非空*/)
                                     {
-                                        // This read happens without the lock. If the other thread
-                                        // fails and removes the key, the indexer throws, and that
-                                        // exception is not caught inside this loop.
-                                        while (string.IsNullOrEmpty(dicSourceUrl[sourceUrl]))
+                                        // Each read takes the lock. If the other thread fails and
+                                        // removes the key, the wait ends and the original link is kept.
+                                        while (TryGetSouceUrl(sourceUrl, out movingUrl) && string.IsNullOrEmpty(movingUrl))
                                         {
                                             Thread.Sleep(1000);
                                         }
 
-                                        newImgSrc = dicSourceUrl[sourceUrl];
+                                        newImgSrc = movingUrl ?? sourceUrl;
                                     }
                                     else
                                     {
@@ -820,7 +835,7 @@ namespace NetShop.Client.Controller
                                         {
                                             try
                                             {
-                                                if (!dicSourceUrl.ContainsKey(sourceUrl))
+                                                if (!TryGetSouceUrl(sourceUrl, out movingUrl))
                                                 {
                                                     //设置sourceurl为空表示下载中
                                                     AddSouceUrl(sourceUrl, string.Empty);
@@ -908,11 +923,12 @@ namespace NetShop.Client.Controller
                                                 }
 
                                                 // urgentErrOccor is only set by the Taobao, Paipai
-                                                // and Yupoo calls. Breaking here leaves the URL's
-                                                // empty in-progress marker in dicSourceUrl, because
-                                                // the cleanup below is skipped.
+                                                // and Yupoo calls. The URL's empty in-progress
+                                                // marker is removed before breaking, because the
+                                                // cleanup below is skipped.
                                                 if (urgentErrOccor)
                                                 {
+                                                    RemoveShouceUrl(sourceUrl);
                                                     break;
                                                 }
 
