@@ -150,6 +150,20 @@ namespace NetShop.Tests
         }
 
         [Fact]
+        public void DeleteAll_NoStateOfTheOrder_KeepsTheFirstMade()
+        {
+            int shopId = NewShop(1, "淘宝店");
+            int a = NewProduct(shopId, "同名");
+            int b = NewProduct(shopId, "同名");
+            SetState(a, 3, "2020-01-02");
+            SetState(b, 3, "2020-01-01");
+
+            new SameNameController().DeleteAllSameNameOrSameCodeProduct(NewGroup(shopId, "同名", a, b).ToString(), 0);
+
+            Assert.Equal(new[] { b }, Left(a, b));
+        }
+
+        [Fact]
         public void MergeData_TheKeptProductTakesWhatItLacks_TheDuplicateGoesToTheRecycleBin()
         {
             int shopId = NewShop(1, "淘宝店");

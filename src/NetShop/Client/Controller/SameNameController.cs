@@ -92,8 +92,8 @@ namespace NetShop.Client.Controller
                     if (firstProductId != 0) break;
                 }
             }
-            // If no state yields a keeper, firstProductId stays 0 and every row whose productId is
-            // not "0" is deleted, which can be the whole group.
+            // If no state yields a keeper, the first made of the whole group is kept.
+            if (firstProductId == 0) firstProductId = service.GetFirstProduct(dtSameProduct.Select());
             foreach (DataRow drSameProduct in dtSameProduct.Rows)
             {
                 if (drSameProduct["productId"].ToString() != firstProductId.ToString())
