@@ -898,6 +898,10 @@ namespace NetShop.Client.Controller
                     // The description is loaded as HTML into a detached body element and only its
                     // InnerText is returned, so all markup, including img tags, is dropped for
                     // this target platform.
+                    if (wb.InvokeRequired)
+                    {
+                        return (string)wb.Invoke(new Func<int, int, string, string>(FormatHtml), fromSysId, toSysId, desc);
+                    }
                     bodyHe.InnerHtml = desc;
                     if (bodyHe.InnerHtml == null)
                     {
