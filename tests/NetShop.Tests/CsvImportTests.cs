@@ -62,6 +62,33 @@ namespace NetShop.Tests
         }
 
         [Fact]
+        public void Taobao5Csv_AFileWithoutTheShopCategoryColumnIsImportedWhole()
+        {
+            int shopId = NewShop(1, "淘宝店");
+            string csv = WriteFile("items.csv", "version 1.00\r\ntitle,cid\r\n宝贝名称,宝贝价格,宝贝数量\r\nT恤,19.90,5\r\n", Encoding.Unicode);
+
+            Import(new Taobao5CsvParseController(shopId, shopId, csv, ',', null, false, true));
+
+            Assert.Equal(5, DbUtil.GetIntBySql("select nums from sp_item where shopId={0}", shopId));
+        }
+
+        [Fact]
+        public void Taobao5Csv_AReimportWhosePictureFileIsGone_KeepsTheStoredPicture()
+        {
+            int shopId = NewShop(1, "淘宝店");
+            string picDir = Path.Combine(Dir, "pics");
+            string file = WriteFile("pics/p1.tbi", "jpeg bytes");
+            string csv = WriteFile("items.csv", "version 1.00\r\ntitle,cid\r\n宝贝名称,店铺类目,新图片,数字ID\r\nT恤,,p1:1:0:|;,1001\r\n", Encoding.Unicode);
+            Import(new Taobao5CsvParseController(shopId, shopId, csv, ',', picDir, false, true));
+            File.Delete(file);
+
+            Import(new Taobao5CsvParseController(shopId, shopId, csv, ',', picDir, false, false));
+
+            string pic = DbUtil.GetStringBySql("select localPath from sp_pictures");
+            Assert.Equal("jpeg bytes", File.ReadAllText(Path.Combine(Application.StartupPath, pic)));
+        }
+
+        [Fact]
         public void PaipaiCsv_TwoProductsAreImportedWithPictureDescriptionShopCategoryAndStock()
         {
             int shopId = NewShop(2, "拍拍店");

@@ -95,7 +95,7 @@ namespace NetShop.Client.Controller
 
                 string shopSortIds = string.Empty;
                 string shopSortNames = string.Empty;
-                this.HandleShopSort(record["店铺类目"], out shopSortIds, out shopSortNames);
+                this.HandleShopSort(record.ContainsKey("店铺类目") ? record["店铺类目"] : string.Empty, out shopSortIds, out shopSortNames);
 
                 productDTO.shopSortIds = shopSortIds;
                 productDTO.shopSortNames = shopSortNames;
@@ -409,6 +409,7 @@ namespace NetShop.Client.Controller
         {
             string photoValue = record.ContainsKey("新图片") ? record["新图片"] : string.Empty;
             string path = picPath;
+            dicCustomPhotos.Clear();
 
             if (string.IsNullOrEmpty(path))
             {
@@ -422,7 +423,6 @@ namespace NetShop.Client.Controller
 
             try
             {
-                dicCustomPhotos.Clear();
                 // Matches two photo entry shapes. The first is "name:d:d:digits:digits|", a
                 // property image. The second is "name:d:d:" with an optional "|" or ";", a main
                 // image.
@@ -436,12 +436,10 @@ namespace NetShop.Client.Controller
                     if (!isCoverPhoto && !checkAllNew)
                         return;
                     string prodPicPath = this.picAddress + NetShopEngine.LoginUser.CurrentUser.UserName + @"\" + this.shopId + @"\productMainPic\" + productId + @"\";
-                    if (Directory.Exists(prodPicPath))
-                    {
-                        // The product's picture folder is emptied first, so a re-import replaces
-                        // the copies instead of adding more.
-                        Directory.Delete(prodPicPath, true);
-                    }
+                    // The product's picture folder is emptied before the first copy, so a re-import
+                    // replaces the copies instead of adding more. Nothing is emptied if none of the
+                    // source files exist.
+                    bool folderCleared = false;
 
                     bool isAddImg;
                     foreach (Match match in matches)
@@ -473,6 +471,11 @@ namespace NetShop.Client.Controller
 
                         if (File.Exists(picFile))
                         {
+                            if (!folderCleared && Directory.Exists(prodPicPath))
+                            {
+                                Directory.Delete(prodPicPath, true);
+                            }
+                            folderCleared = true;
                             // A new GUID name per copy means File.Copy never collides with an
                             // existing file.
                             string prodPicFile = prodPicPath + Guid.NewGuid().ToString() + @".jpg";
@@ -502,7 +505,7 @@ namespace NetShop.Client.Controller
                 Entity entity = new Entity("sp_item", helper).FindByKey(productId);
                 if (entity != null)
                 {
-                    entity[" photoModified"] = 1;
+                    entity["photoModified"] = 1;
                     entity.UpdateByKey();
                 }
 
