@@ -71,5 +71,18 @@ namespace NetShop.Tests
             string desc = Directory.GetFiles(Path.Combine(Dir, "out", "items"), "*.htm").Single();
             Assert.Equal("<p>纯棉</p>", File.ReadAllText(desc, System.Text.Encoding.GetEncoding(936)));
         }
+
+        [Fact]
+        public void Taobao5Export_WritesTheFoodProductionStartDate()
+        {
+            int shopId = NewShop(1, "源店");
+            int item = NewProduct(shopId, "茶叶", "C1");
+            Insert("sp_foodSecurity", "itemId", item, "sysId", 1, "productDateStart", new DateTime(2020, 1, 1), "productDateEnd", new DateTime(2020, 6, 30));
+            string file = Path.Combine(Dir, "out", "items.csv");
+
+            Export(new Taobao5CsvWriteController(file, new[] { shopId.ToString() }, new[] { item.ToString() }));
+
+            Assert.Contains("product_date_end:2020-06-30;product_date_start:2020-01-01", File.ReadAllText(file));
+        }
     }
 }

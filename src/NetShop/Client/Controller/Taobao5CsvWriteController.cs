@@ -578,9 +578,9 @@ namespace NetShop.Client.Controller
                 {
                     foodSecurity += "product_date_end:" + CommonUtil.DataConvert.ToDateTime(dt.Rows[i]["productDateEnd"]).ToString("yyyy-MM-dd") + ";";
                 }
-                if (!string.IsNullOrEmpty(CommonUtil.DataConvert.ToString(dt.Rows[i]["productDateEnd"])))
+                if (!string.IsNullOrEmpty(CommonUtil.DataConvert.ToString(dt.Rows[i]["productDateStart"])))
                 {
-                    foodSecurity += "product_date_start:" + CommonUtil.DataConvert.ToDateTime(dt.Rows[i]["productDateEnd"]).ToString("yyyy-MM-dd") + ";";
+                    foodSecurity += "product_date_start:" + CommonUtil.DataConvert.ToDateTime(dt.Rows[i]["productDateStart"]).ToString("yyyy-MM-dd") + ";";
                 }
                 if (!string.IsNullOrEmpty(CommonUtil.DataConvert.ToString(dt.Rows[i]["stockDateEnd"])))
                 {
@@ -700,7 +700,7 @@ namespace NetShop.Client.Controller
                         // When this entry has the same parent as the one before it, its text is
                         // added to the previous value with ';' and no new ID is added. This keeps
                         // the ID list and the value list the same length.
-                        if (propValueList.Count >= 2 && propValueList[propValueList.Count - 1].GetInt("parentId") == propValueList[propValueList.Count - 2].GetInt("parentId"))
+                        if (CommonUtil.DataConvert.ToInt(levels) >= 2 && propValueList.Count >= 2 && propValueList[propValueList.Count - 1].GetInt("parentId") == propValueList[propValueList.Count - 2].GetInt("parentId"))
                         {
                             userInputPropValues = userInputPropValues.TrimEnd(',');
                             userInputPropValues = userInputPropValues + ";" + userInputPropValueName + ",";
@@ -753,9 +753,9 @@ namespace NetShop.Client.Controller
                 if (customProps[i]["keys"] != null || customProps[i]["parentPropertyValue"] != null)
                 {
                     string parentPropertyValue = customProps[i]["parentPropertyValue"] == null ? "" : customProps[i]["parentPropertyValue"].ToString();
-                    // If keys is null but parentPropertyValue is not, this ToString throws and the
-                    // whole product fails.
-                    string keys = customProps[i]["keys"].ToString();
+                    // If keys is null, an empty string is used and parentPropertyValue takes its
+                    // place.
+                    string keys = customProps[i]["keys"] == null ? "" : customProps[i]["keys"].ToString();
                     if (keys.IndexOf(":") == -1 && !string.IsNullOrEmpty(parentPropertyValue))
                     {
                         keys = parentPropertyValue;
