@@ -371,6 +371,9 @@ namespace NetShop.Client.Controller
         {
             //图片内容
             string photoInfo = record.ContainsKey("新图片") ? record["新图片"] : string.Empty;
+            // Cleared for every record so custom images from a previous product never leak
+            // into this one's properties.
+            dicCustomPhotos.Clear();
 
             // Without a picture folder or picture text there is nothing to copy. In that case
             // photoModified is not touched and the existing picture rows stay.
@@ -384,9 +387,6 @@ namespace NetShop.Client.Controller
             }
             try
             {
-                // Cleared for every record so custom images from a previous product never leak
-                // into this one's properties.
-                dicCustomPhotos.Clear();
                 //对图片规则进行分析
                 MatchCollection picRuleColl = Regex.Matches(photoInfo, @"((\w|-|!|\.)*?:\d:\d\:\d+:\d+\|)|((\w|\s|-|!|\.)*?:\d:\d:\|?;?)");
                 List<string> picList = new List<string>();
@@ -399,13 +399,10 @@ namespace NetShop.Client.Controller
                         return;
                     }
                     string fileNameFolder = picAddress + NetShopEngine.LoginUser.CurrentUser.UserName + @"\" + this.shopId + @"\productMainPic\" + productId + @"\";
-                    // The product's picture folder is wiped before copying, so a re-import
-                    // replaces every earlier local copy. This happens even if none of the source
-                    // files turn out to exist.
-                    if (Directory.Exists(fileNameFolder))
-                    {
-                        Directory.Delete(fileNameFolder, true);
-                    }
+                    // The product's picture folder is wiped before the first copy, so a re-import
+                    // replaces every earlier local copy. Nothing is wiped if none of the source
+                    // files exist.
+                    bool folderCleared = false;
                     foreach (Match ruleItem in picRuleColl)
                     {
                         //是否为自定义属性图片规则
@@ -441,6 +438,11 @@ namespace NetShop.Client.Controller
                         }
                         if (File.Exists(orginalPicFileName))
                         {
+                            if (!folderCleared && Directory.Exists(fileNameFolder))
+                            {
+                                Directory.Delete(fileNameFolder, true);
+                            }
+                            folderCleared = true;
                             // A fresh GUID name avoids collisions between copies. The file keeps
                             // its bytes under a .jpg name.
                             string newPicFileName = this.picAddress + NetShopEngine.LoginUser.CurrentUser.UserName + @"\" + this.shopId + @"\productMainPic\" + productId + "\\" + Guid.NewGuid() + ".jpg";
@@ -469,13 +471,12 @@ namespace NetShop.Client.Controller
                 var productEntity = new DataUtil.Entity("sp_item",helper).FindByKey(productId);
                 if (productEntity != null)
                 {
-                    productEntity[" photoModified"] = 1;
+                    productEntity["photoModified"] = 1;
                     productEntity.UpdateByKey();
                 }
 
                 // Existing picture rows are replaced only when at least one plain picture was
-                // copied. Otherwise the old rows remain even though their folder was deleted
-                // above.
+                // copied. Otherwise the old rows remain.
                 if (picPathList != null && picPathList.Length > 0)
                 {
                     var picEntity = new DataUtil.Entity("sp_pictures",helper);
