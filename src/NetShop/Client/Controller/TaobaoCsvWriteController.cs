@@ -124,6 +124,7 @@ namespace NetShop.Client.Controller
                 // Reports the total row count before the loop starts, so progress values from
                 // ReportProgress(i + 1) can be scaled against it.
                 this.SendMessage(string.Empty, dtProducts.Rows.Count, null);
+                List<DataRow> failedRows = new List<DataRow>();
                 for (int i = 0; i < dtProducts.Rows.Count; i++)
                 {
                     // Cancellation is checked before each product. It deletes any partial CSV and
@@ -288,9 +289,14 @@ namespace NetShop.Client.Controller
                     {
                         ExceptionLog.WriteLog(string.Format("在导出商品“{0}”时出错：{1}", dtProducts.Rows[i]["name"], ex.Message));
                         this.errorCount++;
+                        failedRows.Add(dtProducts.Rows[i]);
                         continue;
                     }
                     this.bgWorker.ReportProgress(i + 1);
+                }
+                foreach (DataRow failedRow in failedRows)
+                {
+                    dtProducts.Rows.Remove(failedRow);
                 }
                 // PrepareCSVData returns null on error, and WriteCSV receives that null.
                 if (dtProducts.Rows.Count > 0)
@@ -305,9 +311,8 @@ namespace NetShop.Client.Controller
                     }
                     this.WriteCSV(false, (int)SysId.SellOnTaobao, this.filePath, data, fieldCount);
                 }
-                // The success count is total rows minus failures, but failed rows are still
-                // included in the file.
-                this.SendMessage("导出成功", -1, (dtProducts.Rows.Count - this.errorCount).ToString());
+                // The success count is the number of rows left after failed rows were removed.
+                this.SendMessage("导出成功", -1, dtProducts.Rows.Count.ToString());
             }
             catch (Exception ex)
             {
@@ -749,7 +754,7 @@ namespace NetShop.Client.Controller
                 if (lstItemCat[i]["keys"] != null || lstItemCat[i]["parentPropertyValue"] != null)
                 {
                     string parentPropertyValue = lstItemCat[i]["parentPropertyValue"] == null ? "" : lstItemCat[i]["parentPropertyValue"].ToString();
-                    string keys = lstItemCat[i]["keys"].ToString();
+                    string keys = lstItemCat[i]["keys"] == null ? "" : lstItemCat[i]["keys"].ToString();
                     // As in HandleProperty, keys that lack a pid:vid pair are replaced by
                     // parentPropertyValue.
                     if (keys.IndexOf(":") == -1 && !string.IsNullOrEmpty(parentPropertyValue))
