@@ -59,20 +59,19 @@ namespace NetShop.Tests
         }
 
         [Fact]
-        public void OrderCsv_AMissingRequiredColumnStillImportsTheOrder_AFileOfAnotherPlatformIsRefused()
+        public void OrderCsv_AnOrderMissingARequiredColumnIsNotImported_AFileOfAnotherPlatformIsRefused()
         {
             int shopId = NewShop(1, "淘宝店");
             string missing = WriteFile("missing.csv", "订单编号,订单状态,收货人姓名,商品名称,数量\r\n3001,交易成功,赵六,袜子,2\r\n");
             string other = WriteFile("other.csv", "商品名称,价格\r\n袜子,5\r\n");
 
             Import(Importer(shopId, missing));
+            Assert.Equal("总共有1条数据，成功导入了0条数据...", LastMessage);
             DoWorkEventArgs refused = Import(Importer(shopId, other));
 
-            Assert.Equal(3, DbUtil.GetIntBySql("select state from bill_order where orderCode='3001'"));
-            Assert.Equal("袜子", DbUtil.GetStringBySql("select productName from bill_orderProduct where orderCode='3001'"));
             Assert.Equal("错误", refused.Result);
             Assert.Equal("发生错误：选择文件与平台不一致，请重新选择文件或平台", LastMessage);
-            Assert.Equal(1, DbUtil.GetIntBySql("select count(*) from bill_order"));
+            Assert.Equal(0, DbUtil.GetIntBySql("select count(*) from bill_order"));
         }
     }
 }

@@ -198,12 +198,16 @@ namespace NetShop.Client.Controller
             }
             catch (Exception e)
             {
-                // Every other exception is logged and swallowed here, including the
-                // MissingFieldCsvException thrown above. The order keeps whatever fields were set
+                // The MissingFieldCsvException thrown above reaches the caller. Every other
+                // exception is logged and swallowed here. The order keeps whatever fields were set
                 // before the failure and is still added to orderList.
                 if (e.Message == "选择的CSV文件与平台不一致")
                 {
                     throw new Exception(e.Message);
+                }
+                if (e is MissingFieldCsvException)
+                {
+                    throw;
                 }
                 NetShopEngine.ExceptionLog.WriteLog(e);
             }
@@ -451,8 +455,12 @@ namespace NetShop.Client.Controller
                 {
                     throw new Exception(e.Message);
                 }
-                // Only the mismatch text is rethrown. Missing required columns are logged, and the
-                // partly filled order continues.
+                // The mismatch text and missing required columns reach the caller. Other errors
+                // are logged, and the partly filled order continues.
+                if (e is MissingFieldCsvException)
+                {
+                    throw;
+                }
                 NetShopEngine.ExceptionLog.WriteLog(e);
             }
         }
