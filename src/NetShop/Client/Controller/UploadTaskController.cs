@@ -364,15 +364,21 @@ namespace NetShop.Client.Controller
                 Dictionary<int, Entity> amazonItemKeyWordsDic = new Dictionary<int, Entity>();
                 Dictionary<int, Dictionary<int, string>> amazonDicPicIndexAndFullPath = new Dictionary<int, Dictionary<int, string>>();
 
-                if (markedPhotoSpaceNameDic.Count > 0) {
+                if (amazoninItemIdList.Count > 0) {
                     this.service.GetAmazonItemData(amazoninItemIdList, out amazonsp_itemDic, out amazonItemContenDic, 
                         out amazonItemDic, out amazonItemWarrantyDic, out amazonItemWarningsDic, out amazonItemKeyWordsDic, out amazonDicPicIndexAndFullPath, out amazonShopDic);
                 }
 
-                // The progress total counts both kinds of items, but only items in itemDic are
-                // checked here.
+                // The progress total counts both kinds of items, and both kinds are checked here.
                 int classCount = itemDic.Count + amazonsp_itemDic.Count;
                 Dictionary<int, int> resultMap = CheckItemData(classCount, itemDic, itemContentDic, dicPicIndexAndFullPath, shopDic);
+                Dictionary<int, int> amazonResultMap = CheckAmazonItemData(itemDic.Count, classCount, markedPhotoSpaceNameDic, amazonsp_itemDic, amazonItemContenDic,
+                    amazonItemDic, amazonItemWarrantyDic, amazonItemWarningsDic, amazonItemKeyWordsDic, amazonDicPicIndexAndFullPath, amazonShopDic);
+                foreach (KeyValuePair<int, int> pair in amazonResultMap) {
+                    if (!resultMap.ContainsKey(pair.Key)) {
+                        resultMap.Add(pair.Key, pair.Value);
+                    }
+                }
                 resultList.Add(resultMap);
             }
         }
@@ -444,7 +450,7 @@ namespace NetShop.Client.Controller
             Dictionary<int, int> resultMap = new Dictionary<int, int>();
             MaxProgress = count;
             string str = "共有需要检测 " + count + " 个新增或编辑商品," + Environment.NewLine;
-            CurProgress = 0;
+            CurProgress = index;
             foreach (int key in amazonsp_itemDic.Keys)
             {
                 index++;
