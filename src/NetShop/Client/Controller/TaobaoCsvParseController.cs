@@ -83,10 +83,7 @@ namespace NetShop.Client.Controller
                 string shopSortIds = string.Empty;
                 string shopSortNames = string.Empty;
 
-                // The indexer throws KeyNotFoundException when the shop-category column is absent.
-                // That error is swallowed by the catch below, so the name is set but nothing after
-                // this line is.
-                HandleShopSort(record["店铺类目"], out shopSortIds, out shopSortNames);
+                HandleShopSort(record.ContainsKey("店铺类目") ? record["店铺类目"] : string.Empty, out shopSortIds, out shopSortNames);
 
                 productDTO.shopSortIds = shopSortIds;
                 productDTO.shopSortNames = shopSortNames;
