@@ -75,7 +75,7 @@ namespace NetShop.Client.Controller
                 //类目单独处理
                 string shopSortIds;
                 string shopSortNames;
-                string columnValue = record["店铺类目"];
+                string columnValue = record.ContainsKey("店铺类目") ? record["店铺类目"] : string.Empty;
                 HandleShopSort(columnValue, out shopSortIds, out shopSortNames);
                 productDTO.shopSortIds = shopSortIds;
                 productDTO.shopSortNames = shopSortNames;
