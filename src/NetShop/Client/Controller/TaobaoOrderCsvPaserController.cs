@@ -700,8 +700,12 @@ namespace NetShop.Client.Controller
                 {
                     throw new Exception(e.Message);
                 }
-                // Only the Excel mismatch text is rethrown. Missing-field errors are logged here
-                // and never reach the caller's counter.
+                // The Excel mismatch text and missing required columns reach the caller. Other
+                // errors are logged here.
+                if (e is MissingFieldCsvException)
+                {
+                    throw;
+                }
                 NetShopEngine.ExceptionLog.WriteLog(e);
             }
         }
