@@ -696,7 +696,7 @@ namespace NetShop.Client.Controller
                         }
 
                         // 无法知道层次的情况下，如果父节点相等，父节点keys也相等，相邻的两个放到一起 
-                        if (listMaxTwoLevelProperty.Count >= 2
+                        if (DataConvert.ToInt(levels) >= 2 && listMaxTwoLevelProperty.Count >= 2
                             && listMaxTwoLevelProperty[listMaxTwoLevelProperty.Count - 1].GetInt("parentId") == listMaxTwoLevelProperty[listMaxTwoLevelProperty.Count - 2].GetInt("parentId"))
                         {
                             userInputPropValues = userInputPropValues.TrimEnd(',');
