@@ -109,7 +109,7 @@ namespace NetShop.Client.Controller
 
                 // Passes the total row count before any progress is reported.
                 SendMessage("", dtProducts.Rows.Count, null);
-
+                List<DataRow> failedRows = new List<DataRow>();
                 for (int index = 0; index < dtProducts.Rows.Count; index++)
                 {
                     // Cancelling removes the partly written CSV and the image folder, because
@@ -277,15 +277,19 @@ namespace NetShop.Client.Controller
                     }
                     catch (Exception ex)
                     {
-                        // The failed row is logged and counted but stays in the table, so it is
-                        // still written to the CSV with any columns already filled. It also gets
-                        // no progress report.
+                        // The failed row is logged, counted and later removed from the table, so
+                        // it is not written to the CSV. It also gets no progress report.
                         ExceptionLog.WriteLog("在导出商品“" + dtProducts.Rows[index]["name"] + "”时出错：" + ex.Message);
                         errorCount++;
+                        failedRows.Add(dtProducts.Rows[index]);
                         continue;
                     }
                     // Index + 1 so that the last row reports the full row count.
                     bgWorker.ReportProgress(index + 1);
+                }
+                foreach (DataRow failedRow in failedRows)
+                {
+                    dtProducts.Rows.Remove(failedRow);
                 }
 
                 if (dtProducts.Rows.Count > 0)
@@ -300,9 +304,9 @@ namespace NetShop.Client.Controller
                     WriteCSV(true,1 , filePath, outputData, 24);
                 }
 
-                // Reports how many rows were processed without a caught error. Rows that failed
-                // are still present in the file.
-                SendMessage("导出成功", -1, (dtProducts.Rows.Count - errorCount).ToString());
+                // Reports how many rows were processed without a caught error, the rows left after
+                // failed rows were removed.
+                SendMessage("导出成功", -1, dtProducts.Rows.Count.ToString());
             }
             catch (Exception ex)
             {
