@@ -103,7 +103,7 @@ namespace NetShop.Client.Controller
                 // The row count is sent first, apparently so the receiver can size its progress
                 // range before ReportProgress(i + 1) is called.
                 SendMessage("", dt.Rows.Count, null);
-            
+                List<DataRow> failedRows = new List<DataRow>();
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
                     //如果取消操作则退出   商品数量可能比较大，加到循环里更合适些
@@ -227,13 +227,18 @@ namespace NetShop.Client.Controller
                         // report is skipped, so progress can finish below the row count.
                         ExceptionLog.WriteLog("在导出商品“" + dt.Rows[i]["name"] + "”时出错：" + exx.Message);
                         errorCount += 1;
+                        failedRows.Add(dt.Rows[i]);
                         continue;
                     }
 
                     bgWorker.ReportProgress(i + 1);
                 }
-                // Failed rows are still in the table and still written, with whatever columns were
+                // Failed rows are removed, so they are not written with whatever columns were
                 // filled before the failure.
+                foreach (DataRow failedRow in failedRows)
+                {
+                    dt.Rows.Remove(failedRow);
+                }
                 if (dt.Rows.Count > 0)    //数据比较少时，修改导出功能，在写入清单之前，先判断表格数量       普通商品
                 {
 
@@ -249,8 +254,7 @@ namespace NetShop.Client.Controller
                     // base class.
                     WriteCSV(false, (int)EnumSiteType.拍拍, filePath, newData, 30);//把表格内容写入清单
                 }
-                // The reported count is the table's row count, not the number of rows that
-                // succeeded; errorCount is not included.
+                // The reported count is the number of rows left after failed rows were removed.
                 SendMessage("导出成功", -1, dt.Rows.Count.ToString());
             }
             catch (Exception ex)
