@@ -283,7 +283,7 @@ namespace NetShop.Client.Controller
         /// its quoted src is taken from srcPatern's "url" group.
         /// </summary>
         string imgPatern = "(\\<img[^\\>]+\\>)|(<img(.|\\s)>)|(<img>)|(<img/>)";
-        string srcPatern = @"<img(.|\s)*src=\s*((""(?<url>[^""]*)"")|('(?<url>[^']*)'))";
+        string srcPatern = @"<img[\s\S]*src=\s*((""(?<url>[^""]*)"")|('(?<url>[^']*)'))";
 
         string strRight = "<img\\b[^<>]*?\\bsrc[\\s\\t\\r\\n]*=[\\s\\t\\r\\n]*[\"']?[\\s\\t\\r\\n]*(?<imgUrl>[^\\s\\t\\r\\n\"'<>]*)[^<>]*?/?[\\s\\t\\r\\n]*>";
         /// <summary>
