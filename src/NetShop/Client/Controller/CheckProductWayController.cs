@@ -26,7 +26,7 @@ namespace NetShop.Client.Controller
 
         private string localPatten = @"[A-Za-z]\:\\[^\:\?\""\>\<\*]*\.([Gg][Ii][Ff]|[Jj][Pp][Gg]|[Bb][Mm][Pp]|[pP][cC][xX]|[tT][iI][fF][fF]|[jJ][pP][eE][gG]|[tT][gG][aA]|[eE][xX][iI][fF]|[fF][pP][xX]|[sS][vV][gG]|[pP][sS][dD]|[cC][dD][rR]|[pP][cC][dD]|[dD][xX][fF]|[uU][fF][oO]|[eE][pP][sS]|[rR][aA][wW]|[hH][dD][rR][iI]|[aA][iI])";
         public readonly string imgPatern = @"(\<img[^\>]+\>)|(<img(.|\s)>)|(<img>)|(<img/>)";
-        private readonly string srcPatern = @"<img(.|\s)*src=\s*((""(?<url>[^""]*)"")|('(?<url>[^']*)'))";
+        private readonly string srcPatern = @"<img[\s\S]*src=\s*((""(?<url>[^""]*)"")|('(?<url>[^']*)'))";
         private readonly string strRight = @"<img\b[^<>]*?\bsrc[\s\t\r\n]*=[\s\t\r\n]*[""']?[\s\t\r\n]*(?<imgUrl>[^\s\t\r\n""'<>]*)[^<>]*?/?[\s\t\r\n]*>";
         private NetShop.Client.DTO.ProductCheckDTO DTO;
         private MessageEventHandler p;
