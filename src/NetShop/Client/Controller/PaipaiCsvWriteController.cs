@@ -417,18 +417,10 @@ namespace NetShop.Client.Controller
         {
             string folderName = filePath.Substring(0, filePath.LastIndexOf(".")) + "\\";
 
-            //删除图片文件夹
+            //删除图片和描述文件夹
             if (Directory.Exists(folderName))
             {
                 Directory.Delete(folderName, true);
-            }
-
-            string folder = folderName;
-
-            //删除描述文件夹
-            if (Directory.Exists(folder))
-            {
-                Directory.Delete(folder, true);
             }
 
             if (File.Exists(filePath))
