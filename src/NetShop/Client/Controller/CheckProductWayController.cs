@@ -558,7 +558,6 @@ public IList<DataTable> DoSameName(DataTable dt, int index)
             {
                 CpuCheck();
                 DataTable dt_product = new DataTable();
-                pageIndex = pageIndex;
                 dt_product = service.GetProductContent(listFiter, pageIndex, pageSize);
                 if (dt_product.Rows.Count > 0)
                 {
@@ -650,7 +649,6 @@ public IList<DataTable> DoSameName(DataTable dt, int index)
                 }
                 CpuCheck();
                 DataTable dt_product = new DataTable();
-                pageIndex = pageIndex;
                 dt_product = service.GetProductContent(fiterIds);
                 if (dt_product.Rows.Count > 0)
                 {
