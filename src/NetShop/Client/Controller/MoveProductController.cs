@@ -18,7 +18,6 @@ namespace NetShop.Client.Controller
         MoveProductService service;
         private delegate void MoveProductDelegate(Dictionary<int, string> productIdAndCategoryIds, Dictionary<int, int> dicPrdIdAndToSysSortId, Dictionary<int, TransSellProToAmazonInfo> dicPrdIdAndTransSellProToAmazonInfo, int targetShopId, int fromSysId, int toSysId, bool isCopy);
         private delegate void DisposeWebBrowserDelegate();
-        private delegate string ConvertDescDelegate(string desc);
         WebBrowser wb;
         HtmlElement bodyHe;
         //是否终止搬家
@@ -272,11 +271,12 @@ namespace NetShop.Client.Controller
                     {
                         if (wb.InvokeRequired)
                         {
-                            desc = (string)wb.Invoke(new ConvertDescDelegate(this.ConvertDesc), desc);
+                            return (string)wb.Invoke(new Func<int, int, string, string>(FormatHtml), fromSysId, toSysId, desc);
                         }
-                        else
+                        bodyHe.InnerHtml = desc;
+                        if (bodyHe.InnerHtml != null)
                         {
-                            desc = this.ConvertDesc(desc);
+                            desc = bodyHe.InnerText;
                         }
                         return desc;
                     }
@@ -285,17 +285,6 @@ namespace NetShop.Client.Controller
                         System.Threading.Thread.Sleep(1000);
                     }
                 }
-            }
-            return desc;
-        }
-
-        //在UI线程上转换描述
-        private string ConvertDesc(string desc)
-        {
-            bodyHe.InnerHtml = desc;
-            if (bodyHe.InnerHtml != null)
-            {
-                desc = bodyHe.InnerText;
             }
             return desc;
         }
