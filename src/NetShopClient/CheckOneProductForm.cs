@@ -80,7 +80,7 @@ namespace NetShop.Client.View
 
         private void ShowMessage(ProductCheckDTO dto)
         {
-            if (dto.Type == (int)ProductCheckType.CheckBusinessSuccess)
+            if (dto.Type == (int)ProductCheckType.CheckBusinessSuccess || dto.Type == (int)ProductCheckType.CheckBusinessStop)
             {
                 lstResult.Items.Add(dto.ProductMessage);
                 return;

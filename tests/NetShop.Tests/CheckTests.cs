@@ -75,7 +75,7 @@ namespace NetShop.Tests
             controller.MessageSend += (s, e) =>
             {
                 last = e.productCheckDTO;
-                if (last.Type == (int)ProductCheckType.CheckBusinessSuccess) ended.Set();
+                if (last.Type == (int)ProductCheckType.CheckBusinessSuccess || last.Type == (int)ProductCheckType.CheckBusinessStop) ended.Set();
             };
             controller.MyProductCheck(new BackgroundWorker(), productId.ToString());
             Assert.True(ended.WaitOne(30000));
@@ -92,6 +92,21 @@ namespace NetShop.Tests
             Assert.Equal("检测已完成", CheckOne(id).ProductMessage);
 
             Assert.Equal(new[] { 1, 2 }, PicStates(id));
+        }
+
+        [Fact]
+        public void CheckOneProductAndBatchCheck_TheDescriptionsCantBeRead_EndWithTheErrorNotCompleted()
+        {
+            int id = NewProduct(NewShop(1, "淘宝店"), "T恤", "A1", "<img src=\"" + MissingPic + "\">");
+            DbUtil.ExecuteSql("drop table sp_itemContent");
+
+            ProductCheckDTO one = CheckOne(id);
+            ProductCheckDTO batch = RunBatch(new CheckProductWayController(), 2, 0, null).Last();
+
+            Assert.Equal((int)ProductCheckType.CheckBusinessStop, one.Type);
+            Assert.StartsWith("检测失败：", one.ProductMessage);
+            Assert.Equal(4, batch.Type);
+            Assert.StartsWith("检测失败：", batch.Message);
         }
 
         [Fact]

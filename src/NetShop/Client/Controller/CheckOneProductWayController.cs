@@ -72,12 +72,11 @@ namespace NetShop.Client.Controller
         /// <param name="e"></param>
         protected void ProductCheck_RunWorkerCompleted(object o, RunWorkerCompletedEventArgs e)
         {
-            // Sends the same completion message whether or not the check threw, because e.Error is
-            // not read. When the worker was started from the UI thread, this runs back on that
-            // thread.
+            // A check that threw ends with its error instead of the completion message. When the
+            // worker was started from the UI thread, this runs back on that thread.
             ProductCheckDTO productCheckDTO = new ProductCheckDTO();
-            productCheckDTO.ProductMessage = "检测已完成";
-            productCheckDTO.Type = (int)ProductCheckType.CheckBusinessSuccess;
+            productCheckDTO.ProductMessage = e.Error == null ? "检测已完成" : "检测失败：" + e.Error.Message;
+            productCheckDTO.Type = (int)(e.Error == null ? ProductCheckType.CheckBusinessSuccess : ProductCheckType.CheckBusinessStop);
             this.SenderMessage(productCheckDTO);
         }
 

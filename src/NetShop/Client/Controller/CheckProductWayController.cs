@@ -296,10 +296,10 @@ namespace NetShop.Client.Controller
                 case 1:
                     CompleteMsg = "商品可用性检测已完成"; break;
             }
-            if (ifReturnOver)
+            if (ifReturnOver || e.Error != null)
             {
                 DTO = new ProductCheckDTO();
-                DTO.Message = "检测已中止";
+                DTO.Message = e.Error == null ? "检测已中止" : "检测失败：" + e.Error.Message;
                 DTO.Type = 4;
                 if (sType == 2)
                 {

@@ -2,9 +2,9 @@ namespace NetShop.Client.DTO
 {
     /// <summary>
     /// A message of a product check, carried by NewEventArgs. Type: 1 reading the duplicates,
-    /// 2 checking description pictures, 3 checking required fields, 4 stopped, 5 finished,
-    /// 6 saving. IsUnableType tells which check IsUnableNum counts (1 duplicates, 2 pictures,
-    /// 3 required fields).
+    /// 2 checking description pictures, 3 checking required fields, 4 stopped or failed,
+    /// 5 finished, 6 saving. IsUnableType tells which check IsUnableNum counts (1 duplicates,
+    /// 2 pictures, 3 required fields).
     /// </summary>
     public class ProductCheckDTO
     {

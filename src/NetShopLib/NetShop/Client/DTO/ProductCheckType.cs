@@ -6,6 +6,11 @@ namespace NetShop.Client.DTO
     public enum ProductCheckType
     {
         /// <summary>
+        /// The check stopped before its end: it failed.
+        /// </summary>
+        CheckBusinessStop = 4,
+
+        /// <summary>
         /// The check has finished.
         /// </summary>
         CheckBusinessSuccess = 5
