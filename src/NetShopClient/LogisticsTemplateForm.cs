@@ -221,6 +221,11 @@ namespace NetShop.Client.View
             dto.LogisticsTemplateDTO.Name = current.Name + "副本";
             dto.LogisticsTemplateDTO.PrototypeId = current.LogisticsId;
             presenter.OnSaveTmp(dto);
+        }
+
+        public void AfterSaveTmp(Exception ex)
+        {
+            if (ex != null) MessageBox.Show(this, "复制模板失败：" + ex.Message);
             LoadList();
         }
     }

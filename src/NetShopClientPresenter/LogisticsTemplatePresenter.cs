@@ -111,8 +111,7 @@ namespace NetShopClientPresenter
         }
 
         /// <summary>
-        /// Errors are logged and not reported to the view, so the caller cannot tell whether the
-        /// save failed.
+        /// Errors are logged and passed to the view.
         /// </summary>
         public void OnSaveTmp(AddLgstTmpDTO addLgstTmpDTO)
         {
@@ -127,6 +126,7 @@ namespace NetShopClientPresenter
                 ex = exc;
                 this.WriteLog(ex);
             } 
+            view.AfterSaveTmp(ex);
         }
         /// <summary>
         /// 还原上次修改后的值

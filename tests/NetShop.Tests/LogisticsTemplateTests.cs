@@ -24,6 +24,7 @@ namespace NetShop.Tests
             public void AfterLoad(List<NetShopClientDTO.LogisticsTemplateDTO> lgstTmpDTO, Exception ex) { Loaded = lgstTmpDTO; Ex = ex; }
             public void AfterCommit(Exception ex, NetShopClientDTO.LogisticsTemplateDTO shipTemplate) { Committed = shipTemplate; Ex = ex; }
             public void AfterDelete(Exception ex) { Ex = ex; }
+            public void AfterSaveTmp(Exception ex) { Ex = ex; }
             public void AfterReduction(NetShopClientDTO.LogisticsTemplateDTO dto, Exception ex) { Reduced = dto; Ex = ex; }
             public void AfterGetShipCompanyName(Exception ex, string shipCompanyName) { Ex = ex; }
         }
@@ -68,6 +69,23 @@ namespace NetShop.Tests
             Assert.Equal("顺丰大单", hidden.Name);
             Assert.Equal(240, hidden.Width);
             Assert.Equal(4, List(null).Count);
+        }
+
+        [Fact]
+        public void CopyTemplate_ACopyIsListed_ACopyOfADeletedTemplateTellsTheView()
+        {
+            View view = new View();
+            LogisticsTemplatePresenter presenter = new LogisticsTemplatePresenter(view);
+            NetShopClientDTO.AddLgstTmpDTO copy = new NetShopClientDTO.AddLgstTmpDTO();
+            copy.LogisticsTemplateDTO.Name = "EMS副本";
+            copy.LogisticsTemplateDTO.PrototypeId = SystemTemplateId(2);
+            presenter.OnSaveTmp(copy);
+            Assert.Null(view.Ex);
+            Assert.Contains(List(null), t => t.Name == "EMS副本");
+
+            copy.LogisticsTemplateDTO.PrototypeId = 99999;
+            presenter.OnSaveTmp(copy);
+            Assert.Equal("该快递公司没有系统模板", view.Ex.Message);
         }
 
         [Fact]

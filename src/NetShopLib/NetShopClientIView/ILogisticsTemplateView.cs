@@ -13,6 +13,7 @@ namespace NetShopClientIView
         void AfterLoad(List<LogisticsTemplateDTO> lgstTmpDTO, Exception ex);
         void AfterCommit(Exception ex, LogisticsTemplateDTO shipTemplate);
         void AfterDelete(Exception ex);
+        void AfterSaveTmp(Exception ex);
         void AfterReduction(LogisticsTemplateDTO dto, Exception ex);
         void AfterGetShipCompanyName(Exception ex, string shipCompanyName);
     }
