@@ -205,31 +205,38 @@ namespace NetShopClientPresenter
             }
             else
             {
-                // The failure count comes after '-' and the total before it; a negative difference
-                // is shown as 0 successes.
-                int failure = DataConvert.ToInt(e.Result.ToString().Split('-')[1]);
-                int totalPhotosNum = DataConvert.ToInt(e.Result.ToString().Split('-')[0]);
-                OperateUtil.PhotoSpaceService.PhotoService optService = WebServiceFactory.PhotoService;
-                XmlDocument doc = new XmlDocument();
-                doc.XmlResolver = null;
-                string maxSpace = optService.GetRemainPicSpace(loginSequence);
-                doc.LoadXml(maxSpace);
-                XmlNode maxPicturesSizeNode = doc.SelectSingleNode("//maxPicturesSize");//KB
-                XmlNode remainPicturesSizeNode = doc.SelectSingleNode("//remainPicturesSize");//KB
-                double maxCapacity = DataConvert.ToDouble(maxPicturesSizeNode.InnerText);
-                double RemainSpace = DataConvert.ToDouble(remainPicturesSizeNode.InnerText);
-                view.AddInfoItem(string.Format("图片迁移完成,成功{0}张失败{1}张 你的剩余空间为{2:f2}M。", (totalPhotosNum - failure) <0? 0:(totalPhotosNum - failure), failure, RemainSpace / 1024.0));
-                view.SetMoveInfo(string.Format("你已迁移{0}个商品的图片，当前图片空间的容量{1:f2}M，剩余容量{2:f2}M"
-                    , list.Count, maxCapacity / 1024.0, RemainSpace / 1024.0));
-                // 0.05M, about 51KB, of remaining space or less is taken to mean the space ran
-                // out.
-                if (failure > 0 && RemainSpace / 1024.0 <= 0.05) {
-                    view.AddInfoItem("部分图片搬家失败的原因可能是您的甩手掌柜图片空间容量不足，您可以扩充空间容量");
+                try
+                {
+                    // The failure count comes after '-' and the total before it; a negative difference
+                    // is shown as 0 successes.
+                    int failure = DataConvert.ToInt(e.Result.ToString().Split('-')[1]);
+                    int totalPhotosNum = DataConvert.ToInt(e.Result.ToString().Split('-')[0]);
+                    OperateUtil.PhotoSpaceService.PhotoService optService = WebServiceFactory.PhotoService;
+                    XmlDocument doc = new XmlDocument();
+                    doc.XmlResolver = null;
+                    string maxSpace = optService.GetRemainPicSpace(loginSequence);
+                    doc.LoadXml(maxSpace);
+                    XmlNode maxPicturesSizeNode = doc.SelectSingleNode("//maxPicturesSize");//KB
+                    XmlNode remainPicturesSizeNode = doc.SelectSingleNode("//remainPicturesSize");//KB
+                    double maxCapacity = DataConvert.ToDouble(maxPicturesSizeNode.InnerText);
+                    double RemainSpace = DataConvert.ToDouble(remainPicturesSizeNode.InnerText);
+                    view.AddInfoItem(string.Format("图片迁移完成,成功{0}张失败{1}张 你的剩余空间为{2:f2}M。", (totalPhotosNum - failure) <0? 0:(totalPhotosNum - failure), failure, RemainSpace / 1024.0));
+                    view.SetMoveInfo(string.Format("你已迁移{0}个商品的图片，当前图片空间的容量{1:f2}M，剩余容量{2:f2}M"
+                        , list.Count, maxCapacity / 1024.0, RemainSpace / 1024.0));
+                    // 0.05M, about 51KB, of remaining space or less is taken to mean the space ran
+                    // out.
+                    if (failure > 0 && RemainSpace / 1024.0 <= 0.05) {
+                        view.AddInfoItem("部分图片搬家失败的原因可能是您的甩手掌柜图片空间容量不足，您可以扩充空间容量");
+                    }
+                    else if (failure > 0) { 
+                        view.AddInfoItem("部分图片搬家失败的原因可能是网络延迟导致的，您可以再次尝试图片搬家");
+                    }
+                    view.AddInfoItem("\r\n");
                 }
-                else if (failure > 0) { 
-                    view.AddInfoItem("部分图片搬家失败的原因可能是网络延迟导致的，您可以再次尝试图片搬家");
+                catch (Exception err)
+                {
+                    ExceptionLog.WriteLog(err);
                 }
-                view.AddInfoItem("\r\n");
             }
             // The buttons and progress are reset even after an error.
             view.SetMoveEnable();
@@ -297,7 +304,7 @@ namespace NetShopClientPresenter
                             ++currentIndex;
                             var request = (HttpWebRequest)WebRequest.Create(sourceUrl);
                             request.Timeout = 5000;
-                            request.UseDefaultCredentials = true;
+                            request.UseDefaultCredentials = false;
                             response = request.GetResponse();
                             // ContentLength is -1 when the server sends no length, which subtracts
                             // 1 from the total.
@@ -332,26 +339,33 @@ namespace NetShopClientPresenter
             }
             else 
             {
-                OperateUtil.PhotoSpaceService.PhotoService optService = WebServiceFactory.PhotoService;
-                XmlDocument doc = new XmlDocument();
-                doc.XmlResolver = null;
-                doc.LoadXml(optService.GetRemainPicSpace(loginSequence));
-                XmlNode maxPicturesSizeNode = doc.SelectSingleNode("//maxPicturesSize");//KB
-                XmlNode remainPicturesSizeNode = doc.SelectSingleNode("//remainPicturesSize");//KB
-                decimal maxCapacity = 0;
-                decimal.TryParse(maxPicturesSizeNode.InnerText, out maxCapacity);
-                decimal RemainSpace = 0;
-                decimal.TryParse(remainPicturesSizeNode.InnerText, out RemainSpace);
-                decimal allSize = 0;
-                decimal.TryParse(e.Result.ToString(), out allSize);
-                // The used space is in KB and allSize in bytes: the sum is in bytes.
-                decimal totalNeedSize = (maxCapacity - RemainSpace) * 1024 + allSize;
-                view.AddInfoItem(string.Format("估算容量完成,总共需要{0:f2}M容量空间,您的剩余空间为({1:f2}M)",totalNeedSize / (1024.00M * 1024.00M), RemainSpace / 1024.00M));
-                // The remaining space in KB divided by 1024 gives MB, which is compared with the
-                // total need in MB.
-                if (RemainSpace / 1024 < (totalNeedSize / (1024.00M * 1024.00M)))
+                try
                 {
-                    view.AddInfoItem("温馨提示：您的剩余空间不足，这将导致部分图片搬家失败，您可以扩充空间容量");
+                    OperateUtil.PhotoSpaceService.PhotoService optService = WebServiceFactory.PhotoService;
+                    XmlDocument doc = new XmlDocument();
+                    doc.XmlResolver = null;
+                    doc.LoadXml(optService.GetRemainPicSpace(loginSequence));
+                    XmlNode maxPicturesSizeNode = doc.SelectSingleNode("//maxPicturesSize");//KB
+                    XmlNode remainPicturesSizeNode = doc.SelectSingleNode("//remainPicturesSize");//KB
+                    decimal maxCapacity = 0;
+                    decimal.TryParse(maxPicturesSizeNode.InnerText, out maxCapacity);
+                    decimal RemainSpace = 0;
+                    decimal.TryParse(remainPicturesSizeNode.InnerText, out RemainSpace);
+                    decimal allSize = 0;
+                    decimal.TryParse(e.Result.ToString(), out allSize);
+                    // The used space is in KB and allSize in bytes: the sum is in bytes.
+                    decimal totalNeedSize = (maxCapacity - RemainSpace) * 1024 + allSize;
+                    view.AddInfoItem(string.Format("估算容量完成,总共需要{0:f2}M容量空间,您的剩余空间为({1:f2}M)",totalNeedSize / (1024.00M * 1024.00M), RemainSpace / 1024.00M));
+                    // The remaining space in KB divided by 1024 gives MB, which is compared with the
+                    // total need in MB.
+                    if (RemainSpace / 1024 < (totalNeedSize / (1024.00M * 1024.00M)))
+                    {
+                        view.AddInfoItem("温馨提示：您的剩余空间不足，这将导致部分图片搬家失败，您可以扩充空间容量");
+                    }
+                }
+                catch (Exception err)
+                {
+                    ExceptionLog.WriteLog(err);
                 }
             }
             view.SetMoveEnable();

@@ -24,6 +24,7 @@ namespace NetShop.Tests
             public DataTable Directories;
             public string MoveInfo;
             public int DirectoryId;
+            public bool MoveEnabled;
 
             public void BindDirectory(DataTable dt) { Directories = dt; }
             public int GetDirectoryId() { return DirectoryId; }
@@ -32,7 +33,7 @@ namespace NetShop.Tests
             public void SetMaxProgress(int max) { }
             public void SetProgressBar(int value) { }
             public void SetStateInfo(string info) { }
-            public void SetMoveEnable() { }
+            public void SetMoveEnable() { MoveEnabled = true; }
             public void SetSizeOfEnable() { }
         }
 
@@ -226,6 +227,20 @@ namespace NetShop.Tests
             Assert.Equal("全部图片搬家完成，搬家成功5件，失败0件", controller.Move().message);
             Assert.Equal(5, Held("Zcm").Count);
             Assert.Equal(3, controller.MostMoving);
+        }
+
+        [Fact]
+        public void PhotoMovePresenter_ThePictureSpaceUnreachableWhenTheMoveEnds_StillGivesTheButtonsBack()
+        {
+            int one = NewProduct(NewShop(1, "淘宝店"), "一", content: "<p>无图</p>");
+            View view = new View();
+            PhotoMovePresenter presenter = new PhotoMovePresenter(view, "seq", Products(one));
+            RunWorkerCompletedEventArgs done = Run(presenter.MovePhoto);
+            AppConfig.SetConfig("AppConfig", "SvrUrl", "PhotoSpace", "http://localhost:1/photo/");
+
+            presenter.MoveCompleted(null, done);
+
+            Assert.True(view.MoveEnabled);
         }
 
         [Fact]
