@@ -62,14 +62,18 @@ namespace NetShop.Tests
         }
 
         [Fact]
-        public void Taobao5Csv_AFileWithoutTheShopCategoryColumnIsImportedWhole()
+        public void TaobaoAndTaobao5Csv_AFileWithoutTheShopCategoryColumnIsImportedWhole()
         {
             int shopId = NewShop(1, "淘宝店");
+            int taobaoShopId = NewShop(1, "淘宝店2");
             string csv = WriteFile("items.csv", "version 1.00\r\ntitle,cid\r\n宝贝名称,宝贝价格,宝贝数量\r\nT恤,19.90,5\r\n", Encoding.Unicode);
+            string taobaoCsv = WriteFile("taobao.csv", "宝贝名称,宝贝价格,宝贝数量\r\nT恤,19.90,5\r\n");
 
             Import(new Taobao5CsvParseController(shopId, shopId, csv, ',', null, false, true));
+            Import(new TaobaoCsvParseController(taobaoShopId, taobaoShopId, taobaoCsv, ',', null, false, true));
 
             Assert.Equal(5, DbUtil.GetIntBySql("select nums from sp_item where shopId={0}", shopId));
+            Assert.Equal(5, DbUtil.GetIntBySql("select nums from sp_item where shopId={0}", taobaoShopId));
         }
 
         [Fact]
